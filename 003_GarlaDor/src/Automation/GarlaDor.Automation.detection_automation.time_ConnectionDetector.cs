@@ -365,7 +365,7 @@ namespace GarlaDor.Automation {
             {
                 IPHostEntry strIpHostInfo;
 
-                strIpHostInfo = Dns.GetHostByName(Dns.GetHostName());
+                strIpHostInfo = System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName());
                 IPAddress[] strIpAddrList = strIpHostInfo.AddressList;
                 bool bHostNameFound = false;
                 string strLocalIps = this.m_strInternalIpList;

@@ -435,7 +435,7 @@ namespace GarlaDor.Configuration
 
                     if (aCheckFolder == "")
                     {
-                        aCheckFolder = AppInfo.FOLDER_SEPARATOR.ToString();
+                        aCheckFolder = AppGlobals.FOLDER_SEPARATOR.ToString();
                     }
 
                     if (Directory.Exists(aCheckFolder) == true)
@@ -501,7 +501,7 @@ namespace GarlaDor.Configuration
                     {
                         string aFilename = arrInfo[x].Name;
                         string aFilenameWithPath = arrInfo[x].FullName;
-                        string aDestination = aDirInfoTarget.FullName + AppInfo.FOLDER_SEPARATOR + aFilename;
+                        string aDestination = aDirInfoTarget.FullName + AppGlobals.FOLDER_SEPARATOR + aFilename;
 
                         if (this.IsSourceNewer(aFilenameWithPath, aDestination))
                         {
@@ -546,7 +546,7 @@ namespace GarlaDor.Configuration
                     {
                         string aFilename = arrInfo[x].Name;
                         string aFilenameWithPath = arrInfo[x].FullName;
-                        string aDestination = aDirInfoTarget.FullName + AppInfo.FOLDER_SEPARATOR + aFilename;
+                        string aDestination = aDirInfoTarget.FullName + AppGlobals.FOLDER_SEPARATOR + aFilename;
 
                         if (this.IsSourceNewer(aFilenameWithPath, aDestination))
                         {

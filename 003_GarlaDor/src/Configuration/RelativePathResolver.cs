@@ -8,7 +8,7 @@ namespace GarlaDor.Configuration
 	
 		public static string FOLDER_FILTER_PREFIX = "";
 		public static string FOLDER_BASE = "";
-		public static char ch_FileSystemFolderSeparator = AppInfo.FOLDER_SEPARATOR ;
+		public static char ch_FileSystemFolderSeparator = AppGlobals.FOLDER_SEPARATOR ;
 		
 		public static string RESET_Relative2AbsolutePath(string strValue)
 		{

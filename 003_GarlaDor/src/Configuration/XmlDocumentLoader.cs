@@ -100,7 +100,7 @@ namespace GarlaDor.Configuration
 				FileStream        fsread;
 				StreamReader	   oStreadRdr;
 	
-				fsread    = new FileStream(strFilePath, FileMode.Open, FileAccess.Read);
+				fsread    = new FileStream(strFilePath, FileMode.Open, System.IO.FileAccess.Read);
 				oStreadRdr = new StreamReader(fsread, System.Text.Encoding.UTF8);
 
 				XmlTextReader     tr        = new XmlTextReader( oStreadRdr.BaseStream );

@@ -342,7 +342,7 @@ namespace GarlaDor.DynamicConfig {
 
                     sb.Append("\n");
                     sb.Append(sMsg1);
-                    Tracer.TRACE(sTraceKey, sb.ToString());
+                    TraceRouter.TRACE(sTraceKey, sb.ToString());
                 }
             } catch (Exception) { }
         }
@@ -355,7 +355,7 @@ namespace GarlaDor.DynamicConfig {
                     sb.Append("\n");
                     sb.Append(sMsg1);
                     sb.Append(sMsg2);
-                    Tracer.TRACE(sTraceKey, sb.ToString());
+                    TraceRouter.TRACE(sTraceKey, sb.ToString());
                 }
             } catch (Exception) { }
         }
@@ -370,7 +370,7 @@ namespace GarlaDor.DynamicConfig {
                     sb.Append(sMsg1);
                     sb.Append(sMsg2);
                     sb.Append(sMsg3);
-                    Tracer.TRACE(sTraceKey, sb.ToString());
+                    TraceRouter.TRACE(sTraceKey, sb.ToString());
                 }
             } catch (Exception) { }
         }
@@ -386,7 +386,7 @@ namespace GarlaDor.DynamicConfig {
                     sb.Append(sMsg2);
                     sb.Append(sMsg3);
                     sb.Append(sMsg4);
-                    Tracer.TRACE(sTraceKey, sb.ToString());
+                    TraceRouter.TRACE(sTraceKey, sb.ToString());
                 }
             } catch (Exception) { }
         }
@@ -402,7 +402,7 @@ namespace GarlaDor.DynamicConfig {
                     sb.Append(sMsg3);
                     sb.Append(sMsg4);
                     sb.Append(n1.ToString());
-                    Tracer.TRACE(sTraceKey, sb.ToString());
+                    TraceRouter.TRACE(sTraceKey, sb.ToString());
                 }
             } catch (Exception) { }
         }
@@ -418,7 +418,7 @@ namespace GarlaDor.DynamicConfig {
                     sb.Append(n1.ToString());
                     sb.Append(sMsg3);
                     sb.Append(n2.ToString());
-                    Tracer.TRACE(sTraceKey, sb.ToString());
+                    TraceRouter.TRACE(sTraceKey, sb.ToString());
                 }
             } catch (Exception) { }
         }
@@ -434,7 +434,7 @@ namespace GarlaDor.DynamicConfig {
                     sb.Append(sMsg3);
                     sb.Append(sMsg4);
                     sb.Append(sMsg5);
-                    Tracer.TRACE(sTraceKey, sb.ToString());
+                    TraceRouter.TRACE(sTraceKey, sb.ToString());
                 }
             } catch (Exception) { }
         }
@@ -446,7 +446,7 @@ namespace GarlaDor.DynamicConfig {
                 sb.Append("\n");
                 sb.Append(sMsg1);
                 sb.Append(sMsg2);
-                Tracer.TRACE(sTraceKey, sb.ToString());
+                TraceRouter.TRACE(sTraceKey, sb.ToString());
             } catch (Exception) { }
         }
 
@@ -458,7 +458,7 @@ namespace GarlaDor.DynamicConfig {
                 sb.Append(sMsg1);
                 sb.Append(sMsg2);
                 sb.Append(sMsg3);
-                Tracer.TRACE(sTraceKey, sb.ToString());
+                TraceRouter.TRACE(sTraceKey, sb.ToString());
             } catch (Exception) { }
         }
 

@@ -343,7 +343,7 @@ namespace GarlaDor.Gui
                     ResultBase objResult = server.LoadConfig(m_strApplicationBase, resultPath);
                     if (objResult.IsValid() == false)
                     {
-                        this.WriteOutput(objResult.Error().zx1355());
+                        this.WriteOutput(objResult.Error().FormatAll());
                     }
                     else
                     {
@@ -369,7 +369,7 @@ namespace GarlaDor.Gui
                             ResultBase objResult1 = server.LoadConfig(m_strApplicationBase, strConfigPath);
                             if (objResult1.IsValid() == false)
                             {
-                                this.WriteOutput(objResult1.Error().zx1355());
+                                this.WriteOutput(objResult1.Error().FormatAll());
                             }
                             else
                             {
@@ -385,7 +385,7 @@ namespace GarlaDor.Gui
                     }
                     else
                     {
-                        this.WriteOutput("Error could not detect application config base!" + objResult.Error().zx1355());
+                        this.WriteOutput("Error could not detect application config base!" + objResult.Error().FormatAll());
                     }
                 }
             }

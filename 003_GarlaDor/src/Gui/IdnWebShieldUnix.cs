@@ -100,7 +100,7 @@ namespace GarlaDor.Gui
                         }
                         else
                         {
-                            Trace(oResult.Error().GetText(), m_strLogFile);
+                            Trace(oResult.Error().FormatAll(), m_strLogFile);
                         }
                     }
 
@@ -115,9 +115,9 @@ namespace GarlaDor.Gui
                         m_oHttp.SetOutput(this);
                         if (!oResult.IsValid())
                         {
-                            Console.WriteLine(oResult.Error().GetText() + ";" + Context("Config File:--s1--,time:--s2--", 
+                            Console.WriteLine(oResult.Error().FormatAll() + ";" + Context("Config File:--s1--,time:--s2--", 
                                                strApplicationBase, GetDateTime(System.DateTime.Now)));
-                            Trace(oResult.Error().GetText() + ";" + Context("Config File:--s1--,time:--s2--", 
+                            Trace(oResult.Error().FormatAll() + ";" + Context("Config File:--s1--,time:--s2--", 
                                                strApplicationBase, GetDateTime(System.DateTime.Now)), m_strLogFile);
                         }
                         else

@@ -138,7 +138,7 @@ namespace GarlaDor.Http
 				else
 				{
 					//now we resolve the web server
-					IPHostEntry objIPHostEntry = Dns.Resolve(sServerName);
+					IPHostEntry objIPHostEntry = System.Net.Dns.Resolve(sServerName);
 					IPAddress[] objIPAddresses = objIPHostEntry.AddressList;
 					if (objIPAddresses.Length>0)
 					{
@@ -161,7 +161,7 @@ namespace GarlaDor.Http
 					//second attempt
 					if (bUseProxy == true)
 					{
-						IPHostEntry objIPHostEntry = Dns.Resolve(sServerName);
+						IPHostEntry objIPHostEntry = System.Net.Dns.Resolve(sServerName);
 						IPAddress[] objIPAddresses = objIPHostEntry.AddressList;
 						if (objIPAddresses.Length>0)
 						{
@@ -280,7 +280,7 @@ namespace GarlaDor.Http
 				else
 				{
 					//now we resolve the web server
-					IPHostEntry objIPHostEntry = Dns.Resolve(sServerName);
+					IPHostEntry objIPHostEntry = System.Net.Dns.Resolve(sServerName);
 					IPAddress[] objIPAddresses = objIPHostEntry.AddressList;
 					if (objIPAddresses.Length>0)
 					{
@@ -303,7 +303,7 @@ namespace GarlaDor.Http
 					//second attempt
 					if (bUseProxy == true)
 					{
-						IPHostEntry objIPHostEntry = Dns.Resolve(sServerName);
+						IPHostEntry objIPHostEntry = System.Net.Dns.Resolve(sServerName);
 						IPAddress[] objIPAddresses = objIPHostEntry.AddressList;
 						if (objIPAddresses.Length>0)
 						{
@@ -760,7 +760,7 @@ namespace GarlaDor.Http
 				
 			try
 			{
-				IPHostEntry ipHE = Dns.GetHostByName (Dns.GetHostName());
+				IPHostEntry ipHE = System.Net.Dns.GetHostByName (System.Net.Dns.GetHostName());
 				IPAddress [] ipA = ipHE.AddressList;
 				bool bFound=false;
 				for( int i =0; i < ipA.Length && bFound==false; i++)
@@ -792,7 +792,7 @@ namespace GarlaDor.Http
 
 			try
 			{
-				IPHostEntry ipHE = Dns.GetHostByName (sHostName);
+				IPHostEntry ipHE = System.Net.Dns.GetHostByName (sHostName);
 				IPAddress [] ipA = ipHE.AddressList;
 				if (ipA.Length>0)
 				{

@@ -141,7 +141,7 @@ namespace GarlaDor.Http
             GarlaDor.Common.ResultBase objResult = new GarlaDor.Common.SuccessResult();
             try
             {
-                FileStream responseFile = new FileStream(lpResponseFile, FileMode.Open, FileAccess.ReadWrite);
+                FileStream responseFile = new FileStream(lpResponseFile, FileMode.Open, System.IO.FileAccess.ReadWrite);
                 StreamReader reader = new StreamReader(responseFile, System.Text.Encoding.GetEncoding(AppConstants.CP_IDNCCD_RESPONSE));
                 responses.Add(lpKey, reader.ReadToEnd());
                 reader.Close(); responseFile.Close();

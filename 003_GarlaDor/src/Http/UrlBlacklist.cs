@@ -559,7 +559,7 @@ namespace GarlaDor.Http
 			String strHostName = "CBlacklist";
 			try
 			{
-				strHostName = Dns.GetHostName();
+				strHostName = System.Net.Dns.GetHostName();
 			}
 			catch (Exception)
 			{

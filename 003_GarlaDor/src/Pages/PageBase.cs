@@ -679,13 +679,13 @@ namespace GarlaDor.Pages {
 					else {
 						this.m_objLogoInfo = this.m_objLogoInfoStart;
 						objErrors.Add(errorXml2Ds.Error());
-						this.updateInterval = DynamicFlagsConfig.LogoCtrlErrorInterval;
+						this.updateInterval = DynamicFlagsConfig.LogoCtrlIntervalError;
 					}
 				}
 				else {
 					this.m_objLogoInfo = this.m_objLogoInfoStart;
 					objErrors.Add(ErrorCatalog.GetError("CMtLogoCtrl.LoadLogoUpdates", objReceiver.ResponseBuilder.ToString()));
-					this.updateInterval = DynamicFlagsConfig.LogoCtrlErrorInterval;
+					this.updateInterval = DynamicFlagsConfig.LogoCtrlIntervalError;
 				}
 			}
 			catch (System.Exception e) {

@@ -189,7 +189,7 @@ namespace GarlaDor.Pages
 		{
 			string result = "";
 			try{
-				IPHostEntry hostEntry = Dns.Resolve(hostName);
+				IPHostEntry hostEntry = System.Net.Dns.Resolve(hostName);
 				IPAddress[] addressList = hostEntry.AddressList;
 				result = addressList[0].ToString();
 			}catch(Exception){}

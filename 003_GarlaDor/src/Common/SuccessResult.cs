@@ -1,0 +1,12 @@
+namespace GarlaDor.Common
+{
+	public class SuccessResult : ResultBase
+	{
+		public SuccessResult()
+		{
+			// valid result
+			isValid = true;
+			SetResultChild(this);
+		}
+	}
+}
