@@ -897,7 +897,7 @@ namespace GarlaDor.Dns
 			// Checks if next NS authority is present
 			bool m_bAllAuthPresent = false;
 
-			if (this.NsAuthority.zx363 != null)
+			if (this.NsAuthority == null || this.NsAuthority.zx363 != null)
 			{
 				m_bAllAuthPresent = true;
 			}

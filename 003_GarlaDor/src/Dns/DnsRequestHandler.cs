@@ -90,7 +90,7 @@ namespace GarlaDor.Dns
 		{
 			bool result = true;
 			DnsNode objNewMapping =  CurrentNode;
-			while(objNewMapping.CanExpand() == true)
+			while(objNewMapping != null && objNewMapping.CanExpand() == true)
 			{
 				objNewMapping = objNewMapping.ResolveTarget();
 			}

@@ -1,0 +1,234 @@
+using System;
+using System.Collections;
+using System.Net;
+
+using GarlaDor.Common;
+
+namespace GarlaDor.Dns
+{
+	/// <summary>
+	/// One resource record of a DNS message, with the links of the chains the resolver walks.
+	/// </summary>
+	public class DnsRecord
+	{
+		public byte[] m_btsOwner = new byte[0];	// owner name, wire labels
+		public ushort m_nType = 0;
+		public uint m_nTTL = 0;
+		public byte[] m_btsRdata = new byte[0];	// raw RDATA; A: the 4 address bytes
+		public ushort m_nDnsTypeA = 1;
+		private DateTime m_dtReceived = DateTime.Now;
+
+		public DnsRecord zx365 = null;		// next record of the chain
+		public DnsRecord zx363 = null;		// address record: glue of an NS, the record itself for an A
+		public DnsRecord zx367 = null;		// head of the chain (on the records after the head)
+		public DnsRecord zx366 = null;		// where the rotation goes on after the end of the chain (on the head)
+		public DnsName zx1564 = null;		// name carried in RDATA (NS, CNAME, PTR)
+
+		public DnsRecord()
+		{
+		}
+
+		public DnsRecord NextRecord
+		{
+			get { return zx365; }
+			set { zx365 = value; }
+		}
+
+		public byte[] GetDataStream()
+		{
+			byte[] btsRet = m_btsRdata;
+			if (zx1564 != null)
+			{
+				btsRet = zx1564.GetByteStream();
+			}
+			return btsRet;
+		}
+
+		// owner name equals name
+		public bool zx369(byte[] btsName)
+		{
+			return SameBytes(m_btsOwner, btsName);
+		}
+
+		// address bearing record belongs to host: owner of an A record, RDATA name of an NS record
+		public bool zx370(byte[] btsHostName)
+		{
+			return SameBytes(GetDataStreamOrOwner(), btsHostName);
+		}
+
+		// carries a name in RDATA, so that the chain can be searched for that name's address
+		public bool zx371()
+		{
+			return zx1564 != null;
+		}
+
+		// A record owned by name
+		public bool zx372(byte[] btsName)
+		{
+			return m_nType == m_nDnsTypeA && SameBytes(m_btsOwner, btsName);
+		}
+
+		// position of zone in the RDATA name (the name ends with the zone), -1 if not
+		public int zx373(byte[] btsZone)
+		{
+			int nPos = -1;
+			if (zx1564 != null && btsZone != null)
+			{
+				nPos = FindSuffix(zx1564.GetByteStream(), btsZone);
+			}
+			return nPos;
+		}
+
+		// RDATA name equals host
+		public bool zx374(byte[] btsHostName)
+		{
+			return zx1564 != null && SameBytes(zx1564.GetByteStream(), btsHostName);
+		}
+
+		// drops the records of the chain after this one, and their addresses, whose time to live has run out
+		public void zx331()
+		{
+			long nNow = DateTime.Now.Ticks;
+			DnsRecord objPrev = this;
+			int nMax = 256;
+			while (objPrev != null && nMax-- > 0)
+			{
+				if (objPrev.zx363 != null && objPrev.zx363 != objPrev && objPrev.zx363.IsExpired(nNow))
+				{
+					objPrev.zx363 = null;
+				}
+				if (objPrev.zx365 != null && objPrev.zx365.IsExpired(nNow))
+				{
+					objPrev.zx365 = objPrev.zx365.zx365;
+				}
+				else
+				{
+					objPrev = objPrev.zx365;
+				}
+			}
+		}
+
+		// deep copy of the record and of every record it links to
+		public DnsRecord zx338()
+		{
+			return CloneWith(new Hashtable());
+		}
+
+		public string zx377()
+		{
+			TextBuilder objText = new TextBuilder();
+			objText.Append(LabelsToString(m_btsOwner));
+			objText.Append(" TYPE " + m_nType.ToString() + " TTL " + m_nTTL.ToString() + " ");
+			if (zx1564 != null)
+			{
+				objText.Append(LabelsToString(zx1564.GetByteStream()));
+			}
+			else if (m_nType == m_nDnsTypeA && m_btsRdata.Length == 4)
+			{
+				objText.Append(new IPAddress(BitConverter.ToUInt32(m_btsRdata, 0)).ToString());
+			}
+			else
+			{
+				objText.Append(m_btsRdata.Length.ToString() + " BYTES");
+			}
+			return objText.ToString();
+		}
+
+		// expired: older than its TTL, or than the cache life time if that is shorter (0: TTL only)
+		public bool zx382(DateTime dtCached, long nNowTicks, int nCacheLifeTime)
+		{
+			double nAge = (nNowTicks - dtCached.Ticks) / (double)TimeSpan.TicksPerSecond;
+			double nLimit = m_nTTL;
+			if (nCacheLifeTime > 0 && nCacheLifeTime < nLimit)
+			{
+				nLimit = nCacheLifeTime;
+			}
+			return nAge > nLimit;
+		}
+
+		private bool IsExpired(long nNowTicks)
+		{
+			return zx382(m_dtReceived, nNowTicks, 0);
+		}
+
+		private byte[] GetDataStreamOrOwner()
+		{
+			byte[] btsRet = m_btsOwner;
+			if (zx1564 != null)
+			{
+				btsRet = zx1564.GetByteStream();
+			}
+			return btsRet;
+		}
+
+		private DnsRecord CloneWith(Hashtable objCopies)
+		{
+			DnsRecord objCopy = (DnsRecord)objCopies[this];
+			if (objCopy == null)
+			{
+				objCopy = (DnsRecord)this.MemberwiseClone();
+				objCopies[this] = objCopy;
+				objCopy.zx365 = (zx365 == null) ? null : zx365.CloneWith(objCopies);
+				objCopy.zx363 = (zx363 == null) ? null : zx363.CloneWith(objCopies);
+				objCopy.zx366 = (zx366 == null) ? null : zx366.CloneWith(objCopies);
+				objCopy.zx367 = (zx367 == null) ? null : zx367.CloneWith(objCopies);
+			}
+			return objCopy;
+		}
+
+		internal static bool SameBytes(byte[] bts1, byte[] bts2)
+		{
+			bool blEqual = (bts1 != null && bts2 != null && bts1.Length == bts2.Length);
+			for (int i = 0; blEqual && i < bts1.Length; i++)
+			{
+				blEqual = (bts1[i] == bts2[i]);
+			}
+			return blEqual;
+		}
+
+		// offset of the label where name ends with suffix, -1 if it does not
+		internal static int FindSuffix(byte[] btsName, byte[] btsSuffix)
+		{
+			int nPos = 0;
+			while (nPos <= btsName.Length)
+			{
+				if (btsName.Length - nPos == btsSuffix.Length)
+				{
+					bool blEqual = true;
+					for (int i = 0; blEqual && i < btsSuffix.Length; i++)
+					{
+						blEqual = (btsName[nPos + i] == btsSuffix[i]);
+					}
+					if (blEqual)
+					{
+						return nPos;
+					}
+				}
+				if (nPos == btsName.Length)
+				{
+					break;
+				}
+				nPos += btsName[nPos] + 1;
+			}
+			return -1;
+		}
+
+		internal static string LabelsToString(byte[] btsLabels)
+		{
+			TextBuilder objText = new TextBuilder();
+			int i = 0;
+			while (btsLabels != null && i < btsLabels.Length)
+			{
+				int nLength = btsLabels[i];
+				if (i + 1 + nLength > btsLabels.Length)
+				{
+					break;
+				}
+				objText.Append(System.Text.Encoding.ASCII.GetString(btsLabels, i + 1, nLength));
+				objText.Append(".");
+				i += nLength + 1;
+			}
+			return objText.ToString();
+		}
+	}
+}

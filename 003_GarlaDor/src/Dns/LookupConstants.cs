@@ -1,0 +1,13 @@
+namespace GarlaDor.Dns
+{
+	/// <summary>
+	/// Config and trace keys of the DNS part.
+	/// </summary>
+	public class LookupConstants
+	{
+		public static string TraceKey_TRACEING_Flag = "traceing";
+		public static string TraceLevelKey_Global = "log_level_global";
+		public static string TraceFileKey_GLOB_Lookup_Protocol = "log_file_lookup_protocol";
+		public static string TraceLevelKey_GLOB_Lookup_Protocol = "log_level_lookup_protocol";
+	}
+}
