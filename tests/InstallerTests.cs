@@ -17,7 +17,7 @@ namespace IdnWebShield.Tests
 		const string InternetSettings = "Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings";
 		const string RunKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run";
 
-		static string TempDir()
+		internal static string TempDir()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "idnws-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
@@ -25,7 +25,7 @@ namespace IdnWebShield.Tests
 		}
 
 		// sets a registry value for the test and gives back the action that restores it
-		static Action SetValue(RegistryKey root, string path, string name, object value)
+		internal static Action SetValue(RegistryKey root, string path, string name, object value)
 		{
 			RegistryKey key = root.CreateSubKey(path);
 			object old = key.GetValue(name);

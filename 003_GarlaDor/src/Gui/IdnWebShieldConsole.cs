@@ -325,6 +325,7 @@ namespace GarlaDor.Gui
             {
                 AppGlobals.OS = AppGlobals.CONST_OS_UNIX;
                 AppGlobals.FOLDER_SEPARATOR = '/';
+                AutomationController.ADD_AutObserver(this);
 
                 //process console parameter list
                 // with config file path or only name etc.

@@ -379,6 +379,11 @@ namespace GarlaDor.Http
                 {
                     hostsController.DetectHostsPath();
                 }
+                ctrlFile = proxyConfig.Get("blacklistctrl");
+                if (ctrlFile != null && ctrlFile != "")
+                {
+                    objResult = BlacklistManager.GET_Instance().Initialize(ctrlFile);
+                }
                 ctrlFile = proxyConfig.Get("dynamicflags");
                 if (ctrlFile != null && ctrlFile != "")
                 {

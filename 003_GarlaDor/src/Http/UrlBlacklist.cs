@@ -876,7 +876,7 @@ namespace GarlaDor.Http
 
 		// Method....: CalculateBlacklist
 		// Purpose...: Kalkuliert die lokale Blacklist
-		private ResultBase CalculateBlacklist(String strSource, TextBuilder objStrBldBlacklist)
+		public ResultBase CalculateBlacklist(String strSource, TextBuilder objStrBldBlacklist)
 		{
 			ResultBase objRes = new SuccessResult();
 

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+
+using GarlaDor.Common;
+
+namespace GarlaDor.Http
+{
+	// idnccdmetadata file: entry "local" = the installed IdnCCD table (currentidnccd, lastchange, desc_<lang>,
+	// source = URL of the list of available tables); other entries = available tables (idnccd = URL of the table)
+	public partial class UpdateController
+	{
+		// remembers the file (also the backup target of SaveMetaInfo) and loads its entries
+		public GarlaDor.Common.ResultBase Initialize( string sFile )
+		{
+			m_sConfigFile	= sFile;
+			m_sBackupFile	= sFile;
+			return LoadLocalMetaInfo( sFile );
+		}
+
+		// loads the entries of the file, then the list of available tables from the source of the local entry
+		public GarlaDor.Common.ResultBase LoadMetaInfo( string sFile )
+		{
+			GarlaDor.Common.ResultBase e		= LoadLocalMetaInfo( sFile );
+			GarlaDor.Common.ErrorList objErr	= new GarlaDor.Common.ErrorList();
+
+			if ( e.IsValid() && m_sSource != "" )
+			{
+				try
+				{
+					GarlaDor.DynamicConfig.UpdateConfig config		= GarlaDor.DynamicConfig.UpdateConfig.GET_Instance();
+					HttpProxyClient		wyIdnPreProcess	= new HttpProxyClient();
+					wyIdnPreProcess.SendGet( m_sSource, config.GetServerIp(), config.GetServerPort() );
+					ProxyConnection2 result	= wyIdnPreProcess.GetState();
+					if ( result.Chunked && !result.KeepAlive )
+					{
+						string cdata	= result.RequestBuilder.ToString();
+						cdata			= cdata.Substring( 0, cdata.IndexOf( m_sRootEnd ) + m_sRootEnd.Length );
+						m_objIdnCCDMetaInfoColl	= new GarlaDor.Common.ObjectDictionary();
+						GarlaDor.Common.ResultBase objError	= ParseXmlString( cdata, GetSchema() );
+						if ( objError.IsValid() )
+						{
+							m_dtOnlineChange	= System.DateTime.Now;
+						}
+						else
+						{
+							objErr.Add( objError.Error() );
+						}
+					}
+					else
+					{
+						objErr.Add( ErrorCatalog.GetError( "CIdnCCDUpdateCtrl.LoadIdnCCDMetaInfo", result.ResponseBuilder.ToString() ) );
+					}
+				}
+				catch ( Exception ex )
+				{
+					objErr.Add( ErrorCatalog.GetError( "CIdnCCDUpdateCtrl.LoadIdnCCDMetaInfo", ex.Message + ";" + FormatContext( "Source:--s1--", m_sSource, "" ) ) );
+				}
+
+				if ( objErr.Count() > 0 )
+				{
+					e = new GarlaDor.Common.ErrorList( objErr );
+				}
+			}
+
+			return e;
+		}
+
+		private GarlaDor.Common.ResultBase LoadLocalMetaInfo( string sFile )
+		{
+			m_objIdnCCDMetaInfoColl		= new GarlaDor.Common.ObjectDictionary();
+			GarlaDor.Common.ResultBase e	= ParseXml( sFile, GetSchema() );
+			m_bLoaded					= e.IsValid();
+			if ( m_bLoaded )
+			{
+				m_sSource		= m_objIdnCCDMetaInfo.Get( "source" );
+				m_dtLastChange	= File.GetLastWriteTime( sFile );
+			}
+			return e;
+		}
+	}
+}
