@@ -26,7 +26,7 @@ namespace GarlaDor
             bool m_running = false;
             private ErrorList m_errors = null;
             private int m_maxServers = 0;
-            private int m_pendingCount = 0;
+            protected int m_pendingCount = 0;
             private int m_startedCount = 0;
 
             private System.Random m_objRandom = null;

@@ -1,0 +1,244 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using GarlaDor.Common;
+using GarlaDor.Network;
+using GarlaDor.Services;
+
+namespace GarlaDor.Dns
+{
+	/// <summary>
+	/// One query a client sent to the IdnDns server: Prepare reads its question, LookupRequest resolves an
+	/// A question with the own resolver (DnsResolver) on a thread of its own and answers the client,
+	/// ErrorRequest answers with an error code. Both give the lookup id back and leave the RequestRegistry.
+	/// </summary>
+	public class DnsRequest : ILifecycle
+	{
+		public const ushort DnsTypeA = 1;
+		public const ushort DnsClassIn = 1;
+		public const ushort RcodeServerFailure = 2;
+		public const ushort RcodeNotImplemented = 4;
+
+		public ushort LookupId = 0;
+		public DnsProtocolState ProtocolState = DnsProtocolState.BeforeLookup;
+		public ProcessingState Processing = ProcessingState.Waiting;
+
+		public string HostName = "";
+		public ushort QueryType = 0;
+		public ushort QueryClass = 0;
+
+		private byte[] m_arrQuery = new byte[0];
+		private int m_nQuestionEnd = 0;
+		private Socket m_objSocket = null;
+		private EndPoint m_objClient = null;
+		private INetServerPool m_objServerPool = null;
+		private string m_strLocalAddress = "";
+		private int m_nTimeout = 40;
+		private ErrorList m_objErrors = null;
+		private bool m_bAnswered = false;
+		private IServiceRunner m_oCtrlProc = null;
+
+		// an empty request: Prepare marks it faulty, ErrorRequest only gives its id back
+		public DnsRequest()
+		{
+		}
+
+		public DnsRequest(byte[] arrQuery, Socket objSocket, EndPoint objClient, INetServerPool objServerPool, string strLocalAddress)
+		{
+			m_arrQuery = arrQuery;
+			m_objSocket = objSocket;
+			m_objClient = objClient;
+			m_objServerPool = objServerPool;
+			m_strLocalAddress = strLocalAddress;
+		}
+
+		public bool HasErrors
+		{
+			get
+			{
+				return m_objErrors != null && m_objErrors.Count() > 0;
+			}
+		}
+
+		public ErrorList Error
+		{
+			get { return m_objErrors; }
+		}
+
+		// reads header and question: a standard query with one question
+		public void Prepare()
+		{
+			try
+			{
+				if (m_arrQuery.Length < 12)
+				{
+					throw new Exception("message too short");
+				}
+				if ((m_arrQuery[2] & 0x80) != 0 || (m_arrQuery[2] & 0x78) != 0)
+				{
+					throw new Exception("not a standard query");
+				}
+				if (m_arrQuery[4] != 0 || m_arrQuery[5] != 1)
+				{
+					throw new Exception("one question expected");
+				}
+				TextBuilder objName = new TextBuilder();
+				int nPos = 12;
+				int nLength = m_arrQuery[nPos];
+				while (nLength > 0)
+				{
+					if (nLength > 63 || nPos + 1 + nLength >= m_arrQuery.Length)
+					{
+						throw new Exception("bad label");
+					}
+					if (nPos > 12)
+					{
+						objName.Append(".");
+					}
+					objName.Append(System.Text.Encoding.ASCII.GetString(m_arrQuery, nPos + 1, nLength));
+					nPos = nPos + 1 + nLength;
+					nLength = m_arrQuery[nPos];
+				}
+				nPos++;
+				if (nPos + 4 > m_arrQuery.Length || nPos - 12 > 255)
+				{
+					throw new Exception("bad question");
+				}
+				HostName = objName.ToString().ToLower();
+				QueryType = (ushort)((m_arrQuery[nPos] << 8) | m_arrQuery[nPos + 1]);
+				QueryClass = (ushort)((m_arrQuery[nPos + 2] << 8) | m_arrQuery[nPos + 3]);
+				m_nQuestionEnd = nPos + 4;
+			}
+			catch (Exception e)
+			{
+				m_nQuestionEnd = 0;
+				AddError(ErrorCatalog.GetError("ClsProtocolMsg.Load", e.Message));
+			}
+		}
+
+		// resolves and answers on a thread of its own
+		public void LookupRequest()
+		{
+			m_oCtrlProc = new WorkerProcess(this);
+			m_oCtrlProc.Unregister(GetName());
+			m_oCtrlProc.Start();
+		}
+
+		public void ErrorRequest(ushort rcode)
+		{
+			SendResponse(rcode, null);
+			Finish();
+		}
+
+		public void Open()
+		{
+			ushort rcode = 0;
+			DnsRecord objAnswer = null;
+			try
+			{
+				if (QueryType == DnsTypeA && QueryClass == DnsClassIn)
+				{
+					DnsResolver objResolver = new DnsResolver(m_objServerPool, m_strLocalAddress);
+					objResolver.SetTimeout(m_nTimeout);
+					objAnswer = objResolver.Resolve(HostName);
+					if (!objResolver.WasSuccessful() || objAnswer == null)
+					{
+						objAnswer = null;
+						rcode = RcodeServerFailure;
+					}
+				}
+				else
+				{
+					// the own resolver looks up addresses (A, IN) only
+					rcode = RcodeNotImplemented;
+				}
+				RequestRegistry.SYNC_REQUEST_STATE(this, DnsProtocolState.DnsLookupFinished);
+			}
+			catch (Exception e)
+			{
+				AddError(ErrorCatalog.GetError("CLookupProcess.StartWorkflow", e.Message + "; " + HostName));
+				objAnswer = null;
+				rcode = RcodeServerFailure;
+			}
+			SendResponse(rcode, objAnswer);
+			Finish();
+		}
+
+		public void Shutdown()
+		{
+		}
+
+		public string GetName()
+		{
+			return "IBosLwWorkflow.CResponseProcess." + LookupId.ToString();
+		}
+
+		// header (id of the query, QR, RD of the query, RA, rcode), the question, the A records as answers
+		private void SendResponse(ushort rcode, DnsRecord objAnswer)
+		{
+			try
+			{
+				if (m_bAnswered || m_objSocket == null || m_objClient == null || m_arrQuery.Length < 2)
+				{
+					return;
+				}
+				m_bAnswered = true;
+				BinaryBuilder objAnswers = new BinaryBuilder();
+				int nAnswers = 0;
+				for (DnsRecord objRecord = objAnswer; objRecord != null; objRecord = objRecord.NextRecord)
+				{
+					if (objRecord.m_nType == DnsTypeA && objRecord.m_btsRdata != null && objRecord.m_btsRdata.Length == 4)
+					{
+						uint nTtl = Convert.ToUInt32(objRecord.m_nTTL);
+						objAnswers.Append(new byte[] { 0xC0, 0x0C, 0, (byte)DnsTypeA, 0, (byte)DnsClassIn,
+							(byte)(nTtl >> 24), (byte)(nTtl >> 16), (byte)(nTtl >> 8), (byte)nTtl, 0, 4 });
+						objAnswers.Append(objRecord.m_btsRdata);
+						nAnswers++;
+					}
+				}
+				int nQuestions = m_nQuestionEnd > 0 ? 1 : 0;
+				byte bRd = m_arrQuery.Length > 2 ? (byte)(m_arrQuery[2] & 0x01) : (byte)0;
+				BinaryBuilder objResponse = new BinaryBuilder();
+				objResponse.Append(new byte[] { m_arrQuery[0], m_arrQuery[1], (byte)(0x80 | bRd), (byte)(0x80 | (rcode & 0x0F)),
+					0, (byte)nQuestions, (byte)(nAnswers >> 8), (byte)nAnswers, 0, 0, 0, 0 });
+				if (nQuestions > 0)
+				{
+					byte[] arrQuestion = new byte[m_nQuestionEnd - 12];
+					Array.Copy(m_arrQuery, 12, arrQuestion, 0, arrQuestion.Length);
+					objResponse.Append(arrQuestion);
+					objResponse.Append(objAnswers.ToBytes());
+				}
+				byte[] arrResponse = objResponse.ToBytes();
+				m_objSocket.SendTo(arrResponse, 0, arrResponse.Length, SocketFlags.None, m_objClient);
+				RequestRegistry.SYNC_REQUEST_STATE(this, DnsProtocolState.DnsResponseFinished);
+			}
+			catch (Exception e)
+			{
+				AddError(ErrorCatalog.GetError("CBosUdpServer.Send", e.Message + "; " + HostName));
+			}
+		}
+
+		// gives the lookup id back and leaves the registry
+		private void Finish()
+		{
+			RequestRegistry.SYNC_REQUEST_STATE(this, DnsProtocolState.DnsFinished);
+			if (LookupId != 0)
+			{
+				RequestIdPool.SYNC_RESET_ID(LookupId);
+			}
+			RequestRegistry.SYNC_REMOVE(this);
+		}
+
+		private void AddError(ErrorList objErr)
+		{
+			if (m_objErrors != null)
+			{
+				m_objErrors.Add(objErr);
+			}
+			else
+			{
+				m_objErrors = new ErrorList(objErr);
+			}
+		}
+	}
+}

@@ -1,0 +1,16 @@
+namespace GarlaDor.Network
+{
+	/// <summary>
+	/// queue of received datagrams whose NEW_MESSAGE_QUEUE gives back the new singleton
+	/// </summary>
+	public class MessageQueue : MessageQueue2
+	{
+		public new static MessageQueue NEW_MESSAGE_QUEUE()
+		{
+			// new SINGLETON
+			MessageQueue objQueue = new MessageQueue();
+			MessageQueue2.MESSAGE_QUEUE_OBJ = objQueue;
+			return objQueue;
+		}
+	}
+}

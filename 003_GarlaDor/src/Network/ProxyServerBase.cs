@@ -1,0 +1,349 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using GarlaDor.Common;
+using GarlaDor.Services;
+
+namespace GarlaDor.Network
+{
+	/// <summary>
+	/// INetServer part shared by TcpProxyServer and UdpProxyServer: one entry of the server config.
+	/// Without a pool it is a listener (ip/port of its config) that hands what it receives to the ServerQueue;
+	/// with a pool (set by the pool that started it) it serves one connection or datagram through a clone of its protocol.
+	/// </summary>
+	public abstract class ProxyServerBase : INetServer, ILifecycle
+	{
+		protected INetProtocol m_objProtocolPrototype = null;
+		protected INetProtocol m_objProtocol = null;
+		protected INetProtocol m_objCurrentProtocol = null;
+		protected INetServerPool m_objServerPool = null;
+		protected StringTable m_objConfig = new StringTable();
+		protected ResultBase m_objLastResult = new SuccessResult();
+		protected string m_strName = "";
+		protected Socket m_objSocket = null;
+		protected IPEndPoint m_objEndPoint = null;
+		protected bool m_bRunning = false;
+		private IServiceRunner m_oCtrlProc = null;
+
+		protected ProxyServerBase(INetProtocol objNetProtocolPrototype)
+		{
+			m_objProtocolPrototype = objNetProtocolPrototype;
+			m_objProtocol = objNetProtocolPrototype;
+		}
+
+		// error source of the catalog: "CBosTcpServer" / "CBosUdpServer"
+		protected abstract string GetErrorSource();
+
+		protected abstract ProxyServerBase NewServer(INetProtocol objNetProtocolPrototype);
+
+		// binds m_objSocket to m_objEndPoint
+		protected abstract void OpenSocket();
+
+		// waits for the next connection or datagram and hands it to the ServerQueue
+		protected abstract void AcceptNext();
+
+		public INetServer GetClone()
+		{
+			ProxyServerBase objServer = NewServer(m_objProtocolPrototype);
+			objServer.m_strName = m_strName;
+			objServer.m_objConfig = m_objConfig;
+			objServer.m_objProtocol = m_objProtocol;
+			objServer.m_objLastResult = m_objLastResult;
+			return objServer;
+		}
+
+		public INetProtocol GetNetProtocolClone()
+		{
+			return m_objProtocol.GetClone();
+		}
+
+		public INetProtocol GetCurrentNetProtocol()
+		{
+			return m_objProtocol;
+		}
+
+		public void ApplyConfig(string strSvrTemplate, StringTable objServerConfig)
+		{
+			m_strName = strSvrTemplate;
+			m_objConfig = objServerConfig;
+			ErrorList objErrors = new ErrorList();
+			try
+			{
+				string strIp = HandleRequest("ip");
+				IPAddress objIp = IPAddress.Any;
+				if (strIp != "" && !IPAddress.TryParse(strIp, out objIp))
+				{
+					objErrors.Add(ErrorCatalog.GetError(GetErrorSource() + ".InitServer", "ip: " + strIp + "; " + strSvrTemplate));
+				}
+				int nPort = 0;
+				if (!Int32.TryParse(HandleRequest("port"), out nPort))
+				{
+					objErrors.Add(ErrorCatalog.GetError(GetErrorSource() + ".InitServer", "port: " + HandleRequest("port") + "; " + strSvrTemplate));
+				}
+				m_objEndPoint = new IPEndPoint(objIp, nPort);
+
+				m_objProtocol = m_objProtocolPrototype.GetClone();
+				m_objProtocol.SetName(strSvrTemplate);
+				m_objProtocol.SetParentServer(this);
+				m_objProtocol.Configure(strSvrTemplate, objServerConfig);
+				ResultBase objResult = m_objProtocol.Validate();
+				if (!objResult.IsValid())
+				{
+					objErrors.Add(objResult.Error());
+				}
+			}
+			catch (Exception e)
+			{
+				objErrors.Add(ErrorCatalog.GetError(GetErrorSource() + ".InitServer", e.Message + "; " + strSvrTemplate));
+			}
+			m_objLastResult = new SuccessResult();
+			if (objErrors.Count() > 0)
+			{
+				m_objLastResult = new ErrorList(objErrors);
+			}
+		}
+
+		public ResultBase GetLastResult()
+		{
+			return m_objLastResult;
+		}
+
+		// the value of a config property ("" if the entry has none)
+		public string HandleRequest(string message)
+		{
+			return m_objConfig.Get(message);
+		}
+
+		// the entry as a <serverconfig> element of the server config (ServerManager.BuildConfigXml)
+		public string GetAddress()
+		{
+			TextBuilder sb = new TextBuilder();
+			sb.Append("\t<serverconfig name=\"" + System.Security.SecurityElement.Escape(m_strName) + "\">\r\n");
+			sb.Append("\t\t<properties>\r\n");
+			for (int i = 0; i < m_objConfig.Count(); i++)
+			{
+				sb.Append("\t\t\t<property key=\"" + System.Security.SecurityElement.Escape(m_objConfig.GetKeyAt(i))
+					+ "\" value=\"" + System.Security.SecurityElement.Escape(m_objConfig.Get(i)) + "\"/>\r\n");
+			}
+			sb.Append("\t\t</properties>\r\n");
+			sb.Append("\t</serverconfig>\r\n");
+			return sb.ToString();
+		}
+
+		public void Start()
+		{
+			if (IsRunning())
+			{
+				return;
+			}
+			if (m_objServerPool == null)
+			{
+				try
+				{
+					OpenSocket();
+				}
+				catch (Exception e)
+				{
+					CloseSocket();
+					m_objLastResult = ErrorCatalog.GetError(GetErrorSource() + ".InitServer", e.Message + "; " + m_strName + " " + m_objEndPoint);
+					return;
+				}
+				OnListening();
+			}
+			m_bRunning = true;
+			m_oCtrlProc = new WorkerProcess(this);
+			m_oCtrlProc.Unregister(m_strName);
+			m_oCtrlProc.Start();
+		}
+
+		// the listener is bound
+		protected virtual void OnListening()
+		{
+		}
+
+		// the listener is closed
+		protected virtual void OnClosed()
+		{
+		}
+
+		public void Open()
+		{
+			if (m_objServerPool == null)
+			{
+				while (m_bRunning)
+				{
+					try
+					{
+						AcceptNext();
+					}
+					catch (Exception e)
+					{
+						if (m_bRunning)
+						{
+							m_objLastResult = ErrorCatalog.GetError(GetErrorSource() + ".StartWorkflow", e.Message + "; " + m_strName);
+							Sleep(100);
+						}
+					}
+				}
+			}
+			else
+			{
+				INetProtocol objProtocol = m_objProtocol.GetClone();
+				m_objCurrentProtocol = objProtocol;
+				try
+				{
+					objProtocol.SetParentServer(this);
+					objProtocol.SetServerPool(m_objServerPool);
+					objProtocol.Initialize();
+				}
+				catch (Exception e)
+				{
+					m_objLastResult = ErrorCatalog.GetError(GetErrorSource() + ".StartWorkflow", e.Message + "; " + m_strName);
+				}
+				finally
+				{
+					objProtocol.Release();
+					m_bRunning = false;
+				}
+			}
+		}
+
+		public void Shutdown()
+		{
+			bool bListening = m_bRunning && m_objServerPool == null;
+			m_bRunning = false;
+			if (m_objServerPool == null)
+			{
+				CloseSocket();
+				if (bListening)
+				{
+					OnClosed();
+				}
+			}
+			else if (m_objCurrentProtocol != null)
+			{
+				m_objCurrentProtocol.Release();
+			}
+		}
+
+		public void Stop()
+		{
+			if (m_oCtrlProc != null)
+			{
+				if (m_oCtrlProc.IsPaused() == false)
+				{
+					m_oCtrlProc.Stop();
+				}
+			}
+		}
+
+		public void Reset()
+		{
+			Stop();
+			Start();
+		}
+
+		public string GetName()
+		{
+			return m_strName;
+		}
+
+		public void SetName(string name)
+		{
+			m_strName = name;
+		}
+
+		public StringTable GetConfig()
+		{
+			return m_objConfig;
+		}
+
+		public bool IsRunning()
+		{
+			bool bRunning = false;
+			if (m_oCtrlProc != null)
+			{
+				bRunning = !m_oCtrlProc.IsPaused();
+			}
+			return bRunning;
+		}
+
+		public string GetStatus()
+		{
+			string strStatus = "stopped";
+			if (IsRunning())
+			{
+				strStatus = "running";
+				if (m_objServerPool == null && m_objEndPoint != null)
+				{
+					strStatus = "listening " + m_objEndPoint.ToString();
+				}
+			}
+			if (!m_objLastResult.IsValid())
+			{
+				strStatus = strStatus + " " + m_objLastResult.Error().FormatAll();
+			}
+			return strStatus;
+		}
+
+		public bool CanStart()
+		{
+			return IsEnabled() && !IsRunning();
+		}
+
+		public bool IsConnected()
+		{
+			bool bConnected = false;
+			if (m_objSocket != null)
+			{
+				bConnected = m_objSocket.IsBound;
+			}
+			return bConnected;
+		}
+
+		public bool IsEnabled()
+		{
+			return m_objLastResult.IsValid();
+		}
+
+		public void Sleep(int nSleepTime)
+		{
+			try
+			{
+				Thread.Sleep(nSleepTime);
+			}
+			catch (ThreadInterruptedException)
+			{
+			}
+		}
+
+		public void SetServerPool(INetServerPool serverPool)
+		{
+			m_objServerPool = serverPool;
+		}
+
+		public void Flush()
+		{
+			Stop();
+			CloseSocket();
+			m_objLastResult = new SuccessResult();
+		}
+
+		protected void CloseSocket()
+		{
+			Socket objSocket = m_objSocket;
+			m_objSocket = null;
+			if (objSocket != null)
+			{
+				try
+				{
+					objSocket.Close();
+				}
+				catch (Exception)
+				{
+				}
+			}
+		}
+	}
+}
