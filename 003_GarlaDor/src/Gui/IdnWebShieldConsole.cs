@@ -191,6 +191,8 @@ namespace GarlaDor.Gui
                 System.Console.WriteLine("/*");
                 System.Console.WriteLine("/* all rights reserved Jane Doe [Example Software]");
                 System.Console.WriteLine("/************************************************************************");
+                // the proxy's pools run in foreground threads: the program ends with its shell
+                System.Environment.Exit(0);
             }
             catch (Exception e)
             {

@@ -422,6 +422,7 @@ namespace GarlaDor.Http
                 licenceChecker.Start();
                 dnsCache.Start();
                 serverManager.StartMatching("ServerHttpListener");
+                GarlaDor.Common.Constants.m_bLicenseCalculated = true;
                 dnsCacheControl.Start();
                 hostsController.Start();
                 BlacklistManager blacklist = BlacklistManager.GET_Instance();
@@ -458,6 +459,7 @@ namespace GarlaDor.Http
                 licenceChecker.Start();
                 dnsCache.Start();
                 serverManager.StartMatching("ServerHttpListener");
+                GarlaDor.Common.Constants.m_bLicenseCalculated = true;
                 started = true;
                 dnsCacheControl.Start();
                 hostsController.Start();

@@ -142,7 +142,7 @@ namespace GarlaDor.Http
 						}
 					}
 				}
-				if (!sent)
+				// the page is complete: end the connection as the other answers do
 				{
 					objState.StopMonitor();
 				}

@@ -1,0 +1,119 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace IdnWebShield.Tests
+{
+	// the console program (GarlaDor.exe) with the shipped configuration; names resolved from the stand-in root (stubs/dnsroot)
+	public class ProxyTests
+	{
+		[Fact]
+		public void ShellAnswersEachCommand()
+		{
+			using (ProxyProcess proxy = new ProxyProcess(null, false))
+			{
+				proxy.Command("", "FAILURE: no command inserted!!");
+				proxy.Command("restart", "FAILURE: inserted command is not supported!!");
+				proxy.Command("stop", "There is no server currently running!");
+				proxy.Command("start", "... server has been started");
+				proxy.Command("start", "Server is already running!");
+				proxy.Command("stop", "... server has been stopped");
+				proxy.Command("exit", "The application has been finished.");
+				Assert.True(proxy.WaitForExit(20000));
+				Assert.Equal(0, proxy.ExitCode);
+			}
+
+			// without an argument it looks for its config folder
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GarlaDor.exe") + "\"");
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			info.RedirectStandardInput = true;
+			info.WorkingDirectory = Path.GetTempPath();
+			Process bare = Process.Start(info);
+			bare.StandardInput.Close();
+			string said = bare.StandardOutput.ReadToEnd();
+			Assert.True(bare.WaitForExit(60000));
+			Assert.Contains("Error could not detect application config base!", said);
+		}
+
+		[Fact]
+		public void PlainHttpIsRelayedWithTheOwnResolverAtDefconOneAndTheSystemsAbove()
+		{
+			using (OriginServer origin = new OriginServer("127.0.0.12"))
+			using (ProxyProcess proxy = new ProxyProcess())
+			{
+				string get = proxy.Get("http://single.idnws:" + origin.Port + "/page?x=1");
+				Assert.StartsWith("HTTP/1.0 200 OK", get);
+				Assert.Contains("origin saw: GET /page?x=1 HTTP/1.1 body=", get);
+				string post = proxy.Request("POST http://single.idnws:" + origin.Port + "/form HTTP/1.1\r\nHost: single.idnws:" + origin.Port
+					+ "\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: 7\r\nConnection: close\r\n\r\nname=ab");
+				Assert.Contains("origin saw: POST /form HTTP/1.1 body=name=ab", post);
+			}
+			using (OriginServer origin = new OriginServer("127.0.0.1"))
+			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/DynamicFlags.xml",
+				File.ReadAllText(dir + "Config/DynamicFlags.xml").Replace("\"defcon\" value=\"1\"", "\"defcon\" value=\"4\""))))
+			{
+				Assert.Contains("origin saw: GET /os HTTP/1.1", proxy.Get("http://localhost:" + origin.Port + "/os"));
+				// the system's resolver does not know the stand-in root's names
+				Assert.StartsWith("HTTP/1.0 404 Not Found", proxy.Get("http://single.idnws:" + origin.Port + "/"));
+			}
+		}
+
+		[Fact]
+		public void ConnectTunnelCarriesBytesBothWays()
+		{
+			using (OriginServer origin = new OriginServer("127.0.0.12"))
+			using (ProxyProcess proxy = new ProxyProcess())
+			using (TcpClient client = new TcpClient())
+			{
+				client.Connect(IPAddress.Loopback, proxy.Port);
+				client.ReceiveTimeout = 30000;
+				NetworkStream stream = client.GetStream();
+				byte[] connect = Encoding.ASCII.GetBytes("CONNECT single.idnws:" + origin.Port + " HTTP/1.1\r\nHost: single.idnws:" + origin.Port + "\r\n\r\n");
+				stream.Write(connect, 0, connect.Length);
+				string established = "";
+				while (!established.EndsWith("\r\n\r\n")) established += (char)stream.ReadByte();
+				Assert.StartsWith("HTTP/1.0 200 Connection Established", established);
+				byte[] inner = Encoding.ASCII.GetBytes("GET /tunnelled HTTP/1.0\r\n\r\n");
+				stream.Write(inner, 0, inner.Length);
+				Assert.Contains("origin saw: GET /tunnelled HTTP/1.0", ProxyProcess.ReadAll(stream));
+			}
+		}
+
+		[Fact]
+		public void UnknownNameGets404AndRefusedConnection500()
+		{
+			using (ProxyProcess proxy = new ProxyProcess())
+			{
+				string notFound = proxy.Get("http://nothere.idnws/x");
+				Assert.StartsWith("HTTP/1.0 404 Not Found", notFound);
+				Assert.Contains("http://nothere.idnws/x", notFound);
+				string refused = proxy.Get("http://single.idnws:" + ProxyProcess.FreePort() + "/");
+				Assert.StartsWith("HTTP/1.0 500 Internal Server Error", refused);
+			}
+		}
+
+		[Fact]
+		public void ChangedResponseConfigIsPickedUpWhileRunning()
+		{
+			using (ProxyProcess proxy = new ProxyProcess())
+			{
+				File.WriteAllText(proxy.Base + "Config/templates/gone.txt", "HTTP/1.0 404 Not Found\r\nConnection: close\r\n\r\nreloaded <%recource%>");
+				Thread.Sleep(1100);
+				proxy.Edit("Config/ProxyResponses.xml", "templates/404.txt", "templates/gone.txt");
+				string page = "";
+				for (int i = 0; i < 30 && !page.Contains("reloaded"); i++)
+				{
+					Thread.Sleep(500);
+					page = proxy.Get("http://nothere.idnws/y");
+				}
+				Assert.Contains("reloaded get http://nothere.idnws/y", page);
+			}
+		}
+	}
+}
