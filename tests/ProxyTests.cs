@@ -103,7 +103,7 @@ namespace IdnWebShield.Tests
 		{
 			using (ProxyProcess proxy = new ProxyProcess())
 			{
-				File.WriteAllText(proxy.Base + "Config/templates/gone.txt", "HTTP/1.0 404 Not Found\r\nConnection: close\r\n\r\nreloaded <%recource%>");
+				File.WriteAllText(proxy.Base + "Config/templates/gone.txt", "reloaded <%recource%>");
 				Thread.Sleep(1100);
 				proxy.Edit("Config/ProxyResponses.xml", "templates/404.txt", "templates/gone.txt");
 				string page = "";

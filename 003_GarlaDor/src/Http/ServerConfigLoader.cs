@@ -19,6 +19,7 @@ namespace GarlaDor.Http
 		private INetServerPool m_objServerPool = null;
 		private StringTable m_objConfig = new StringTable();
 		private ProxyConnection m_objConnection = null;
+		private ResultBase m_objIdnCcdResult = new SuccessResult();
 
 		public ServerConfigLoader()
 		{
@@ -49,6 +50,18 @@ namespace GarlaDor.Http
 		{
 			m_strName = procTemplate;
 			m_objConfig = netProtocolCfg;
+			// the entry naming the IDN-CCD config (idnccdctrl) starts the look-alike checks, once for the program
+			string strIdnCcdFile = m_objConfig.Get("idnccdctrl");
+			if (strIdnCcdFile != "" && CollisionController.GET_Instance() == null)
+			{
+				CollisionController objCollisionCtrl = new CollisionController();
+				m_objIdnCcdResult = objCollisionCtrl.LoadConfig(strIdnCcdFile);
+				if (m_objIdnCcdResult.IsValid())
+				{
+					CollisionController.SET_Instance(objCollisionCtrl);
+					objCollisionCtrl.Start();
+				}
+			}
 		}
 
 		public ResultBase Validate()
@@ -66,6 +79,10 @@ namespace GarlaDor.Http
 				{
 					objErrors.Add(ErrorCatalog.GetError("ClsProtocolMsg.Init", arrNumbers[i] + ": " + strValue + "; " + m_strName));
 				}
+			}
+			if (!m_objIdnCcdResult.IsValid())
+			{
+				objErrors.Add(m_objIdnCcdResult.Error());
 			}
 			if (objErrors.Count() > 0)
 			{

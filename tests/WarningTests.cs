@@ -1,0 +1,208 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using GarlaDor.Common;
+using GarlaDor.Http;
+using Xunit;
+
+namespace IdnWebShield.Tests
+{
+	// the warning pages of the running proxy (Config/IdnCcdCtrl.xml, joined by idnccdctrl of Server.xml) and the rules they rest on
+	public class WarningTests
+	{
+		// a browser submitting the form of a warning page: its hidden fields, the ticked boxes and the button pressed
+		static string Submit(string page, string command, string ticked = "")
+		{
+			string query = "";
+			foreach (Match field in Regex.Matches(page, "<input type=\"hidden\" name=\"(\\w+)\" value=\"([^\"]*)\">"))
+				query += field.Groups[1].Value + "=" + Uri.EscapeDataString(field.Groups[2].Value) + "&";
+			return "GET http://www.linkcheck-service.example/?" + query + ticked + "txt_idnccd_command=" + command
+				+ " HTTP/1.1\r\nHost: www.linkcheck-service.example\r\nConnection: close\r\n\r\n";
+		}
+
+		static string Get(string url)
+		{
+			return "GET " + url + " HTTP/1.1\r\nHost: " + new Uri(url).Authority + "\r\nConnection: close\r\n\r\n";
+		}
+
+		// a request from another client address of this machine
+		static string From(string client, int port, string raw)
+		{
+			using (TcpClient tcp = new TcpClient(new IPEndPoint(IPAddress.Parse(client), 0)))
+			{
+				tcp.Connect(IPAddress.Loopback, port);
+				tcp.ReceiveTimeout = 30000;
+				byte[] data = Encoding.UTF8.GetBytes(raw);
+				tcp.GetStream().Write(data, 0, data.Length);
+				return ProxyProcess.ReadAll(tcp.GetStream());
+			}
+		}
+
+		[Fact]
+		public void LookAlikeHostGetsTheWarningThenConfirmCancelTrustAndSelfTest()
+		{
+			using (OriginServer site = new OriginServer("127.0.0.13"))
+			using (OriginServer plain = new OriginServer("127.0.0.12"))
+			using (ProxyProcess proxy = new ProxyProcess())
+			{
+				Assert.Contains("origin saw: GET /plain HTTP/1.1", proxy.Get("http://single.idnws:" + plain.Port + "/plain"));
+				string url = "http://xn--pple-43d.idnws:" + site.Port;	// "аpple" with a Cyrillic а
+				string warning = proxy.Get(url + "/shop");
+				Assert.StartsWith("HTTP/1.0 200 OK", warning);
+				Assert.Contains("<td>&#1072;</td><td>&#97;&nbsp;</td><td>CYRILLIC SMALL LETTER A</td>", warning);
+				Assert.DoesNotContain("origin saw", warning);
+
+				// the session belongs to the client that got the warning
+				Assert.Contains("A server timeout occured", From("127.0.0.5", proxy.Port, Submit(warning, "confirm")));
+				Assert.Contains("<div id=\"notconfirmed\">", proxy.Request(Submit(warning, "cancel")));
+				warning = proxy.Get(url + "/shop");
+				Assert.Contains("CYRILLIC SMALL LETTER A", warning);
+				Assert.Contains("origin saw: GET /shop HTTP/1.1", proxy.Request(Submit(warning, "confirm")));
+				Assert.Contains("origin saw: GET /later HTTP/1.1", proxy.Get(url + "/later"));
+
+				// trust is kept per client in the trust file, also when the page is left with cancel
+				warning = From("127.0.0.5", proxy.Port, Get(url + "/other"));
+				Assert.Contains("CYRILLIC SMALL LETTER A", warning);
+				Assert.Contains("<div id=\"notconfirmed\">", From("127.0.0.5", proxy.Port, Submit(warning, "cancel", "chk_idnccd_trust=trust&")));
+				Assert.Matches("<idntrust name=\"127.0.0.5\">\\s*<properties>\\s*<property key=\"idntrust1\" value=\"xn--pple-43d.idnws\" />",
+					File.ReadAllText(proxy.Base + "Config/IdnTrusts.xml"));
+				Assert.Contains("origin saw: GET /other HTTP/1.1", From("127.0.0.5", proxy.Port, Get(url + "/other")));
+
+				// self-test: a localcheck- domain is answered by the proxy itself
+				warning = proxy.Request("GET http://localcheck-\u0430.test/ HTTP/1.1\r\nHost: localcheck-\u0430.test\r\nConnection: close\r\n\r\n");
+				Assert.Contains("value=\"xn--localcheck--8ij.test\"", warning);
+				Assert.Contains("<div id=\"confirmedtest\">", proxy.Request(Submit(warning, "confirm")));
+			}
+		}
+
+		[Fact]
+		public void HostsEntryOtherThanTheDnsAnswerGetsTheAntiPharmingWarning()
+		{
+			// HostsController reads the system's hosts file (Initialize: the config's source only where the system has none)
+			string hosts = "/etc/hosts";
+			string backup = Path.GetTempFileName();
+			File.Copy(hosts, backup, true);
+			try
+			{
+				File.AppendAllText(hosts, "\n127.0.0.14 alias.idnws\n");	// alias.idnws -> single.idnws 127.0.0.12 in the stand-in zone
+				using (OriginServer hostsSite = new OriginServer("127.0.0.14"))
+				using (OriginServer dnsSite = new OriginServer("127.0.0.12"))
+				using (ProxyProcess proxy = new ProxyProcess())
+				{
+					// a GET with a query (or a POST) is compared with the hosts file
+					string warning = proxy.Get("http://alias.idnws:" + hostsSite.Port + "/keep?x=1");
+					Assert.Contains("DNS answer 127.0.0.12, hosts file entry 127.0.0.14", warning);
+					Assert.Contains("origin saw: GET /keep?x=1 HTTP/1.1", proxy.Request(Submit(warning, "continuewithhostsentry")));
+					Assert.Contains("alias.idnws", File.ReadAllText(hosts));
+
+					warning = proxy.Get("http://alias.idnws:" + dnsSite.Port + "/drop?x=1");
+					Assert.Contains("<div id=\"antipharminghostsctrl\">", warning);
+					Assert.Contains("origin saw: GET /drop?x=1 HTTP/1.1", proxy.Request(Submit(warning, "deletehostsentry")));
+					Assert.DoesNotContain("alias.idnws", File.ReadAllText(hosts));
+				}
+			}
+			finally
+			{
+				File.Copy(backup, hosts, true);
+				File.Delete(backup);
+			}
+		}
+
+		[Fact]
+		public void IpAddressOnAnotherPortGetsTheConventionalWarningAtLevelOneNotAtZero()
+		{
+			using (OriginServer origin = new OriginServer("127.0.0.12"))
+			{
+				string ipUrl = "http://127.0.0.12:" + origin.Port + "/ip";
+				using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/Server.xml", File.ReadAllText(dir + "Config/Server.xml")
+					.Replace("\"ConventionalPhishingWarningLevel\" value=\"0\"", "\"ConventionalPhishingWarningLevel\" value=\"1\""))))
+				{
+					string warning = proxy.Get(ipUrl);
+					Assert.Contains("<div id=\"conventionalphishingwarning\">", warning);
+					Assert.Contains("IP Address: 127.0.0.12", warning);
+					Assert.Contains("Port: " + origin.Port, warning);
+					// level 1 covers an IP address on another port only, not a name there (level 2)
+					Assert.Contains("origin saw: GET /name HTTP/1.1", proxy.Get("http://single.idnws:" + origin.Port + "/name"));
+				}
+				using (ProxyProcess proxy = new ProxyProcess())
+				{
+					Assert.Contains("origin saw: GET /ip HTTP/1.1", proxy.Get(ipUrl));
+				}
+			}
+		}
+
+		[Fact]
+		public void LookAlikeTableFlagsOnlyReferencingCharactersAndRefusesUnknownReferences()
+		{
+			IdnCharCollisions table = new IdnCharCollisions();
+			Assert.True(table.LoadFile(Path.Combine(Repo.Root, "003_GarlaDor", "Config", "IdnCharCollisions.xml")).IsValid());
+			UnicodeCollisionList list = new UnicodeCollisionList();
+			table.FillAccessList(list);
+			Assert.Equal("&#97;&nbsp;", list.Get(list.Exists(0x430)).ToHtmlCollisions());	// Cyrillic а looks like a
+			Assert.Equal("&#111;&nbsp;", list.Get(list.Exists(0x3BF)).ToHtmlCollisions());	// Greek ο looks like o
+			Assert.Equal(-1, list.Exists('a'));
+			Assert.Equal(-1, list.Exists('z'));
+
+			string dir = Path.Combine(Path.GetTempPath(), "idnws-ccd-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				File.WriteAllText(Path.Combine(dir, "bad.xml"), "<idncharcollisions><idncharcollision name=\"CYRILLIC SMALL LETTER A\"><properties>"
+					+ "<property key=\"unicode\" value=\"430\"/><property key=\"idncharcollision0\" value=\"LATIN SMALL LETTER A\"/>"
+					+ "</properties></idncharcollision></idncharcollisions>");
+				ResultBase result = new IdnCharCollisions().LoadFile(Path.Combine(dir, "bad.xml"));
+				Assert.False(result.IsValid());
+				Assert.Contains("LATIN SMALL LETTER A", result.Error().FormatAll());
+
+				// the server config entry naming such a config reports it and starts no checks
+				File.WriteAllText(Path.Combine(dir, "ctrl.xml"), "<IdnCCDconfigs><IdnCCDconfig name=\"idnccd\"><properties>"
+					+ "<property key=\"collisiondetection\" value=\"ON\"/><property key=\"idnccdconfig\" value=\"" + Path.Combine(dir, "bad.xml") + "\"/>"
+					+ "</properties></IdnCCDconfig></IdnCCDconfigs>");
+				StringTable entry = new StringTable();
+				entry.Add("idnccdctrl", Path.Combine(dir, "ctrl.xml"));
+				ServerConfigLoader protocol = new ServerConfigLoader();
+				protocol.Configure("ServerHttpLookup", entry);
+				Assert.Contains("LATIN SMALL LETTER A", protocol.Validate().Error().FormatAll());
+				Assert.Null(CollisionController.GET_Instance());
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void TrustIsKeptPerClientAndHostOnceTheTrustWorkerRuns()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "idnws-trusts-" + Guid.NewGuid().ToString("N") + ".xml");
+			IdnTrusts trusts = new IdnTrusts();
+			Assert.True(trusts.LoadTrusts(file).IsValid());	// absent: written empty
+			TrustController trust = new TrustController(trusts, file);
+			try
+			{
+				trust.QueueTrust("local", "xn--pple-43d.idnws");
+				Assert.False(trust.CheckTrust("local", "xn--pple-43d.idnws"));	// without its worker nothing is taken or found
+				trust.Start();
+				trust.QueueTrust("local", "xn--pple-43d.idnws");
+				trust.QueueTrust("127.0.0.5", "127.0.0.12:8080");
+				Assert.True(trust.CheckTrust("local", "xn--pple-43d.idnws"));
+				Assert.True(trust.CheckTrust("127.0.0.5", "127.0.0.12:8080"));
+				Assert.False(trust.CheckTrust("127.0.0.5", "xn--pple-43d.idnws"));
+				Assert.False(trust.CheckTrust("local", "127.0.0.12"));
+				IdnTrusts saved = new IdnTrusts();
+				Assert.True(saved.LoadTrusts(file).IsValid());
+				Assert.True(saved.ContainsTrust("local", "xn--pple-43d.idnws"));
+				Assert.True(saved.ContainsTrust("127.0.0.5", "127.0.0.12:8080"));
+			}
+			finally
+			{
+				trust.Stop();
+				File.Delete(file);
+			}
+		}
+	}
+}
