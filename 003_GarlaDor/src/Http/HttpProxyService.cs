@@ -99,7 +99,7 @@ namespace GarlaDor.Http
                         ticksCurrentTicks = System.IO.File.GetLastWriteTime(serverConfigFile).Ticks;
                         if (serverConfigTicks < ticksCurrentTicks)
                         {
-                            GarlaDor.Network.ServerManager objXml = new GarlaDor.Network.ServerManager();
+                            GarlaDor.Network.ServerManager objXml = GarlaDor.Network.ServerManager.NEW_BOSSERVER_OBJ();
                             objResult = objXml.LoadTcpServer(serverConfigFile, new ServerConfigLoader());
                             if (objResult.IsValid() == false)
                             {

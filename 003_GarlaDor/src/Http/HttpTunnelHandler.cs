@@ -382,7 +382,7 @@ namespace GarlaDor.Http
 			bool result = true;
 			ProxySession session = null;
 			string objUrl = this.GetRequestUrl(objState, request);
-			if (this.maintenanceController != null && (session = this.maintenanceController.ProcessRequest(request, objUrl, ((IPEndPoint)objSocket.LocalEndPoint).Address.ToString(), objState.ResolverName, objState.ConnectionId)) != null)
+			if (this.maintenanceController != null && (session = this.maintenanceController.ProcessRequest(request, objUrl, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.ResolverName, objState.ConnectionId)) != null)
 			{
 				byte[] response = session.GetCurrentMessage();
 				objSocket.BeginSend(response, 0, response.Length, SocketFlags.None, new AsyncCallback(this.OnClientSendCompletedAndClose), objState);

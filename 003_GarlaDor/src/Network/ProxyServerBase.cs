@@ -115,7 +115,7 @@ namespace GarlaDor.Network
 			return m_objConfig.Get(message);
 		}
 
-		// the entry as a <serverconfig> element of the server config (ServerManager.BuildConfigXml)
+		// the entry as a <serverconfig> element of the server config (ServerManager.BuildConfigXml), paths relative again
 		public string GetAddress()
 		{
 			TextBuilder sb = new TextBuilder();
@@ -124,7 +124,7 @@ namespace GarlaDor.Network
 			for (int i = 0; i < m_objConfig.Count(); i++)
 			{
 				sb.Append("\t\t\t<property key=\"" + System.Security.SecurityElement.Escape(m_objConfig.GetKeyAt(i))
-					+ "\" value=\"" + System.Security.SecurityElement.Escape(m_objConfig.Get(i)) + "\"/>\r\n");
+					+ "\" value=\"" + System.Security.SecurityElement.Escape(GarlaDor.Configuration.RelativePathResolver.RESET_Relative2AbsolutePath(m_objConfig.Get(i))) + "\"/>\r\n");
 			}
 			sb.Append("\t\t</properties>\r\n");
 			sb.Append("\t</serverconfig>\r\n");
