@@ -136,8 +136,7 @@ namespace IdnWebShield.Tests
 				+ Entry("ServerDnsLookup", null, localPorts, 30) + "</server>\n");
 			string proxyFile = WriteFile("<idndns><idndnsconfig name=\"IdnDns\"><properties><property key=\"serverconfig\" value=\""
 				+ serverFile + "\"/><property key=\"inports\" value=\"2\"/></properties></idndnsconfig></idndns>\n");
-			ServerManager savedManager = ServerManager.BOS_SERVER_OBJ;
-			ServerQueue savedQueue = ServerQueue.SERVER_QUEUE_OBJ;
+			ServerQueue savedQueue = ServerQueue.DATAGRAM_QUEUE_OBJ;
 			RequestIdPool savedIds = RequestIdPool.REQUEST_ID_POOL;
 			DnsProxy proxy = DnsProxy.NEW_IDNDNS_PROXY();
 			try
@@ -169,8 +168,7 @@ namespace IdnWebShield.Tests
 				proxy.StopListener();
 				File.Delete(serverFile);
 				File.Delete(proxyFile);
-				ServerManager.BOS_SERVER_OBJ = savedManager;
-				ServerQueue.SERVER_QUEUE_OBJ = savedQueue;
+				ServerQueue.DATAGRAM_QUEUE_OBJ = savedQueue;
 				RequestIdPool.REQUEST_ID_POOL = savedIds;
 			}
 		}

@@ -88,7 +88,7 @@ namespace GarlaDor.Dns
 					m_nInPorts = int.Parse(sInports);
 				}
 
-				m_oServerManager = ServerManager.NEW_BOSSERVER_OBJ();
+				m_oServerManager = new ServerManager();
 				string sConfigFile = m_oProperties.Get("serverconfig");
 				objErrLst = m_oServerManager.LoadUdpServer(sConfigFile, new ServerConfigReader());
 
@@ -102,7 +102,7 @@ namespace GarlaDor.Dns
 			if (objErrLst.IsValid() == true)
 			{
 				INetServer lookup = m_oServerManager.GetServer("ServerDnsLookup");
-				m_oServerQueue = ServerQueue.NEW_SERVER_QUEUE();
+				m_oServerQueue = ServerQueue.NEW_DATAGRAM_QUEUE();
 				m_oServerQueue.Initialize(m_nInPorts, lookup, new LookupHandler(), m_nMaxInboundPorts);
 			}
 

@@ -17,6 +17,7 @@ namespace GarlaDor.Dns
 		public const ushort DnsTypeA = 1;
 		public const ushort DnsClassIn = 1;
 		public const ushort RcodeServerFailure = 2;
+		public const ushort RcodeNameError = 3;
 		public const ushort RcodeNotImplemented = 4;
 
 		public ushort LookupId = 0;
@@ -24,6 +25,8 @@ namespace GarlaDor.Dns
 		public ProcessingState Processing = ProcessingState.Waiting;
 
 		public string HostName = "";
+		// client and query: the key of the request in the RequestTimeoutList
+		public string Message = "";
 		public ushort QueryType = 0;
 		public ushort QueryClass = 0;
 
@@ -50,6 +53,7 @@ namespace GarlaDor.Dns
 			m_objClient = objClient;
 			m_objServerPool = objServerPool;
 			m_strLocalAddress = strLocalAddress;
+			Message = objClient.ToString() + " " + BitConverter.ToString(arrQuery);
 		}
 
 		public bool HasErrors
@@ -144,7 +148,7 @@ namespace GarlaDor.Dns
 					if (!objResolver.WasSuccessful() || objAnswer == null)
 					{
 						objAnswer = null;
-						rcode = RcodeServerFailure;
+						rcode = objResolver.IsNameError() ? RcodeNameError : RcodeServerFailure;
 					}
 				}
 				else
@@ -227,6 +231,7 @@ namespace GarlaDor.Dns
 				RequestIdPool.SYNC_RESET_ID(LookupId);
 			}
 			RequestRegistry.SYNC_REMOVE(this);
+			RequestTimeoutList.SYNC_REMOVE(Message);
 		}
 
 		private void AddError(ErrorList objErr)

@@ -17,6 +17,7 @@ namespace GarlaDor.Dns
 		private string m_strLocalAddress = "";
 		private int m_nTimeout = 40;	// seconds
 		private bool m_bSuccess = false;
+		private bool m_bNameError = false;
 		private bool m_bHostsEntry = false;
 		private string m_strHost = "";
 		private ushort m_nDnsTypeA = 1;
@@ -38,6 +39,7 @@ namespace GarlaDor.Dns
 			DnsRecord objResult = null;
 			DnsRequestHandler objHandler = null;
 			m_bSuccess = false;
+			m_bNameError = false;
 			m_bHostsEntry = false;
 			m_strHost = strHost;
 			try
@@ -83,6 +85,7 @@ namespace GarlaDor.Dns
 						objResult = objNode.ResolvedTarget;
 						m_bSuccess = true;
 					}
+					m_bNameError = !m_bSuccess && objHandler.Query != null && objHandler.Query.GetRcode() == DnsMessage.RCODE_NXDOMAIN;
 				}
 				DnsCache.SYNC_MERGE(objHandler.GetCache());
 			}
@@ -103,6 +106,12 @@ namespace GarlaDor.Dns
 		public bool WasSuccessful()
 		{
 			return m_bSuccess;
+		}
+
+		// the last lookup was answered: the name does not exist
+		public bool IsNameError()
+		{
+			return m_bNameError;
 		}
 
 		// looks the last resolved host up in the hosts file

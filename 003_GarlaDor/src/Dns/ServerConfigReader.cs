@@ -73,6 +73,11 @@ namespace GarlaDor.Dns
 			{
 				string strLocalAddress = ((IPEndPoint)objMessage.Socket.LocalEndPoint).Address.ToString();
 				DnsRequest objRequest = new DnsRequest(objMessage.Message, objMessage.Socket, objMessage.RemoteEndPoint, m_objServerPool, strLocalAddress);
+				// a query the client repeats while it is looked up (less than a minute) is dropped
+				if (!RequestTimeoutList.SYNC_ADD_REQUEST(objRequest.Message, DateTime.Now.Ticks))
+				{
+					return;
+				}
 				RequestRegistry.SYNC_ADD_REQUEST(objRequest);
 				// the workflow takes one request each time it is woken; a wake while it is busy is lost
 				RequestRegistry.SYNC_WAKE_LOOKUP(m_strName, m_objParentServer);

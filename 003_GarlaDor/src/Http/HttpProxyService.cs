@@ -45,6 +45,7 @@ namespace GarlaDor.Http
         private string configName = "";
         private HostsController hostsController = null;
         private DynamicFlagsConfig dynamicFlags = null;
+        private DnsProxy idnDns = null;
         public HttpProxyService()
         {
             licenceChecker = new LicenceChecker();
@@ -389,6 +390,12 @@ namespace GarlaDor.Http
                 {
                     objResult = dynamicFlags.LoadDynamicFlags(ctrlFile);
                 }
+                ctrlFile = proxyConfig.Get("idndns");
+                if (ctrlFile != null && ctrlFile != "" && idnDns == null)
+                {
+                    idnDns = DnsProxy.NEW_IDNDNS_PROXY();
+                    objResult = idnDns.Initialize(ctrlFile);
+                }
             }
             return objResult;
         }
@@ -403,6 +410,7 @@ namespace GarlaDor.Http
             {
                 lsConfigured_Servers +=  serverQueue.DescribeServers();
             }
+            if (idnDns != null) { lsConfigured_Servers += idnDns.GetStatus(); }
             return lsConfigured_Servers;
         }
         public bool IsStarted()
@@ -425,6 +433,7 @@ namespace GarlaDor.Http
                 GarlaDor.Common.Constants.m_bLicenseCalculated = true;
                 dnsCacheControl.Start();
                 hostsController.Start();
+                if (idnDns != null) { idnDns.StartListener(); }
                 BlacklistManager blacklist = BlacklistManager.GET_Instance();
                 blacklist.Start();
             }
@@ -446,6 +455,7 @@ namespace GarlaDor.Http
            
                 dnsCacheControl.Stop();
                 hostsController.Stop();
+                if (idnDns != null) { idnDns.StopListener(); }
                 AutomationController.RESET_Instance();
                 MaintenanceController.RESET_Instance();
             }
@@ -463,6 +473,7 @@ namespace GarlaDor.Http
                 started = true;
                 dnsCacheControl.Start();
                 hostsController.Start();
+                if (idnDns != null) { idnDns.StartListener(); }
                 BlacklistManager blacklist = BlacklistManager.GET_Instance();
                 blacklist.Start();
             }
@@ -485,6 +496,7 @@ namespace GarlaDor.Http
                 started = false;
                 dnsCacheControl.Stop();
                 hostsController.Stop();
+                if (idnDns != null) { idnDns.StopListener(); }
                 AutomationController.RESET_Instance();
                 MaintenanceController.RESET_Instance();
             }

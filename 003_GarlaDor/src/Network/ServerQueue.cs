@@ -11,6 +11,8 @@ namespace GarlaDor.Network
 	public class ServerQueue
 	{
 		public static ServerQueue SERVER_QUEUE_OBJ = null;
+		// the queue of the datagram listeners (UdpProxyServer: IdnDns), beside the proxy's queue of the connection listeners
+		public static ServerQueue DATAGRAM_QUEUE_OBJ = null;
 
 		private ObjectDictionary m_oPools = null;
 		private int m_nNext = 0;
@@ -25,6 +27,12 @@ namespace GarlaDor.Network
 			// new SINGLETON
 			ServerQueue.SERVER_QUEUE_OBJ = new ServerQueue();
 			return ServerQueue.SERVER_QUEUE_OBJ;
+		}
+
+		public static ServerQueue NEW_DATAGRAM_QUEUE()
+		{
+			ServerQueue.DATAGRAM_QUEUE_OBJ = new ServerQueue();
+			return ServerQueue.DATAGRAM_QUEUE_OBJ;
 		}
 
 		// hands an accepted connection to the next pool and wakes it
@@ -58,7 +66,7 @@ namespace GarlaDor.Network
 		public static bool SYNC_SEND_MESSAGE(ProxyMessage objMessage)
 		{
 			bool bDone = false;
-			ServerQueue objQueue = ServerQueue.SERVER_QUEUE_OBJ;
+			ServerQueue objQueue = ServerQueue.DATAGRAM_QUEUE_OBJ;
 			if (objQueue != null && objMessage != null)
 			{
 				int nIndex = 0;
