@@ -72,6 +72,44 @@ namespace IdnWebShield.Tests
 			}
 		}
 
+		// the rules ProxyConnection.CheckBlacklistRequest rests on: each type, the whitelist before them, and the index of
+		// the entries by their first two characters, which finds an entry only among the sorted entries of its prefix
+		[Fact]
+		public void ListMatchesEachTypeLetsWhitelistedAddressesPassAndIndexesSortedEntriesByPrefix()
+		{
+			string file = Path.Combine(InstallerTests.TempDir(), "list.xml");
+			string list = "";
+			foreach (string[] e in new[] { new[] { "/login-verify/", "5" }, new[] { "127.0.0.66", "2" }, new[] { "bad.example", "3" },
+				new[] { "bank.example", "3" }, new[] { "bank;paypal/webscr", "6" }, new[] { "bo-host.example", "0" }, new[] { "paypa1", "4" },
+				new[] { "shop.example/pay", "1" }, new[] { "shop.example/pay/safe", "12" }, new[] { "trusted.example", "10" } })
+				list += Entry(e[0], e[1], "<property key=\"desc_en\" value=\"" + e[0] + "\"/>");
+			File.WriteAllText(file, "0x<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<blacklist>" + list + "</blacklist>");
+			UrlBlacklist blacklist = new UrlBlacklist();
+			Assert.True(blacklist.LoadBlacklist(file, "", 100, "").IsValid());
+			ProxyConnection connection = new ProxyConnection(1024, 1024, 1, 1);
+			Func<string, string, string, string> match = (host, path, ip) =>
+			{
+				BlacklistEntry entry = blacklist.Contains(host, host + path, ip, false, connection);
+				return entry == null ? null : entry.RedirectionUrl.Get("en");
+			};
+			Assert.Equal("bad.example", match("www.bad.example", "/", "10.0.0.1"));
+			Assert.Equal("bank.example", match("www.bank.example", "/", "10.0.0.1"));	// second entry of the prefix "ba"
+			Assert.Equal("bo-host.example", match("bo-host.example", "/", "10.0.0.1"));	// second prefix of "b"
+			Assert.Null(match("www.bo-host.example", "/", "10.0.0.1"));	// a host entry: that host only
+			Assert.Equal("shop.example/pay", match("shop.example", "/pay/now", "10.0.0.1"));
+			Assert.Null(match("shop.example", "/", "10.0.0.1"));
+			Assert.Equal("127.0.0.66", match("www.any.example", "/", "127.0.0.66"));
+			Assert.Equal("paypa1", match("www.paypa1-login.example", "/", "10.0.0.1"));
+			Assert.Equal("/login-verify/", match("www.other.example", "/login-verify/x", "10.0.0.1"));
+			Assert.Equal("bank;paypal/webscr", match("www.evil-pay.example", "/cgi/webscr", "10.0.0.1"));
+			Assert.Null(match("www.paypal.example", "/cgi/webscr", "10.0.0.1"));	// excluded domain of the path
+			// whitelist: a domain, a path of a host
+			Assert.Null(match("www.trusted.example", "/login-verify/x", "10.0.0.1"));
+			Assert.Null(match("shop.example", "/pay/safe/x", "10.0.0.1"));
+			Assert.Equal(10, blacklist.CountEntries());
+			Assert.Equal(0, blacklist.CountPhishingEntries());
+		}
+
 		[Fact]
 		public void Owr33DecodesPlainValuesOnlyWithoutALicence()
 		{

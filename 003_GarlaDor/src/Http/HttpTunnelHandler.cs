@@ -221,7 +221,7 @@ namespace GarlaDor.Http
 							{
 								string requestText = this.ConvertBinaryToHttpString(requestData);
 								int lineEnd = this.FindLineEnd(requestData, keyIndex);
-								string keyLine = requestText.Substring(keyIndex, lineEnd);
+								string keyLine = requestText.Substring(keyIndex, lineEnd - keyIndex);
 								int valueStart = keyLine.IndexOf("=", 0);
 								valueStart++;
 								int valueEnd = keyLine.IndexOf(" ", valueStart);
@@ -512,7 +512,7 @@ namespace GarlaDor.Http
 				bool checkDone = objState.IsBlacklistCheckDone();
 				if (checkDone)
 				{
-					byte[] hostData = this.ConvertHttpStringToBinary(objState.HostName);
+					byte[] hostData = this.ConvertHttpStringToBinary(objState.HostName + ";" + objState.RequestedUrl + ";" + objState.TargetAddress + ";" + objState.TargetPort);
 					string blacklistKey = Convert.ToBase64String(hostData);
 					byte[] redirect = this.ConvertHttpStringToBinary("HTTP/1.0 302 Moved Temporarily\r\nLocation: http://www.linkcheck-service.example?httpsblacklistkey=" + blacklistKey + "\r\n\r\n");
 					objSocket.Send(redirect, 0, redirect.Length, SocketFlags.None);

@@ -633,7 +633,7 @@ namespace GarlaDor.Http
 						objFlags.SetBlacklistNotifyFromString(strNotify);
 						strContent = strContent.Substring(nNotifyPos + strNotifyEndTag.Length);
 					}
-					strContent = strContent.Substring(0,strContent.IndexOf(strEndTag));
+					strContent = strContent.Substring(0,strContent.LastIndexOf(strEndTag));
 
 					TextBuilder objDecoded = new TextBuilder();
 					ResultBase objDecodeRes = CalculateBlacklist(strContent,objDecoded);
