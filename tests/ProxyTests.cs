@@ -95,6 +95,13 @@ namespace IdnWebShield.Tests
 				Assert.Contains("http://nothere.idnws/x", notFound);
 				string refused = proxy.Get("http://single.idnws:" + ProxyProcess.FreePort() + "/");
 				Assert.StartsWith("HTTP/1.0 500 Internal Server Error", refused);
+				// HTTPS: the tunnel is answered with a redirect whose key the proxy turns into the page
+				string redirect = proxy.Request("CONNECT nothere.idnws:443 HTTP/1.1\r\n\r\n");
+				string location = redirect.Substring(redirect.IndexOf("Location: ") + 10).Trim();
+				Assert.StartsWith("http://www.linkcheck-service.example?httpserrorkey=", location);
+				string page = proxy.Request("GET " + location + " HTTP/1.1\r\n\r\n");
+				Assert.StartsWith("HTTP/1.0 404 Not Found", page);
+				Assert.Contains("connect nothere.idnws:443", page);
 			}
 		}
 

@@ -245,7 +245,7 @@ namespace GarlaDor.Http
 								{
 									string requestText = this.ConvertBinaryToHttpString(requestData);
 									int lineEnd = this.FindLineEnd(requestData, keyIndex);
-									string keyLine = requestText.Substring(keyIndex, lineEnd);
+									string keyLine = requestText.Substring(keyIndex, lineEnd - keyIndex);
 									int valueStart = keyLine.IndexOf("=", 0);
 									valueStart++;
 									int valueEnd = keyLine.IndexOf(" ", valueStart);
