@@ -149,6 +149,8 @@ namespace IdnWebShield.Tests
 
 			string dir = Path.Combine(Path.GetTempPath(), "idnws-ccd-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
+			CollisionController running = CollisionController.GET_Instance();	// one of an earlier test in this process
+			CollisionController.SET_Instance(null);
 			try
 			{
 				File.WriteAllText(Path.Combine(dir, "bad.xml"), "<idncharcollisions><idncharcollision name=\"CYRILLIC SMALL LETTER A\"><properties>"
@@ -171,6 +173,7 @@ namespace IdnWebShield.Tests
 			}
 			finally
 			{
+				CollisionController.SET_Instance(running);
 				Directory.Delete(dir, true);
 			}
 		}
