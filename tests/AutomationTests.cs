@@ -7,6 +7,8 @@ using System.Threading;
 using GarlaDor.Automation;
 using GarlaDor.Common;
 using GarlaDor.DynamicConfig;
+using GarlaDor.Http;
+using GarlaDor.Network;
 using Microsoft.Win32;
 using Xunit;
 
@@ -126,6 +128,56 @@ namespace IdnWebShield.Tests
 				AutomationController.GET_Instance().StopAutomations();
 				AutomationController.RESET_Instance();
 				UpdateConfig.DYN_UPD_CONFIG = null;
+			}
+		}
+
+		// an observer like the listener the detector expects: takes the detected address (updateconnection) and answers through the detector's callback
+		class ConnectionObserver : IUpdateObservable
+		{
+			public int Count = 0;
+			public string Ip = null;
+			public void Subscribe(StringTable param, UpdateObserverCallback callback)
+			{
+				if (param.Get("command") != "updateconnection") return;
+				Ip = param.Get("current_ip");
+				Count++;
+				callback(param);
+			}
+		}
+
+		[Fact]
+		public void DetectConnectionStartedByTheListenerNotifiesTheComputersAddress()
+		{
+			string dir = InstallerTests.TempDir();
+			File.WriteAllText(Path.Combine(dir, "Automation.xml"), "<AutomationConfigs><AutomationConfig name=\"detectconnection\"><properties>"
+				+ "<property key=\"action_timeout\" value=\"200\"/></properties></AutomationConfig></AutomationConfigs>");
+			File.WriteAllText(Path.Combine(dir, "Server.xml"), "<server><serverconfig name=\"ServerHttpListener\"><properties><property key=\"ip\" value=\"127.0.0.3\"/>"
+				+ "<property key=\"port\" value=\"" + ProxyProcess.FreePort() + "\"/></properties></serverconfig></server>");
+			ConnectionObserver observer = new ConnectionObserver();
+			AutomationController.RESET_Instance();
+			ServerManager savedManager = ServerManager.BOS_SERVER_OBJ;
+			ServerManager manager = ServerManager.NEW_BOSSERVER_OBJ();
+			try
+			{
+				Assert.True(AutomationController.GET_Instance().LoadConfig(Path.Combine(dir, "Automation.xml")).IsValid());
+				AutomationController.ADD_AutObserver(observer);
+				Assert.True(manager.LoadTcpServer(Path.Combine(dir, "Server.xml"), new ServerConfigLoader()).IsValid());
+				// the listener on 127.0.0.3 starts the detection: this computer's address (or 127.0.0.1 without one) differs from it
+				manager.StartMatching("ServerHttpListener");
+				for (int i = 0; i < 100 && observer.Count == 0; i++) Thread.Sleep(100);
+				Assert.Equal(1, observer.Count);
+				Assert.False(string.IsNullOrEmpty(observer.Ip));
+				Assert.NotEqual("127.0.0.3", observer.Ip);
+				// answered: the detector keeps the address and notifies again only when it changes
+				Thread.Sleep(1000);
+				Assert.Equal(1, observer.Count);
+			}
+			finally
+			{
+				manager.StopAll();
+				AutomationController.GET_Instance().StopAutomations();
+				AutomationController.RESET_Instance();
+				ServerManager.BOS_SERVER_OBJ = savedManager;
 			}
 		}
 	}

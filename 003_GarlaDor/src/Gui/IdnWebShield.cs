@@ -53,8 +53,8 @@ namespace GarlaDor.Gui
 		protected override void OnStart(string[] args)
 		{
 			bool bFoundMmc = false;
-			
-			
+			//	set global event handler to write to the windows eventlog (also the messages of a failed start below)
+			EventLogWriter.SET_EVENT_LOG_OBJ( this.EventLog );	
 			
 			try
 			{
@@ -115,8 +115,6 @@ namespace GarlaDor.Gui
 				if(bFoundMmc)
 				{
 			
-					//	set global event handler to write to the windows eventlog
-					EventLogWriter.SET_EVENT_LOG_OBJ( this.EventLog );	
 					string szApplicationBaseCon = m_strApplicationBase;
 					//	define a mmc configuration for http proxy
 
@@ -169,7 +167,7 @@ namespace GarlaDor.Gui
 				EventLogWriter.SetEventLogINFOEntry("IdnHttpProxy has been stopped! "+	CONVERT_DATETIME2STRING ( DateTime.Now ) );
 				try
 				{
-					System.Diagnostics.Process.GetCurrentProcess().Close();
+					System.Threading.ThreadPool.QueueUserWorkItem(delegate { System.Threading.Thread.Sleep(1000); Environment.Exit(0); });	// the proxy's pools run in foreground threads: ends the process after OnStop has returned to the service control manager
 				}
 				catch(Exception e)
 				{

@@ -150,7 +150,7 @@ namespace GarlaDor.Gui
                 try
                 {
                     //stops the process
-                    Process.GetCurrentProcess().Close();
+                    System.Threading.ThreadPool.QueueUserWorkItem(delegate { System.Threading.Thread.Sleep(1000); Environment.Exit(0); });   // the proxy's pools run in foreground threads: ends the process once OnStop has returned and mono-service has removed its lock file
                 }
                 catch (Exception )
                 {

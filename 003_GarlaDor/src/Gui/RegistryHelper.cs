@@ -178,7 +178,7 @@ namespace GarlaDor.Gui
 			{
 				for(int i=0; i < subKeys.Length && !ret; i++)
 				{
-					if(subKeys[i] == strSubKey)
+					if(string.Compare(subKeys[i], strSubKey, true) == 0)	// key names are case-insensitive (mono lists them in lower case)
 					{
 						ret = true;
 					}
