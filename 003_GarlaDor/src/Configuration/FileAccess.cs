@@ -442,7 +442,7 @@ namespace GarlaDor.Configuration
                     {
                         for (int i = 1; i < aDates.Length; i++)
                         {
-                            aCheckFolder = aCheckFolder + RelativePathResolver.ch_FileSystemFolderSeparator + aDates[i];
+                            aCheckFolder = aCheckFolder.TrimEnd(RelativePathResolver.ch_FileSystemFolderSeparator) + RelativePathResolver.ch_FileSystemFolderSeparator + aDates[i];
                             if (Directory.Exists(aCheckFolder) == false)
                             {
                                 Directory.CreateDirectory(aCheckFolder);

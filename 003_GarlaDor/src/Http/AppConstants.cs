@@ -72,6 +72,7 @@ namespace GarlaDor.Http
 				}
 				FOLDERBASE_CONFIG = strBase;
 				FOLDERBASE_APPLICATION = strBase;
+				AppGlobals.FOLDERBASE_APP = strBase;
 			}
 			catch (Exception e)
 			{

@@ -281,6 +281,7 @@ namespace GarlaDor.Http
                     configBase = lFolder;
                 }
                 objResult = AppConstants.SET_FolderBase(configBase, configName);
+                GarlaDor.DynamicConfig.UpdateConfig.GET_Instance().LoadUpdateInfo(AppConstants.FOLDERBASE_CONFIG + (AppGlobals.OS == AppGlobals.CONST_OS_WIN ? AppGlobals.CONST_UPDINFO_WIN : AppGlobals.CONST_UPDINFO_UX));
                 //Set further properties-----------
             }
             if (objResult.IsValid() == true)

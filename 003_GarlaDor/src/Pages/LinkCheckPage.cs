@@ -108,6 +108,11 @@ namespace GarlaDor.Pages
                     }
                 }
 
+                // the whois servers and map of the link check (page key whoisconfig); the page shows what failed to load
+                WhoisController objWhoisCtrl = new WhoisController();
+                objWhoisCtrl.SetConfigFile(base.Config.Get("whoisconfig"));
+                objWhoisCtrl.LoadConfiguration();
+                WhoisController.SET_Instance(objWhoisCtrl);
             }
             catch (Exception exception)
             {
