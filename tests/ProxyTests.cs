@@ -42,6 +42,19 @@ namespace IdnWebShield.Tests
 		}
 
 		[Fact]
+		public void ShellPrintsTheNewVersionsTheUpdateServerLists()
+		{
+			using (StandIn server = new StandIn("updateserver/server.py", "127.0.0.81"))
+			using (ProxyProcess proxy = new ProxyProcess(dir => UpdatePageTests.Through(dir, server.Address, server.Port), false))
+			{
+				for (int i = 0; i < 300 && !proxy.Output.Contains("UPDATE INFO END"); i++) Thread.Sleep(100);
+				Assert.Contains("/* 1 new updates have been found", proxy.Output);
+				Assert.Contains("IdnWebShield 1.1.0 for the console on unix", proxy.Output);
+				Assert.Contains("GET http://127.0.0.80/update/list.xml 200", server.Output);
+			}
+		}
+
+		[Fact]
 		public void PlainHttpIsRelayedWithTheOwnResolverAtDefconOneAndTheSystemsAbove()
 		{
 			using (OriginServer origin = new OriginServer("127.0.0.12"))

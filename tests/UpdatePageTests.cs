@@ -22,7 +22,7 @@ namespace IdnWebShield.Tests
 		}
 
 		// all downloads through the stand-in as upstream proxy of the update info (ip/port of Config/update/DynamicUpdateInfo.xml)
-		static void Through(string dir, string address, int port)
+		internal static void Through(string dir, string address, int port)
 		{
 			File.WriteAllText(dir + "Config/update/DynamicUpdateInfo.xml", File.ReadAllText(dir + "Config/update/DynamicUpdateInfo.xml")
 				.Replace("value=\"127.0.0.1\"", "value=\"" + address + "\"").Replace("value=\"80\"", "value=\"" + port + "\""));
