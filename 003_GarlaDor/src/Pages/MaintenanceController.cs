@@ -95,7 +95,7 @@ namespace GarlaDor.Pages
         public void SetProtocol(CollisionController objIdnCCD)
         {
             m_objIdnCcd = objIdnCCD;
-            m_objSessions = new SessionStore(m_objIdnCcd != null ? m_objIdnCcd.GetIdnCcdConfig() : "");
+            m_objSessions = new SessionStore(m_objIdnCcd.GetIdnCcdConfig());
         }
 
         public ProxySession ProcessRequest(byte[] byteRequest, string strLink, string strRemoteIp, string strLocalIp, int nPort)
