@@ -247,7 +247,7 @@ namespace GarlaDor.Http
                 //store the strings separately
                 foreach (string s in pairs)
                 {
-                    kvs = s.Split('=');
+                    kvs = s.Split(new char[] { '=' }, 2);	// base64 values (httpskey) end with '='
                     objRet.Add(kvs[0].ToLower(), kvs[1]);
                 }
             }
