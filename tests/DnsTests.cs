@@ -57,6 +57,8 @@ namespace IdnWebShield.Tests
 			Assert.Equal(new[] { "127.0.0.30" }, Addresses(resolver.Resolve("www.idnx")));
 			// one of the two name servers never answers: the lookup moves on to the other one
 			Assert.Equal(new[] { "127.0.0.40" }, Addresses(resolver.Resolve("www.idnd")));
+			// the first name server has no address (its lookup ends in NXDOMAIN): the lookup moves on to the other one
+			Assert.Equal(new[] { "127.0.0.50" }, Addresses(resolver.Resolve("www.idnsub")));
 
 			Assert.Null(resolver.Resolve("nothere.idnws"));
 			Assert.False(resolver.WasSuccessful());

@@ -36,7 +36,7 @@ namespace GarlaDor
             private INetServer m_objServerPrototype = null;
 
 
-            private MessageQueue2 m_messageQueue = null;
+            protected MessageQueue2 m_messageQueue = null;
             private SocketQueue m_socketQueue = null;
             private PortPool m_ports = null;
             private ServerCollection m_servers = null;

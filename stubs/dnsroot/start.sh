@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Stand-in DNS root for the resolver's tests: two nsd instances on loopback, port 53.
-#   127.53.0.1  root zone (root.zone), delegates idnws., idnttl., idnd. (with glue) and idnx. (without) to 127.53.0.2
-#   127.53.0.2  the test top-level zones (idnws.zone, idnttl.zone, idnx.zone, idnd.zone)
+#   127.53.0.1  root zone (root.zone), delegates idnws., idnttl., idnd. (with glue), idnx. and idnsub. (without) to 127.53.0.2
+#   127.53.0.2  the test top-level zones (idnws.zone, idnttl.zone, idnx.zone, idnd.zone, idnsub.zone)
 # The resolver reaches it through the dynamic flag rootserver=16790911 (127.53.0.1 as new IPAddress(long) takes it).
 # State (pid files, logs) in /tmp/idnws-dnsroot. stop.sh ends both.
 set -euo pipefail

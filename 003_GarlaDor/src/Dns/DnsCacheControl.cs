@@ -18,7 +18,6 @@ namespace GarlaDor.Dns
 		bool m_running = false;
 		private string m_name = "IBosLwWorkflow.CDnsCacheCtrl";
 		private StringTable m_config = null;
-		private int m_interval = 60000;
 		private string m_traceFile = "";
 
 		public DnsCacheControl()
@@ -53,8 +52,7 @@ namespace GarlaDor.Dns
 						strValue = m_config.Get("interval");
 						if (strValue != null && strValue.Trim() != "")
 						{
-							m_interval = Int32.Parse(strValue.Trim());
-							DnsCache.PURGE_INTERVAL = m_interval;
+							DnsCache.PURGE_INTERVAL = Int32.Parse(strValue.Trim());
 						}
 						strValue = m_config.Get("tracefile");
 						m_traceFile = (strValue == null) ? "" : strValue.Trim();
@@ -100,7 +98,7 @@ namespace GarlaDor.Dns
 						TraceCache();
 					}
 					ExitControl();
-					m_oCtrlProc.Sleep(m_interval);
+					m_oCtrlProc.Sleep(DnsCache.PURGE_INTERVAL);
 				}
 			}
 			catch (Exception)

@@ -38,7 +38,7 @@ namespace GarlaDor.Dns
 			m_btsMessage = objBytes.ToBytes();
 		}
 
-		// response as received
+		// message as received: a response, or the query of a client of the IdnDns server
 		public DnsMessage(byte[] btsBuffer, int nLength)
 		{
 			m_btsMessage = new byte[nLength];
@@ -118,7 +118,7 @@ namespace GarlaDor.Dns
 		public DnsRecord zx1557(byte[] btsName)
 		{
 			DnsRecord objRet = null;
-			for (int i = 0; zx1543 != null && i < zx1543.Count() && objRet == null; i++)
+			for (int i = 0; i < zx1543.Count() && objRet == null; i++)
 			{
 				DnsRecord objRecord = zx1543.Get(i) as DnsRecord;
 				if (objRecord != null && DnsRecord.FindSuffix(btsName, objRecord.m_btsOwner) >= 0)
@@ -253,6 +253,10 @@ namespace GarlaDor.Dns
 						throw new Exception("name compression loop");
 					}
 					nRead = ((nLength & 0x3F) << 8) | btsMessage[nRead + 1];
+				}
+				else if (nLength > 63)
+				{
+					throw new Exception("bad label");
 				}
 				else
 				{

@@ -53,7 +53,7 @@ namespace GarlaDor.Dns
 		// address bearing record belongs to host: owner of an A record, RDATA name of an NS record
 		public bool zx370(byte[] btsHostName)
 		{
-			return SameBytes(GetDataStreamOrOwner(), btsHostName);
+			return SameBytes((zx1564 != null) ? zx1564.GetByteStream() : m_btsOwner, btsHostName);
 		}
 
 		// carries a name in RDATA, so that the chain can be searched for that name's address
@@ -149,16 +149,6 @@ namespace GarlaDor.Dns
 		private bool IsExpired(long nNowTicks)
 		{
 			return zx382(m_dtReceived, nNowTicks, 0);
-		}
-
-		private byte[] GetDataStreamOrOwner()
-		{
-			byte[] btsRet = m_btsOwner;
-			if (zx1564 != null)
-			{
-				btsRet = zx1564.GetByteStream();
-			}
-			return btsRet;
 		}
 
 		private DnsRecord CloneWith(Hashtable objCopies)

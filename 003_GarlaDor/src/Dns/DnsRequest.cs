@@ -36,10 +36,7 @@ namespace GarlaDor.Dns
 		private EndPoint m_objClient = null;
 		private INetServerPool m_objServerPool = null;
 		private string m_strLocalAddress = "";
-		private int m_nTimeout = 40;
 		private ErrorList m_objErrors = null;
-		private bool m_bAnswered = false;
-		private IServiceRunner m_oCtrlProc = null;
 
 		// an empty request: Prepare marks it faulty, ErrorRequest only gives its id back
 		public DnsRequest()
@@ -64,54 +61,26 @@ namespace GarlaDor.Dns
 			}
 		}
 
-		public ErrorList Error
-		{
-			get { return m_objErrors; }
-		}
-
 		// reads header and question: a standard query with one question
 		public void Prepare()
 		{
 			try
 			{
-				if (m_arrQuery.Length < 12)
+				DnsMessage objQuery = new DnsMessage(m_arrQuery, m_arrQuery.Length);
+				if ((objQuery.m_nFlags & 0xF800) != 0 || m_arrQuery[4] != 0 || m_arrQuery[5] != 1)
 				{
-					throw new Exception("message too short");
+					throw new Exception("not a standard query with one question");
 				}
-				if ((m_arrQuery[2] & 0x80) != 0 || (m_arrQuery[2] & 0x78) != 0)
-				{
-					throw new Exception("not a standard query");
-				}
-				if (m_arrQuery[4] != 0 || m_arrQuery[5] != 1)
-				{
-					throw new Exception("one question expected");
-				}
-				TextBuilder objName = new TextBuilder();
-				int nPos = 12;
-				int nLength = m_arrQuery[nPos];
-				while (nLength > 0)
-				{
-					if (nLength > 63 || nPos + 1 + nLength >= m_arrQuery.Length)
-					{
-						throw new Exception("bad label");
-					}
-					if (nPos > 12)
-					{
-						objName.Append(".");
-					}
-					objName.Append(System.Text.Encoding.ASCII.GetString(m_arrQuery, nPos + 1, nLength));
-					nPos = nPos + 1 + nLength;
-					nLength = m_arrQuery[nPos];
-				}
-				nPos++;
-				if (nPos + 4 > m_arrQuery.Length || nPos - 12 > 255)
+				// the question's name uncompressed, at most 255 bytes, then type and class
+				byte[] arrName = objQuery.m_objQuestion.GetByteStream();
+				m_nQuestionEnd = 12 + arrName.Length + 5;
+				if (arrName.Length > 254 || m_nQuestionEnd > m_arrQuery.Length || m_arrQuery[m_nQuestionEnd - 5] != 0)
 				{
 					throw new Exception("bad question");
 				}
-				HostName = objName.ToString().ToLower();
-				QueryType = (ushort)((m_arrQuery[nPos] << 8) | m_arrQuery[nPos + 1]);
-				QueryClass = (ushort)((m_arrQuery[nPos + 2] << 8) | m_arrQuery[nPos + 3]);
-				m_nQuestionEnd = nPos + 4;
+				HostName = DnsRecord.LabelsToString(arrName).TrimEnd('.');
+				QueryType = objQuery.m_nQuestionType;
+				QueryClass = (ushort)((m_arrQuery[m_nQuestionEnd - 2] << 8) | m_arrQuery[m_nQuestionEnd - 1]);
 			}
 			catch (Exception e)
 			{
@@ -123,9 +92,8 @@ namespace GarlaDor.Dns
 		// resolves and answers on a thread of its own
 		public void LookupRequest()
 		{
-			m_oCtrlProc = new WorkerProcess(this);
-			m_oCtrlProc.Unregister(GetName());
-			m_oCtrlProc.Start();
+			IServiceRunner oCtrlProc = new WorkerProcess(this);
+			oCtrlProc.Start();
 		}
 
 		public void ErrorRequest(ushort rcode)
@@ -143,7 +111,6 @@ namespace GarlaDor.Dns
 				if (QueryType == DnsTypeA && QueryClass == DnsClassIn)
 				{
 					DnsResolver objResolver = new DnsResolver(m_objServerPool, m_strLocalAddress);
-					objResolver.SetTimeout(m_nTimeout);
 					objAnswer = objResolver.Resolve(HostName);
 					if (!objResolver.WasSuccessful() || objAnswer == null)
 					{
@@ -156,7 +123,6 @@ namespace GarlaDor.Dns
 					// the own resolver looks up addresses (A, IN) only
 					rcode = RcodeNotImplemented;
 				}
-				RequestRegistry.SYNC_REQUEST_STATE(this, DnsProtocolState.DnsLookupFinished);
 			}
 			catch (Exception e)
 			{
@@ -182,18 +148,17 @@ namespace GarlaDor.Dns
 		{
 			try
 			{
-				if (m_bAnswered || m_objSocket == null || m_objClient == null || m_arrQuery.Length < 2)
+				if (m_objSocket == null || m_objClient == null || m_arrQuery.Length < 2)
 				{
 					return;
 				}
-				m_bAnswered = true;
 				BinaryBuilder objAnswers = new BinaryBuilder();
 				int nAnswers = 0;
 				for (DnsRecord objRecord = objAnswer; objRecord != null; objRecord = objRecord.NextRecord)
 				{
 					if (objRecord.m_nType == DnsTypeA && objRecord.m_btsRdata != null && objRecord.m_btsRdata.Length == 4)
 					{
-						uint nTtl = Convert.ToUInt32(objRecord.m_nTTL);
+						uint nTtl = objRecord.m_nTTL;
 						objAnswers.Append(new byte[] { 0xC0, 0x0C, 0, (byte)DnsTypeA, 0, (byte)DnsClassIn,
 							(byte)(nTtl >> 24), (byte)(nTtl >> 16), (byte)(nTtl >> 8), (byte)nTtl, 0, 4 });
 						objAnswers.Append(objRecord.m_btsRdata);
@@ -214,7 +179,6 @@ namespace GarlaDor.Dns
 				}
 				byte[] arrResponse = objResponse.ToBytes();
 				m_objSocket.SendTo(arrResponse, 0, arrResponse.Length, SocketFlags.None, m_objClient);
-				RequestRegistry.SYNC_REQUEST_STATE(this, DnsProtocolState.DnsResponseFinished);
 			}
 			catch (Exception e)
 			{
@@ -225,11 +189,7 @@ namespace GarlaDor.Dns
 		// gives the lookup id back and leaves the registry
 		private void Finish()
 		{
-			RequestRegistry.SYNC_REQUEST_STATE(this, DnsProtocolState.DnsFinished);
-			if (LookupId != 0)
-			{
-				RequestIdPool.SYNC_RESET_ID(LookupId);
-			}
+			RequestIdPool.SYNC_RESET_ID(LookupId);
 			RequestRegistry.SYNC_REMOVE(this);
 			RequestTimeoutList.SYNC_REMOVE(Message);
 		}

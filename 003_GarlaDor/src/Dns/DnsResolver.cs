@@ -117,14 +117,7 @@ namespace GarlaDor.Dns
 		// looks the last resolved host up in the hosts file
 		public void CheckHostsFile()
 		{
-			m_bHostsEntry = false;
-			try
-			{
-				m_bHostsEntry = HostsController.GET_Instance().ContainsAccessHost(m_strHost);
-			}
-			catch (Exception)
-			{
-			}
+			m_bHostsEntry = HostsController.GET_Instance().ContainsAccessHost(m_strHost);
 		}
 
 		public bool HasHostsEntry()

@@ -9,13 +9,6 @@ namespace GarlaDor.Dns
 	/// </summary>
 	public class LookupHandler : GarlaDor.Http.HttpProxyWorkflow, INetServerPool
 	{
-		private MessageQueue2 m_objMessages = null;
-
-		public LookupHandler()
-		{
-			m_objMessages = new MessageQueue2();
-		}
-
 		public new INetServerPool GetClone()
 		{
 			return new LookupHandler();
@@ -25,9 +18,9 @@ namespace GarlaDor.Dns
 		{
 			if (objMsg != null)
 			{
-				lock (m_objMessages)
+				lock (m_messageQueue)
 				{
-					m_objMessages.Enqueue(objMsg);
+					m_messageQueue.Enqueue(objMsg);
 					m_pendingCount++;
 				}
 			}
@@ -36,11 +29,11 @@ namespace GarlaDor.Dns
 		public new ProxyMessage ReceiveMessage()
 		{
 			ProxyMessage wrx = null;
-			lock (m_objMessages)
+			lock (m_messageQueue)
 			{
-				if (m_objMessages.Length() > 0)
+				if (m_messageQueue.Length() > 0)
 				{
-					wrx = m_objMessages.Dequeue() as ProxyMessage;
+					wrx = m_messageQueue.Dequeue() as ProxyMessage;
 				}
 			}
 			return wrx;
@@ -48,7 +41,7 @@ namespace GarlaDor.Dns
 
 		public new int Count()
 		{
-			return m_objMessages.Length();
+			return m_messageQueue.Length();
 		}
 	}
 }

@@ -7,12 +7,7 @@ namespace GarlaDor.Dns
 	/// </summary>
 	public class RequestIdPool
 	{
-		private const int ivary = 2;
-		private const int iId = 0;
-		private const int iLock = 1;
-		private const int UNLOCKED = 0;
-		private const int LOCKED = 1;
-		private int[,] m_oIds;
+		private bool[] m_oLocked;	// id i + m_iFirst handed out
 		private int m_iFirst = 1;
 		private int m_iNext = 0;
 
@@ -21,12 +16,7 @@ namespace GarlaDor.Dns
 		public RequestIdPool(int firstId, int count)
 		{
 			this.m_iFirst = firstId;
-			this.m_oIds = new int[count,ivary];
-			for(int i = 0; i < this.m_oIds.GetLength(0); i++)
-			{
-				this.m_oIds[i,iId] = i + firstId;
-				this.m_oIds[i,iLock] = UNLOCKED;
-			}
+			this.m_oLocked = new bool[count];
 		}
 
 		public static RequestIdPool NEW_REQUEST_ID_POOL()
@@ -65,7 +55,7 @@ namespace GarlaDor.Dns
 		public ushort NextId()
 		{
 			ushort id = 0;
-			int count = this.m_oIds.GetLength(0);
+			int count = this.m_oLocked.Length;
 			for(int n = 0; n < count && id == 0; n++)
 			{
 				if(this.m_iNext >= count)
@@ -73,10 +63,10 @@ namespace GarlaDor.Dns
 					// start again with first id
 					this.m_iNext = 0;
 				}
-				if(this.m_oIds[this.m_iNext,iLock] == UNLOCKED)
+				if(!this.m_oLocked[this.m_iNext])
 				{
-					this.m_oIds[this.m_iNext,iLock] = LOCKED;
-					id = (ushort)this.m_oIds[this.m_iNext,iId];
+					this.m_oLocked[this.m_iNext] = true;
+					id = (ushort)(this.m_iNext + this.m_iFirst);
 				}
 				this.m_iNext++;
 			}
@@ -86,9 +76,9 @@ namespace GarlaDor.Dns
 		public void ResetId(ushort id)
 		{
 			int i = id - this.m_iFirst;
-			if(i >= 0 && i < this.m_oIds.GetLength(0))
+			if(i >= 0 && i < this.m_oLocked.Length)
 			{
-				this.m_oIds[i,iLock] = UNLOCKED;
+				this.m_oLocked[i] = false;
 			}
 		}
 	}

@@ -9,12 +9,10 @@ namespace GarlaDor.Dns
 	{
 		const string DELETED = "delete_";
 
+		// callers add a message that is not in the table
 		public void Add(string message, long lStartTicks)
 		{
-			if (!Contains(message)) // no overwrite
-			{
-				ReplaceEntry(DELETED, message, lStartTicks);
-			}
+			ReplaceEntry(DELETED, message, lStartTicks);
 		}
 
 		public void Remove(string message)

@@ -15,7 +15,6 @@ namespace GarlaDor.Dns
 		private string m_strName = "";
 		private INetServer m_objParentServer = null;
 		private INetServerPool m_objServerPool = null;
-		private StringTable m_objConfig = new StringTable();
 
 		public ServerConfigReader()
 		{
@@ -44,7 +43,6 @@ namespace GarlaDor.Dns
 		public void Configure(string procTemplate, StringTable netProtocolCfg)
 		{
 			m_strName = procTemplate;
-			m_objConfig = netProtocolCfg;
 		}
 
 		public ResultBase Validate()
@@ -62,7 +60,6 @@ namespace GarlaDor.Dns
 			ServerConfigReader objClone = new ServerConfigReader();
 			objClone.m_strName = m_strName;
 			objClone.m_objParentServer = m_objParentServer;
-			objClone.m_objConfig = m_objConfig;
 			return objClone;
 		}
 
