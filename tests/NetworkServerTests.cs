@@ -111,7 +111,6 @@ namespace IdnWebShield.Tests
 				ServerManager.BOS_SERVER_OBJ = savedManager;
 				ServerQueue.SERVER_QUEUE_OBJ = savedQueue;
 			}
-			Assert.Equal("stopped", AppGlobals.SERVICE_STATE);
 		}
 
 		static byte[] Query(ushort id, string host, ushort type)

@@ -15,8 +15,7 @@ namespace GarlaDor.Http
 	/// </summary>
 	public class ServerConfigLoader : INetProtocol, IMtObservable
 	{
-		// the protocol registered with the MaintenanceController it has loaded
-		private static ServerConfigLoader MT_OBSERVER = null;
+		// the MaintenanceController that a protocol has joined
 		private static MaintenanceController MT_CTRL = null;
 		private ResultBase m_objMaintenanceResult = new SuccessResult();
 
@@ -68,46 +67,45 @@ namespace GarlaDor.Http
 					objCollisionCtrl.Start();
 				}
 			}
-			JoinMaintenance(true);
+			JoinMaintenance();
 		}
 
-		// loads the maintenance config (once per MaintenanceController: stop resets it, the next connection loads it
-		// again) and registers as settings observer; an entry read again (server config reloaded) hands its properties
-		// to the registered observer, so that the pages change the entry in use
-		private void JoinMaintenance(bool bConfigure)
+		// loads the maintenance config once per MaintenanceController (stop resets it: the next connection joins the
+		// new one) and registers as settings observer; a join that fails is tried again by the next connection
+		private void JoinMaintenance()
 		{
 			string strConfigFile = m_objConfig.Get("maintainancectrl");
-			if (strConfigFile == "")
-			{
-				return;
-			}
 			lock (typeof(ServerConfigLoader))
 			{
 				MaintenanceController objMaintenance = MaintenanceController.GET_Instance();
-				if (MT_CTRL == objMaintenance)
+				if (strConfigFile != "" && MT_CTRL != objMaintenance)
 				{
-					if (bConfigure)
+					if (MT_CTRL != null)
 					{
-						MT_OBSERVER.m_objConfig = m_objConfig;
+						MT_CTRL.StopSessions();
+						MT_CTRL = null;
 					}
-					return;
+					try
+					{
+						objMaintenance.SetProtocol(CollisionController.GET_Instance());
+						m_objMaintenanceResult = objMaintenance.LoadConfig(strConfigFile, CollisionController.GET_Instance());
+						objMaintenance.StartSessions();
+						MaintenanceController.ADD_MtObserver(this);
+						MT_CTRL = objMaintenance;
+					}
+					catch (Exception e)
+					{
+						m_objMaintenanceResult = ErrorCatalog.GetError("ClsProtocolMsg.Init", e.Message + "; " + m_strName);
+					}
 				}
-				if (MT_CTRL != null)
-				{
-					MT_CTRL.StopSessions();
-				}
-				MT_CTRL = objMaintenance;
-				MT_OBSERVER = this;
-				m_objMaintenanceResult = objMaintenance.LoadConfig(strConfigFile, CollisionController.GET_Instance());
-				objMaintenance.SetProtocol(CollisionController.GET_Instance());
-				objMaintenance.StartSessions();
-				MaintenanceController.ADD_MtObserver(this);
 			}
 		}
 
-		// the settings pages: firewall, urlmonitor, idnwebshieldconfig; changes go into the entry and the server config
+		// the settings pages: firewall, urlmonitor, idnwebshieldconfig; changes go into the entry in use (server config
+		// reloaded: the new one) and the server config
 		public void Observe(StringTable objMtObserverParam, MtObserverCallback fcnObserverCallback)
 		{
+			StringTable objConfig = ServerManager.BOS_SERVER_OBJ.GetServer(m_strName).GetConfig();
 			string strCommand = objMtObserverParam.Get(ObserverConstants.MT_OBSERVER_CommandKey);
 			string[] arrKeys = new string[0];
 			bool bChange = false;
@@ -144,9 +142,9 @@ namespace GarlaDor.Http
 			{
 				if (bChange && objMtObserverParam.Contains(arrKeys[i]))
 				{
-					m_objConfig.SetValue(arrKeys[i], objMtObserverParam.Get(arrKeys[i]));
+					objConfig.SetValue(arrKeys[i], objMtObserverParam.Get(arrKeys[i]));
 				}
-				objMtObserverParam.SetValue(arrKeys[i], m_objConfig.Get(arrKeys[i]));
+				objMtObserverParam.SetValue(arrKeys[i], objConfig.Get(arrKeys[i]));
 			}
 			if (bChange)
 			{
@@ -162,19 +160,7 @@ namespace GarlaDor.Http
 		public ResultBase Validate()
 		{
 			ResultBase objResult = new SuccessResult();
-			string[] arrNumbers = new string[] { "clientbuffersize", "serverbuffersize", "connectionlimit",
-				ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyPort, ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyPort,
-				"ConventionalPhishingWarningLevel", AppConstants.TraceKey_TRACEING_Flag };
 			ErrorList objErrors = new ErrorList();
-			int nValue = 0;
-			for (int i = 0; i < arrNumbers.Length; i++)
-			{
-				string strValue = m_objConfig.Get(arrNumbers[i]);
-				if (strValue != "" && !Int32.TryParse(strValue, out nValue))
-				{
-					objErrors.Add(ErrorCatalog.GetError("ClsProtocolMsg.Init", arrNumbers[i] + ": " + strValue + "; " + m_strName));
-				}
-			}
 			if (!m_objIdnCcdResult.IsValid())
 			{
 				objErrors.Add(m_objIdnCcdResult.Error());
@@ -217,35 +203,34 @@ namespace GarlaDor.Http
 			m_objConnection = objState;
 			objState.ClientSocket = objSocket.Socket;
 			objState.m_objParentWorkflowContext = m_objServerPool;
-			try
+			IPEndPoint objLocal = (IPEndPoint)objSocket.Socket.LocalEndPoint;
+			if (!IsServed(((IPEndPoint)objSocket.Socket.RemoteEndPoint).Address, objLocal.Address))
 			{
-				IPEndPoint objLocal = (IPEndPoint)objSocket.Socket.LocalEndPoint;
-				if (!IsServed(((IPEndPoint)objSocket.Socket.RemoteEndPoint).Address, objLocal.Address))
-				{
-					return;
-				}
-				objState.ResolverName = objLocal.Address.ToString();
-				objState.ConnectionId = objLocal.Port;
-				objState.m_objLocalServerIp = IPAddress.Any;
-
-				objState.IsBusy = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyEnabled) == ObserverConstants.CONST_ENABLED;
-				objState.PrimaryServerAddress = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyIp);
-				objState.PrimaryServerPort = GetNumber(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyPort, 0);
-				objState.IsClientShutdown = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyEnabled) == ObserverConstants.CONST_ENABLED;
-				objState.SecondaryServerAddress = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyIp);
-				objState.SecondaryServerPort = GetNumber(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyPort, 0);
-				objState.LastErrorCode = GetNumber("ConventionalPhishingWarningLevel", -1);
-				objState.ConnectionMonitor = new ResettableEvent(false);
-
-				JoinMaintenance(false);
-				HttpTunnelHandler objHandler = new HttpTunnelHandler(m_objServerPool, GetNumber(AppConstants.TraceKey_TRACEING_Flag, 0), 0);
-				objHandler.Start(objState, CollisionController.GET_Instance(), MaintenanceController.GET_Instance());
-				objState.RunConnectionMonitor();
+				return;
 			}
-			finally
+			objState.ResolverName = objLocal.Address.ToString();
+			objState.ConnectionId = objLocal.Port;
+			objState.m_objLocalServerIp = IPAddress.Any;
+
+			objState.IsBusy = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyEnabled) == ObserverConstants.CONST_ENABLED;
+			objState.PrimaryServerAddress = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyIp);
+			objState.PrimaryServerPort = GetNumber(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyPort, 0);
+			objState.IsClientShutdown = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyEnabled) == ObserverConstants.CONST_ENABLED;
+			objState.SecondaryServerAddress = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyIp);
+			objState.SecondaryServerPort = GetNumber(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyPort, 0);
+			objState.LastErrorCode = GetNumber("ConventionalPhishingWarningLevel", -1);
+			objState.ConnectionMonitor = new ResettableEvent(false);
+
+			// the clone's join errors (no Validate for it) go to the error trace
+			JoinMaintenance();
+			if (!m_objMaintenanceResult.IsValid())
 			{
-				objState.CloseAllSockets();
+				TraceRouter.TRACE(AppConstants.TraceFileKey_GLOB_Lookup_Error, AppConstants.TraceLevelKey_GLOB_Lookup_Error,
+					"\nServerConfigLoader.Initialize " + m_objMaintenanceResult.Error().FormatAll(), 1);
 			}
+			HttpTunnelHandler objHandler = new HttpTunnelHandler(m_objServerPool, GetNumber(AppConstants.TraceKey_TRACEING_Flag, 0), 0);
+			objHandler.Start(objState, CollisionController.GET_Instance(), MaintenanceController.GET_Instance());
+			objState.RunConnectionMonitor();
 		}
 
 		// ends the connection being served
@@ -271,7 +256,7 @@ namespace GarlaDor.Http
 				byte[] arrClient = objClient.GetAddressBytes();
 				byte[] arrLocal = objLocal.GetAddressBytes();
 				byte[] arrMask = objMask.GetAddressBytes();
-				bServed = arrClient.Length == arrMask.Length && arrLocal.Length == arrMask.Length;
+				bServed = true;
 				for (int i = 0; i < arrMask.Length && bServed; i++)
 				{
 					bServed = (arrClient[i] & arrMask[i]) == (arrLocal[i] & arrMask[i]);

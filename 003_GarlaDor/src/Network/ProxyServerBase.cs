@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using GarlaDor.Common;
 using GarlaDor.Services;
 
@@ -14,7 +13,6 @@ namespace GarlaDor.Network
 	/// </summary>
 	public abstract class ProxyServerBase : INetServer, ILifecycle
 	{
-		protected INetProtocol m_objProtocolPrototype = null;
 		protected INetProtocol m_objProtocol = null;
 		protected INetProtocol m_objCurrentProtocol = null;
 		protected INetServerPool m_objServerPool = null;
@@ -28,7 +26,6 @@ namespace GarlaDor.Network
 
 		protected ProxyServerBase(INetProtocol objNetProtocolPrototype)
 		{
-			m_objProtocolPrototype = objNetProtocolPrototype;
 			m_objProtocol = objNetProtocolPrototype;
 		}
 
@@ -45,10 +42,9 @@ namespace GarlaDor.Network
 
 		public INetServer GetClone()
 		{
-			ProxyServerBase objServer = NewServer(m_objProtocolPrototype);
+			ProxyServerBase objServer = NewServer(m_objProtocol);
 			objServer.m_strName = m_strName;
 			objServer.m_objConfig = m_objConfig;
-			objServer.m_objProtocol = m_objProtocol;
 			objServer.m_objLastResult = m_objLastResult;
 			return objServer;
 		}
@@ -70,20 +66,15 @@ namespace GarlaDor.Network
 			ErrorList objErrors = new ErrorList();
 			try
 			{
-				string strIp = HandleRequest("ip");
 				IPAddress objIp = IPAddress.Any;
-				if (strIp != "" && !IPAddress.TryParse(strIp, out objIp))
+				if (HandleRequest("ip") != "")
 				{
-					objErrors.Add(ErrorCatalog.GetError(GetErrorSource() + ".InitServer", "ip: " + strIp + "; " + strSvrTemplate));
+					objIp = IPAddress.Parse(HandleRequest("ip"));
 				}
-				int nPort = 0;
-				if (!Int32.TryParse(HandleRequest("port"), out nPort))
-				{
-					objErrors.Add(ErrorCatalog.GetError(GetErrorSource() + ".InitServer", "port: " + HandleRequest("port") + "; " + strSvrTemplate));
-				}
-				m_objEndPoint = new IPEndPoint(objIp, nPort);
+				m_objEndPoint = new IPEndPoint(objIp, Int32.Parse(HandleRequest("port")));
 
-				m_objProtocol = m_objProtocolPrototype.GetClone();
+				// runs once on a fresh clone of the server prototype (ServerManager.LoadFile): the protocol prototype, cloned for the entry
+				m_objProtocol = m_objProtocol.GetClone();
 				m_objProtocol.SetName(strSvrTemplate);
 				m_objProtocol.SetParentServer(this);
 				m_objProtocol.Configure(strSvrTemplate, objServerConfig);
@@ -119,12 +110,12 @@ namespace GarlaDor.Network
 		public string GetAddress()
 		{
 			TextBuilder sb = new TextBuilder();
-			sb.Append("\t<serverconfig name=\"" + System.Security.SecurityElement.Escape(m_strName) + "\">\r\n");
+			sb.Append("\t<serverconfig name=\"" + m_strName + "\">\r\n");
 			sb.Append("\t\t<properties>\r\n");
 			for (int i = 0; i < m_objConfig.Count(); i++)
 			{
-				sb.Append("\t\t\t<property key=\"" + System.Security.SecurityElement.Escape(m_objConfig.GetKeyAt(i))
-					+ "\" value=\"" + System.Security.SecurityElement.Escape(GarlaDor.Configuration.RelativePathResolver.RESET_Relative2AbsolutePath(m_objConfig.Get(i))) + "\"/>\r\n");
+				sb.Append("\t\t\t<property key=\"" + m_objConfig.GetKeyAt(i)
+					+ "\" value=\"" + GarlaDor.Configuration.RelativePathResolver.RESET_Relative2AbsolutePath(m_objConfig.Get(i)) + "\"/>\r\n");
 			}
 			sb.Append("\t\t</properties>\r\n");
 			sb.Append("\t</serverconfig>\r\n");
@@ -162,11 +153,6 @@ namespace GarlaDor.Network
 		{
 		}
 
-		// the listener is closed
-		protected virtual void OnClosed()
-		{
-		}
-
 		public void Open()
 		{
 			if (m_objServerPool == null)
@@ -182,7 +168,7 @@ namespace GarlaDor.Network
 						if (m_bRunning)
 						{
 							m_objLastResult = ErrorCatalog.GetError(GetErrorSource() + ".StartWorkflow", e.Message + "; " + m_strName);
-							Sleep(100);
+							m_oCtrlProc.Sleep(100);
 						}
 					}
 				}
@@ -211,15 +197,10 @@ namespace GarlaDor.Network
 
 		public void Shutdown()
 		{
-			bool bListening = m_bRunning && m_objServerPool == null;
 			m_bRunning = false;
 			if (m_objServerPool == null)
 			{
 				CloseSocket();
-				if (bListening)
-				{
-					OnClosed();
-				}
 			}
 			else if (m_objCurrentProtocol != null)
 			{
@@ -309,13 +290,7 @@ namespace GarlaDor.Network
 
 		public void Sleep(int nSleepTime)
 		{
-			try
-			{
-				Thread.Sleep(nSleepTime);
-			}
-			catch (ThreadInterruptedException)
-			{
-			}
+			m_oCtrlProc.Sleep(nSleepTime);
 		}
 
 		public void SetServerPool(INetServerPool serverPool)

@@ -40,22 +40,18 @@ namespace GarlaDor.Network
 		{
 			bool bDone = false;
 			ServerQueue objQueue = ServerQueue.SERVER_QUEUE_OBJ;
-			if (objQueue != null && objSocket != null)
+			INetServerPool objPool = null;
+			if (objQueue != null)
 			{
-				int nIndex = 0;
-				INetServerPool objPool = null;
-				lock (objQueue)
-				{
-					objPool = objQueue.NextPool(out nIndex);
-				}
-				if (objPool != null)
-				{
-					objPool.BindSocket(new ConnectedSocket(objSocket, nIndex));
-					objPool.StopControlProcess();
-					bDone = true;
-				}
+				objPool = objQueue.NextPool();
 			}
-			if (!bDone && objSocket != null)
+			if (objPool != null)
+			{
+				objPool.BindSocket(new ConnectedSocket(objSocket, 0));
+				objPool.StopControlProcess();
+				bDone = true;
+			}
+			else
 			{
 				objSocket.Close();
 			}
@@ -67,20 +63,16 @@ namespace GarlaDor.Network
 		{
 			bool bDone = false;
 			ServerQueue objQueue = ServerQueue.DATAGRAM_QUEUE_OBJ;
-			if (objQueue != null && objMessage != null)
+			INetServerPool objPool = null;
+			if (objQueue != null)
 			{
-				int nIndex = 0;
-				INetServerPool objPool = null;
-				lock (objQueue)
-				{
-					objPool = objQueue.NextPool(out nIndex);
-				}
-				if (objPool != null)
-				{
-					objPool.SendMessage(objMessage);
-					objPool.StopControlProcess();
-					bDone = true;
-				}
+				objPool = objQueue.NextPool();
+			}
+			if (objPool != null)
+			{
+				objPool.SendMessage(objMessage);
+				objPool.StopControlProcess();
+				bDone = true;
 			}
 			return bDone;
 		}
@@ -106,20 +98,21 @@ namespace GarlaDor.Network
 			}
 		}
 
-		private INetServerPool NextPool(out int nIndex)
+		private INetServerPool NextPool()
 		{
 			INetServerPool objPool = null;
-			nIndex = 0;
-			int nCount = m_oPools.Count();
-			if (nCount > 0)
+			lock (this)
 			{
-				if (m_nNext >= nCount)
+				int nCount = m_oPools.Count();
+				if (nCount > 0)
 				{
-					m_nNext = 0;
+					if (m_nNext >= nCount)
+					{
+						m_nNext = 0;
+					}
+					objPool = (INetServerPool)m_oPools.Get(m_nNext);
+					m_nNext++;
 				}
-				nIndex = m_nNext;
-				objPool = (INetServerPool)m_oPools.Get(nIndex);
-				m_nNext++;
 			}
 			return objPool;
 		}

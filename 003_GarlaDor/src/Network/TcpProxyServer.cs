@@ -53,11 +53,6 @@ namespace GarlaDor.Network
 			AutomationController.NOTIFY_AutObservers(objAutObserverParam, new UpdateObserverCallback(this.OnObserverNotified));
 		}
 
-		protected override void OnClosed()
-		{
-			AppGlobals.SET_ServiceInfo("stopped", AppGlobals.SERVICE_IP, AppGlobals.SERVICE_PORT);
-		}
-
 		public void OnObserverNotified(StringTable objAutObserverParam)
 		{
 		}

@@ -11,8 +11,6 @@ namespace GarlaDor.Network
 	/// </summary>
 	public class UdpProxyServer : ProxyServerBase
 	{
-		private int m_nBufferSize = 512;
-
 		public UdpProxyServer(INetProtocol objNetProtocolPrototype) : base(objNetProtocolPrototype)
 		{
 		}
@@ -36,7 +34,7 @@ namespace GarlaDor.Network
 		protected override void AcceptNext()
 		{
 			Socket objSocket = m_objSocket;
-			byte[] arrBuffer = new byte[m_nBufferSize];
+			byte[] arrBuffer = new byte[512];
 			EndPoint objSender = new IPEndPoint(IPAddress.Any, 0);
 			int nReceived = objSocket.ReceiveFrom(arrBuffer, 0, arrBuffer.Length, SocketFlags.None, ref objSender);
 			byte[] arrMessage = new byte[nReceived];
