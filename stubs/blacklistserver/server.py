@@ -21,7 +21,7 @@ LIST = os.path.join(os.path.dirname(os.path.abspath(__file__)), "blacklist.xml")
 def report(body):
 	fields = urllib.parse.parse_qs(body, keep_blank_values=True)
 	try:
-		text = base64.b64decode(urllib.parse.unquote(fields.get("reportlink", [""])[0])).decode("utf-8")
+		text = base64.b64decode(fields.get("reportlink", [""])[0]).decode("utf-8")
 	except Exception:
 		return "<result>refused: the report is not base64 of link;comment</result>"
 	link, _, comment = text.partition(";")

@@ -140,7 +140,6 @@ namespace GarlaDor.Automation {
 				objAutObserverParam.Add(AutomationConstants.AUT_OBSERVER_ValueKey_UPD_FLAG, AutomationConstants.AUT_OBSERVER_ValueKey_UPD_ERROR);
 				objAutObserverParam.Add(AutomationConstants.AUT_OBSERVER_ValueKey_UPD_INFOS, objLoadError.Error().FormatAll());
 			} else {
-				UpdateList.UPDATES = objUpdates;
 				TextBuilder objInfos = new TextBuilder();
 				int nCount = 0;
 				for(int i=0;i<objUpdates.Count();i++) {

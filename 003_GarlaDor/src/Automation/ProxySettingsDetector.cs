@@ -3,18 +3,12 @@ using Microsoft.Win32;
 
 namespace GarlaDor.Automation {
 	using ResultBase = GarlaDor.Common.ResultBase;
-	using SuccessResult = GarlaDor.Common.SuccessResult;
-	using ErrorCatalog = GarlaDor.Common.ErrorCatalog;
-	using ErrorList = GarlaDor.Common.ErrorList;
 	using StringTable = GarlaDor.Common.StringTable;
 	/// <summary>
 	/// ProxySettingsDetector reports the proxy settings of the Internet Settings (IE) in the registry
 	/// and keeps the flag for the automatic proxy settings (automatic_proxy_settings, 1/0)
 	/// </summary>
 	public class ProxySettingsDetector : AutomationBase {
-		private string m_strInternetSettings = "Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings";
-		private string m_strProxyServer = "ProxyServer";
-
 		#region constructor
 		public ProxySettingsDetector(string strName, StringTable objAutConfig, AutomationController objParent) : base(strName, objAutConfig, objParent) {}
 		#endregion
@@ -27,24 +21,7 @@ namespace GarlaDor.Automation {
 			supportedCommands.Add(AutomationConstants.AUT_OBSERVER_Command_ObtainProxySettingsIE,AutomationConstants.AUT_OBSERVER_Command_ObtainProxySettingsIE);
 			supportedCommands.Add(AutomationConstants.AUT_OBSERVER_ValueKey_ModifyFlagAutomaticProxySettings,AutomationConstants.AUT_OBSERVER_ValueKey_ModifyFlagAutomaticProxySettings);
 			AutomationController.ADD_AutObserver(this);
-			ResultBase objError = new SuccessResult();
-			ErrorList objErrorCollector = new ErrorList();
-			try
-			{
-				ResultBase objConfigError = base.Init();
-				if(!objConfigError.IsValid()) {
-					objErrorCollector.Add(objConfigError.Error());
-				}
-			}
-			catch(Exception e)
-			{
-				objErrorCollector.Add(ErrorCatalog.GetError("CAutDetectProxy.Init",e.Message + ";" + BuildContext("Automation Name:--s1--", this.automationName,"")));
-			}
-
-			if(objErrorCollector.Count() > 0 ) {
-				objError = new ErrorList(objErrorCollector);
-			}
-			return objError;
+			return base.Init();
 		}
 		/// <summary>
 		/// KAPSELUNG der CALLBACK METHODE
@@ -78,13 +55,13 @@ namespace GarlaDor.Automation {
 			string strProxyEnabled = AutomationConstants.CONST_DEACTIVATED;
 			try
 			{
-				RegistryKey objKey = Registry.CurrentUser.OpenSubKey(m_strInternetSettings);
+				RegistryKey objKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings");
 				if(objKey!=null) {
 					object objEnabled = objKey.GetValue(AutomationConstants.FIELD_PROXY_ENABLED_IE);
 					if(objEnabled!=null && objEnabled.ToString()==AutomationConstants.CONST_ENABLED) {
 						strProxyEnabled = AutomationConstants.CONST_ACTIVATED;
 					}
-					object objServer = objKey.GetValue(m_strProxyServer);
+					object objServer = objKey.GetValue("ProxyServer");
 					if(objServer!=null) {
 						string[] arrEntries = objServer.ToString().Split(';');
 						for(int i=0;i<arrEntries.Length;i++) {

@@ -10,7 +10,6 @@ namespace GarlaDor.Http
 	//             Schluessel: type, lastchange (Datum der Aufnahme), desc_<sprache> (Beschreibung je Sprache)
 	public class BlacklistEntry
 	{
-		private String m_strName = "";
 		private StringTable m_objProperties = null;
 		private String m_strType = "";
 		private int m_nPosition = -1;
@@ -25,9 +24,7 @@ namespace GarlaDor.Http
 
 		public BlacklistEntry(String strName, StringTable objProperties)
 		{
-			m_strName = strName;
 			m_objProperties = objProperties;
-			RedirectionUrl = new StringTable();
 		}
 
 		// Methode.....: Initialize
@@ -36,16 +33,15 @@ namespace GarlaDor.Http
 		{
 			m_strType = m_objProperties.Get("type");
 			Reason = m_objProperties.Get("lastchange");
-			StringTable objDescriptions = new StringTable();
+			RedirectionUrl = new StringTable();
 			for (int i = 0; i < m_objProperties.Count(); i++)
 			{
 				String strKey = m_objProperties.GetKeyAt(i);
 				if (strKey != null && strKey.IndexOf("desc_") == 0)
 				{
-					objDescriptions.Add(strKey.Substring(5), m_objProperties.Get(i));
+					RedirectionUrl.Add(strKey.Substring(5), m_objProperties.Get(i));
 				}
 			}
-			RedirectionUrl = objDescriptions;
 		}
 
 		public String GetEntryType()
@@ -58,9 +54,9 @@ namespace GarlaDor.Http
 			return m_strType;
 		}
 
+		// der Name ist der Schluessel des Eintrags in der Liste
 		public void SetName(String strName)
 		{
-			m_strName = strName;
 		}
 
 		// Position des Musters (kleiner 0: an beliebiger Stelle)

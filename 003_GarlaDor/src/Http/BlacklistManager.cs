@@ -35,7 +35,6 @@ namespace GarlaDor
 
             private DateTime m_dtLastUpdate = DateTime.MinValue;
             private DateTime m_dtLastSync = DateTime.MinValue;
-            private DateTime m_dtNextSync = DateTime.MinValue;
 
 	        public BlacklistManager()
 	        {
@@ -136,12 +135,10 @@ namespace GarlaDor
                     }
                     if (wrx.IsValid() == false && System.IO.File.Exists(m_backupFile) == true)
                     {
-                        AppGlobals.WRITE_ToStdout("EXCEPTION: " + wrx.Error().FormatAll() + " loading the blacklist backup " + m_backupFile);
                         objList = new UrlBlacklist();
                         wrx = objList.LoadBlacklist(m_backupFile, "", m_maxEntries, m_format);
                     }
                     m_dtLastSync = DateTime.Now;
-                    m_dtNextSync = m_dtLastSync.AddMilliseconds(m_interval);
                     if (wrx.IsValid() == true)
                     {
                         objList.SetPhishingToolkitCheck(m_ptBlocker);
@@ -240,7 +237,7 @@ namespace GarlaDor
 
             public DateTime GetNextSync()
             {
-                return m_dtNextSync;
+                return m_dtLastSync.AddMilliseconds(m_interval);
             }
 
             public string GetName()

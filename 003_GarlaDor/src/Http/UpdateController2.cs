@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 
 using GarlaDor.Common;
 
@@ -37,14 +36,7 @@ namespace GarlaDor.Http
 						cdata			= cdata.Substring( 0, cdata.IndexOf( m_sRootEnd ) + m_sRootEnd.Length );
 						m_objIdnCCDMetaInfoColl	= new GarlaDor.Common.ObjectDictionary();
 						GarlaDor.Common.ResultBase objError	= ParseXmlString( cdata, GetSchema() );
-						if ( objError.IsValid() )
-						{
-							m_dtOnlineChange	= System.DateTime.Now;
-						}
-						else
-						{
-							objErr.Add( objError.Error() );
-						}
+						if ( !objError.IsValid() ) objErr.Add( objError.Error() );
 					}
 					else
 					{
@@ -69,11 +61,9 @@ namespace GarlaDor.Http
 		{
 			m_objIdnCCDMetaInfoColl		= new GarlaDor.Common.ObjectDictionary();
 			GarlaDor.Common.ResultBase e	= ParseXml( sFile, GetSchema() );
-			m_bLoaded					= e.IsValid();
-			if ( m_bLoaded )
+			if ( e.IsValid() )
 			{
 				m_sSource		= m_objIdnCCDMetaInfo.Get( "source" );
-				m_dtLastChange	= File.GetLastWriteTime( sFile );
 			}
 			return e;
 		}
