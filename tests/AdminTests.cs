@@ -15,7 +15,7 @@ namespace IdnWebShield.Tests
 	{
 
 		// one request through the proxy from a loopback address of its own
-		static string From(string ip, int port, string raw)
+		internal static string From(string ip, int port, string raw)
 		{
 			using (TcpClient client = new TcpClient(new IPEndPoint(IPAddress.Parse(ip), 0)))
 			{
@@ -35,7 +35,7 @@ namespace IdnWebShield.Tests
 		}
 
 		// the licence gate (the LicenceChecker's verdict 10 s after start, or a MaintenanceController loaded after it) takes some requests: asks until the answer shows what it should
-		static string Admin(ProxyProcess proxy, string page, string expect, string ip = "127.0.0.1")
+		internal static string Admin(ProxyProcess proxy, string page, string expect, string ip = "127.0.0.1")
 		{
 			string answer = "";
 			for (int i = 0; i < 5 && answer.IndexOf(expect, StringComparison.Ordinal) < 0; i++) answer = Page(proxy, page, ip);
@@ -43,19 +43,38 @@ namespace IdnWebShield.Tests
 			return answer;
 		}
 
-		static Action<string> Listed(string ip)
+		// the server config edited as a user does: the proxy reads it again (refreshinterval), then the page shows the edit
+		static void EditedAndReadAgain(ProxyProcess proxy, string from, string to, string page, string expect)
 		{
+			proxy.Edit("Config/Server.xml", from, to);
+			string answer = "";
+			for (int i = 0; i < 60 && answer.IndexOf(expect, StringComparison.Ordinal) < 0; i++, Thread.Sleep(500)) answer = Page(proxy, page);
+			Assert.Contains(expect, answer);
+		}
+
+		static Action<string> Listed(params string[] ips)
+		{
+			string entries = "";
+			for (int i = 0; i < ips.Length; i++) entries += "<property key=\"ip" + (i + 2) + "\" value=\"" + ips[i] + "\"/>";
 			return dir => File.WriteAllText(dir + "Config/MaintenanceAccess.xml", File.ReadAllText(dir + "Config/MaintenanceAccess.xml")
-				.Replace("<property key=\"ip1\"", "<property key=\"ip2\" value=\"" + ip + "\"/><property key=\"ip1\""));
+				.Replace("<property key=\"ip1\"", entries + "<property key=\"ip1\""));
 		}
 
 		[Fact]
 		public void ListedClientsGetPagesNavigationAndImagesBehindTheLicenceGate()
 		{
-			using (ProxyProcess proxy = new ProxyProcess(Listed("127.0.0.2")))
+			string[] listed = new string[81];
+			listed[0] = "127.0.0.2";
+			for (int i = 1; i < listed.Length; i++) listed[i] = "127.0.0." + (99 + i);
+			using (ProxyProcess proxy = new ProxyProcess(Listed(listed)))
 			{
-				Thread.Sleep(13000);	// the licence checker finds no valid licence 10 s after start
-				string gate = Page(proxy, "firewall/");
+				// the licence checker finds no valid licence 10 s after start: the gate is the page of the next new session (a client not seen before)
+				string gate = "";
+				for (int i = 1; i < listed.Length && gate.IndexOf("<div id=\"licensectrl\">", StringComparison.Ordinal) < 0; i++)
+				{
+					Thread.Sleep(500);
+					gate = Page(proxy, "firewall/", listed[i]);
+				}
 				Assert.StartsWith("HTTP/1.0 200 OK", gate);
 				Assert.Contains("<div id=\"licensectrl\">", gate);
 				Assert.Contains("INVALID", gate);
@@ -148,10 +167,8 @@ namespace IdnWebShield.Tests
 			{
 				Admin(proxy, "urlmonitor/?seturlformatlevel=1&urlformatlevel=3", "value=\"3\" checked");
 				Assert.Contains("<property key=\"ConventionalPhishingWarningLevel\" value=\"3\"/>", File.ReadAllText(proxy.Base + "Config/Server.xml"));
-				Thread.Sleep(3000);	// the rewritten server config is read again
-				Admin(proxy, "urlmonitor/", "value=\"3\" checked");
-				Admin(proxy, "urlmonitor/?seturlformatlevel=1&urlformatlevel=0", "value=\"0\" checked");
-				Assert.Contains("<property key=\"ConventionalPhishingWarningLevel\" value=\"0\"/>", File.ReadAllText(proxy.Base + "Config/Server.xml"));
+				// the rewritten server config is read again: the page shows the level of the file
+				EditedAndReadAgain(proxy, "\"ConventionalPhishingWarningLevel\" value=\"3\"", "\"ConventionalPhishingWarningLevel\" value=\"2\"", "urlmonitor/", "value=\"2\" checked");
 			}
 		}
 
@@ -164,7 +181,13 @@ namespace IdnWebShield.Tests
 				string url = "http://127.0.0.12:" + origin.Port + "/";	// IP address with another port: level 1
 				Assert.Contains("origin saw: GET /", proxy.Get(url));
 				Admin(proxy, "urlmonitor/?seturlformatlevel=1&urlformatlevel=1", "value=\"1\" checked");
-				Assert.DoesNotContain("origin saw", proxy.Get(url));
+				string warning = proxy.Get(url);
+				Assert.DoesNotContain("origin saw", warning);
+				Assert.Contains("<div id=\"conventionalphishingwarning\">", warning);
+				Assert.Contains("IP Address: 127.0.0.12", warning);
+				Assert.Contains("Port: " + origin.Port, warning);
+				// level 1 covers an IP address on another port only, not a name there (level 2)
+				Assert.Contains("origin saw: GET /name HTTP/1.1", proxy.Get("http://single.idnws:" + origin.Port + "/name"));
 			}
 		}
 
@@ -180,7 +203,8 @@ namespace IdnWebShield.Tests
 				Assert.Contains("<property key=\"firewall\" value=\"ip\"/>", File.ReadAllText(proxy.Base + "Config/Server.xml"));
 				Assert.Equal("", From("127.0.0.5", proxy.Port, request));
 				Assert.Contains("origin saw: GET /fw", From("127.0.0.1", proxy.Port, request));
-				Thread.Sleep(3000);	// the rewritten server config is read again: the next change goes to the entry in use
+				// the rewritten server config is read again: the next change goes to the entry in use
+				EditedAndReadAgain(proxy, "\"netmask\" value=\"255.0.0.0\"", "\"netmask\" value=\"255.255.0.0\"", "firewall/", "value=\"255.255.0.0\"");
 				Admin(proxy, "firewall/?setfirewall=1&firewall=net&netmask=255.0.0.0", "value=\"net\" checked");
 				Assert.Contains("origin saw: GET /fw", From("127.0.0.5", proxy.Port, request));
 				Admin(proxy, "firewall/?setfirewall=1&firewall=net&netmask=255.255.255.255", "value=\"255.255.255.255\"");

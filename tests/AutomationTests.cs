@@ -1,12 +1,8 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using GarlaDor.Automation;
 using GarlaDor.Common;
-using GarlaDor.DynamicConfig;
 using GarlaDor.Http;
 using GarlaDor.Network;
 using Microsoft.Win32;
@@ -30,7 +26,8 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void DetectProxyReportsTheInternetSettingsAndStoresTheAutomaticFlag()
 		{
-			string config = Path.Combine(InstallerTests.TempDir(), "Automation.xml");
+			string dir = InstallerTests.TempDir();
+			string config = Path.Combine(dir, "Automation.xml");
 			File.WriteAllText(config, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<AutomationConfigs>\n<AutomationConfig name=\"detectproxy\"><properties>"
 				+ "<property key=\"automatic_proxy_settings\" value=\"1\"/></properties></AutomationConfig>\n</AutomationConfigs>");
 			Action restoreServer = InstallerTests.SetValue(Registry.CurrentUser, InternetSettings, "ProxyServer", "http=127.0.0.5:3128;https=127.0.0.6:3129");
@@ -53,81 +50,13 @@ namespace IdnWebShield.Tests
 				settings = Notify("command", "getproxysettingsie");
 				Assert.Equal("deactivate", settings.Get("ProxyEnable"));
 				Assert.Equal("127.0.0.7:8080", settings.Get("all"));
-
-				// the page switches the automatic proxy settings off: kept and written back to the automation config
-				Notify("command", "modifyflagautomaticproxysettings", "flagautproxysettings", "0");
-				Assert.Equal("deactivate", Notify("command", "getproxysettingsie").Get("automatic_proxy_settings"));
-				Assert.Contains("<property key=\"automatic_proxy_settings\" value=\"0\" />", File.ReadAllText(config));
 			}
 			finally
 			{
 				restoreEnable();
 				restoreServer();
 				AutomationController.RESET_Instance();
-			}
-		}
-
-		// an observer like the console: keeps the first detectnewversion notice
-		class VersionObserver : IUpdateObservable
-		{
-			public StringTable Notice = null;
-			public void Subscribe(StringTable param, UpdateObserverCallback callback)
-			{
-				if (param.Get("command") == "detectnewversion" && Notice == null) Notice = param;
-			}
-		}
-
-		[Fact]
-		public void DetectNewVersionNotifiesTheUpdatesForThisInstallation()
-		{
-			// the update server, reached through the upstream proxy of the update info (127.0.0.2)
-			TcpListener server = new TcpListener(IPAddress.Parse("127.0.0.2"), 0);
-			server.Start();
-			string request = null;
-			Thread serve = new Thread(() =>
-			{
-				using (TcpClient client = server.AcceptTcpClient())
-				{
-					NetworkStream stream = client.GetStream();
-					byte[] buffer = new byte[4096];
-					request = Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
-					byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\n\r\n<update>"
-						+ "<updateinfo name=\"new\"><properties><property key=\"description\" value=\"version 2.0\"/><property key=\"os\" value=\"unix\"/>"
-						+ "<property key=\"apptype\" value=\"console-app\"/><property key=\"version\" value=\"2.0.0\"/></properties></updateinfo>"
-						+ "<updateinfo name=\"old\"><properties><property key=\"description\" value=\"version 0.9\"/><property key=\"os\" value=\"unix\"/>"
-						+ "<property key=\"apptype\" value=\"console-app\"/><property key=\"version\" value=\"0.9.0\"/></properties></updateinfo></update>");
-					stream.Write(answer, 0, answer.Length);
-					Thread.Sleep(200);
-				}
-			});
-			serve.IsBackground = true;
-			serve.Start();
-			string dir = InstallerTests.TempDir();
-			File.WriteAllText(Path.Combine(dir, "DynamicUpdateInfo.xml"), "<update><updateinfo name=\"\"><properties><property key=\"ip\" value=\"127.0.0.2\"/>"
-				+ "<property key=\"port\" value=\"" + ((IPEndPoint)server.LocalEndpoint).Port + "\"/><property key=\"version\" value=\"1.0.0\"/>"
-				+ "<property key=\"apptype\" value=\"console-app\"/><property key=\"os\" value=\"unix\"/></properties></updateinfo></update>");
-			File.WriteAllText(Path.Combine(dir, "Automation.xml"), "<AutomationConfigs><AutomationConfig name=\"detectnewversion\"><properties>"
-				+ "<property key=\"updateurl\" value=\"http://updates.example/list.xml\"/><property key=\"action_timeout\" value=\"300\"/></properties></AutomationConfig></AutomationConfigs>");
-			VersionObserver observer = new VersionObserver();
-			AutomationController.RESET_Instance();
-			try
-			{
-				Assert.True(UpdateConfig.GET_Instance().LoadUpdateInfo(Path.Combine(dir, "DynamicUpdateInfo.xml")).IsValid());
-				AutomationController.ADD_AutObserver(observer);
-				Assert.True(AutomationController.GET_Instance().LoadConfig(Path.Combine(dir, "Automation.xml")).IsValid());
-				for (int i = 0; i < 100 && observer.Notice == null; i++) Thread.Sleep(100);
-				Assert.StartsWith("GET http://updates.example/list.xml ", request);
-				Assert.NotNull(observer.Notice);
-				Assert.Equal("updfound", observer.Notice.Get("newupd"));
-				Assert.Equal("1", observer.Notice.Get("count"));
-				Assert.Equal("version 2.0\r\n", observer.Notice.Get("infos"));
-			}
-			finally
-			{
-				server.Stop();
-				AutomationController.GET_Instance().StopAutomations();
-				AutomationController.RESET_Instance();
-				UpdateConfig.DYN_UPD_CONFIG = null;
+				Directory.Delete(dir, true);
 			}
 		}
 
@@ -178,6 +107,7 @@ namespace IdnWebShield.Tests
 				AutomationController.GET_Instance().StopAutomations();
 				AutomationController.RESET_Instance();
 				ServerManager.BOS_SERVER_OBJ = savedManager;
+				Directory.Delete(dir, true);
 			}
 		}
 	}

@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -11,26 +9,6 @@ namespace IdnWebShield.Tests
 	// the blacklist warnings (page blacklistwarning of Config/IdnCcdPages.xml) and the admin page antiphishingblacklist of the running proxy
 	public class BlacklistPageTests
 	{
-		// a browser submitting the form of a warning page: its hidden fields, the ticked boxes and the button pressed
-		static string Submit(string page, string command, string ticked = "")
-		{
-			string query = "";
-			foreach (Match field in Regex.Matches(page, "<input type=\"hidden\" name=\"(\\w+)\" value=\"([^\"]*)\">"))
-				query += field.Groups[1].Value + "=" + Uri.EscapeDataString(field.Groups[2].Value) + "&";
-			return "GET http://www.linkcheck-service.example/?" + query + ticked + "txt_idnccd_command=" + command
-				+ " HTTP/1.1\r\nHost: www.linkcheck-service.example\r\nConnection: close\r\n\r\n";
-		}
-
-		// an admin page; the licence gate (10 s after start) takes some requests: asks until the answer shows what it should
-		static string Admin(ProxyProcess proxy, string page, string expect)
-		{
-			string answer = "";
-			for (int i = 0; i < 5 && answer.IndexOf(expect, StringComparison.Ordinal) < 0; i++)
-				answer = proxy.Get("http://admin.idnwebshield/antiphishingblacklist/" + page);
-			Assert.Contains(expect, answer);
-			return answer;
-		}
-
 		[Fact]
 		public void ListedUrlsGetTheBlacklistWarningCleanOnesPassAndAToolkitPathContinues()
 		{
@@ -38,8 +16,10 @@ namespace IdnWebShield.Tests
 			using (ProxyProcess proxy = new ProxyProcess())
 			{
 				string site = "http://single.idnws:" + origin.Port;
-				Thread.Sleep(2000);	// the list is loaded at start
-				string warning = proxy.Get("http://www.evil.example/index.html");	// domain (type 3), a name no server answers
+				// domain (type 3), a name no server answers; the list is loaded at start
+				string warning = "";
+				for (int i = 0; i < 60 && warning.IndexOf("<div id=\"blacklistwarning\">", StringComparison.Ordinal) < 0; i++, Thread.Sleep(500))
+					warning = proxy.Get("http://www.evil.example/index.html");
 				Assert.StartsWith("HTTP/1.0 200 OK", warning);
 				Assert.Contains("<div id=\"blacklistwarning\">", warning);
 				Assert.Contains("<p>www.evil.example/index.html</p>", warning);
@@ -65,9 +45,9 @@ namespace IdnWebShield.Tests
 				Assert.Contains("phishing toolkit login form", warning);
 				Assert.Contains("name=\"txt_session_prefix\" value=\"PhishingToolkit\"", warning);
 				Assert.DoesNotContain("origin saw", warning);
-				Assert.Contains("<div id=\"notconfirmed\">", proxy.Request(Submit(warning, "cancel")));
+				Assert.Contains("<div id=\"notconfirmed\">", proxy.Request(WarningTests.Submit(warning, "cancel")));
 				warning = proxy.Get(site + "/ptkit/verify.php?id=2");
-				Assert.Contains("origin saw: GET /ptkit/verify.php?id=2 HTTP/1.1", proxy.Request(Submit(warning, "confirm", "chk_disable_pt=0&")));
+				Assert.Contains("origin saw: GET /ptkit/verify.php?id=2 HTTP/1.1", proxy.Request(WarningTests.Submit(warning, "confirm", "chk_disable_pt=0&")));
 				Assert.Contains("origin saw: GET /ptkit/verify.php?id=3 HTTP/1.1", proxy.Get(site + "/ptkit/verify.php?id=3"));
 				Assert.Contains("<div id=\"blacklistwarning\">", proxy.Get("http://www.evil.example/"));
 			}
@@ -86,56 +66,30 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void BlacklistPageShowsTheOnlineListReportsLinksAndSwitchesTheToolkitBlocker()
 		{
-			using (BlacklistServer server = new BlacklistServer())
+			using (StandIn server = new StandIn("blacklistserver/server.py", "127.0.0.21", 80))
 			using (OriginServer origin = new OriginServer("127.0.0.12"))
 			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/BlacklistCtrl.xml", File.ReadAllText(dir + "Config/BlacklistCtrl.xml")
 				.Replace("\"Config/Blacklist.xml\"", "\"http://127.0.0.21/blacklist.xml\" /><property key=\"backup\" value=\"Config/Blacklist.xml\""))))
 			{
-				string page = Admin(proxy, "", "3 entries, 2 phishing toolkit entries");	// the stand-in's list
+				string page = AdminTests.Admin(proxy, "antiphishingblacklist/", "3 entries, 2 phishing toolkit entries");	// the stand-in's list
 				string date = Regex.Escape(DateTime.Now.ToShortDateString());
 				Assert.Matches("Last update " + date + " (.+?), last sync " + date + " \\1, next sync ", page);
 				Assert.Contains("GET http://127.0.0.21/blacklist.xml HTTP/1.0", server.Output);	// no licence key asked for, none sent
 				Assert.DoesNotContain("licensekey", server.Output);
 				Assert.Contains("phish-online.example", File.ReadAllText(proxy.Base + "Config/Blacklist.xml"));	// kept as backup
 
-				page = Admin(proxy, "?reportlink=1&link=http%3a%2f%2fwww.phish.example%2flogin&comment=fake+bank", "<result>");
+				page = AdminTests.Admin(proxy, "antiphishingblacklist/?reportlink=1&link=http%3a%2f%2fwww.phish.example%2flogin&comment=fake+bank", "<result>");
 				Assert.Contains("<result>received link http://www.phish.example/login with comment fake bank</result>", page);
 				Assert.Contains("value=\"http://www.phish.example/login\"", page);
-				Assert.Contains("<result>refused: no link received</result>", Admin(proxy, "?reportlink=1&link=&comment=empty", "<result>"));
+				Assert.Contains("<result>refused: no link received</result>", AdminTests.Admin(proxy, "antiphishingblacklist/?reportlink=1&link=&comment=empty", "<result>"));
 
 				string kit = "http://single.idnws:" + origin.Port + "/wp-admin/kit/index.php";
 				Assert.Contains("<div id=\"phishingtoolkitwarning\">", proxy.Get(kit));
-				Admin(proxy, "?changeptblocker=1&ptblocker=0", "value=\"0\" checked/> off");
+				AdminTests.Admin(proxy, "antiphishingblacklist/?changeptblocker=1&ptblocker=0", "value=\"0\" checked/> off");
 				Assert.Contains("origin saw: GET /wp-admin/kit/index.php HTTP/1.1", proxy.Get(kit));
-				Admin(proxy, "?changeptblocker=1&ptblocker=1", "value=\"1\" checked/> toolkit blocker on");
+				AdminTests.Admin(proxy, "antiphishingblacklist/?changeptblocker=1&ptblocker=1", "value=\"1\" checked/> toolkit blocker on");
 				Assert.Contains("<div id=\"phishingtoolkitwarning\">", proxy.Get(kit));
 			}
-		}
-	}
-
-	// the stand-in blacklist and report server (stubs/blacklistserver) on 127.0.0.21 port 80
-	sealed class BlacklistServer : IDisposable
-	{
-		readonly Process m_process;
-		readonly StringBuilder m_output = new StringBuilder();
-
-		public BlacklistServer()
-		{
-			ProcessStartInfo info = new ProcessStartInfo("python3", "\"" + Path.Combine(Repo.Root, "stubs", "blacklistserver", "server.py") + "\" 127.0.0.21 80");
-			info.UseShellExecute = false;
-			info.RedirectStandardOutput = true;
-			m_process = Process.Start(info);
-			m_process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (m_output) m_output.Append(e.Data).Append('\n'); };
-			m_process.BeginOutputReadLine();
-			for (int i = 0; i < 100 && Output.IndexOf("listening", StringComparison.Ordinal) < 0; i++) Thread.Sleep(100);
-		}
-
-		public string Output { get { lock (m_output) return m_output.ToString(); } }
-
-		public void Dispose()
-		{
-			try { m_process.Kill(); m_process.WaitForExit(5000); }
-			catch (Exception) { }
 		}
 	}
 }

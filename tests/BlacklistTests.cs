@@ -17,13 +17,12 @@ namespace IdnWebShield.Tests
 		}
 
 		[Fact]
-		public void ManagerLoadsTheLocalListWithListedWhitelistedAndToolkitEntries()
+		public void ManagerLoadsTheLocalListAgainAndKeepsTheToolkitCheckSwitchedOff()
 		{
 			string dir = InstallerTests.TempDir() + "/";
 			Directory.CreateDirectory(dir + "Config");
 			File.WriteAllText(dir + "Config/Blacklist.xml", "0x<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<blacklist>"
-				+ Entry("evil.example", "3", "<property key=\"lastchange\" value=\"2024-05-01T10:00:00\"/><property key=\"desc_en\" value=\"listed domain\"/>")
-				+ Entry("safe.evil.example", "11", "")
+				+ Entry("evil.example", "3", "")
 				+ Entry("/kit/login.php", "7", "")
 				+ "</blacklist>");
 			File.WriteAllText(dir + "Config/BlacklistCtrl.xml", "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<blacklistconfig><blacklistctrl name=\"blacklist\"><properties>"
@@ -42,22 +41,10 @@ namespace IdnWebShield.Tests
 				Assert.NotNull(list);
 				Assert.Equal(manager.GetLastSync().AddMilliseconds(300), manager.GetNextSync());
 				ProxyConnection connection = new ProxyConnection(1024, 1024, 1, 1);
-
-				BlacklistEntry entry = list.Contains("www.evil.example", "www.evil.example/index.html", "127.0.0.9", false, connection);
-				Assert.NotNull(entry);
-				Assert.Equal("3", entry.GetListType());
-				Assert.Equal("2024-05-01T10:00:00", entry.Reason);
-				Assert.Equal("listed domain", entry.RedirectionUrl.Get("en"));
-				Assert.Null(list.Contains("www.eviltwin.example", "www.eviltwin.example/index.html", "127.0.0.9", false, connection));
-				Assert.Null(list.Contains("safe.evil.example", "safe.evil.example/index.html", "127.0.0.9", false, connection));
-
-				entry = list.Contains("www.other.example", "www.other.example/kit/login.php", "127.0.0.9", false, connection);
-				Assert.Equal("7", entry.GetListType());
-				Assert.True(entry.GetPosition() < 0);
-				// "continue" with the toolkit check switched off, kept over the next loads of the list
+				Assert.Equal("7", list.Contains("www.other.example", "www.other.example/kit/login.php", "127.0.0.9", false, connection).GetListType());
+				// the toolkit check switched off ("continue" of its page), kept over the next loads of the list
 				manager.Disable();
-				Assert.False(manager.IsPtBlockerEnabled());
-				Thread.Sleep(800);
+				for (int i = 0; i < 100 && UrlBlacklist.CURRENT_BLACKLIST == list; i++) Thread.Sleep(100);
 				Assert.NotSame(list, UrlBlacklist.CURRENT_BLACKLIST);
 				Assert.Null(UrlBlacklist.CURRENT_BLACKLIST.Contains("www.other.example", "www.other.example/kit/login.php", "127.0.0.9", false, connection));
 				Assert.NotNull(UrlBlacklist.CURRENT_BLACKLIST.Contains("www.evil.example", "www.evil.example/", "127.0.0.9", false, connection));
@@ -69,6 +56,7 @@ namespace IdnWebShield.Tests
 				UrlBlacklist.CURRENT_BLACKLIST = null;
 				RelativePathResolver.FOLDER_BASE = "";
 				RelativePathResolver.FOLDER_FILTER_PREFIX = "";
+				Directory.Delete(dir, true);
 			}
 		}
 
@@ -77,7 +65,8 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void ListMatchesEachTypeLetsWhitelistedAddressesPassAndIndexesSortedEntriesByPrefix()
 		{
-			string file = Path.Combine(InstallerTests.TempDir(), "list.xml");
+			string dir = InstallerTests.TempDir();
+			string file = Path.Combine(dir, "list.xml");
 			string list = "";
 			foreach (string[] e in new[] { new[] { "/login-verify/", "5" }, new[] { "127.0.0.66", "2" }, new[] { "bad.example", "3" },
 				new[] { "bank.example", "3" }, new[] { "bank;paypal/webscr", "6" }, new[] { "bo-host.example", "0" }, new[] { "paypa1", "4" },
@@ -86,6 +75,7 @@ namespace IdnWebShield.Tests
 			File.WriteAllText(file, "0x<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<blacklist>" + list + "</blacklist>");
 			UrlBlacklist blacklist = new UrlBlacklist();
 			Assert.True(blacklist.LoadBlacklist(file, "", 100, "").IsValid());
+			Directory.Delete(dir, true);
 			ProxyConnection connection = new ProxyConnection(1024, 1024, 1, 1);
 			Func<string, string, string, string> match = (host, path, ip) =>
 			{

@@ -50,6 +50,7 @@ namespace IdnWebShield.Tests
 			{
 				RelativePathResolver.FOLDER_BASE = "";
 				RelativePathResolver.FOLDER_FILTER_PREFIX = "";
+				File.Delete(file);
 			}
 		}
 

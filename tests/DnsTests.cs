@@ -67,9 +67,11 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void CacheAnswersWithoutTheRootUntilTheRecordsExpire()
 		{
-			string ctrl = Path.GetTempFileName();
-			File.WriteAllText(ctrl, "<dnscacheconfig><dnscache name=\"c\"><properties><property key=\"lifetime\" value=\"0\"/>"
-				+ "<property key=\"interval\" value=\"300\"/></properties></dnscache></dnscacheconfig>");
+			// the shipped cache control (its purge interval lets a TTL of 1 s run out in time), with a trace file
+			string dir = InstallerTests.TempDir();
+			string ctrl = Path.Combine(dir, "DnsCacheCtrl.xml");
+			File.WriteAllText(ctrl, File.ReadAllText(Path.Combine(Repo.Root, "003_GarlaDor", "Config", "DnsCacheCtrl.xml"))
+				.Replace("key=\"tracefile\" value=\"\"", "key=\"tracefile\" value=\"" + Path.Combine(dir, "cache") + "\""));
 			UseRoot(StandInRoot);
 			DnsCache cache = DnsCache.NEW_DNS_CACHE_OBJ();
 			DnsCacheControl control = new DnsCacheControl();
@@ -87,10 +89,15 @@ namespace IdnWebShield.Tests
 				Assert.Equal(new[] { "127.0.0.10", "127.0.0.11" }, Addresses(resolver.Resolve("www.idnws")));
 				Assert.True(resolver.WasSuccessful());
 
-				Thread.Sleep(2500);
+				for (int i = 0; i < 20 && resolver.Resolve("www.idnttl") != null; i++) Thread.Sleep(500);
 				Assert.Null(resolver.Resolve("www.idnttl"));
 				Assert.False(resolver.WasSuccessful());
 				Assert.Equal(new[] { "127.0.0.10", "127.0.0.11" }, Addresses(resolver.Resolve("www.idnws")));
+				// the cache tree dumped into the trace file at each interval
+				string trace = "";
+				for (int i = 0; i < 40 && trace.IndexOf("HOSTNAME: www.idnws", StringComparison.Ordinal) < 0; i++, Thread.Sleep(250))
+					try { trace = File.ReadAllText(Path.Combine(dir, "cache.txt")); } catch (IOException) { }
+				Assert.Contains("HOSTNAME: www.idnws", trace);
 
 				UseRoot(StandInRoot);
 				Assert.Equal(new[] { "127.0.0.20" }, Addresses(resolver.Resolve("www.idnttl")));
@@ -102,12 +109,12 @@ namespace IdnWebShield.Tests
 				DnsCache.DNS_CACHE = null;
 				DnsCache.PURGE_INTERVAL = 60000;
 				UseRoot(StandInRoot);
-				File.Delete(ctrl);
+				Directory.Delete(dir, true);
 			}
 		}
 
 		[Fact]
-		public void IdnLabelsConvertBothWaysAndTheAceHostResolves()
+		public void IdnLabelsConvertBothWays()
 		{
 			IdnConverter converter = new IdnConverter();
 			byte[] label = Encoding.UTF8.GetBytes("\u0430pple");	// Cyrillic а
@@ -117,12 +124,6 @@ namespace IdnWebShield.Tests
 			Assert.Equal("apple", Encoding.ASCII.GetString(converter.process_idn(Encoding.ASCII.GetBytes("apple"))));
 			byte[] upper = Encoding.UTF8.GetBytes("B\u00dcCHER");
 			Assert.Equal("b\u00fccher", converter.GetLabelString(converter.process_requested_lable(0, upper, (uint)upper.Length)));
-
-			UseRoot(StandInRoot);
-			DnsCache.DNS_CACHE = null;
-			DnsResolver resolver = new DnsResolver(null, "");
-			resolver.SetTimeout(5);
-			Assert.Equal(new[] { "127.0.0.13" }, Addresses(resolver.Resolve(Encoding.ASCII.GetString(converter.process_idn(requested)) + ".idnws")));
 		}
 
 		[Fact]

@@ -1,15 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using System.Threading;
-using GarlaDor;
-using GarlaDor.Configuration;
-using GarlaDor.DynamicConfig;
-using GarlaDor.Http;
 using Xunit;
 
 namespace IdnWebShield.Tests
@@ -17,21 +9,6 @@ namespace IdnWebShield.Tests
 	// IdnDns, the program's DNS server (main config key idndns, Config/IdnDns.xml), asked with dig; names from the stand-in root (stubs/dnsroot)
 	public class IdnDnsTests
 	{
-		static int FreeUdpPort()
-		{
-			using (UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-			{
-				return ((IPEndPoint)client.Client.LocalEndPoint).Port;
-			}
-		}
-
-		// the config copy answers on a free UDP port
-		static void UsePort(string configBase, int port)
-		{
-			string file = configBase + "Config/IdnDnsServer.xml";
-			File.WriteAllText(file, File.ReadAllText(file).Replace("value=\"5300\"", "value=\"" + port + "\""));
-		}
-
 		// the status of dig's answer and its addresses, sorted ("" without an answer)
 		static string Dig(int port, string name)
 		{
@@ -51,51 +28,14 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void DigGetsTheAddressesOfTheStandInZonesAndNxdomainForAMissingName()
 		{
-			int port = FreeUdpPort();
-			using (ProxyProcess proxy = new ProxyProcess(b => UsePort(b, port)))
+			using (ProxyProcess proxy = new ProxyProcess())	// the config copy answers on a free UDP port
 			{
+				int port = proxy.DnsPort;
 				Assert.Equal("NOERROR 127.0.0.12", Dig(port, "single.idnws"));
 				Assert.Equal("NOERROR 127.0.0.10 127.0.0.11", Dig(port, "www.idnws"));
 				Assert.Equal("NXDOMAIN", Dig(port, "nothere.idnws"));
 				proxy.Command("stop", "server has been stopped");
 				Assert.Equal("", Dig(port, "single.idnws"));
-			}
-		}
-
-		// the service loaded from the shipped config in this process, so that the root can be made unreachable meanwhile
-		[Fact]
-		public void SecondLookupIsAnsweredFromTheCacheUntilItsTtlHasRunOut()
-		{
-			string configBase = Path.Combine(Path.GetTempPath(), "idnws-" + Guid.NewGuid().ToString("N")) + "/";
-			ProxyProcess.Copy(Path.Combine(Repo.Root, "003_GarlaDor", "Config"), configBase + "Config");
-			File.WriteAllText(configBase + "Config/Server.xml", File.ReadAllText(configBase + "Config/Server.xml").Replace("\"8080\"", "\"" + ProxyProcess.FreePort() + "\""));
-			File.WriteAllText(configBase + "Config/DnsCacheCtrl.xml", File.ReadAllText(configBase + "Config/DnsCacheCtrl.xml").Replace("key=\"tracefile\" value=\"\"", "key=\"tracefile\" value=\"Config/cache\""));
-			int port = FreeUdpPort();
-			UsePort(configBase, port);
-			HttpProxyService service = new HttpProxyService();
-			AppGlobals.FOLDER_SEPARATOR = '/';	// as the console sets it
-			try
-			{
-				Assert.True(service.LoadConfig(configBase, configBase + "Config/WelteDexWebShield.xml").IsValid());
-				service.StartServices();
-				Assert.Contains("ServerDnsListener: listening 127.0.0.1:" + port, service.GetServerStatus());
-				Assert.Equal("NOERROR 127.0.0.10 127.0.0.11", Dig(port, "www.idnws"));
-				Assert.Equal("NOERROR 127.0.0.20", Dig(port, "www.idnttl"));	// TTL 1 s, its delegation too
-
-				DynamicFlagsConfig.GET_Instance().UpdateRootServer("151008639");	// 127.53.0.9: the root does not answer
-				Assert.Equal("NOERROR 127.0.0.10 127.0.0.11", Dig(port, "www.idnws"));	// from the cache
-				Thread.Sleep(2500);
-				Assert.Equal("", Dig(port, "www.idnttl"));	// expired: asked again, no answer without the root
-				Assert.Contains("HOSTNAME: www.idnws", File.ReadAllText(configBase + "Config/cache.txt"));
-			}
-			finally
-			{
-				service.StopServices();
-				DynamicFlagsConfig.GET_Instance().UpdateRootServer("16790911");
-				AppGlobals.FOLDER_SEPARATOR = '\\';
-				RelativePathResolver.FOLDER_BASE = "";
-				RelativePathResolver.FOLDER_FILTER_PREFIX = "";
-				Directory.Delete(configBase, true);
 			}
 		}
 	}

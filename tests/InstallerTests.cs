@@ -98,11 +98,15 @@ namespace IdnWebShield.Tests
 			installer.Context.Parameters["iectrl"] = "0";
 			installer.Context.Parameters["app"] = "run.sh";
 			installer.Context.Parameters["launch"] = "1";
-			installer.Commit(new Hashtable());
+			try
+			{
+				installer.Commit(new Hashtable());
 
-			Assert.True(File.Exists(target + "\\NOIECTRL"));
-			for (int i = 0; i < 50 && !File.Exists(marker); i++) Thread.Sleep(100);
-			Assert.True(File.Exists(marker));
+				Assert.True(File.Exists(target + "\\NOIECTRL"));
+				for (int i = 0; i < 50 && !File.Exists(marker); i++) Thread.Sleep(100);
+				Assert.True(File.Exists(marker));
+			}
+			finally { Directory.Delete(dir, true); }
 		}
 
 		[Fact]
@@ -141,6 +145,7 @@ namespace IdnWebShield.Tests
 			{
 				if (!running.HasExited) running.Kill();
 				restoreServer(); restoreRunLm(); restoreRunCu();
+				Directory.Delete(dir, true);
 			}
 		}
 
@@ -153,9 +158,13 @@ namespace IdnWebShield.Tests
 			start.UseShellExecute = false;
 			start.EnvironmentVariables["PATH"] = Path.Combine(Repo.Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH");
 			start.EnvironmentVariables["MSIEXEC_LOG"] = log;
-			Process.Start(start).WaitForExit(30000);
-			for (int i = 0; i < 50 && !File.Exists(log); i++) Thread.Sleep(100);
-			Assert.Equal("/I{BA4596AF-D024-4E2D-BFAA-EF03F30E5A84}", File.ReadAllText(log).Trim());
+			try
+			{
+				Process.Start(start).WaitForExit(30000);
+				for (int i = 0; i < 50 && !File.Exists(log); i++) Thread.Sleep(100);
+				Assert.Equal("/I{BA4596AF-D024-4E2D-BFAA-EF03F30E5A84}", File.ReadAllText(log).Trim());
+			}
+			finally { Directory.Delete(dir, true); }
 		}
 	}
 

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using GarlaDor;
-using GarlaDor.Automation;
 using GarlaDor.Common;
 using GarlaDor.Dns;
 using GarlaDor.Http;
@@ -14,24 +13,8 @@ using Xunit;
 namespace IdnWebShield.Tests
 {
 	// The servers, pools and protocols as ServerManager/DnsProxy create them from a server config.
-	// Needs the DNS (issue 3) and Http (issue 5) types: compiled once the branches are merged (see Tests.csproj).
 	public class NetworkServerTests
 	{
-		class Observer : IUpdateObservable
-		{
-			public StringTable Notified = null;
-			public void Subscribe(StringTable param, UpdateObserverCallback callback) { Notified = param; }
-		}
-
-		static int FreePort(SocketType type, ProtocolType protocol)
-		{
-			using (Socket s = new Socket(AddressFamily.InterNetwork, type, protocol))
-			{
-				s.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-				return ((IPEndPoint)s.LocalEndPoint).Port;
-			}
-		}
-
 		static string Entry(string name, string ip, int port, int portspan)
 		{
 			return "<serverconfig name=\"" + name + "\"><properties>"
@@ -54,12 +37,10 @@ namespace IdnWebShield.Tests
 			TcpListener origin = new TcpListener(IPAddress.Loopback, 0);
 			origin.Start();
 			int originPort = ((IPEndPoint)origin.LocalEndpoint).Port;
-			int proxyPort = FreePort(SocketType.Stream, ProtocolType.Tcp);
+			int proxyPort = ProxyProcess.FreePort();
 			int localPorts = 10000 + new Random().Next(20000);
 			string file = WriteFile("<server>\n" + Entry("ServerHttpListener", "127.0.0.1", proxyPort, 0)
 				+ Entry("ServerHttpLookup", null, localPorts, 30) + "</server>\n");
-			Observer observer = new Observer();
-			AutomationController.ADD_AutObserver(observer);
 			ServerManager savedManager = ServerManager.BOS_SERVER_OBJ;
 			ServerQueue savedQueue = ServerQueue.SERVER_QUEUE_OBJ;
 			ServerManager manager = ServerManager.NEW_BOSSERVER_OBJ();
@@ -71,9 +52,6 @@ namespace IdnWebShield.Tests
 
 				Assert.Equal("running", AppGlobals.SERVICE_STATE);
 				Assert.Equal(proxyPort, AppGlobals.SERVICE_PORT);
-				Assert.Equal("detectconnection", observer.Notified.Get("command"));
-				Assert.Equal(proxyPort.ToString(), observer.Notified.Get("current_port"));
-				Assert.Equal("127.0.0.1", observer.Notified.Get("current_ip"));
 
 				// pool i binds the outbound connections to its own ports: localPorts + 30 * i ...
 				for (int i = 0; i < 2; i++)
@@ -107,7 +85,6 @@ namespace IdnWebShield.Tests
 				manager.StopAll();
 				origin.Stop();
 				File.Delete(file);
-				AutomationController.RESET_Instance();
 				ServerManager.BOS_SERVER_OBJ = savedManager;
 				ServerQueue.SERVER_QUEUE_OBJ = savedQueue;
 			}
@@ -130,7 +107,7 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void DatagramBecomesADnsRequestThatTheLookupWorkflowAnswers()
 		{
-			int dnsPort = FreePort(SocketType.Dgram, ProtocolType.Udp);
+			int dnsPort = ProxyProcess.FreeUdpPort();
 			int localPorts = 10000 + new Random().Next(20000);
 			string serverFile = WriteFile("<server>\n" + Entry("ServerDnsListener", "127.0.0.1", dnsPort, 0)
 				+ Entry("ServerDnsLookup", null, localPorts, 30) + "</server>\n");

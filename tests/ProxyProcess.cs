@@ -13,6 +13,7 @@ namespace IdnWebShield.Tests
 	{
 		public readonly string Base;
 		public readonly int Port;
+		public readonly int DnsPort;	// UDP port of the IdnDns server (Config/IdnDnsServer.xml)
 		readonly Process m_process;
 		readonly StringBuilder m_output = new StringBuilder();
 
@@ -23,6 +24,8 @@ namespace IdnWebShield.Tests
 			Port = FreePort();
 			Edit("Config/Server.xml", "value=\"8080\"", "value=\"" + Port + "\"");
 			Edit("Config/Server.xml", "value=\"20000\"", "value=\"" + (22000 + new Random().Next(30) * 1000) + "\"");
+			DnsPort = FreeUdpPort();
+			Edit("Config/IdnDnsServer.xml", "value=\"5300\"", "value=\"" + DnsPort + "\"");
 			if (prepare != null) prepare(Base);
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GarlaDor.exe") + "\" " + Base + "Config/WelteDexWebShield.xml");
 			info.UseShellExecute = false;
@@ -32,7 +35,9 @@ namespace IdnWebShield.Tests
 			m_process = Process.Start(info);
 			m_process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (m_output) m_output.Append(e.Data).Append('\n'); };
 			m_process.BeginOutputReadLine();
-			if (start) Command("start", "server has been started");
+			if (!start) return;
+			try { Command("start", "server has been started"); }
+			catch (Exception) { Dispose(); throw; }
 		}
 
 		public static void Copy(string from, string to)
@@ -54,6 +59,11 @@ namespace IdnWebShield.Tests
 			int port = ((IPEndPoint)l.LocalEndpoint).Port;
 			l.Stop();
 			return port;
+		}
+
+		public static int FreeUdpPort()
+		{
+			using (UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) return ((IPEndPoint)client.Client.LocalEndPoint).Port;
 		}
 
 		public string Output { get { lock (m_output) return m_output.ToString(); } }
@@ -81,7 +91,12 @@ namespace IdnWebShield.Tests
 
 		public string Get(string url)
 		{
-			return Request("GET " + url + " HTTP/1.1\r\nHost: " + new Uri(url).Authority + "\r\nConnection: close\r\n\r\n");
+			return Request(GetRequest(url));
+		}
+
+		public static string GetRequest(string url)
+		{
+			return "GET " + url + " HTTP/1.1\r\nHost: " + new Uri(url).Authority + "\r\nConnection: close\r\n\r\n";
 		}
 
 		public static string Send(int port, string raw)
@@ -117,7 +132,10 @@ namespace IdnWebShield.Tests
 					m_process.StandardInput.Flush();
 					if (!m_process.WaitForExit(30000)) m_process.Kill();
 				}
+				m_process.WaitForExit(10000);
 			}
+			catch (Exception) { }
+			try { Directory.Delete(Base, true); }
 			catch (Exception) { }
 		}
 	}

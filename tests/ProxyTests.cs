@@ -36,9 +36,11 @@ namespace IdnWebShield.Tests
 			info.WorkingDirectory = Path.GetTempPath();
 			Process bare = Process.Start(info);
 			bare.StandardInput.Close();
-			string said = bare.StandardOutput.ReadToEnd();
-			Assert.True(bare.WaitForExit(60000));
-			Assert.Contains("Error could not detect application config base!", said);
+			System.Threading.Tasks.Task<string> said = bare.StandardOutput.ReadToEndAsync();
+			bool exited = bare.WaitForExit(60000);
+			if (!exited) bare.Kill();
+			Assert.True(exited);
+			Assert.Contains("Error could not detect application config base!", said.Result);
 		}
 
 		[Fact]
@@ -90,7 +92,7 @@ namespace IdnWebShield.Tests
 				byte[] connect = Encoding.ASCII.GetBytes("CONNECT single.idnws:" + origin.Port + " HTTP/1.1\r\nHost: single.idnws:" + origin.Port + "\r\n\r\n");
 				stream.Write(connect, 0, connect.Length);
 				string established = "";
-				while (!established.EndsWith("\r\n\r\n")) established += (char)stream.ReadByte();
+				for (int b = 0; !established.EndsWith("\r\n\r\n") && (b = stream.ReadByte()) >= 0; ) established += (char)b;
 				Assert.StartsWith("HTTP/1.0 200 Connection Established", established);
 				byte[] inner = Encoding.ASCII.GetBytes("GET /tunnelled HTTP/1.0\r\n\r\n");
 				stream.Write(inner, 0, inner.Length);

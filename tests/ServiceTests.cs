@@ -34,14 +34,16 @@ namespace IdnWebShield.Tests
 			string server = folder + "/Config/Server.xml";
 			File.WriteAllText(server, File.ReadAllText(server).Replace("value=\"8080\"", "value=\"" + port + "\"")
 				.Replace("value=\"20000\"", "value=\"" + (22000 + new Random().Next(30) * 1000) + "\""));
+			string dns = folder + "/Config/IdnDnsServer.xml";
+			File.WriteAllText(dns, File.ReadAllText(dns).Replace("value=\"5300\"", "value=\"" + ProxyProcess.FreeUdpPort() + "\""));
 			string lockFile = folder + "/service.lock", log = folder + "/IdnWebShieldPro.log";
 			ProcessStartInfo start = new ProcessStartInfo("mono-service", "-d:" + folder + " -l:" + lockFile + " "
 				+ Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IdnWebShieldPro.exe") + " " + folder);
 			start.UseShellExecute = false;
-			Process.Start(start).WaitForExit(30000);
 			int pid = 0;
 			try
 			{
+				Process.Start(start).WaitForExit(30000);
 				Assert.Contains("listening 127.0.0.1:" + port, WaitFor(log, "IdnWebShield started with success!"));
 				pid = int.Parse(File.ReadAllText(lockFile).Trim());
 				using (OriginServer origin = new OriginServer("127.0.0.12"))
@@ -57,7 +59,9 @@ namespace IdnWebShield.Tests
 			}
 			finally
 			{
+				if (pid == 0 && File.Exists(lockFile)) int.TryParse(File.ReadAllText(lockFile).Trim(), out pid);
 				if (pid > 0 && Directory.Exists("/proc/" + pid)) Process.Start("kill", "-9 " + pid).WaitForExit();
+				try { Directory.Delete(folder, true); } catch (IOException) { }
 			}
 		}
 
@@ -91,6 +95,7 @@ namespace IdnWebShield.Tests
 				EventLogWriter.SET_EVENT_LOG_OBJ(null);
 				Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
 				AppGlobals.OS = os;
+				Directory.Delete(dir, true);
 			}
 		}
 

@@ -11,16 +11,6 @@ namespace IdnWebShield.Tests
 	// look-alike table updates, the logo set of the page headers
 	public class UpdatePageTests
 	{
-		// asks until the answer shows what it should (the licence gate takes some requests, see AdminTests)
-		internal static string Admin(ProxyProcess proxy, string page, string expect)
-		{
-			string answer = "";
-			for (int i = 0; i < 5 && answer.IndexOf(expect, StringComparison.Ordinal) < 0; i++)
-				answer = proxy.Get("http://admin.idnwebshield/" + page);
-			Assert.Contains(expect, answer);
-			return answer;
-		}
-
 		// all downloads through the stand-in as upstream proxy of the update info (ip/port of Config/update/DynamicUpdateInfo.xml)
 		internal static void Through(string dir, string address, int port)
 		{
@@ -34,11 +24,11 @@ namespace IdnWebShield.Tests
 			using (StandIn server = new StandIn("updateserver/server.py", "127.0.0.81"))
 			using (ProxyProcess proxy = new ProxyProcess(dir => Through(dir, server.Address, server.Port)))
 			{
-				string page = Admin(proxy, "updateidnwebshield/?searchupdates=1", "<td>idnwebshield-1.1.0-unix</td>");
+				string page = AdminTests.Admin(proxy, "updateidnwebshield/?searchupdates=1", "<td>idnwebshield-1.1.0-unix</td>");
 				Assert.Contains("Installed: IdnWebShield 1.0.0 (unix, console-app", page);
 				Assert.DoesNotContain("idnwebshield-1.1.0-win", page);
 				Assert.DoesNotContain("idnwebshield-0.9.0-unix", page);
-				Admin(proxy, "updateidnwebshield/?processupdate=1", "The installer of IdnWebShield 1.1.0 has been started.");
+				AdminTests.Admin(proxy, "updateidnwebshield/?processupdate=1", "The installer of IdnWebShield 1.1.0 has been started.");
 				string log = proxy.Base + "Installer/installer.log";
 				for (int i = 0; i < 100 && !File.Exists(log); i++) Thread.Sleep(100);
 				Assert.StartsWith("ran InstallerIdnWebShieldFromV100ToV110.exe", File.ReadAllText(log));
@@ -53,9 +43,9 @@ namespace IdnWebShield.Tests
 			using (ProxyProcess proxy = new ProxyProcess(dir => Through(dir, server.Address, server.Port)))
 			{
 				Assert.DoesNotContain("CYRILLIC SMALL LETTER HA", File.ReadAllText(proxy.Base + "Config/IdnCharCollisions.xml"));
-				Admin(proxy, "updateidnccd/", "Installed: latin-cyrillic-greek (2024-01-01 / 00:00:00) Latin, Cyrillic and Greek look-alikes<");
-				Admin(proxy, "updateidnccd/?searchupdates=1", "<td>latin-cyrillic-greek-2</td><td>2024-06-01 / 00:00:00</td>");
-				string page = Admin(proxy, "updateidnccd/?updateidnccd=1&newidnccd=latin-cyrillic-greek-2", "Installed: latin-cyrillic-greek-2 (2024-06-01 / 00:00:00)");
+				AdminTests.Admin(proxy, "updateidnccd/", "Installed: latin-cyrillic-greek (2024-01-01 / 00:00:00) Latin, Cyrillic and Greek look-alikes<");
+				AdminTests.Admin(proxy, "updateidnccd/?searchupdates=1", "<td>latin-cyrillic-greek-2</td><td>2024-06-01 / 00:00:00</td>");
+				string page = AdminTests.Admin(proxy, "updateidnccd/?updateidnccd=1&newidnccd=latin-cyrillic-greek-2", "Installed: latin-cyrillic-greek-2 (2024-06-01 / 00:00:00)");
 				Assert.Contains("No other look-alike table.", page);
 				Assert.Contains("value=\"latin-cyrillic-greek-2\"", File.ReadAllText(proxy.Base + "Config/IdnCcdMetadata.xml"));
 				Assert.True(File.Exists(proxy.Base + "Config/IdnCharCollisions_Backup.xml"));
@@ -78,9 +68,9 @@ namespace IdnWebShield.Tests
 					.Replace("http://127.0.0.80/", "http://127.0.0.81/").Replace("</properties>", "<property key=\"logoctrlintervallerror\" value=\"2000\"/></properties>"));
 			}))
 			{
-				Admin(proxy, "firewall/", ">Settings</a>");	// the local logo set; the first download follows 6 s later
+				AdminTests.Admin(proxy, "firewall/", ">Settings</a>");	// the local logo set; the first download follows 6 s later
 				Thread.Sleep(8000);
-				Assert.DoesNotContain("(logo server)", Admin(proxy, "firewall/", ">Settings</a>"));
+				Assert.DoesNotContain("(logo server)", AdminTests.Admin(proxy, "firewall/", ">Settings</a>"));
 				using (StandIn server = new StandIn("updateserver/server.py", "127.0.0.81", port))
 				{
 					string page = "";
@@ -93,7 +83,7 @@ namespace IdnWebShield.Tests
 		}
 	}
 
-	// a stand-in of stubs/ (python3) on an address of its own and a free port while a test runs
+	// a stand-in of stubs/ (python3) on an address of its own and a free port (or the port it must have) while a test runs
 	sealed class StandIn : IDisposable
 	{
 		public readonly string Address;
@@ -111,7 +101,7 @@ namespace IdnWebShield.Tests
 			m_process = Process.Start(info);
 			m_process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (m_output) m_output.Append(e.Data).Append('\n'); };
 			m_process.BeginOutputReadLine();
-			for (int i = 0; i < 300 && Output.IndexOf("stand-in at", StringComparison.Ordinal) < 0; i++) Thread.Sleep(100);
+			for (int i = 0; i < 300 && Output.IndexOf(address + ":" + Port, StringComparison.Ordinal) < 0; i++) Thread.Sleep(100);	// its first line names where it listens
 		}
 
 		public string Output { get { lock (m_output) return m_output.ToString(); } }

@@ -17,23 +17,27 @@ namespace IdnWebShield.Tests
 				+ "<property key=\"desc_en\" value=\"installed table\"/></properties></idnccd>\n"
 				+ "<idnccd name=\"cyrillic\"><properties><property key=\"lastchange\" value=\"2024-03-01T00:00:00\"/></properties></idnccd>\n</idnccdmetadata>");
 
-			UpdateController controller = new UpdateController();
-			Assert.True(controller.Initialize(file).IsValid());
-			Assert.Equal("latin", controller.GetMetaInfo().Get("currentidnccd"));
-			Assert.Equal("installed table", controller.GetMetaInfo().Get("desc_en"));
-			Assert.True(controller.GetMetaInfoCollection().Contains("cyrillic"));
-			Assert.False(controller.GetMetaInfoCollection().Contains("local"));
-			// no source for the list of available tables: reloading reads the file again
-			Assert.True(controller.ReloadMetaInfo().IsValid());
+			try
+			{
+				UpdateController controller = new UpdateController();
+				Assert.True(controller.Initialize(file).IsValid());
+				Assert.Equal("latin", controller.GetMetaInfo().Get("currentidnccd"));
+				Assert.Equal("installed table", controller.GetMetaInfo().Get("desc_en"));
+				Assert.True(controller.GetMetaInfoCollection().Contains("cyrillic"));
+				Assert.False(controller.GetMetaInfoCollection().Contains("local"));
+				// no source for the list of available tables: reloading reads the file again
+				Assert.True(controller.ReloadMetaInfo().IsValid());
 
-			// an installed table is recorded in the file the controller was initialized with
-			Assert.True(controller.UpdateMetadata("cyrillic", "2024-03-01T00:00:00").IsValid());
-			UpdateController restarted = new UpdateController();
-			Assert.True(restarted.Initialize(file).IsValid());
-			Assert.Equal("latin cyrillic", restarted.GetMetaInfo().Get("currentidnccd"));
-			Assert.Equal("2024-03-01T00:00:00", restarted.GetMetaInfo().Get("lastchange"));
+				// an installed table is recorded in the file the controller was initialized with
+				Assert.True(controller.UpdateMetadata("cyrillic", "2024-03-01T00:00:00").IsValid());
+				UpdateController restarted = new UpdateController();
+				Assert.True(restarted.Initialize(file).IsValid());
+				Assert.Equal("latin cyrillic", restarted.GetMetaInfo().Get("currentidnccd"));
+				Assert.Equal("2024-03-01T00:00:00", restarted.GetMetaInfo().Get("lastchange"));
 
-			Assert.False(new UpdateController().Initialize(Path.Combine(dir, "missing.xml")).IsValid());
+				Assert.False(new UpdateController().Initialize(Path.Combine(dir, "missing.xml")).IsValid());
+			}
+			finally { Directory.Delete(dir, true); }
 		}
 	}
 }

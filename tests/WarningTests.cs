@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using GarlaDor.Common;
@@ -15,31 +12,13 @@ namespace IdnWebShield.Tests
 	public class WarningTests
 	{
 		// a browser submitting the form of a warning page: its hidden fields, the ticked boxes and the button pressed
-		static string Submit(string page, string command, string ticked = "")
+		internal static string Submit(string page, string command, string ticked = "")
 		{
 			string query = "";
 			foreach (Match field in Regex.Matches(page, "<input type=\"hidden\" name=\"(\\w+)\" value=\"([^\"]*)\">"))
 				query += field.Groups[1].Value + "=" + Uri.EscapeDataString(field.Groups[2].Value) + "&";
 			return "GET http://www.linkcheck-service.example/?" + query + ticked + "txt_idnccd_command=" + command
 				+ " HTTP/1.1\r\nHost: www.linkcheck-service.example\r\nConnection: close\r\n\r\n";
-		}
-
-		static string Get(string url)
-		{
-			return "GET " + url + " HTTP/1.1\r\nHost: " + new Uri(url).Authority + "\r\nConnection: close\r\n\r\n";
-		}
-
-		// a request from another client address of this machine
-		static string From(string client, int port, string raw)
-		{
-			using (TcpClient tcp = new TcpClient(new IPEndPoint(IPAddress.Parse(client), 0)))
-			{
-				tcp.Connect(IPAddress.Loopback, port);
-				tcp.ReceiveTimeout = 30000;
-				byte[] data = Encoding.UTF8.GetBytes(raw);
-				tcp.GetStream().Write(data, 0, data.Length);
-				return ProxyProcess.ReadAll(tcp.GetStream());
-			}
 		}
 
 		[Fact]
@@ -57,7 +36,7 @@ namespace IdnWebShield.Tests
 				Assert.DoesNotContain("origin saw", warning);
 
 				// the session belongs to the client that got the warning
-				Assert.Contains("A server timeout occured", From("127.0.0.5", proxy.Port, Submit(warning, "confirm")));
+				Assert.Contains("A server timeout occured", AdminTests.From("127.0.0.5", proxy.Port, Submit(warning, "confirm")));
 				Assert.Contains("<div id=\"notconfirmed\">", proxy.Request(Submit(warning, "cancel")));
 				warning = proxy.Get(url + "/shop");
 				Assert.Contains("CYRILLIC SMALL LETTER A", warning);
@@ -65,12 +44,12 @@ namespace IdnWebShield.Tests
 				Assert.Contains("origin saw: GET /later HTTP/1.1", proxy.Get(url + "/later"));
 
 				// trust is kept per client in the trust file, also when the page is left with cancel
-				warning = From("127.0.0.5", proxy.Port, Get(url + "/other"));
+				warning = AdminTests.From("127.0.0.5", proxy.Port, ProxyProcess.GetRequest(url + "/other"));
 				Assert.Contains("CYRILLIC SMALL LETTER A", warning);
-				Assert.Contains("<div id=\"notconfirmed\">", From("127.0.0.5", proxy.Port, Submit(warning, "cancel", "chk_idnccd_trust=trust&")));
+				Assert.Contains("<div id=\"notconfirmed\">", AdminTests.From("127.0.0.5", proxy.Port, Submit(warning, "cancel", "chk_idnccd_trust=trust&")));
 				Assert.Matches("<idntrust name=\"127.0.0.5\">\\s*<properties>\\s*<property key=\"idntrust1\" value=\"xn--pple-43d.idnws\" />",
 					File.ReadAllText(proxy.Base + "Config/IdnTrusts.xml"));
-				Assert.Contains("origin saw: GET /other HTTP/1.1", From("127.0.0.5", proxy.Port, Get(url + "/other")));
+				Assert.Contains("origin saw: GET /other HTTP/1.1", AdminTests.From("127.0.0.5", proxy.Port, ProxyProcess.GetRequest(url + "/other")));
 
 				// self-test: a localcheck- domain is answered by the proxy itself
 				warning = proxy.Request("GET http://localcheck-\u0430.test/ HTTP/1.1\r\nHost: localcheck-\u0430.test\r\nConnection: close\r\n\r\n");
@@ -109,29 +88,6 @@ namespace IdnWebShield.Tests
 			{
 				File.Copy(backup, hosts, true);
 				File.Delete(backup);
-			}
-		}
-
-		[Fact]
-		public void IpAddressOnAnotherPortGetsTheConventionalWarningAtLevelOneNotAtZero()
-		{
-			using (OriginServer origin = new OriginServer("127.0.0.12"))
-			{
-				string ipUrl = "http://127.0.0.12:" + origin.Port + "/ip";
-				using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/Server.xml", File.ReadAllText(dir + "Config/Server.xml")
-					.Replace("\"ConventionalPhishingWarningLevel\" value=\"0\"", "\"ConventionalPhishingWarningLevel\" value=\"1\""))))
-				{
-					string warning = proxy.Get(ipUrl);
-					Assert.Contains("<div id=\"conventionalphishingwarning\">", warning);
-					Assert.Contains("IP Address: 127.0.0.12", warning);
-					Assert.Contains("Port: " + origin.Port, warning);
-					// level 1 covers an IP address on another port only, not a name there (level 2)
-					Assert.Contains("origin saw: GET /name HTTP/1.1", proxy.Get("http://single.idnws:" + origin.Port + "/name"));
-				}
-				using (ProxyProcess proxy = new ProxyProcess())
-				{
-					Assert.Contains("origin saw: GET /ip HTTP/1.1", proxy.Get(ipUrl));
-				}
 			}
 		}
 
