@@ -84,19 +84,29 @@ namespace IdnWebShield.Tests
 		{
 			using (OriginServer origin = new OriginServer("127.0.0.12"))
 			using (ProxyProcess proxy = new ProxyProcess())
+			{
+				string answer = Tunnel(proxy.Port, "single.idnws:" + origin.Port, "GET /tunnelled HTTP/1.0\r\n\r\n");
+				Assert.StartsWith("HTTP/1.0 200 Connection Established", answer);
+				Assert.Contains("origin saw: GET /tunnelled HTTP/1.0", answer);
+			}
+		}
+
+		// a CONNECT through the proxy; once it is established, the inner request through the tunnel: both answers
+		internal static string Tunnel(int proxyPort, string hostPort, string inner)
+		{
 			using (TcpClient client = new TcpClient())
 			{
-				client.Connect(IPAddress.Loopback, proxy.Port);
+				client.Connect(IPAddress.Loopback, proxyPort);
 				client.ReceiveTimeout = 30000;
 				NetworkStream stream = client.GetStream();
-				byte[] connect = Encoding.ASCII.GetBytes("CONNECT single.idnws:" + origin.Port + " HTTP/1.1\r\nHost: single.idnws:" + origin.Port + "\r\n\r\n");
+				byte[] connect = Encoding.ASCII.GetBytes("CONNECT " + hostPort + " HTTP/1.1\r\nHost: " + hostPort + "\r\n\r\n");
 				stream.Write(connect, 0, connect.Length);
 				string established = "";
 				for (int b = 0; !established.EndsWith("\r\n\r\n") && (b = stream.ReadByte()) >= 0; ) established += (char)b;
-				Assert.StartsWith("HTTP/1.0 200 Connection Established", established);
-				byte[] inner = Encoding.ASCII.GetBytes("GET /tunnelled HTTP/1.0\r\n\r\n");
-				stream.Write(inner, 0, inner.Length);
-				Assert.Contains("origin saw: GET /tunnelled HTTP/1.0", ProxyProcess.ReadAll(stream));
+				if (!established.StartsWith("HTTP/1.0 200")) return established + ProxyProcess.ReadAll(stream);
+				byte[] data = Encoding.ASCII.GetBytes(inner);
+				stream.Write(data, 0, data.Length);
+				return established + ProxyProcess.ReadAll(stream);
 			}
 		}
 
@@ -135,6 +145,17 @@ namespace IdnWebShield.Tests
 					page = proxy.Get("http://nothere.idnws/y");
 				}
 				Assert.Contains("reloaded get http://nothere.idnws/y", page);
+
+				// the main config names another response config: the whole config is read again
+				File.WriteAllText(proxy.Base + "Config/templates/main.txt", "main config reloaded <%recource%>");
+				File.WriteAllText(proxy.Base + "Config/OtherResponses.xml", File.ReadAllText(proxy.Base + "Config/ProxyResponses.xml").Replace("templates/gone.txt", "templates/main.txt"));
+				proxy.Edit("Config/WelteDexWebShield.xml", "Config/ProxyResponses.xml", "Config/OtherResponses.xml");
+				for (int i = 0; i < 30 && !page.Contains("main config reloaded"); i++)
+				{
+					Thread.Sleep(500);
+					page = proxy.Get("http://nothere.idnws/z");
+				}
+				Assert.Contains("main config reloaded get http://nothere.idnws/z", page);
 			}
 		}
 	}

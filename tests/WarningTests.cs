@@ -59,6 +59,23 @@ namespace IdnWebShield.Tests
 		}
 
 		[Fact]
+		public void LookAlikeHostOverHttpsIsWarnedThroughTheLinkcheckServiceKey()
+		{
+			using (OriginServer site = new OriginServer("127.0.0.13"))
+			using (ProxyProcess proxy = new ProxyProcess())
+			{
+				string host = "xn--pple-43d.idnws:" + site.Port;
+				string redirect = ProxyTests.Tunnel(proxy.Port, host, "");
+				string location = redirect.Substring(redirect.IndexOf("Location: ") + 10).Trim();
+				Assert.StartsWith("http://www.linkcheck-service.example?httpskey=", location);
+				string warning = proxy.Request("GET " + location + " HTTP/1.1\r\nHost: www.linkcheck-service.example\r\nConnection: close\r\n\r\n");
+				Assert.Contains("<td>&#1072;</td><td>&#97;&nbsp;</td><td>CYRILLIC SMALL LETTER A</td>", warning);
+				Assert.StartsWith("HTTP/1.0 302 Moved Temporarily\r\nLocation: https://xn--pple-43d.idnws", proxy.Request(Submit(warning, "confirm")));
+				Assert.Contains("origin saw: GET /secure HTTP/1.0", ProxyTests.Tunnel(proxy.Port, host, "GET /secure HTTP/1.0\r\n\r\n"));
+			}
+		}
+
+		[Fact]
 		public void HostsEntryOtherThanTheDnsAnswerGetsTheAntiPharmingWarning()
 		{
 			// HostsController reads the system's hosts file (Initialize: the config's source only where the system has none)
