@@ -78,7 +78,7 @@ namespace GarlaDor.Dns
 				RequestRegistry.SYNC_ADD_REQUEST(objRequest);
 				// the workflow takes one request each time it is woken; a wake while it is busy is lost
 				RequestRegistry.SYNC_WAKE_LOOKUP(m_strName, m_objParentServer);
-				for (int i = 0; i < 100 && RequestRegistry.SYNC_IS_WAITING(objRequest); i++)
+				for (int i = 0; i < 500 && RequestRegistry.SYNC_IS_WAITING(objRequest); i++)
 				{
 					Thread.Sleep(20);
 					RequestRegistry.SYNC_WAKE_LOOKUP(m_strName, m_objParentServer);
