@@ -63,17 +63,16 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void ListedClientsGetPagesNavigationAndImagesBehindTheLicenceGate()
 		{
-			string[] listed = new string[81];
-			listed[0] = "127.0.0.2";
-			for (int i = 1; i < listed.Length; i++) listed[i] = "127.0.0." + (99 + i);
-			using (ProxyProcess proxy = new ProxyProcess(Listed(listed)))
+			using (ProxyProcess proxy = new ProxyProcess(Listed("127.0.0.2")))
 			{
-				// the licence checker finds no valid licence 10 s after start: the gate is the page of the next new session (a client not seen before)
+				// a session opened before the licence check (10 s after start)
+				Admin(proxy, "firewall/", "<div id=\"firewall\">", "127.0.0.2");
+				// the licence checker finds no valid licence: the gate is the next page of that session
 				string gate = "";
-				for (int i = 1; i < listed.Length && gate.IndexOf("<div id=\"licensectrl\">", StringComparison.Ordinal) < 0; i++)
+				for (int i = 0; i < 60 && gate.IndexOf("<div id=\"licensectrl\">", StringComparison.Ordinal) < 0; i++)
 				{
 					Thread.Sleep(500);
-					gate = Page(proxy, "firewall/", listed[i]);
+					gate = Page(proxy, "firewall/", "127.0.0.2");
 				}
 				Assert.StartsWith("HTTP/1.0 200 OK", gate);
 				Assert.Contains("<div id=\"licensectrl\">", gate);
@@ -110,11 +109,13 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void LicencePageShowsInvalidAndRefusesAnyKey()
 		{
-			using (ProxyProcess proxy = new ProxyProcess())
+			// a key length of 0 in the dynamic flags keeps the check in force
+			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/DynamicFlags.xml", File.ReadAllText(dir + "Config/DynamicFlags.xml")
+				.Replace("<property key=\"defcon\"", "<property key=\"licensekey\" value=\"G4BI_0_x\"/><property key=\"licensekeylength\" value=\"0\"/><property key=\"defcon\""))))
 			{
-				string page = Admin(proxy, "licensectrl/?setnewlicensekey=1&licensekey=G4BI_5_notakey", "G4BI_5_notakey: NOT OK");
+				string page = Admin(proxy, "licensectrl/?setnewlicensekey=1&licensekey=G4BI_0_notakey", "G4BI_0_notakey: NOT OK");
 				Assert.Contains("Licence: INVALID", page);
-				Assert.DoesNotContain("licensekey", File.ReadAllText(proxy.Base + "Config/DynamicFlags.xml"));
+				Assert.DoesNotContain("notakey", File.ReadAllText(proxy.Base + "Config/DynamicFlags.xml"));
 			}
 		}
 

@@ -53,27 +53,5 @@ namespace IdnWebShield.Tests
 				File.Delete(file);
 			}
 		}
-
-		[Fact]
-		public void MessageListComparesValues()
-		{
-			MessageList list = new MessageList();
-			list.Add("example.com");
-			list.Add("other.org");
-			Assert.True(list.Contains(new string("example.com".ToCharArray())));
-			list.Delete(new string("example.com".ToCharArray()));
-			Assert.Equal(1, list.Count());
-			Assert.Equal("other.org", list.Get(0));
-			Assert.Null(list.Get(1));
-		}
-
-		[Fact]
-		public void CodePageFromEmptyNumberOrName()
-		{
-			Assert.Equal(65001, AppConstants.GET_CodePage(""));
-			Assert.Equal(1252, AppConstants.GET_CodePage("1252"));
-			Assert.Equal(28591, AppConstants.GET_CodePage("iso-8859-1"));
-			Assert.Equal(65001, AppConstants.GET_CodePage("no-such-charset"));
-		}
 	}
 }

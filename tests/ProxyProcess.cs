@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace IdnWebShield.Tests
 {
-	// GarlaDor.exe as a user starts it: a copy of the shipped Config folder (the proxy on a free port), the console's shell on stdin
+	// GarlaDor.exe as a user starts it: a copy of the shipped Config folder (under a dotted folder) (the proxy on a free port), the console's shell on stdin
 	sealed class ProxyProcess : IDisposable
 	{
 		public readonly string Base;
@@ -19,7 +19,7 @@ namespace IdnWebShield.Tests
 
 		public ProxyProcess(Action<string> prepare = null, bool start = true)
 		{
-			Base = Path.Combine(Path.GetTempPath(), "idnws-" + Guid.NewGuid().ToString("N")) + "/";
+			Base = Path.Combine(Path.GetTempPath(), "idn.ws-" + Guid.NewGuid().ToString("N")) + "/";	// a dot in the install folder's path
 			Copy(Path.Combine(Repo.Root, "003_GarlaDor", "Config"), Base + "Config");
 			Port = FreePort();
 			Edit("Config/Server.xml", "value=\"8080\"", "value=\"" + Port + "\"");

@@ -410,7 +410,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                int aPos = aFolder.IndexOf(".");
+                int aPos = aFolder.LastIndexOf(".");
                 if ((aPos > 0) && ((aFolder.Length - (aPos + 1)) <= 4))
                 {
                     //Folder contains a dot, which indicates a filename, without closing slash at the end

@@ -60,7 +60,7 @@ namespace GarlaDor.Http
                     string _threemaldas = _key.Substring(int.Parse(_splitted[1]),
                         keyLength);
 
-                    if (key.IndexOf(_threemaldas) >= 0)
+                    if ((_threemaldas != "") && (key.IndexOf(_threemaldas) >= 0))
                     {
                         _rslt = true;
                     }
@@ -101,7 +101,7 @@ namespace GarlaDor.Http
                     string _threemaldas = _key.Substring(int.Parse(_splitted[1]),
                         keyLength);
 
-                    if (licenseKey.IndexOf(_threemaldas) >= 0)
+                    if ((_threemaldas != "") && (licenseKey.IndexOf(_threemaldas) >= 0))
                     {
                         _rslt = true;
                     }

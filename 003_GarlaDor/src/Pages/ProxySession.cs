@@ -169,6 +169,13 @@ namespace GarlaDor.Pages
 						m_objCurrentPage = (PageBase)this.m_objPageCtrl.GetPage("updateidnwebshield");
 						Constants.m_bLicenseMaintainance = false;
 					}
+
+					if (m_objCurrentPage.GetMainPage() != null)
+					{
+						m_objMainPage = (TemplatePage)m_objCurrentPage.GetMainPage();
+					}
+
+					m_btsCurrentMessage = ConvertHttpStringToBinary(BuildPage());
 				}
 				else
 				{
