@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using GarlaDor.Automation;
 using GarlaDor.Common;
 using GarlaDor.Http;
-using GarlaDor.Network;
 using Microsoft.Win32;
 using Xunit;
 
@@ -60,54 +62,37 @@ namespace IdnWebShield.Tests
 			}
 		}
 
-		// an observer like the listener the detector expects: takes the detected address (updateconnection) and answers through the detector's callback
-		class ConnectionObserver : IUpdateObservable
-		{
-			public int Count = 0;
-			public string Ip = null;
-			public void Subscribe(StringTable param, UpdateObserverCallback callback)
-			{
-				if (param.Get("command") != "updateconnection") return;
-				Ip = param.Get("current_ip");
-				Count++;
-				callback(param);
-			}
-		}
-
 		[Fact]
-		public void DetectConnectionStartedByTheListenerNotifiesTheComputersAddress()
+		public void DetectConnectionMovesTheProxyToTheComputersAddressAndNotifiesOnce()
 		{
-			string dir = InstallerTests.TempDir();
-			File.WriteAllText(Path.Combine(dir, "Automation.xml"), "<AutomationConfigs><AutomationConfig name=\"detectconnection\"><properties>"
-				+ "<property key=\"action_timeout\" value=\"200\"/></properties></AutomationConfig></AutomationConfigs>");
-			File.WriteAllText(Path.Combine(dir, "Server.xml"), "<server><serverconfig name=\"ServerHttpListener\"><properties><property key=\"ip\" value=\"127.0.0.3\"/>"
-				+ "<property key=\"port\" value=\"" + ProxyProcess.FreePort() + "\"/></properties></serverconfig></server>");
-			ConnectionObserver observer = new ConnectionObserver();
-			AutomationController.RESET_Instance();
-			ServerManager savedManager = ServerManager.BOS_SERVER_OBJ;
-			ServerManager manager = ServerManager.NEW_BOSSERVER_OBJ();
-			try
+			// the detector's address: the first of the host name's addresses that starts with none of internal_ipaddr_list, else 127.0.0.1
+			string found = "127.0.0.1";
+			foreach (IPAddress address in Dns.GetHostByName(Dns.GetHostName()).AddressList)
 			{
-				Assert.True(AutomationController.GET_Instance().LoadConfig(Path.Combine(dir, "Automation.xml")).IsValid());
-				AutomationController.ADD_AutObserver(observer);
-				Assert.True(manager.LoadTcpServer(Path.Combine(dir, "Server.xml"), new ServerConfigLoader()).IsValid());
-				// the listener on 127.0.0.3 starts the detection: this computer's address (or 127.0.0.1 without one) differs from it
-				manager.StartMatching("ServerHttpListener");
-				for (int i = 0; i < 100 && observer.Count == 0; i++) Thread.Sleep(100);
-				Assert.Equal(1, observer.Count);
-				Assert.False(string.IsNullOrEmpty(observer.Ip));
-				Assert.NotEqual("127.0.0.3", observer.Ip);
-				// answered: the detector keeps the address and notifies again only when it changes
-				Thread.Sleep(1000);
-				Assert.Equal(1, observer.Count);
+				if (!address.ToString().StartsWith("0.")) { found = address.ToString(); break; }
 			}
-			finally
+			Assert.NotEqual("127.0.0.1", found);
+			using (OriginServer origin = new OriginServer("127.0.0.12"))
+			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/update/Automation.xml",
+				"<AutomationConfigs><AutomationConfig name=\"detectconnection\"><properties><property key=\"action_timeout\" value=\"200\"/>"
+				+ "<property key=\"internal_ipaddr_list\" value=\"0.\"/><property key=\"traceing\" value=\"1\"/>"
+				+ "<property key=\"log_file_automation_info\" value=\"Config/detectconnection\"/></properties></AutomationConfig></AutomationConfigs>")))
 			{
-				manager.StopAll();
-				AutomationController.GET_Instance().StopAutomations();
-				AutomationController.RESET_Instance();
-				ServerManager.BOS_SERVER_OBJ = savedManager;
-				Directory.Delete(dir, true);
+				string request = ProxyProcess.GetRequest("http://127.0.0.12:" + origin.Port + "/moved");
+				string answer = "";
+				for (int i = 0; i < 100 && answer.IndexOf("origin saw", StringComparison.Ordinal) < 0; i++)
+				{
+					Thread.Sleep(100);
+					try { answer = ProxyProcess.Send(proxy.Port, request, found); }
+					catch (SocketException) { }
+				}
+				Assert.Contains("origin saw: GET /moved", answer);
+				Assert.Throws<SocketException>(() => ProxyProcess.Send(proxy.Port, request));
+				// answered through the callback: the detector keeps the address and notifies again only when it changes
+				Thread.Sleep(1000);
+				string trace = File.ReadAllText(proxy.Base + "Config/detectconnection.txt");
+				Assert.Single(Regex.Matches(trace, "NOTIFY LISTENER: " + Regex.Escape(found)));
+				Assert.Contains("CALLBACK BY LISTENER: SUCCESS connection detection", trace);
 			}
 		}
 	}

@@ -99,11 +99,11 @@ namespace IdnWebShield.Tests
 			return "GET " + url + " HTTP/1.1\r\nHost: " + new Uri(url).Authority + "\r\nConnection: close\r\n\r\n";
 		}
 
-		public static string Send(int port, string raw)
+		public static string Send(int port, string raw, string ip = "127.0.0.1")
 		{
 			using (TcpClient client = new TcpClient())
 			{
-				client.Connect(IPAddress.Loopback, port);
+				client.Connect(IPAddress.Parse(ip), port);
 				client.ReceiveTimeout = 30000;
 				NetworkStream stream = client.GetStream();
 				byte[] data = Encoding.UTF8.GetBytes(raw);

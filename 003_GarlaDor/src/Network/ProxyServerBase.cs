@@ -159,13 +159,14 @@ namespace GarlaDor.Network
 			{
 				while (m_bRunning)
 				{
+					Socket objSocket = m_objSocket;
 					try
 					{
 						AcceptNext();
 					}
 					catch (Exception e)
 					{
-						if (m_bRunning)
+						if (m_bRunning && objSocket == m_objSocket)	// not a socket replaced by another address
 						{
 							m_objLastResult = ErrorCatalog.GetError(GetErrorSource() + ".StartWorkflow", e.Message + "; " + m_strName);
 							m_oCtrlProc.Sleep(100);

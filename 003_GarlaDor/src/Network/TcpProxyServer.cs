@@ -11,8 +11,10 @@ namespace GarlaDor.Network
 	/// and hands each socket to a pool of the ServerQueue; a clone of the ServerHttpLookup entry serves one
 	/// accepted connection through its protocol (ServerConfigLoader).
 	/// </summary>
-	public class TcpProxyServer : ProxyServerBase
+	public class TcpProxyServer : ProxyServerBase, IUpdateObservable
 	{
+		private bool m_bObserving = false;
+
 		public TcpProxyServer(INetProtocol objNetProtocolPrototype) : base(objNetProtocolPrototype)
 		{
 		}
@@ -29,9 +31,10 @@ namespace GarlaDor.Network
 
 		protected override void OpenSocket()
 		{
-			m_objSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-			m_objSocket.Bind(m_objEndPoint);
-			m_objSocket.Listen(100);
+			Socket objSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			objSocket.Bind(m_objEndPoint);
+			objSocket.Listen(100);
+			m_objSocket = objSocket;
 		}
 
 		protected override void AcceptNext()
@@ -40,11 +43,16 @@ namespace GarlaDor.Network
 			ServerQueue.SYNC_BIND_SOCKET(objClient);
 		}
 
-		// the proxy is reachable: record it and start the connection detection (ConnectionDetector)
+		// the proxy is reachable: record it and start the connection detection (ConnectionDetector), whose notices it takes
 		protected override void OnListening()
 		{
 			IPEndPoint objLocal = (IPEndPoint)m_objSocket.LocalEndPoint;
 			AppGlobals.SET_ServiceInfo("running", objLocal.Address.ToString(), objLocal.Port);
+			if (!m_bObserving)
+			{
+				m_bObserving = true;
+				AutomationController.ADD_AutObserver(this);
+			}
 
 			StringTable objAutObserverParam = new StringTable();
 			objAutObserverParam.Add(AutomationConstants.AUT_OBSERVER_CommandKey, AutomationConstants.AUT_OBSERVER_ValueKey_DetectConn);
@@ -55,6 +63,30 @@ namespace GarlaDor.Network
 
 		public void OnObserverNotified(StringTable objAutObserverParam)
 		{
+		}
+
+		// the connection detection found another address of this computer: listen there from then on, with the same port, and call it back
+		public void Subscribe(StringTable objAutObserverParam, UpdateObserverCallback fcnObserverCallback)
+		{
+			if (m_bRunning && objAutObserverParam.Get(AutomationConstants.AUT_OBSERVER_CommandKey) == AutomationConstants.AUT_OBSERVER_ValueKey_UpdateConn)
+			{
+				Socket objOldSocket = m_objSocket;
+				IPEndPoint objOldEndPoint = m_objEndPoint;
+				try
+				{
+					m_objEndPoint = new IPEndPoint(IPAddress.Parse(objAutObserverParam.Get(AutomationConstants.AUT_OBSERVER_ValueKey_CurrentIp)), objOldEndPoint.Port);
+					OpenSocket();
+				}
+				catch (Exception)
+				{
+					// not bound there: the listener stays, the detector notifies again
+					m_objEndPoint = objOldEndPoint;
+					return;
+				}
+				objOldSocket.Close();
+				AppGlobals.SET_ServiceInfo("running", m_objEndPoint.Address.ToString(), m_objEndPoint.Port);
+				fcnObserverCallback(objAutObserverParam);
+			}
 		}
 	}
 }
