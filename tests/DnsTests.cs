@@ -103,6 +103,19 @@ namespace IdnWebShield.Tests
 
 				UseRoot(StandInRoot);
 				Assert.Equal(new[] { "127.0.0.20" }, Addresses(resolver.Resolve("www.idnttl")));
+
+				// lifetime 2 s, a new cache: the top-level zone outlives its TTL (DnsNode.ExpireMatching), the expired address of its
+				// name server is dropped; the lookup asks the root again for the zone's name servers
+				File.WriteAllText(ctrl, File.ReadAllText(ctrl).Replace("<property key=\"interval\"", "<property key=\"lifetime\" value=\"2\"/><property key=\"interval\""));
+				Assert.True(new DnsCacheControl().Initialize(ctrl).IsValid());
+				DnsCache.SYNC_STOP();
+				DnsCache.NEW_DNS_CACHE_OBJ().Start();
+				Assert.Equal(new[] { "127.0.0.20" }, Addresses(resolver.Resolve("www.idnttl")));
+				Thread.Sleep(3000);
+				Assert.Equal(new[] { "127.0.0.20" }, Addresses(resolver.Resolve("www.idnttl")));
+				Thread.Sleep(3000);
+				UseRoot(DeadRoot);
+				Assert.Null(resolver.Resolve("www.idnttl"));
 			}
 			finally
 			{
@@ -110,6 +123,7 @@ namespace IdnWebShield.Tests
 				DnsCache.SYNC_STOP();
 				DnsCache.DNS_CACHE = null;
 				DnsCache.PURGE_INTERVAL = 60000;
+				DnsCache.CACHE_LIFETIME = 0;
 				UseRoot(StandInRoot);
 				Directory.Delete(dir, true);
 			}

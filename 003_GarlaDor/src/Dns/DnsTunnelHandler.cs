@@ -26,6 +26,16 @@ namespace GarlaDor.Dns
 
 		public void SendToServer(DnsRequestHandler objHandler, DnsMessage objQuery)
 		{
+			DnsNode objZone = objHandler.CurrentNode.Parent;
+			if (!objHandler.CurrentNode.HasIpAddress() && objZone != null && objZone.Parent != null
+				&& objHandler.CurrentNode.NsAuthority.zx373(objZone.m_arrHostName2Resolve) >= 0)
+			{
+				// the zone's name server lies inside it and lost its address (a zone kept beyond its TTL): ask the parent for the zone again, as a fresh lookup does
+				objZone.NsAuthority = objZone.Parent.NsAuthority;
+				objHandler.CurrentNode = objZone;
+				objHandler.SetServerEndPoint();
+				objQuery = BuildAddressQuery(objHandler);
+			}
 			objHandler.m_arrCurrentRequest = objQuery.GetBytes();
 			Send(objHandler, objHandler.m_arrCurrentRequest);
 		}
