@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using GarlaDor.Common;
 using GarlaDor.Configuration;
-using GarlaDor.Http;
 using Xunit;
 
 namespace IdnWebShield.Tests
