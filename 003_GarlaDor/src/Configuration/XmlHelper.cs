@@ -166,6 +166,7 @@ namespace GarlaDor.Configuration
                 for (int i = 0; i < objNode.ChildNodes.Count && !nIsFound; i++)
                 {
                     aReturn = get_node(objNode.ChildNodes[i], nBaseIndex, aBaseNode);
+                    nIsFound = aReturn != null;
                 }
             }
 
@@ -191,7 +192,7 @@ namespace GarlaDor.Configuration
                 for (int i = 0; i < oNode.ChildNodes.Count; i++)
                 {
                     //not found, make recursive call
-                    nReturn = this.GetCountOfChildrenRec(oNode.ChildNodes[i], aTargetNodeName, aChildNodeName);
+                    nReturn += this.GetCountOfChildrenRec(oNode.ChildNodes[i], aTargetNodeName, aChildNodeName);
                 }
             }
 
@@ -213,7 +214,7 @@ namespace GarlaDor.Configuration
             }
             else
             {
-                for (int i = 0; i < oNode.ChildNodes.Count; i++)
+                for (int i = 0; i < oNode.ChildNodes.Count && aReturn == ""; i++)
                 {
                     //not found, make recursive call
                     aReturn = this.FindAttribute(oNode.ChildNodes[i], aTargetNodeName, aAttributeName);
@@ -254,7 +255,7 @@ namespace GarlaDor.Configuration
             }
             else
             {
-                for (int i = 0; i < oNode.ChildNodes.Count; i++)
+                for (int i = 0; i < oNode.ChildNodes.Count && aReturn == ""; i++)
                 {
                     //not found, make recursive call
                     aReturn = this.FindIndexedAttribute(oNode.ChildNodes[i], aTargetNodeName, aChildNodeName, aChildNodeNum, aAttributeName);
