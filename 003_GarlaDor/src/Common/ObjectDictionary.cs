@@ -209,6 +209,7 @@ namespace GarlaDor.Common
 				if((string)this.m_dic[x,iKey] == index)
 				{
 					oTmp = this.m_dic[x,iValue];
+					bFound = true;
 				}
 			}
 			return oTmp;
