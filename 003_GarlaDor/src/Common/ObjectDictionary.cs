@@ -55,6 +55,10 @@ namespace GarlaDor.Common
 		public string Add(object oValue)
 		{
 			string index = Count().ToString();
+			for(int n = Count() + 1; Contains(index); n++)
+			{
+				index = n.ToString();
+			}
 			if(!Contains(index)) // no overwrite
 			{
 				if(this.m_iItems >= this.m_capacity)
