@@ -128,7 +128,7 @@ namespace GarlaDor.Common
 		{
 			if(objTarget != null && objSource != null && indextarget < objTarget.Count() && indexsource < objSource.Count())
 			{
-				for(int i = indexsource; i < indexsource + length;i++)
+				for(int i = indexsource; i < indexsource + length && i < objSource.Count();i++)
 				{
 					string val = objSource.Get(i);
 					objTarget.SetValueAt(indextarget,val);
