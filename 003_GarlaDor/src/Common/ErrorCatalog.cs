@@ -278,6 +278,9 @@ namespace GarlaDor.Common {
 					case 711:
 						text="Error invalid host name quoted.";
 						break;
+					case 712:
+						text="Error invalid ip address quoted.";
+						break;
 					default:
 						break;
 				}
