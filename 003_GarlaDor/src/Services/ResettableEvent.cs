@@ -50,7 +50,7 @@ namespace GarlaDor.Services
 		public bool Wait()
 		{
 			// wait infinite
-			bool ret = true;
+			bool ret = false;
 			try
 			{
 				ret = this.m_objEvent.WaitOne();
@@ -64,7 +64,7 @@ namespace GarlaDor.Services
 
 		public bool Wait(int timeout)
 		{
-			bool ret = true;
+			bool ret = false;
 			try
 			{
 				ret = this.m_objEvent.WaitOne(timeout,true);
