@@ -99,10 +99,13 @@ namespace IdnWebShield.Tests
 				Assert.StartsWith("HTTP/1.0 500", refused);
 				Assert.Contains("MAINTAINANCE MODULE ACCESS ERROR", refused);
 
-				// stop resets the MaintenanceController: the next connection after start loads it again
+				// stop resets the MaintenanceController: the next connection after start loads it again, here an access list without
+				// the entry "ip": the proxy's own address only
+				proxy.Edit("Config/MaintenanceAccess.xml", "name=\"ip\"", "name=\"none\"");
 				proxy.Command("stop", "server has been stopped");
 				proxy.Command("start", "server has been started");
 				Admin(proxy, "urlmonitor/", "<div id=\"urlmonitor\">");
+				Assert.Contains("MAINTAINANCE MODULE ACCESS ERROR", Page(proxy, "urlmonitor/", "127.0.0.2"));
 			}
 		}
 

@@ -4,7 +4,7 @@ namespace GarlaDor.Pages
 {
     public class AccessController : IXmlDataSetLoader
     {
-        private StringTable m_objAllowedIps = null;
+        private StringTable m_objAllowedIps = new StringTable();
         private string m_strName = "CMtAccessCtrl";
 
         public AccessController()
