@@ -259,6 +259,7 @@ namespace GarlaDor.Pages
        public bool AcquireLock()
        {
           bool bResult = false;
+          Monitor.Enter(m_objSessions);
           if (m_oCtrlProc != null)
           {
              bResult = m_oCtrlProc.IsRegistered(m_strComponentName);
@@ -310,6 +311,7 @@ namespace GarlaDor.Pages
           {
              bResult = m_oCtrlProc.IsBlocked(m_strComponentName);
           }
+          Monitor.Exit(m_objSessions);
           return bResult;
        }//method ReleaseLock
        #endregion
