@@ -290,7 +290,7 @@ namespace GarlaDor.Pages
        ///</summary>
        public bool TryLock()
        {
-          bool bResult = false;
+          bool bResult = true;
           if (m_oCtrlProc != null)
           {
               bResult = m_oCtrlProc.IsAllowed(m_strComponentName);
