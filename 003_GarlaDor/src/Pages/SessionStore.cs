@@ -100,7 +100,7 @@ namespace GarlaDor.Pages
           this.TryLock();
           this.AcquireLock();
           m_bActiv = false;
-          if (m_oCtrlProc.IsHealthy() == true)
+          if (m_oCtrlProc != null && m_oCtrlProc.IsHealthy() == true)
           {
               m_oCtrlProc.Reset();
           }
