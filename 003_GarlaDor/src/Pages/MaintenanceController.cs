@@ -138,6 +138,7 @@ namespace GarlaDor.Pages
                         }
                         catch (System.Exception excep)
                         {
+                            ret_maintainanceRequest = null;
                             retErr = ErrorCatalog.GetError("CMaintainanceCtrl.ProcessMaintainanceRequest", excep.Message + ";" + FormatContext("requested link:--s1-- remoted ip:--s2--", strLink, strRemoteIp));
                         }
 
