@@ -184,7 +184,7 @@ namespace GarlaDor.Pages
 
 					if (objRequParam.Contains("changepage") && !objRequParam.Contains("loadbinary"))
 					{
-						m_objCurrentPage = (PageBase)this.m_objPageCtrl.GetPage(objRequParam.Get("changepage"));
+						m_objCurrentPage = (PageBase)this.m_objPageCtrl.GetPage(objRequParam.Get("changepage")) ?? m_objCurrentPage;
 
 						if (m_objCurrentPage.GetMainPage() != null)
 						{
