@@ -125,7 +125,7 @@ namespace GarlaDor.Pages
             }
             catch (Exception ex)
             {
-                strRetVal = "<div style'color:#FF0000;font-weight:bold;'>An exception has occured on processing page: " +
+                strRetVal = "<div style='color:#FF0000;font-weight:bold;'>An exception has occured on processing page: " +
                     FormatContext("page name: --s1-- error details: --s2--", PageName, ex.Message) + "</div>";
             }
 
