@@ -72,7 +72,7 @@ namespace GarlaDor.Pages
                     }
                 }
             }
-            if (!wrkError.IsValid())
+            else
             {
                 multiErr.Add(wrkError.Error());
             }
