@@ -43,8 +43,8 @@ namespace GarlaDor.Pages
                 for (int i = 0; i < m_objCharacters.Count() && !bRet; i++)
                 {
                     string strWWk = m_objCharacters.GetKeyAt(i);
-                    int WValWkk = int.Parse(strWWk, System.Globalization.NumberStyles.HexNumber);
-                    if (nCodePoint == WValWkk)
+                    int WValWkk;
+                    if (int.TryParse(strWWk, System.Globalization.NumberStyles.HexNumber, null, out WValWkk) && nCodePoint == WValWkk)
                     {
                         bRet = true;
                     }
