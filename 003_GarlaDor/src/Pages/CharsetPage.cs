@@ -285,7 +285,7 @@ namespace GarlaDor.Pages
 						rValue.Append("<tr><td "+title+" "+style+" align=center><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalUnicode+";</div><div><input type=checkbox name='chk_charset_"+nameSuffix+"_"+unicode+"' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td>");
 						col++;
 					}
-					else if(col==this.cellsPerRow)
+					else if(col==this.cellsPerRow-1)
 					{
 						rValue.Append("<td "+title+" "+style+" align=center><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalUnicode+";</div><div><input type=checkbox name='chk_charset_"+nameSuffix+"_"+unicode+"' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td></tr>");
 						col=0;
@@ -296,7 +296,7 @@ namespace GarlaDor.Pages
 						rValue.Append("<td "+title+" "+style+" align=center><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalUnicode+";</div><div><input type=checkbox name='chk_charset_"+nameSuffix+"_"+unicode+"' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td>");
 					}			
 				}
-				if(col<this.cellsPerRow)
+				if(col>0)
 				{
 					rValue.Append("</tr>");
 				}						
