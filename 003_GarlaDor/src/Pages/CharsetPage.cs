@@ -350,7 +350,7 @@ namespace GarlaDor.Pages
 						rValue.Append("<tr><td "+title+" "+style+" align=center><a href=\"#"+textdeckl+"\"><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalunicode+";</div></a><div><input type=radio name='chk_charset_origin' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td>");
 						col++;
 					}
-					else if(col==this.cellsPerRow)
+					else if(col==this.cellsPerRow-1)
 					{
 						rValue.Append("<td "+title+" "+style+" align=center><a href=\"#"+textdeckl+"\"><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalunicode+";</div></a><div><input type=radio name='chk_charset_origin' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td></tr>");
 						col=0;
@@ -361,7 +361,7 @@ namespace GarlaDor.Pages
 						rValue.Append("<td "+title+" "+style+" align=center><a href=\"#"+textdeckl+"\"><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalunicode+";</div></a><div><input type=radio name='chk_charset_origin' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td>");
 					}		
 				}
-				if(col<this.cellsPerRow)
+				if(col>0)
 				{
 					rValue.Append("</tr>");
 				}						
