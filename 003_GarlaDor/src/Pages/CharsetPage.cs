@@ -377,7 +377,7 @@ namespace GarlaDor.Pages
 			for(int i1=0;i1<objColDic.Count()&&rValue<0;i1++)
 			{
 				CharCollision objGlyphInfo = (CharCollision)objColDic.Get(i1);
-				if(objGlyphInfo.HasCollisions() && decimalUnicode==objGlyphInfo.GetUnicode().ToString())
+				if(objCs!=null && objGlyphInfo.HasCollisions() && decimalUnicode==objGlyphInfo.GetUnicode().ToString())
 				{
 					ObjectDictionary objColCharCollDic = objGlyphInfo.GetCollisions();
 					bool found=false;
