@@ -311,10 +311,10 @@ namespace GarlaDor.Pages
                    }//if
 
                    string strAutomaticUpdateProcessing = objTemp.Get("automaticupdateprocessing");
-                   m_strInstallerStartInfo = strActUpDesc;
                    
                    if (strAutomaticUpdateProcessing != null && strAutomaticUpdateProcessing != "")
                    {
+                       m_strInstallerStartInfo = strActUpDesc;
                        m_strAutomaticUpdateLink = strAutomaticUpdateProcessing;
 
                        string strVersion1 = AppConstants.VERSION.Replace(".", "");
