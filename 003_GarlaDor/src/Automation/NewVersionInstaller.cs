@@ -212,7 +212,11 @@ namespace GarlaDor.Automation
                             Start();
                         }
                     }
-                    catch (System.Exception) { }
+                    catch (System.Exception e)
+                    {
+                        installing = false;
+                        TraceError("ERROR zx821.zx28 ", className, e.Message, AutomationConstants.TraceFileKey_GLOB_AutoInfo);
+                    }
 				}
 			}
 		}
