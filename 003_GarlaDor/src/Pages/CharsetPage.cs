@@ -285,7 +285,7 @@ namespace GarlaDor.Pages
 						rValue.Append("<tr><td "+title+" "+style+" align=center><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalUnicode+";</div><div><input type=checkbox name='chk_charset_"+nameSuffix+"_"+unicode+"' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td>");
 						col++;
 					}
-					else if(col==this.cellsPerRow)
+					else if(col==this.cellsPerRow-1)
 					{
 						rValue.Append("<td "+title+" "+style+" align=center><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalUnicode+";</div><div><input type=checkbox name='chk_charset_"+nameSuffix+"_"+unicode+"' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td></tr>");
 						col=0;
@@ -296,7 +296,7 @@ namespace GarlaDor.Pages
 						rValue.Append("<td "+title+" "+style+" align=center><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalUnicode+";</div><div><input type=checkbox name='chk_charset_"+nameSuffix+"_"+unicode+"' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td>");
 					}			
 				}
-				if(col<this.cellsPerRow)
+				if(col>0)
 				{
 					rValue.Append("</tr>");
 				}						
@@ -350,7 +350,7 @@ namespace GarlaDor.Pages
 						rValue.Append("<tr><td "+title+" "+style+" align=center><a href=\"#"+textdeckl+"\"><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalunicode+";</div></a><div><input type=radio name='chk_charset_origin' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td>");
 						col++;
 					}
-					else if(col==this.cellsPerRow)
+					else if(col==this.cellsPerRow-1)
 					{
 						rValue.Append("<td "+title+" "+style+" align=center><a href=\"#"+textdeckl+"\"><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalunicode+";</div></a><div><input type=radio name='chk_charset_origin' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td></tr>");
 						col=0;
@@ -361,7 +361,7 @@ namespace GarlaDor.Pages
 						rValue.Append("<td "+title+" "+style+" align=center><a href=\"#"+textdeckl+"\"><div style='font-weight:bold;font-size:"+this.charFontSize+"'>&#"+decimalunicode+";</div></a><div><input type=radio name='chk_charset_origin' value='"+unicode+"'></div><div style='font-size:"+this.codeFontSize+"'>"+unicode+"</div></td>");
 					}		
 				}
-				if(col<this.cellsPerRow)
+				if(col>0)
 				{
 					rValue.Append("</tr>");
 				}						
@@ -377,7 +377,7 @@ namespace GarlaDor.Pages
 			for(int i1=0;i1<objColDic.Count()&&rValue<0;i1++)
 			{
 				CharCollision objGlyphInfo = (CharCollision)objColDic.Get(i1);
-				if(objGlyphInfo.HasCollisions() && decimalUnicode==objGlyphInfo.GetUnicode().ToString())
+				if(objCs!=null && objGlyphInfo.HasCollisions() && decimalUnicode==objGlyphInfo.GetUnicode().ToString())
 				{
 					ObjectDictionary objColCharCollDic = objGlyphInfo.GetCollisions();
 					bool found=false;

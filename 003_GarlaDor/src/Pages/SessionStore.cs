@@ -100,7 +100,7 @@ namespace GarlaDor.Pages
           this.TryLock();
           this.AcquireLock();
           m_bActiv = false;
-          if (m_oCtrlProc.IsHealthy() == true)
+          if (m_oCtrlProc != null && m_oCtrlProc.IsHealthy() == true)
           {
               m_oCtrlProc.Reset();
           }
@@ -259,6 +259,7 @@ namespace GarlaDor.Pages
        public bool AcquireLock()
        {
           bool bResult = false;
+          Monitor.Enter(m_objSessions);
           if (m_oCtrlProc != null)
           {
              bResult = m_oCtrlProc.IsRegistered(m_strComponentName);
@@ -289,7 +290,7 @@ namespace GarlaDor.Pages
        ///</summary>
        public bool TryLock()
        {
-          bool bResult = false;
+          bool bResult = true;
           if (m_oCtrlProc != null)
           {
               bResult = m_oCtrlProc.IsAllowed(m_strComponentName);
@@ -310,6 +311,7 @@ namespace GarlaDor.Pages
           {
              bResult = m_oCtrlProc.IsBlocked(m_strComponentName);
           }
+          Monitor.Exit(m_objSessions);
           return bResult;
        }//method ReleaseLock
        #endregion
