@@ -41,6 +41,15 @@ namespace IdnWebShield.Tests
 			if (!exited) bare.Kill();
 			Assert.True(exited);
 			Assert.Contains("Error could not detect application config base!", said.Result);
+
+			// a part of the config that cannot be read (the DNS cache control) is reported, not started over
+			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/DnsCacheCtrl.xml",
+				File.ReadAllText(dir + "Config/DnsCacheCtrl.xml").Replace("\"1000\"", "\"1 s\"")), false))
+			{
+				for (int i = 0; i < 300 && !proxy.Output.Contains("Initialize") && !proxy.Output.Contains("Starting"); i++) Thread.Sleep(100);
+				Assert.Contains("CDnsCacheCtrl.Initialize", proxy.Output);
+				proxy.Kill();
+			}
 		}
 
 		[Fact]
@@ -156,6 +165,24 @@ namespace IdnWebShield.Tests
 					page = proxy.Get("http://nothere.idnws/z");
 				}
 				Assert.Contains("main config reloaded get http://nothere.idnws/z", page);
+
+				// a reload that fails (no automation config) leaves the proxy answering; one that throws (a number that is none)
+				// does not end the watch: the mended file is read
+				Thread.Sleep(1100);
+				proxy.Edit("Config/WelteDexWebShield.xml", "Config/update/Automation.xml", "Config/update/None.xml");
+				Thread.Sleep(5000);
+				Assert.Contains("main config reloaded get http://nothere.idnws/v", proxy.Get("http://nothere.idnws/v"));
+				proxy.Edit("Config/WelteDexWebShield.xml", "value=\"2000\"", "value=\"2 s\"");
+				Thread.Sleep(5000);
+				File.WriteAllText(proxy.Base + "Config/WelteDexWebShield.xml", File.ReadAllText(proxy.Base + "Config/WelteDexWebShield.xml")
+					.Replace("2 s", "2000").Replace("None.xml", "Automation.xml").Replace("OtherResponses", "ProxyResponses"));
+				for (int i = 0; i < 30 && (page.Contains("main config") || !page.Contains("nothere.idnws/u")); i++)
+				{
+					Thread.Sleep(500);
+					try { page = proxy.Get("http://nothere.idnws/u"); } catch (SocketException) { }
+				}
+				Assert.Contains("reloaded get http://nothere.idnws/u", page);
+				Assert.DoesNotContain("main config", page);
 			}
 		}
 	}

@@ -64,13 +64,13 @@ namespace GarlaDor.Http
         }
         public void Open()
         {
-            try
+            running = true;
+            while ((running == true) && (checkConfigUpdate == true))
             {
-                running = true;
-                while ((running == true) && (checkConfigUpdate == true))
+                int nInterval = refreshInterval;
+                AcquireWorkflow();
+                try
                 {
-                    int nInterval = refreshInterval;
-                    AcquireWorkflow();
                     Execute();
                     // Lese Zeitstempel der konfigurationsdateien
                     if (running == true && (checkConfigUpdate == true))
@@ -87,6 +87,8 @@ namespace GarlaDor.Http
                             if (objResult.IsValid() == false)
                             {
                                 TraceError("ERROR zx821.zx28 Reload Tcp Server ", workflowName, objResult.Error().FormatAll(), AppConstants.TraceFileKey_GLOB_Lookup_Error, AppConstants.TraceLevelKey_GLOB_Lookup_Error, 1);
+                                dnsCache.Start();
+                                serverManager.StartMatching("ServerHttpListener");
                             }
                             else
                             {
@@ -137,13 +139,13 @@ namespace GarlaDor.Http
                             responseConfigTicks = ticksCurrentTicks;
                         }
                     }
-                    ReleaseWorkflow();
-                    m_oCtrlProc.Sleep(nInterval);
                 }
-            }
-            catch (Exception e)
-            {
-                TraceError("ERROR zx821.zx28 ", workflowName, e.Message, AppConstants.TraceFileKey_GLOB_Lookup_Error, AppConstants.TraceLevelKey_GLOB_Lookup_Error, 1);
+                catch (Exception e)
+                {
+                    TraceError("ERROR zx821.zx28 ", workflowName, e.Message, AppConstants.TraceFileKey_GLOB_Lookup_Error, AppConstants.TraceLevelKey_GLOB_Lookup_Error, 1);
+                }
+                ReleaseWorkflow();
+                m_oCtrlProc.Sleep(nInterval);
             }
         }
         public string GetName()
@@ -382,17 +384,17 @@ namespace GarlaDor.Http
                     hostsController.DetectHostsPath();
                 }
                 ctrlFile = proxyConfig.Get("blacklistctrl");
-                if (ctrlFile != null && ctrlFile != "")
+                if (objResult.IsValid() == true && ctrlFile != null && ctrlFile != "")
                 {
                     objResult = BlacklistManager.GET_Instance().Initialize(ctrlFile);
                 }
                 ctrlFile = proxyConfig.Get("dynamicflags");
-                if (ctrlFile != null && ctrlFile != "")
+                if (objResult.IsValid() == true && ctrlFile != null && ctrlFile != "")
                 {
                     objResult = dynamicFlags.LoadDynamicFlags(ctrlFile);
                 }
                 ctrlFile = proxyConfig.Get("idndns");
-                if (ctrlFile != null && ctrlFile != "" && idnDns == null)
+                if (objResult.IsValid() == true && ctrlFile != null && ctrlFile != "" && idnDns == null)
                 {
                     idnDns = DnsProxy.NEW_IDNDNS_PROXY();
                     objResult = idnDns.Initialize(ctrlFile);
