@@ -112,15 +112,12 @@ namespace GarlaDor.Http
                     catch (Exception)
                     {
                     }
-                    if (Socket.Connected)
+                    try
                     {
-                        try
-                        {
-                            Socket.Close();
-                        }
-                        catch (Exception)
-                        {
-                        }
+                        Socket.Close();
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
             }
