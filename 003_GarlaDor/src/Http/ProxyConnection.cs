@@ -364,6 +364,7 @@ namespace GarlaDor.Http {
                 BlacklistEntry objBlackList       = null;
 
                 HostName                        = hostName;
+                m_arrBlacklistContent           = null;
 
                 if ( ( objBlackList = objBlackHosts.Contains( hostName, url, targetAddress, IsSSl, this ) ) != null )
                 {
@@ -652,6 +653,12 @@ namespace GarlaDor.Http {
                 bool bound     = false;
                 int  attempts  = 0;
 
+                if ( IsServerConnected )
+                {
+                    WasServerReconnected       = true;
+                    CloseServerSocket();
+                }
+
                 ServerSocket    = CreateSocket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
 
                 ServerSocket.Blocking = true;
@@ -680,6 +687,7 @@ namespace GarlaDor.Http {
                     IPEndPoint serverEndPoint  = new IPEndPoint( serverAddress, SecondaryServerPort );
 
                     ServerSocket.Connect( serverEndPoint );
+                    IsServerConnected   = true;
                     connected   = true;
                 }
             }
@@ -738,7 +746,7 @@ namespace GarlaDor.Http {
                 if ( bound )
                 {
                     connected           =   ConnectTargetAddress();
-                    IsServerConnected   = true;
+                    IsServerConnected   = connected;
                 }
             }
             catch( Exception exp )
