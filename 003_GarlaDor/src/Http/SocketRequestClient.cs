@@ -164,6 +164,7 @@ namespace GarlaDor.Http
 			}
 			catch( Exception )
 			{
+				( ( ClientConnection ) objAr.AsyncState ).ReleaseController();
 			}		
 		}
 		
