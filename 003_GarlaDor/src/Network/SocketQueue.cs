@@ -76,6 +76,10 @@ namespace GarlaDor.Network
 				{
 					m_oQueue.Enqueue(oSocket);
 				}
+				else
+				{
+					oSocket.Socket.Close();
+				}
 			}
 			else
 			{
