@@ -111,6 +111,7 @@ namespace GarlaDor.Network
 				// start again with first port
 				this.m_iNext = 0;
 				port = this.m_oIds[this.m_iNext,iPort];
+				this.m_iNext++;
 			}
 			return port;
 		}
