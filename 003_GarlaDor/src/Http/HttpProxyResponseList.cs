@@ -40,7 +40,7 @@ namespace GarlaDor.Http
             GarlaDor.Common.TextBuilder wrContent = new GarlaDor.Common.TextBuilder();
             if (extendInfo != null && url != null)
             {
-                if (extendInfo.IndexOf("404") > 0)
+                if (extendInfo.IndexOf("404") >= 0)
                 {
                     string template404 = responses.Get("template404");
                     string tmp_title = "404 Not Found";
@@ -55,7 +55,7 @@ namespace GarlaDor.Http
                         wrContent.Append(template404);
                     }
                 }
-                else if (extendInfo.IndexOf("500") > 0)
+                else if (extendInfo.IndexOf("500") >= 0)
                 {
                     string template500 = responses.Get("template500");
                     string tmp_title = "500 Internal Server Error";
