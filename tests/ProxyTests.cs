@@ -42,7 +42,7 @@ namespace IdnWebShield.Tests
 			Assert.True(exited);
 			Assert.Contains("Error could not detect application config base!", said.Result);
 
-			// a part of the config that cannot be read (the DNS cache control) is reported, not started over
+			// a part of the config that cannot be read (the DNS cache control) is reported and the shell does not start
 			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/DnsCacheCtrl.xml",
 				File.ReadAllText(dir + "Config/DnsCacheCtrl.xml").Replace("\"1000\"", "\"1 s\"")), false))
 			{
