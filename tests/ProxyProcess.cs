@@ -82,7 +82,6 @@ namespace IdnWebShield.Tests
 
 		public bool WaitForExit(int ms) { return m_process.WaitForExit(ms); }
 		public int ExitCode { get { return m_process.ExitCode; } }
-		public void Kill() { m_process.Kill(); m_process.WaitForExit(); }
 
 		// one request through the proxy, the answer up to the end of the connection
 		public string Request(string raw)

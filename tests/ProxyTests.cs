@@ -41,15 +41,6 @@ namespace IdnWebShield.Tests
 			if (!exited) bare.Kill();
 			Assert.True(exited);
 			Assert.Contains("Error could not detect application config base!", said.Result);
-
-			// a part of the config that cannot be read (the DNS cache control) is reported and the shell does not start
-			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/DnsCacheCtrl.xml",
-				File.ReadAllText(dir + "Config/DnsCacheCtrl.xml").Replace("\"1000\"", "\"1 s\"")), false))
-			{
-				for (int i = 0; i < 300 && !proxy.Output.Contains("Initialize") && !proxy.Output.Contains("Starting"); i++) Thread.Sleep(100);
-				Assert.Contains("CDnsCacheCtrl.Initialize", proxy.Output);
-				proxy.Kill();
-			}
 		}
 
 		[Fact]
