@@ -156,6 +156,24 @@ namespace IdnWebShield.Tests
 					page = proxy.Get("http://nothere.idnws/z");
 				}
 				Assert.Contains("main config reloaded get http://nothere.idnws/z", page);
+
+				// a reload that fails (no automation config) leaves the proxy answering; one that throws (a number that is none)
+				// does not end the watch: the mended file is read
+				Thread.Sleep(1100);
+				proxy.Edit("Config/WelteDexWebShield.xml", "Config/update/Automation.xml", "Config/update/None.xml");
+				Thread.Sleep(5000);
+				Assert.Contains("main config reloaded get http://nothere.idnws/v", proxy.Get("http://nothere.idnws/v"));
+				proxy.Edit("Config/WelteDexWebShield.xml", "value=\"2000\"", "value=\"2 s\"");
+				Thread.Sleep(5000);
+				File.WriteAllText(proxy.Base + "Config/WelteDexWebShield.xml", File.ReadAllText(proxy.Base + "Config/WelteDexWebShield.xml")
+					.Replace("2 s", "2000").Replace("None.xml", "Automation.xml").Replace("OtherResponses", "ProxyResponses"));
+				for (int i = 0; i < 30 && (page.Contains("main config") || !page.Contains("nothere.idnws/u")); i++)
+				{
+					Thread.Sleep(500);
+					try { page = proxy.Get("http://nothere.idnws/u"); } catch (SocketException) { }
+				}
+				Assert.Contains("reloaded get http://nothere.idnws/u", page);
+				Assert.DoesNotContain("main config", page);
 			}
 		}
 	}
