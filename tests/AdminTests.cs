@@ -174,6 +174,17 @@ namespace IdnWebShield.Tests
 		}
 
 		[Fact]
+		public void ServerConfigWithALongerExtensionIsWrittenBack()
+		{
+			using (ProxyProcess proxy = new ProxyProcess(dir => { File.Move(dir + "Config/Server.xml", dir + "Config/Server.config");
+				File.WriteAllText(dir + "Config/WelteDexWebShield.xml", File.ReadAllText(dir + "Config/WelteDexWebShield.xml").Replace("Server.xml", "Server.config")); }))
+			{
+				Admin(proxy, "urlmonitor/?seturlformatlevel=1&urlformatlevel=3", "value=\"3\" checked");
+				Assert.Contains("<property key=\"ConventionalPhishingWarningLevel\" value=\"3\"/>", File.ReadAllText(proxy.Base + "Config/Server.config"));
+			}
+		}
+
+		[Fact]
 		public void UrlMonitorLevelDecidesWhichIpUrlsGetTheWarning()
 		{
 			using (OriginServer origin = new OriginServer("127.0.0.12"))

@@ -39,7 +39,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                returnValue = this.EnsureFolder(aFilename);
+                returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
                 {
@@ -78,7 +78,7 @@ namespace GarlaDor.Configuration
             {
                 //Create new file to be written
 
-                returnValue = this.EnsureFolder(aFilename);
+                returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
                 {
@@ -114,7 +114,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                returnValue = this.EnsureFolder(aFilename);
+                returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
                 {
