@@ -39,6 +39,7 @@ namespace GarlaDor.Configuration
 
             try
             {
+                aFilename = aFilename.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
                 returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
@@ -78,6 +79,7 @@ namespace GarlaDor.Configuration
             {
                 //Create new file to be written
 
+                aFilename = aFilename.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
                 returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
@@ -114,6 +116,7 @@ namespace GarlaDor.Configuration
 
             try
             {
+                aFilename = aFilename.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
                 returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
@@ -480,6 +483,7 @@ namespace GarlaDor.Configuration
 
             try
             {
+                aFolderTarget = aFolderTarget.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
                 returnValue = this.EnsureFolder(aFolderTarget);
 
                 if (returnValue.IsValid())
@@ -525,6 +529,7 @@ namespace GarlaDor.Configuration
             
             try
             {
+                aFolderTarget = aFolderTarget.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
                 returnValue = this.EnsureFolder(aFolderTarget);
 
                 if (returnValue.IsValid())
