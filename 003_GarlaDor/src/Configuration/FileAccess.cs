@@ -362,7 +362,7 @@ namespace GarlaDor.Configuration
             return returnValue;
         }
 
-        public ResultBase GetLatestFileInFolder(string aFolder, string aFilenamePattern)
+        public ResultBase GetLatestFileInFolder(string aFolder, string aFilenamePattern, TextBuilder objFilename)
         {
             ResultBase returnValue = new SuccessResult();
 
@@ -371,6 +371,7 @@ namespace GarlaDor.Configuration
             {
                 DateTime aMaxDateTime = new DateTime(1901, 1, 1);
                 string[] aFiles = null;
+                string aFilename = "";
 
                 if (aFilenamePattern == null)
                 {
@@ -393,9 +394,11 @@ namespace GarlaDor.Configuration
                     if (aMaxDateTime.Ticks < aTmp2.Ticks)
                     {
                         aMaxDateTime = aTmp2;
-                        string aFilename = aFiles[i];
+                        aFilename = aFiles[i];
                     }
                 }
+
+                objFilename.Append(aFilename);
 
             }
             catch (Exception e)
