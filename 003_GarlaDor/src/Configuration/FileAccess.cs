@@ -287,7 +287,6 @@ namespace GarlaDor.Configuration
             try
             {
                 //overwrite file if it exists
-                File.Delete(aDestination);
                 File.Copy(aSource, aDestination, true);
 
             }
