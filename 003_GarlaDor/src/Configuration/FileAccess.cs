@@ -44,7 +44,7 @@ namespace GarlaDor.Configuration
 
                 if (returnValue.IsValid())
                 {
-                    FileStream aFileStream = new FileStream(
+                    using FileStream aFileStream = new FileStream(
                         aFilename,                      //filename
                         FileMode.Create,                //create or overwrite
                         System.IO.FileAccess.Write,     //requested access
@@ -84,7 +84,7 @@ namespace GarlaDor.Configuration
 
                 if (returnValue.IsValid())
                 {
-                    FileStream aFileStream = new FileStream(
+                    using FileStream aFileStream = new FileStream(
                         aFilename,                      //filename
                         FileMode.Create,                //create or overwrite
                         System.IO.FileAccess.Write,     //requested access
@@ -121,7 +121,7 @@ namespace GarlaDor.Configuration
 
                 if (returnValue.IsValid())
                 {
-                    FileStream aFileStream = new FileStream(
+                    using FileStream aFileStream = new FileStream(
                         aFilename,                      //filename
                         FileMode.Create,                //create or overwrite
                         System.IO.FileAccess.Write,     //requested access
@@ -158,7 +158,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                FileStream aFileStream = new FileStream(
+                using FileStream aFileStream = new FileStream(
                     aFilename,                      //filename
                     FileMode.Open,                  //file must exist
                     System.IO.FileAccess.Read,      //requested access
@@ -200,7 +200,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                FileStream aFileStream = new FileStream(
+                using FileStream aFileStream = new FileStream(
                     aFilename,                      //filename
                     FileMode.Open,                  //file must exist
                     System.IO.FileAccess.Read,      //requested access
@@ -248,7 +248,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                FileStream aFileStream = new FileStream(
+                using FileStream aFileStream = new FileStream(
                     aFilename,                      //filename
                     FileMode.Open,                  //file must exist
                     System.IO.FileAccess.Read,      //requested access
@@ -310,7 +310,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                FileStream aFileStream = new FileStream(
+                using FileStream aFileStream = new FileStream(
                     aFilename,                      //filename
                     FileMode.Open,                  //file must exist
                     System.IO.FileAccess.Read,      //requested access
@@ -339,7 +339,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                FileStream aFileStream = new FileStream(
+                using FileStream aFileStream = new FileStream(
                     aFilename,                      //filename
                     FileMode.Open,                  //file must exist
                     System.IO.FileAccess.Read,      //requested access
