@@ -150,11 +150,14 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void DefconIsSavedInTheDynamicFlagsAndDecidesTheNextResolution()
 		{
+			// a flag whose value holds an ampersand is written back escaped
 			using (OriginServer origin = new OriginServer("127.0.0.12"))
-			using (ProxyProcess proxy = new ProxyProcess())
+			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/DynamicFlags.xml", File.ReadAllText(dir + "Config/DynamicFlags.xml")
+				.Replace("<property key=\"defcon\"", "<property key=\"dynamic_notify_site\" value=\"http://notify.idnws/?a=1&amp;b=2\"/><property key=\"defcon\""))))
 			{
 				Admin(proxy, "antipharmingdefcon/?setdefcon=1&defcon=4", "value=\"4\" checked");
 				Assert.Contains("<property key=\"defcon\" value=\"4\"", File.ReadAllText(proxy.Base + "Config/DynamicFlags.xml"));
+				Assert.Contains("value=\"http://notify.idnws/?a=1&amp;b=2\"", File.ReadAllText(proxy.Base + "Config/DynamicFlags.xml"));
 				Assert.StartsWith("HTTP/1.0 404", proxy.Get("http://single.idnws:" + origin.Port + "/"));	// the system's resolver
 				Admin(proxy, "antipharmingdefcon/?setdefcon=1&defcon=1", "value=\"1\" checked");
 				Assert.Contains("origin saw: GET / HTTP/1.1", proxy.Get("http://single.idnws:" + origin.Port + "/"));

@@ -786,7 +786,7 @@ namespace GarlaDor.DynamicConfig
                     //convert relactive path to absolute path
                     strValue = GarlaDor.Configuration.RelativePathResolver.RESET_Relative2AbsolutePath(strValue);
 
-					strBuf.Append(this.propertyLine.Replace("<%key%>", strKey).Replace("<%value%>", strValue));
+					strBuf.Append(this.propertyLine.Replace("<%key%>", strKey).Replace("<%value%>", System.Security.SecurityElement.Escape(strValue)));
 				}
 				strBuf.Append(this.propertiesClose);
 				strBuf.Append(this.flagClose);
