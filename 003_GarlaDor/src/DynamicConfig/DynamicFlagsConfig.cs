@@ -797,7 +797,7 @@ namespace GarlaDor.DynamicConfig
 				{
 					System.IO.File.Delete(fileName);
 				}
-				System.IO.FileStream fstr = new System.IO.FileStream(fileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+				using System.IO.FileStream fstr = new System.IO.FileStream(fileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
 				System.IO.StreamWriter sw = new System.IO.StreamWriter(fstr);
 				sw.Write(strBuf.ToString());
 				sw.Close();
