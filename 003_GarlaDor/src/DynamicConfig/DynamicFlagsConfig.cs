@@ -208,7 +208,9 @@ namespace GarlaDor.DynamicConfig
 				{
 					//daten übernehmen
 					DynamicFlagsConfig obj_dynflags = GET_Instance();
-					obj_dynflags.SetBlacklistNotify(obj_dynflags.CopyBlacklistNotify(state.m_objBuffer));
+					byte[] notify = obj_dynflags.CopyBlacklistNotify(state.m_objBuffer);
+					if(notify != null)
+						obj_dynflags.SetBlacklistNotify(notify);
 				}
 			}
 			catch(Exception ex)
