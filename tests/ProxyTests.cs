@@ -59,12 +59,18 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void PlainHttpIsRelayedWithTheOwnResolverAtDefconOneAndTheSystemsAbove()
 		{
+			// the DNS cache traced into a file in a folder of its own
 			using (OriginServer origin = new OriginServer("127.0.0.12"))
-			using (ProxyProcess proxy = new ProxyProcess())
+			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/DnsCacheCtrl.xml",
+				File.ReadAllText(dir + "Config/DnsCacheCtrl.xml").Replace("\"tracefile\" value=\"\"", "\"tracefile\" value=\"" + dir + "trace/cache\""))))
 			{
 				string get = proxy.Get("http://single.idnws:" + origin.Port + "/page?x=1");
 				Assert.StartsWith("HTTP/1.0 200 OK", get);
 				Assert.Contains("origin saw: GET /page?x=1 HTTP/1.1 body=", get);
+				string trace = "";
+				for (int i = 0; i < 20 && trace.IndexOf("HOSTNAME: single.idnws", StringComparison.Ordinal) < 0; i++, Thread.Sleep(250))
+					try { trace = File.ReadAllText(proxy.Base + "trace/cache.txt"); } catch (IOException) { }
+				Assert.Contains("HOSTNAME: single.idnws", trace);
 				string post = proxy.Request("POST http://single.idnws:" + origin.Port + "/form HTTP/1.1\r\nHost: single.idnws:" + origin.Port
 					+ "\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: 7\r\nConnection: close\r\n\r\nname=ab");
 				Assert.Contains("origin saw: POST /form HTTP/1.1 body=name=ab", post);

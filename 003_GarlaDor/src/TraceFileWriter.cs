@@ -40,7 +40,7 @@ namespace GarlaDor
 						{
 							for( int i=1; i<sParts.Length-1; i++ )
 							{
-								sPath			+= AppGlobals.FOLDER_SEPARATOR+sParts[i];
+								sPath			= sPath.TrimEnd( AppGlobals.FOLDER_SEPARATOR )+AppGlobals.FOLDER_SEPARATOR+sParts[i];
 								if( !Directory.Exists( sPath ) )
 								{
 									Directory.CreateDirectory( sPath );
@@ -84,7 +84,7 @@ namespace GarlaDor
 						
 							for( int i=1; i<sParts.Length-1; i++ )
 							{
-								sPath			+= AppGlobals.FOLDER_SEPARATOR+sParts[i];
+								sPath			= sPath.TrimEnd( AppGlobals.FOLDER_SEPARATOR )+AppGlobals.FOLDER_SEPARATOR+sParts[i];
 								if( !Directory.Exists( sPath ) )
 								{
 									Directory.CreateDirectory( sPath );
@@ -128,7 +128,7 @@ namespace GarlaDor
 						
 							for( int i=1; i<sParts.Length-1; i++ )
 							{
-								sPath			+= AppGlobals.FOLDER_SEPARATOR+sParts[i];
+								sPath			= sPath.TrimEnd( AppGlobals.FOLDER_SEPARATOR )+AppGlobals.FOLDER_SEPARATOR+sParts[i];
 								if( !Directory.Exists( sPath ) )
 								{
 									Directory.CreateDirectory( sPath );
@@ -172,7 +172,7 @@ namespace GarlaDor
 						
 							for( int i=1; i<sParts.Length-1; i++ )
 							{
-								sPath			+= AppGlobals.FOLDER_SEPARATOR+sParts[i];
+								sPath			= sPath.TrimEnd( AppGlobals.FOLDER_SEPARATOR )+AppGlobals.FOLDER_SEPARATOR+sParts[i];
 								if( !Directory.Exists( sPath ) )
 								{
 									Directory.CreateDirectory( sPath );
