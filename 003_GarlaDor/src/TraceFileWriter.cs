@@ -25,6 +25,7 @@ namespace GarlaDor
 				if( sFile != "" )
 				{
 					sFile	+= ".txt";
+					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 
 					string[]	sParts	= sFile.Split( AppGlobals.FOLDER_SEPARATOR );
 					string		sFileName	= sParts[sParts.Length-1];
@@ -49,7 +50,6 @@ namespace GarlaDor
 						}
 					}
 
-					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 					string	sTimestamp	= DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year+" "+DateTime.Now.Hour+":"+DateTime.Now.Minute+":"+DateTime.Now.Second+"."+DateTime.Now.Millisecond;
 					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					StreamWriter		streamWriter= new StreamWriter( fileStream, Encoding.Default );
@@ -69,6 +69,7 @@ namespace GarlaDor
 
 				if( sFile != "" )
 				{
+					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 					string[]	sParts	= sFile.Split( AppGlobals.FOLDER_SEPARATOR );
 					string		sFileName	= sParts[sParts.Length-1];
 					if( !Directory.Exists( sFile.Replace(sFileName,"") ) )
@@ -93,7 +94,6 @@ namespace GarlaDor
 						}
 					}
 
-					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					BinaryWriter		binaryWriter= new BinaryWriter( fileStream );
 					binaryWriter.Write (data);
@@ -112,6 +112,7 @@ namespace GarlaDor
 				if( sFile != "" )
 				{
 					sFile	+= ".txt";
+					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 
 					string[]	sParts	= sFile.Split( AppGlobals.FOLDER_SEPARATOR );
 					string		sFileName	= sParts[sParts.Length-1];
@@ -137,7 +138,6 @@ namespace GarlaDor
 						}
 					}
 
-					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					StreamWriter		streamWriter= new StreamWriter( fileStream, Encoding.Default );
 					streamWriter.WriteLine( sMessage );
@@ -156,6 +156,7 @@ namespace GarlaDor
 				if( sFile != "" )
 				{
 					sFile	+= ".txt";
+					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 
 					string[]	sParts	= sFile.Split( AppGlobals.FOLDER_SEPARATOR );
 					string		sFileName	= sParts[sParts.Length-1];
@@ -181,7 +182,6 @@ namespace GarlaDor
 						}
 					}
 
-					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 					string	sTimestamp	= DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year+" "+DateTime.Now.Hour+":"+DateTime.Now.Minute+":"+DateTime.Now.Second+"."+DateTime.Now.Millisecond;
 					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					StreamWriter		streamWriter= new StreamWriter( fileStream, Encoding.Default );
