@@ -51,7 +51,7 @@ namespace GarlaDor
 					}
 
 					string	sTimestamp	= DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year+" "+DateTime.Now.Hour+":"+DateTime.Now.Minute+":"+DateTime.Now.Second+"."+DateTime.Now.Millisecond;
-					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
+					using FileStream	fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					StreamWriter		streamWriter= new StreamWriter( fileStream, Encoding.Default );
 					sMessage					= sMessage.Replace( "\n", "\n"+sTimestamp+":\t" );
 					streamWriter.WriteLine( sMessage );
@@ -94,7 +94,7 @@ namespace GarlaDor
 						}
 					}
 
-					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
+					using FileStream	fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					BinaryWriter		binaryWriter= new BinaryWriter( fileStream );
 					binaryWriter.Write (data);
 					binaryWriter.Close();
@@ -138,7 +138,7 @@ namespace GarlaDor
 						}
 					}
 
-					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
+					using FileStream	fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					StreamWriter		streamWriter= new StreamWriter( fileStream, Encoding.Default );
 					streamWriter.WriteLine( sMessage );
 					streamWriter.Close();
@@ -183,7 +183,7 @@ namespace GarlaDor
 					}
 
 					string	sTimestamp	= DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year+" "+DateTime.Now.Hour+":"+DateTime.Now.Minute+":"+DateTime.Now.Second+"."+DateTime.Now.Millisecond;
-					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
+					using FileStream	fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					StreamWriter		streamWriter= new StreamWriter( fileStream, Encoding.Default );
 					sMessage					= sMessage.Replace( "\n", "\n"+sTimestamp+":\t" );
 					streamWriter.WriteLine( sMessage );
