@@ -153,11 +153,14 @@ namespace IdnWebShield.Tests
 		[Fact]
 		public void DefconIsSavedInTheDynamicFlagsAndDecidesTheNextResolution()
 		{
+			// a flag whose value holds an ampersand is written back escaped
 			using (OriginServer origin = new OriginServer("127.0.0.12"))
-			using (ProxyProcess proxy = new ProxyProcess())
+			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/DynamicFlags.xml", File.ReadAllText(dir + "Config/DynamicFlags.xml")
+				.Replace("<property key=\"defcon\"", "<property key=\"dynamic_notify_site\" value=\"http://notify.idnws/?a=1&amp;b=2\"/><property key=\"defcon\""))))
 			{
 				Admin(proxy, "antipharmingdefcon/?setdefcon=1&defcon=4", "value=\"4\" checked");
 				Assert.Contains("<property key=\"defcon\" value=\"4\"", File.ReadAllText(proxy.Base + "Config/DynamicFlags.xml"));
+				Assert.Contains("value=\"http://notify.idnws/?a=1&amp;b=2\"", File.ReadAllText(proxy.Base + "Config/DynamicFlags.xml"));
 				Assert.StartsWith("HTTP/1.0 404", proxy.Get("http://single.idnws:" + origin.Port + "/"));	// the system's resolver
 				Admin(proxy, "antipharmingdefcon/?setdefcon=1&defcon=1", "value=\"1\" checked");
 				Assert.Contains("origin saw: GET / HTTP/1.1", proxy.Get("http://single.idnws:" + origin.Port + "/"));
@@ -173,6 +176,17 @@ namespace IdnWebShield.Tests
 				Assert.Contains("<property key=\"ConventionalPhishingWarningLevel\" value=\"3\"/>", File.ReadAllText(proxy.Base + "Config/Server.xml"));
 				// the rewritten server config is read again: the page shows the level of the file
 				EditedAndReadAgain(proxy, "\"ConventionalPhishingWarningLevel\" value=\"3\"", "\"ConventionalPhishingWarningLevel\" value=\"2\"", "urlmonitor/", "value=\"2\" checked");
+			}
+		}
+
+		[Fact]
+		public void ServerConfigWithALongerExtensionIsWrittenBack()
+		{
+			using (ProxyProcess proxy = new ProxyProcess(dir => { File.Move(dir + "Config/Server.xml", dir + "Config/Server.config");
+				File.WriteAllText(dir + "Config/WelteDexWebShield.xml", File.ReadAllText(dir + "Config/WelteDexWebShield.xml").Replace("Server.xml", "Server.config")); }))
+			{
+				Admin(proxy, "urlmonitor/?seturlformatlevel=1&urlformatlevel=3", "value=\"3\" checked");
+				Assert.Contains("<property key=\"ConventionalPhishingWarningLevel\" value=\"3\"/>", File.ReadAllText(proxy.Base + "Config/Server.config"));
 			}
 		}
 

@@ -25,6 +25,7 @@ namespace GarlaDor
 				if( sFile != "" )
 				{
 					sFile	+= ".txt";
+					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 
 					string[]	sParts	= sFile.Split( AppGlobals.FOLDER_SEPARATOR );
 					string		sFileName	= sParts[sParts.Length-1];
@@ -40,7 +41,7 @@ namespace GarlaDor
 						{
 							for( int i=1; i<sParts.Length-1; i++ )
 							{
-								sPath			+= AppGlobals.FOLDER_SEPARATOR+sParts[i];
+								sPath			= sPath.TrimEnd( AppGlobals.FOLDER_SEPARATOR )+AppGlobals.FOLDER_SEPARATOR+sParts[i];
 								if( !Directory.Exists( sPath ) )
 								{
 									Directory.CreateDirectory( sPath );
@@ -49,9 +50,8 @@ namespace GarlaDor
 						}
 					}
 
-					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 					string	sTimestamp	= DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year+" "+DateTime.Now.Hour+":"+DateTime.Now.Minute+":"+DateTime.Now.Second+"."+DateTime.Now.Millisecond;
-					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
+					using FileStream	fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					StreamWriter		streamWriter= new StreamWriter( fileStream, Encoding.Default );
 					sMessage					= sMessage.Replace( "\n", "\n"+sTimestamp+":\t" );
 					streamWriter.WriteLine( sMessage );
@@ -69,6 +69,7 @@ namespace GarlaDor
 
 				if( sFile != "" )
 				{
+					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 					string[]	sParts	= sFile.Split( AppGlobals.FOLDER_SEPARATOR );
 					string		sFileName	= sParts[sParts.Length-1];
 					if( !Directory.Exists( sFile.Replace(sFileName,"") ) )
@@ -84,7 +85,7 @@ namespace GarlaDor
 						
 							for( int i=1; i<sParts.Length-1; i++ )
 							{
-								sPath			+= AppGlobals.FOLDER_SEPARATOR+sParts[i];
+								sPath			= sPath.TrimEnd( AppGlobals.FOLDER_SEPARATOR )+AppGlobals.FOLDER_SEPARATOR+sParts[i];
 								if( !Directory.Exists( sPath ) )
 								{
 									Directory.CreateDirectory( sPath );
@@ -93,8 +94,7 @@ namespace GarlaDor
 						}
 					}
 
-					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
-					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
+					using FileStream	fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					BinaryWriter		binaryWriter= new BinaryWriter( fileStream );
 					binaryWriter.Write (data);
 					binaryWriter.Close();
@@ -112,6 +112,7 @@ namespace GarlaDor
 				if( sFile != "" )
 				{
 					sFile	+= ".txt";
+					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 
 					string[]	sParts	= sFile.Split( AppGlobals.FOLDER_SEPARATOR );
 					string		sFileName	= sParts[sParts.Length-1];
@@ -128,7 +129,7 @@ namespace GarlaDor
 						
 							for( int i=1; i<sParts.Length-1; i++ )
 							{
-								sPath			+= AppGlobals.FOLDER_SEPARATOR+sParts[i];
+								sPath			= sPath.TrimEnd( AppGlobals.FOLDER_SEPARATOR )+AppGlobals.FOLDER_SEPARATOR+sParts[i];
 								if( !Directory.Exists( sPath ) )
 								{
 									Directory.CreateDirectory( sPath );
@@ -137,8 +138,7 @@ namespace GarlaDor
 						}
 					}
 
-					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
-					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
+					using FileStream	fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					StreamWriter		streamWriter= new StreamWriter( fileStream, Encoding.Default );
 					streamWriter.WriteLine( sMessage );
 					streamWriter.Close();
@@ -156,6 +156,7 @@ namespace GarlaDor
 				if( sFile != "" )
 				{
 					sFile	+= ".txt";
+					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 
 					string[]	sParts	= sFile.Split( AppGlobals.FOLDER_SEPARATOR );
 					string		sFileName	= sParts[sParts.Length-1];
@@ -172,7 +173,7 @@ namespace GarlaDor
 						
 							for( int i=1; i<sParts.Length-1; i++ )
 							{
-								sPath			+= AppGlobals.FOLDER_SEPARATOR+sParts[i];
+								sPath			= sPath.TrimEnd( AppGlobals.FOLDER_SEPARATOR )+AppGlobals.FOLDER_SEPARATOR+sParts[i];
 								if( !Directory.Exists( sPath ) )
 								{
 									Directory.CreateDirectory( sPath );
@@ -181,9 +182,8 @@ namespace GarlaDor
 						}
 					}
 
-					sFile	= sFile.Replace( "--date--", DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year );
 					string	sTimestamp	= DateTime.Now.Day+"-"+DateTime.Now.Month+"-"+DateTime.Now.Year+" "+DateTime.Now.Hour+":"+DateTime.Now.Minute+":"+DateTime.Now.Second+"."+DateTime.Now.Millisecond;
-					FileStream			fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
+					using FileStream	fileStream	= new FileStream( sFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite );
 					StreamWriter		streamWriter= new StreamWriter( fileStream, Encoding.Default );
 					sMessage					= sMessage.Replace( "\n", "\n"+sTimestamp+":\t" );
 					streamWriter.WriteLine( sMessage );

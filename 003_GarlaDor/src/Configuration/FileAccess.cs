@@ -39,11 +39,12 @@ namespace GarlaDor.Configuration
 
             try
             {
-                returnValue = this.EnsureFolder(aFilename);
+                aFilename = aFilename.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
+                returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
                 {
-                    FileStream aFileStream = new FileStream(
+                    using FileStream aFileStream = new FileStream(
                         aFilename,                      //filename
                         FileMode.Create,                //create or overwrite
                         System.IO.FileAccess.Write,     //requested access
@@ -78,11 +79,12 @@ namespace GarlaDor.Configuration
             {
                 //Create new file to be written
 
-                returnValue = this.EnsureFolder(aFilename);
+                aFilename = aFilename.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
+                returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
                 {
-                    FileStream aFileStream = new FileStream(
+                    using FileStream aFileStream = new FileStream(
                         aFilename,                      //filename
                         FileMode.Create,                //create or overwrite
                         System.IO.FileAccess.Write,     //requested access
@@ -114,11 +116,12 @@ namespace GarlaDor.Configuration
 
             try
             {
-                returnValue = this.EnsureFolder(aFilename);
+                aFilename = aFilename.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
+                returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
                 {
-                    FileStream aFileStream = new FileStream(
+                    using FileStream aFileStream = new FileStream(
                         aFilename,                      //filename
                         FileMode.Create,                //create or overwrite
                         System.IO.FileAccess.Write,     //requested access
@@ -155,7 +158,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                FileStream aFileStream = new FileStream(
+                using FileStream aFileStream = new FileStream(
                     aFilename,                      //filename
                     FileMode.Open,                  //file must exist
                     System.IO.FileAccess.Read,      //requested access
@@ -197,7 +200,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                FileStream aFileStream = new FileStream(
+                using FileStream aFileStream = new FileStream(
                     aFilename,                      //filename
                     FileMode.Open,                  //file must exist
                     System.IO.FileAccess.Read,      //requested access
@@ -245,7 +248,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                FileStream aFileStream = new FileStream(
+                using FileStream aFileStream = new FileStream(
                     aFilename,                      //filename
                     FileMode.Open,                  //file must exist
                     System.IO.FileAccess.Read,      //requested access
@@ -284,7 +287,6 @@ namespace GarlaDor.Configuration
             try
             {
                 //overwrite file if it exists
-                File.Delete(aDestination);
                 File.Copy(aSource, aDestination, true);
 
             }
@@ -308,7 +310,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                FileStream aFileStream = new FileStream(
+                using FileStream aFileStream = new FileStream(
                     aFilename,                      //filename
                     FileMode.Open,                  //file must exist
                     System.IO.FileAccess.Read,      //requested access
@@ -337,7 +339,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                FileStream aFileStream = new FileStream(
+                using FileStream aFileStream = new FileStream(
                     aFilename,                      //filename
                     FileMode.Open,                  //file must exist
                     System.IO.FileAccess.Read,      //requested access
@@ -359,7 +361,7 @@ namespace GarlaDor.Configuration
             return returnValue;
         }
 
-        public ResultBase GetLatestFileInFolder(string aFolder, string aFilenamePattern)
+        public ResultBase GetLatestFileInFolder(string aFolder, string aFilenamePattern, TextBuilder objFilename)
         {
             ResultBase returnValue = new SuccessResult();
 
@@ -368,6 +370,7 @@ namespace GarlaDor.Configuration
             {
                 DateTime aMaxDateTime = new DateTime(1901, 1, 1);
                 string[] aFiles = null;
+                string aFilename = "";
 
                 if (aFilenamePattern == null)
                 {
@@ -390,9 +393,11 @@ namespace GarlaDor.Configuration
                     if (aMaxDateTime.Ticks < aTmp2.Ticks)
                     {
                         aMaxDateTime = aTmp2;
-                        string aFilename = aFiles[i];
+                        aFilename = aFiles[i];
                     }
                 }
+
+                objFilename.Append(aFilename);
 
             }
             catch (Exception e)
@@ -480,6 +485,7 @@ namespace GarlaDor.Configuration
 
             try
             {
+                aFolderTarget = aFolderTarget.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
                 returnValue = this.EnsureFolder(aFolderTarget);
 
                 if (returnValue.IsValid())
@@ -525,6 +531,7 @@ namespace GarlaDor.Configuration
             
             try
             {
+                aFolderTarget = aFolderTarget.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
                 returnValue = this.EnsureFolder(aFolderTarget);
 
                 if (returnValue.IsValid())

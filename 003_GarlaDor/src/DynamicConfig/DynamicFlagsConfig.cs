@@ -208,7 +208,9 @@ namespace GarlaDor.DynamicConfig
 				{
 					//daten übernehmen
 					DynamicFlagsConfig obj_dynflags = GET_Instance();
-					obj_dynflags.SetBlacklistNotify(obj_dynflags.CopyBlacklistNotify(state.m_objBuffer));
+					byte[] notify = obj_dynflags.CopyBlacklistNotify(state.m_objBuffer);
+					if(notify != null)
+						obj_dynflags.SetBlacklistNotify(notify);
 				}
 			}
 			catch(Exception ex)
@@ -786,7 +788,7 @@ namespace GarlaDor.DynamicConfig
                     //convert relactive path to absolute path
                     strValue = GarlaDor.Configuration.RelativePathResolver.RESET_Relative2AbsolutePath(strValue);
 
-					strBuf.Append(this.propertyLine.Replace("<%key%>", strKey).Replace("<%value%>", strValue));
+					strBuf.Append(this.propertyLine.Replace("<%key%>", strKey).Replace("<%value%>", System.Security.SecurityElement.Escape(strValue)));
 				}
 				strBuf.Append(this.propertiesClose);
 				strBuf.Append(this.flagClose);
@@ -797,7 +799,7 @@ namespace GarlaDor.DynamicConfig
 				{
 					System.IO.File.Delete(fileName);
 				}
-				System.IO.FileStream fstr = new System.IO.FileStream(fileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+				using System.IO.FileStream fstr = new System.IO.FileStream(fileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
 				System.IO.StreamWriter sw = new System.IO.StreamWriter(fstr);
 				sw.Write(strBuf.ToString());
 				sw.Close();
