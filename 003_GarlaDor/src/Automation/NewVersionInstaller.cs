@@ -58,7 +58,7 @@ namespace GarlaDor.Automation
                         UpdateList objInstaller = UpdateList.GET_Instance();
                         if (objInstaller.Count() > 0)
                         {
-                            for (int i = 0; i < 0; i++)
+                            for (int i = 0; i < objInstaller.Count(); i++)
                             {
                                 ResettableEvent objCurrentConn = new ResettableEvent(true);
                                 UpdateItem objInstall = objInstaller.Get(i);

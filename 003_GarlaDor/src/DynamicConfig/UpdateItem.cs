@@ -238,6 +238,7 @@ namespace GarlaDor.DynamicConfig {
 			} catch ( Exception e ) {
 				retVal = ErrorCatalog.GetError("CUpdate.Process", e.Message);
 			}
+			m_oUpdEvent.Set();
 
 			return retVal;
 		}
