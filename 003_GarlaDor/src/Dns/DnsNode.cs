@@ -1621,7 +1621,7 @@ namespace GarlaDor.Dns
 				if (_rrTempRef.zx365.zx363 != null)
 				{
 					_bRetVal = true;
-					objRRBase = _rrTempRef;
+					objRRBase = _rrTempRef.zx365;
 				}
 				else
 				{
