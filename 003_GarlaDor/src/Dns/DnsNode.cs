@@ -1220,8 +1220,10 @@ namespace GarlaDor.Dns
 						this.IsCname = true;
 					}
 
-					if (this.FindCname(this.ResolvedTarget) != null)
+					DnsRecord _rrCanRef = this.FindCname(this.ResolvedTarget);
+					if (_rrCanRef != null)
 					{
+						this.ResolvedTarget = _rrCanRef;
 						if (this.m_objPendingNode != null)
 						{
 							this.Resolved = true;
