@@ -41,6 +41,8 @@ namespace IdnWebShield.Tests
 				+ Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IdnWebShieldPro.exe") + " " + folder);
 			start.UseShellExecute = false;
 			int pid = 0;
+			string os = AppGlobals.OS, appBase = AppGlobals.FOLDERBASE_APP, other = "/var/IdnWebShieldPro-" + Path.GetFileName(folder);
+			char separator = AppGlobals.FOLDER_SEPARATOR;
 			try
 			{
 				Process.Start(start).WaitForExit(30000);
@@ -56,9 +58,23 @@ namespace IdnWebShield.Tests
 				for (int i = 0; i < 300 && Directory.Exists("/proc/" + pid); i++) Thread.Sleep(100);
 				Assert.False(Directory.Exists("/proc/" + pid), "the service process did not end");
 				Assert.False(File.Exists(lockFile));
+
+				// without the folder argument the service (SET_FolderBase) looks in /usr, /home, /bin, /var for a folder named after it
+				// that holds a config folder: two in /var, the one listed first has none
+				foreach (string d in new[] { "a", "b" }) Directory.CreateDirectory(other + d);
+				string found = Array.Find(Directory.GetDirectories("/var/"), d => d.StartsWith(other)) == other + "a" ? other + "b" : other + "a";
+				Directory.CreateDirectory(found + "/Config");
+				AppGlobals.OS = AppGlobals.CONST_OS_UNIX;
+				AppGlobals.FOLDER_SEPARATOR = '/';
+				Assert.True(AppGlobals.SET_FolderBase(ConfigConstants.APP_KEY_PRO).IsValid());
+				Assert.Equal(found + "/", AppGlobals.FOLDERBASE_APP);
 			}
 			finally
 			{
+				AppGlobals.OS = os;
+				AppGlobals.FOLDER_SEPARATOR = separator;
+				AppGlobals.FOLDERBASE_APP = appBase;
+				foreach (string d in new[] { "a", "b" }) try { Directory.Delete(other + d, true); } catch (IOException) { }
 				if (pid == 0 && File.Exists(lockFile)) int.TryParse(File.ReadAllText(lockFile).Trim(), out pid);
 				if (pid > 0 && Directory.Exists("/proc/" + pid)) Process.Start("kill", "-9 " + pid).WaitForExit();
 				try { Directory.Delete(folder, true); } catch (IOException) { }

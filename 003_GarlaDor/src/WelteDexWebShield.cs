@@ -220,7 +220,6 @@ namespace GarlaDor
 							if (peekBaseFldList[j].ToLower().IndexOf(targetfldprefix.ToLower()) >= 0)
 							{
 								DirectoryInfo dirinfo = new DirectoryInfo(peekBaseFldList[j]);
-								f0 = true;
 								if (appname == targetfldprefix)
 								{
 									retval = GarlaDor.AppGlobals.PARSE_DirInfo(new DirectoryInfo[] { dirinfo }, target);
@@ -229,6 +228,7 @@ namespace GarlaDor
 								{
 									retval = GarlaDor.AppGlobals.PARSE_DirInfo(dirinfo.GetDirectories(appname), target);
 								}
+								f0 = retval.Length > 0;
 							}
 						}
 					}
