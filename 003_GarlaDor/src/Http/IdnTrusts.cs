@@ -163,7 +163,7 @@ namespace GarlaDor.Http
                         _idnTrusts.MergeTrust(origin);
                     }
 
-                    _idnTrusts.SaveTrusts(trustFilePath);
+                    _hr = _idnTrusts.SaveTrusts(trustFilePath);
                 }
 
             }
@@ -205,7 +205,7 @@ namespace GarlaDor.Http
                         }
                     }
 
-                    _idnTrusts.SaveTrusts(trustFilePath);
+                    _hr = _idnTrusts.SaveTrusts(trustFilePath);
                 }
             }
             catch (System.Exception ex)
