@@ -190,7 +190,7 @@ namespace GarlaDor.Http
             {
                 //<idntrust name="~ltr~">
                 rslt.Append("\n\t" + trustOpenTag.Replace("<%name%>",
-                    name));
+                    System.Security.SecurityElement.Escape(name)));
 
                 //		<properties>			
                 rslt.Append("\n\t\t" + propertiesOpenTag);
@@ -205,7 +205,7 @@ namespace GarlaDor.Http
                     rslt.Append("\n\t\t\t" + propertyTag.Replace("<%key%>",
                                                  _key)
                                              .Replace("<%value%>",
-                                                 _val));
+                                                 System.Security.SecurityElement.Escape(_val)));
                 }
 
                 // 		</properties>
