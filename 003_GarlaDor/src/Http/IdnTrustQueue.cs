@@ -18,7 +18,10 @@ namespace GarlaDor.Http
 
         public void Clear()
         {
-            queue.Clear();
+            lock (queue)
+            {
+                queue.Clear();
+            }
         }
 
 
