@@ -12,11 +12,13 @@ namespace IdnWebShield.Tests
 		{
 			using (StandIn whois = new StandIn("whois/server.py", "127.0.0.43"))
 			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/WhoisConfig.xml", File.ReadAllText(dir + "Config/WhoisConfig.xml")
-				.Replace("<property key=\"content_fields\"", "<property key=\"whoisport\" value=\"" + whois.Port + "\"/><property key=\"content_fields\""))))
+				.Replace("<property key=\"content_fields\"", "<property key=\"whoisport\" value=\"" + whois.Port + "\"/><property key=\"content_fields\"")
+				.Replace("descr;", "descr*;").Replace("descr=Description;", ""))))	// a field of numbered lines, without a translation
 			{
 				string page = AdminTests.Admin(proxy, "linkcheck/?checklink=1&link=http%3a%2f%2fsingle.idnws%2fpage", "Link: single.idnws resolved to 127.0.0.12");
 				Assert.Contains("query 127.0.0.12", whois.Output);
 				Assert.Contains("SINGLE-IDNWS<br />", page);
+				Assert.Contains("<strong>descr1</strong>", page);
 				Assert.Contains("<strong>Country</strong>&nbsp;:&nbsp;AT Austria<br />", page);
 				Assert.Contains("<td id=\"0_2\" width=\"100\" height=\"100\" bgcolor=\"#cc0000\">", page);
 				Assert.Contains("country:        AT<br />", page);

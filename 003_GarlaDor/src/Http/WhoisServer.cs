@@ -348,10 +348,10 @@ namespace GarlaDor.Http
                 strItemText = strItemText.ToLower();
                 if (retObjContent != null && retObjContent.Contains(strItemText))
                 {
-                    strItemText = retObjContent.Get(strItemText) + suffix;
+                    strItemText = retObjContent.Get(strItemText);
                 }
 
-                mp.Add(strItemText, strItemContent);
+                mp.Add(strItemText + suffix, strItemContent);
 
             }
             return mp;
