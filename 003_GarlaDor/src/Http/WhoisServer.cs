@@ -93,7 +93,7 @@ namespace GarlaDor.Http
                     {
                         if (oRedirInfo.Count() > 0)
                         {
-                            objRedirectionInfo.Add(oRedirInfo.GetKeyAt(0), oRedirInfo.GetKeyAt(0));
+                            objRedirectionInfo.Add(oRedirInfo.GetKeyAt(0), oRedirInfo.Get(0));
                         }
                     }
                     objContent = retContent;
