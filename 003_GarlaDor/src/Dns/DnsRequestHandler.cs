@@ -124,6 +124,10 @@ namespace GarlaDor.Dns
                             }
                         }
                     }
+                    else
+                    {
+                        result = false;
+                    }
 
                 }
             }
