@@ -84,6 +84,7 @@ namespace GarlaDor.Dns
 			}
 			catch( System.Exception ex)
 			{
+				Release();//release trigger
 				AddLastError( GarlaDor.Common.ErrorCatalog.GetError("CWflDnsLookup.StartWorkflow", ex.Message) );
 			}
 		}
