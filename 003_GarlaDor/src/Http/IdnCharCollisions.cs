@@ -336,7 +336,7 @@ namespace GarlaDor.Http
 
             try
             {
-                _ts = DateTime.Now.ToString("dd'.'MM'.'yyyy") + "T" + DateTime.Now.ToString("HH':'mm':'ss");
+                _ts = DateTime.Now.ToString("dd'.'MM'.'yyyy'T'HH':'mm':'ss");
             }
             catch (Exception ex)
             {
