@@ -88,7 +88,7 @@ namespace GarlaDor.Gui
 
                             if (!path.EndsWith(AppGlobals.FOLDER_SEPARATOR.ToString()))
                                 path += AppGlobals.FOLDER_SEPARATOR.ToString();
-                            m_strLogFile = path + m_strLogFile;
+                            m_strLogFile = path + Path.GetFileName(m_strLogFile);
                             path += ConfigConstants.CONFIG_BASE;
                             path += ConfigConstants.APP_KEY_PRO + ".xml";
                             Trace("Config Base " + path, m_strLogFile);
