@@ -138,6 +138,7 @@ namespace GarlaDor.Gui
             catch (Exception e)
             {
                 Console.WriteLine("IdnWebShield cannot start due to an exception! " + e.Message);
+                Trace("IdnWebShield cannot start due to an exception! " + e.Message, m_strLogFile);
             }
         }
 
