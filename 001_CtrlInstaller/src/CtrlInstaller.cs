@@ -301,7 +301,7 @@ namespace CtrlInstaller
 
 										if(strSrcValue.Trim().ToLower().IndexOf(strCancelValue.Trim().ToLower())>=0)
 										{
-											strSrcValue = strSrcValue.Trim().ToLower().Replace(strCancelValue.Trim().ToLower(),"");
+											strSrcValue = System.Text.RegularExpressions.Regex.Replace(strSrcValue.Trim(),System.Text.RegularExpressions.Regex.Escape(strCancelValue.Trim()),"",System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 											if(strSrcValue.Trim().Length>0)
 											{
 												strSrcValue = strSrcValue.TrimStart(';');
