@@ -281,9 +281,10 @@ namespace CtrlInstaller
 					{
 						try
 						{
-							MYRK = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(strPath,true);
+							MYRK = Microsoft.Win32.Registry.CurrentUser;
 							if(strHKEY=="LocalMachine")
-								MYRK = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strPath,true);
+								MYRK = Microsoft.Win32.Registry.LocalMachine;
+							MYRK = MYRK.OpenSubKey(strPath,true);
 
 							if(ExistsValue(MYRK.GetValueNames(),arrValue[0]))
 							{
