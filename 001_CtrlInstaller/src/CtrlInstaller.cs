@@ -281,9 +281,10 @@ namespace CtrlInstaller
 					{
 						try
 						{
-							MYRK = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(strPath,true);
+							MYRK = Microsoft.Win32.Registry.CurrentUser;
 							if(strHKEY=="LocalMachine")
-								MYRK = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strPath,true);
+								MYRK = Microsoft.Win32.Registry.LocalMachine;
+							MYRK = MYRK.OpenSubKey(strPath,true);
 
 							if(ExistsValue(MYRK.GetValueNames(),arrValue[0]))
 							{
@@ -301,7 +302,7 @@ namespace CtrlInstaller
 
 										if(strSrcValue.Trim().ToLower().IndexOf(strCancelValue.Trim().ToLower())>=0)
 										{
-											strSrcValue = strSrcValue.Trim().ToLower().Replace(strCancelValue.Trim().ToLower(),"");
+											strSrcValue = System.Text.RegularExpressions.Regex.Replace(strSrcValue.Trim(),System.Text.RegularExpressions.Regex.Escape(strCancelValue.Trim()),"",System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 											if(strSrcValue.Trim().Length>0)
 											{
 												strSrcValue = strSrcValue.TrimStart(';');

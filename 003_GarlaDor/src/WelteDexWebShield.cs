@@ -72,12 +72,14 @@ namespace GarlaDor
 		{
 			try
 			{
-				System.IO.FileStream fos = new System.IO.FileStream(file, System.IO.FileMode.Append, FileAccess.Write);
-				StreamWriter pw = new StreamWriter(fos);
-				String strTime = DateTime.Now.Day + "-" + DateTime.Now.Month + "-" + DateTime.Now.Year + " " + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second + "." + DateTime.Now.Millisecond;
-				pw.WriteLine(strTime + "\t" + strMsg);
-				pw.Close();
-				fos.Close();
+				using (System.IO.FileStream fos = new System.IO.FileStream(file, System.IO.FileMode.Append, FileAccess.Write))
+				{
+					StreamWriter pw = new StreamWriter(fos);
+					String strTime = DateTime.Now.Day + "-" + DateTime.Now.Month + "-" + DateTime.Now.Year + " " + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second + "." + DateTime.Now.Millisecond;
+					pw.WriteLine(strTime + "\t" + strMsg);
+					pw.Close();
+					fos.Close();
+				}
 			}
 			catch (Exception e)
 			{
@@ -220,7 +222,6 @@ namespace GarlaDor
 							if (peekBaseFldList[j].ToLower().IndexOf(targetfldprefix.ToLower()) >= 0)
 							{
 								DirectoryInfo dirinfo = new DirectoryInfo(peekBaseFldList[j]);
-								f0 = true;
 								if (appname == targetfldprefix)
 								{
 									retval = GarlaDor.AppGlobals.PARSE_DirInfo(new DirectoryInfo[] { dirinfo }, target);
@@ -229,6 +230,7 @@ namespace GarlaDor
 								{
 									retval = GarlaDor.AppGlobals.PARSE_DirInfo(dirinfo.GetDirectories(appname), target);
 								}
+								f0 = retval.Length > 0;
 							}
 						}
 					}

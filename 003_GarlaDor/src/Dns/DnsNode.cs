@@ -1220,8 +1220,10 @@ namespace GarlaDor.Dns
 						this.IsCname = true;
 					}
 
-					if (this.FindCname(this.ResolvedTarget) != null)
+					DnsRecord _rrCanRef = this.FindCname(this.ResolvedTarget);
+					if (_rrCanRef != null)
 					{
+						this.ResolvedTarget = _rrCanRef;
 						if (this.m_objPendingNode != null)
 						{
 							this.Resolved = true;
@@ -1621,7 +1623,7 @@ namespace GarlaDor.Dns
 				if (_rrTempRef.zx365.zx363 != null)
 				{
 					_bRetVal = true;
-					objRRBase = _rrTempRef;
+					objRRBase = _rrTempRef.zx365;
 				}
 				else
 				{

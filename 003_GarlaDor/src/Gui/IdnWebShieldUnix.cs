@@ -88,7 +88,7 @@ namespace GarlaDor.Gui
 
                             if (!path.EndsWith(AppGlobals.FOLDER_SEPARATOR.ToString()))
                                 path += AppGlobals.FOLDER_SEPARATOR.ToString();
-                            m_strLogFile = path + m_strLogFile;
+                            m_strLogFile = path + Path.GetFileName(m_strLogFile);
                             path += ConfigConstants.CONFIG_BASE;
                             path += ConfigConstants.APP_KEY_PRO + ".xml";
                             Trace("Config Base " + path, m_strLogFile);
@@ -138,6 +138,7 @@ namespace GarlaDor.Gui
             catch (Exception e)
             {
                 Console.WriteLine("IdnWebShield cannot start due to an exception! " + e.Message);
+                Trace("IdnWebShield cannot start due to an exception! " + e.Message, m_strLogFile);
             }
         }
 
@@ -235,14 +236,16 @@ namespace GarlaDor.Gui
             try
             {
 
-                FileStream oOStreamLog_2 = new FileStream(logFile_, FileMode.Append, FileAccess.Write);
-                StreamWriter oStreamWriter_2 = new StreamWriter(oOStreamLog_2);
-                String date = "" + System.DateTime.Now.Day + "-" + System.DateTime.Now.Month + "-" + System.DateTime.Now.Year
-                                    + " " + System.DateTime.Now.Hour + ":" + System.DateTime.Now.Minute + ":"
-                                    + System.DateTime.Now.Second + "." + System.DateTime.Now.Millisecond;
-                oStreamWriter_2.WriteLine(date + "\t" + fileText);
-                oStreamWriter_2.Close();
-                oOStreamLog_2.Close();
+                using (FileStream oOStreamLog_2 = new FileStream(logFile_, FileMode.Append, FileAccess.Write))
+                {
+                    StreamWriter oStreamWriter_2 = new StreamWriter(oOStreamLog_2);
+                    String date = "" + System.DateTime.Now.Day + "-" + System.DateTime.Now.Month + "-" + System.DateTime.Now.Year
+                                        + " " + System.DateTime.Now.Hour + ":" + System.DateTime.Now.Minute + ":"
+                                        + System.DateTime.Now.Second + "." + System.DateTime.Now.Millisecond;
+                    oStreamWriter_2.WriteLine(date + "\t" + fileText);
+                    oStreamWriter_2.Close();
+                    oOStreamLog_2.Close();
+                }
             }
             catch (Exception)
             {

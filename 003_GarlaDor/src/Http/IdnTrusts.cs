@@ -163,7 +163,7 @@ namespace GarlaDor.Http
                         _idnTrusts.MergeTrust(origin);
                     }
 
-                    _idnTrusts.SaveTrusts(trustFilePath);
+                    _hr = _idnTrusts.SaveTrusts(trustFilePath);
                 }
 
             }
@@ -205,7 +205,7 @@ namespace GarlaDor.Http
                         }
                     }
 
-                    _idnTrusts.SaveTrusts(trustFilePath);
+                    _hr = _idnTrusts.SaveTrusts(trustFilePath);
                 }
             }
             catch (System.Exception ex)
@@ -271,14 +271,15 @@ namespace GarlaDor.Http
                 }
 
                 /// Write the file and that's it...
-                System.IO.FileStream fout = new System.IO.FileStream(filePath,
+                using (System.IO.FileStream fout = new System.IO.FileStream(filePath,
                     System.IO.FileMode.OpenOrCreate,
-                    System.IO.FileAccess.Write);
-
-                System.IO.StreamWriter writer = new System.IO.StreamWriter(fout);
-                writer.Write(_sb.ToString());
-                writer.Close();
-                fout.Close();
+                    System.IO.FileAccess.Write))
+                {
+                    System.IO.StreamWriter writer = new System.IO.StreamWriter(fout);
+                    writer.Write(_sb.ToString());
+                    writer.Close();
+                    fout.Close();
+                }
             }
             catch (System.Exception ex)
             {
