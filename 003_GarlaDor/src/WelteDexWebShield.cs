@@ -72,14 +72,12 @@ namespace GarlaDor
 		{
 			try
 			{
-				using (System.IO.FileStream fos = new System.IO.FileStream(file, System.IO.FileMode.Append, FileAccess.Write))
-				{
-					StreamWriter pw = new StreamWriter(fos);
-					String strTime = DateTime.Now.Day + "-" + DateTime.Now.Month + "-" + DateTime.Now.Year + " " + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second + "." + DateTime.Now.Millisecond;
-					pw.WriteLine(strTime + "\t" + strMsg);
-					pw.Close();
-					fos.Close();
-				}
+				using System.IO.FileStream fos = new System.IO.FileStream(file, System.IO.FileMode.Append, FileAccess.Write);
+				StreamWriter pw = new StreamWriter(fos);
+				String strTime = DateTime.Now.Day + "-" + DateTime.Now.Month + "-" + DateTime.Now.Year + " " + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second + "." + DateTime.Now.Millisecond;
+				pw.WriteLine(strTime + "\t" + strMsg);
+				pw.Close();
+				fos.Close();
 			}
 			catch (Exception e)
 			{

@@ -271,15 +271,14 @@ namespace GarlaDor.Http
                 }
 
                 /// Write the file and that's it...
-                using (System.IO.FileStream fout = new System.IO.FileStream(filePath,
+                using System.IO.FileStream fout = new System.IO.FileStream(filePath,
                     System.IO.FileMode.OpenOrCreate,
-                    System.IO.FileAccess.Write))
-                {
-                    System.IO.StreamWriter writer = new System.IO.StreamWriter(fout);
-                    writer.Write(_sb.ToString());
-                    writer.Close();
-                    fout.Close();
-                }
+                    System.IO.FileAccess.Write);
+
+                System.IO.StreamWriter writer = new System.IO.StreamWriter(fout);
+                writer.Write(_sb.ToString());
+                writer.Close();
+                fout.Close();
             }
             catch (System.Exception ex)
             {
