@@ -148,10 +148,13 @@ namespace IdnWebShield.Tests
 				Assert.DoesNotContain("www.trusted.idnws", page);
 				Assert.Contains("www.other.idnws:8080", page);
 			}
-			// a trust file that cannot be written (its folder is missing): the page says so
+			// a trust file that cannot be written (its folder is missing): the page says so, on adding and on deleting
 			using (ProxyProcess proxy = new ProxyProcess(dir => File.WriteAllText(dir + "Config/IdnCcdCtrl.xml",
 				File.ReadAllText(dir + "Config/IdnCcdCtrl.xml").Replace("Config/IdnTrusts.xml", "Config/none/IdnTrusts.xml"))))
+			{
 				Admin(proxy, "idnccdtrustconfig/?savenewwhitelistentry=1&newwhitelistentry=www.trusted.idnws", "Trust SaveTrusts File:");
+				Admin(proxy, "idnccdtrustconfig/?delete=1&chk_idnccd_www.trusted.idnws=local", "Trust SaveTrusts File:");
+			}
 		}
 
 		[Fact]

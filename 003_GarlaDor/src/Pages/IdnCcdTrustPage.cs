@@ -95,6 +95,10 @@ namespace GarlaDor.Pages
                 if (objIdnCCDTrust.Count() > 0)
                 {
                     retVal = m_collisionController.AddTrusts(objIdnCCDTrust);
+                    if (!retVal.IsValid())
+                    {
+                        m_errorText = retVal.Error().FormatAll().Replace("\n", "<br />");
+                    }
                 }
             }
             else if ((objRequParam.Contains("savenewwhitelistentry") == true) &&
