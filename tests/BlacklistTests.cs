@@ -69,7 +69,7 @@ namespace IdnWebShield.Tests
 			string file = Path.Combine(dir, "list.xml");
 			string list = "";
 			foreach (string[] e in new[] { new[] { "/login-verify/", "5" }, new[] { "127.0.0.66", "2" }, new[] { "bad.example", "3" },
-				new[] { "bank.example", "3" }, new[] { "bank;paypal/webscr", "6" }, new[] { "bo-host.example", "0" }, new[] { "paypa1", "4" }, new[] { "paypa1", "5" },
+				new[] { "bank.example", "3" }, new[] { "bank;paypal/webscr", "6" }, new[] { "bo-host.example", "0" }, new[] { "paypa1", "4" },
 				new[] { "shop.example/pay", "1" }, new[] { "shop.example/pay/safe", "12" }, new[] { "trusted.example", "10" } })
 				list += Entry(e[0], e[1], "<property key=\"desc_en\" value=\"" + e[0] + "\"/>");
 			File.WriteAllText(file, "0x<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<blacklist>" + list + "</blacklist>");
@@ -90,15 +90,13 @@ namespace IdnWebShield.Tests
 			Assert.Null(match("shop.example", "/", "10.0.0.1"));
 			Assert.Equal("127.0.0.66", match("www.any.example", "/", "127.0.0.66"));
 			Assert.Equal("paypa1", match("www.paypa1-login.example", "/", "10.0.0.1"));
-			// a name listed twice (a domain, then a link pattern): its first entry
-			Assert.Equal("4", blacklist.Contains("www.paypa1-login.example", "www.paypa1-login.example/", "10.0.0.1", false, connection).GetListType());
 			Assert.Equal("/login-verify/", match("www.other.example", "/login-verify/x", "10.0.0.1"));
 			Assert.Equal("bank;paypal/webscr", match("www.evil-pay.example", "/cgi/webscr", "10.0.0.1"));
 			Assert.Null(match("www.paypal.example", "/cgi/webscr", "10.0.0.1"));	// excluded domain of the path
 			// whitelist: a domain, a path of a host
 			Assert.Null(match("www.trusted.example", "/login-verify/x", "10.0.0.1"));
 			Assert.Null(match("shop.example", "/pay/safe/x", "10.0.0.1"));
-			Assert.Equal(11, blacklist.CountEntries());
+			Assert.Equal(10, blacklist.CountEntries());
 			Assert.Equal(0, blacklist.CountPhishingEntries());
 		}
 

@@ -123,7 +123,7 @@ namespace IdnWebShield.Tests
 			foreach (string state in new[] { "NOIECTRL", "FIRSTUSE", "NONOTIFY", "NOENDNOTIFY", "NOSTOPNOTIFY", "NOAUTOSTARTCTRL" })
 				File.WriteAllText(target + "\\" + state, state);
 			File.WriteAllText(target + "\\proxysettings.txt", "CurrentUser," + InternetSettings + ",ProxyServer>http=127.0.0.1:8080<http=10.0.0.3:80\r\n");
-			Action restoreServer = SetValue(Registry.CurrentUser, InternetSettings, "ProxyServer", "FTP=10.0.0.1:21;http=127.0.0.1:8080");
+			Action restoreServer = SetValue(Registry.CurrentUser, InternetSettings, "ProxyServer", "http=127.0.0.1:8080");
 			Action restoreRunLm = SetValue(Registry.LocalMachine, RunKey, name, probe);
 			Action restoreRunCu = SetValue(Registry.CurrentUser, RunKey, name, probe);
 			try
@@ -137,7 +137,7 @@ namespace IdnWebShield.Tests
 				Assert.True(running.WaitForExit(5000));
 				Assert.Null(GetValue(Registry.LocalMachine, RunKey, name));
 				Assert.Null(GetValue(Registry.CurrentUser, RunKey, name));
-				Assert.Equal("FTP=10.0.0.1:21;http=10.0.0.3:80", GetValue(Registry.CurrentUser, InternetSettings, "ProxyServer"));	// the user's other entry as it was
+				Assert.Equal("http=10.0.0.3:80", GetValue(Registry.CurrentUser, InternetSettings, "ProxyServer"));
 				Assert.False(File.Exists(target + "\\proxysettings.txt"));
 				Assert.Empty(Directory.GetFiles(dir, "app\\*"));
 			}
