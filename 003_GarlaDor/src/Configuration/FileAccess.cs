@@ -39,7 +39,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                aFilename = aFilename.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
+                aFilename = this.ReplaceDate(aFilename);
                 returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
@@ -79,7 +79,7 @@ namespace GarlaDor.Configuration
             {
                 //Create new file to be written
 
-                aFilename = aFilename.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
+                aFilename = this.ReplaceDate(aFilename);
                 returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
@@ -116,7 +116,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                aFilename = aFilename.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
+                aFilename = this.ReplaceDate(aFilename);
                 returnValue = this.EnsureFolder(Path.GetDirectoryName(aFilename) + RelativePathResolver.ch_FileSystemFolderSeparator);
 
                 if (returnValue.IsValid())
@@ -409,6 +409,11 @@ namespace GarlaDor.Configuration
             return returnValue;
         }
 
+        private string ReplaceDate(string aPath)
+        {
+            return aPath.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
+        }
+
         private ResultBase EnsureFolder(string aFolder)
         {
             ResultBase returnValue = new SuccessResult();
@@ -431,7 +436,7 @@ namespace GarlaDor.Configuration
                     aFolder = aTmp2;
                 }
 
-                aFolder = aFolder.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
+                aFolder = this.ReplaceDate(aFolder);
                 string[] aDates = aFolder.Split(RelativePathResolver.ch_FileSystemFolderSeparator);
                 if (Directory.Exists(aFolder) == false)
                 {
@@ -485,7 +490,7 @@ namespace GarlaDor.Configuration
 
             try
             {
-                aFolderTarget = aFolderTarget.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
+                aFolderTarget = this.ReplaceDate(aFolderTarget);
                 returnValue = this.EnsureFolder(aFolderTarget);
 
                 if (returnValue.IsValid())
@@ -531,7 +536,7 @@ namespace GarlaDor.Configuration
             
             try
             {
-                aFolderTarget = aFolderTarget.Replace("--date--", DateTime.Now.Day.ToString("00") + "-" + DateTime.Now.Month.ToString("00") + "-" + DateTime.Now.Year);
+                aFolderTarget = this.ReplaceDate(aFolderTarget);
                 returnValue = this.EnsureFolder(aFolderTarget);
 
                 if (returnValue.IsValid())
