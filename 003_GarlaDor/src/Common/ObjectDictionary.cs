@@ -101,7 +101,7 @@ namespace GarlaDor.Common
 				if(!isDone)
 				{
 					string key = (string)this.m_dic[x,iKey];
-					if(key.IndexOf(index) >= 0) // found
+					if(key.StartsWith(index)) // found
 					{
 						this.m_dic[x,iKey] = newindex;
 						this.m_dic[x,iValue] = newValue;
