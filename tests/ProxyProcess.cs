@@ -140,15 +140,17 @@ namespace IdnWebShield.Tests
 		}
 	}
 
-	// an origin server: answers each request with what it saw
+	// an origin server: answers each request with what it saw (keepAlive: HTTP/1.1 with a length, the connection kept for the next)
 	sealed class OriginServer : IDisposable
 	{
 		public readonly int Port;
 		readonly TcpListener m_listener;
+		readonly bool m_keepAlive;
 
-		public OriginServer(string ip)
+		public OriginServer(string ip, int port = 0, bool keepAlive = false)
 		{
-			m_listener = new TcpListener(IPAddress.Parse(ip), 0);
+			m_keepAlive = keepAlive;
+			m_listener = new TcpListener(IPAddress.Parse(ip), port);
 			m_listener.Start();
 			Port = ((IPEndPoint)m_listener.LocalEndpoint).Port;
 			new Thread(Serve) { IsBackground = true }.Start();
@@ -161,32 +163,36 @@ namespace IdnWebShield.Tests
 				while (true)
 				{
 					TcpClient client = m_listener.AcceptTcpClient();
-					new Thread(() => Answer(client)) { IsBackground = true }.Start();
+					new Thread(() => Answer(client, m_keepAlive)) { IsBackground = true }.Start();
 				}
 			}
 			catch (Exception) { }
 		}
 
-		static void Answer(TcpClient client)
+		static void Answer(TcpClient client, bool keepAlive)
 		{
 			using (client)
 			{
 				NetworkStream stream = client.GetStream();
-				string head = "";
-				while (!head.EndsWith("\r\n\r\n"))
+				do
 				{
-					int b = stream.ReadByte();
-					if (b < 0) return;
-					head += (char)b;
-				}
-				int length = 0;
-				foreach (string line in head.Split('\n'))
-					if (line.ToLower().StartsWith("content-length:")) length = int.Parse(line.Substring(15).Trim());
-				byte[] body = new byte[length];
-				for (int read = 0; read < length; ) read += stream.Read(body, read, length - read);
-				byte[] answer = Encoding.UTF8.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nConnection: close\r\n\r\norigin saw: "
-					+ head.Substring(0, head.IndexOf('\r')) + " body=" + Encoding.UTF8.GetString(body));
-				stream.Write(answer, 0, answer.Length);
+					string head = "";
+					while (!head.EndsWith("\r\n\r\n"))
+					{
+						int b = stream.ReadByte();
+						if (b < 0) return;
+						head += (char)b;
+					}
+					int length = 0;
+					foreach (string line in head.Split('\n'))
+						if (line.ToLower().StartsWith("content-length:")) length = int.Parse(line.Substring(15).Trim());
+					byte[] body = new byte[length];
+					for (int read = 0; read < length; ) read += stream.Read(body, read, length - read);
+					string text = "origin saw: " + head.Substring(0, head.IndexOf('\r')) + " body=" + Encoding.UTF8.GetString(body);
+					byte[] answer = Encoding.UTF8.GetBytes((keepAlive ? "HTTP/1.1 200 OK\r\nContent-Length: " + Encoding.UTF8.GetByteCount(text) : "HTTP/1.0 200 OK\r\nConnection: close")
+						+ "\r\nContent-Type: text/plain\r\n\r\n" + text);
+					stream.Write(answer, 0, answer.Length);
+				} while (keepAlive);
 			}
 		}
 

@@ -83,6 +83,25 @@ namespace IdnWebShield.Tests
 				// the system's resolver does not know the stand-in root's names
 				Assert.StartsWith("HTTP/1.0 404 Not Found", proxy.Get("http://single.idnws:" + origin.Port + "/"));
 			}
+			// a connection kept for the next request: an image of another host whose server refuses gets the 500 page, it is
+			// not sent to the next address of the host asked before (www.idnws: 127.0.0.10 and .11)
+			using (OriginServer first = new OriginServer("127.0.0.10", 0, true))
+			using (OriginServer second = new OriginServer("127.0.0.11", first.Port, true))
+			using (ProxyProcess proxy = new ProxyProcess())
+			using (TcpClient client = new TcpClient())
+			{
+				client.Connect(IPAddress.Loopback, proxy.Port);
+				client.ReceiveTimeout = 30000;
+				NetworkStream stream = client.GetStream();
+				byte[] page = Encoding.ASCII.GetBytes("GET http://www.idnws:" + first.Port + "/page HTTP/1.1\r\nHost: www.idnws:" + first.Port + "\r\n\r\n");
+				stream.Write(page, 0, page.Length);
+				string answer = "";
+				for (int b = 0; !answer.EndsWith("body=") && (b = stream.ReadByte()) >= 0; ) answer += (char)b;
+				Assert.Contains("origin saw: GET /page HTTP/1.1", answer);
+				byte[] image = Encoding.ASCII.GetBytes(ProxyProcess.GetRequest("http://localhost:" + first.Port + "/pic.jpg"));
+				stream.Write(image, 0, image.Length);
+				Assert.StartsWith("HTTP/1.0 500 Internal Server Error", ProxyProcess.ReadAll(stream));
+			}
 		}
 
 		[Fact]

@@ -2080,6 +2080,7 @@ namespace GarlaDor.Http
 						objState.DefaultPort = objState.TargetPort;
 						objState.TargetPort = port;
 						objState.HostName = host;
+						objState.DnsAnswer = null;
 						if (this.IsIpAddress(host))
 						{
 							result = host;
