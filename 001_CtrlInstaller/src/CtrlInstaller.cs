@@ -127,11 +127,11 @@ namespace CtrlInstaller
 						{
 							try
 							{
-								Process[] AllProcords =  Process.GetProcessesByName(strProcessName);
-								if(AllProcords.Length>0)
+								Process[] arrProcesses =  Process.GetProcessesByName(strProcessName);
+								if(arrProcesses.Length>0)
 								{
-									for(int i=0;i<AllProcords.Length;i++)
-										AllProcords[i].Kill();
+									for(int i=0;i<arrProcesses.Length;i++)
+										arrProcesses[i].Kill();
 								}
 							}
 							catch(Exception)
