@@ -109,8 +109,8 @@ namespace CtrlInstaller
 						string strProcessName = Context.Parameters["process"];
 						//Find process name
 						bool bFound = false;
-						int iResult = Process.GetProcesses().Length;
-						for(int i=0;i<iResult && !bFound;i++)
+						int iProcessCount = Process.GetProcesses().Length;
+						for(int i=0;i<iProcessCount && !bFound;i++)
 						{
 							string strTemp = Process.GetProcesses()[i].ProcessName;
 							if(strTemp==strProcessName)
