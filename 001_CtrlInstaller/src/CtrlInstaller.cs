@@ -81,7 +81,7 @@ namespace CtrlInstaller
 					ProcessStartInfo startInfo = new ProcessStartInfo(strFullPath);
 					startInfo.UseShellExecute = true;
 					startInfo.CreateNoWindow = false;
-					Process p = Process.Start(startInfo);
+					Process.Start(startInfo);
 				}
 			}
 			catch(Exception)
