@@ -61,11 +61,11 @@ namespace GarlaDor.Dns
 				zx1543.Add(m_arrAuthority[i]);
 				if (i > 0)
 				{
-					m_arrAuthority[i].zx367 = m_arrAuthority[0];
+					m_arrAuthority[i].m_objHead = m_arrAuthority[0];
 				}
 				else
 				{
-					m_arrAuthority[i].zx366 = m_arrAuthority[0];
+					m_arrAuthority[i].m_objRestart = m_arrAuthority[0];
 				}
 			}
 			AttachGlue(m_arrAnswer);
@@ -97,9 +97,9 @@ namespace GarlaDor.Dns
 		public DnsRecord zx1554(DnsRecord objRecord)
 		{
 			DnsRecord objCurrent = objRecord;
-			for (int nHops = 0; nHops < 16 && objCurrent != null && objCurrent.zx1564 != null; nHops++)
+			for (int nHops = 0; nHops < 16 && objCurrent != null && objCurrent.m_objRdataName != null; nHops++)
 			{
-				objCurrent = FindOwner(m_arrAnswer, objCurrent.zx1564.GetByteStream());
+				objCurrent = FindOwner(m_arrAnswer, objCurrent.m_objRdataName.GetByteStream());
 				if (objCurrent != null && objCurrent.m_nType == m_nQuestionType)
 				{
 					return objCurrent;
@@ -140,7 +140,7 @@ namespace GarlaDor.Dns
 		{
 			for (int i = 0; i < m_arrAuthority.Length; i++)
 			{
-				if (m_arrAuthority[i].zx363 != null)
+				if (m_arrAuthority[i].m_objAddress != null)
 				{
 					return m_arrAuthority[i];
 				}
@@ -179,11 +179,11 @@ namespace GarlaDor.Dns
 			{
 				if (arrRecords[i].m_nType == m_nDnsTypeNS)
 				{
-					byte[] btsHost = arrRecords[i].zx1564.GetByteStream();
-					arrRecords[i].zx363 = FindAddress(m_arrAdditional, btsHost);
-					if (arrRecords[i].zx363 == null)
+					byte[] btsHost = arrRecords[i].m_objRdataName.GetByteStream();
+					arrRecords[i].m_objAddress = FindAddress(m_arrAdditional, btsHost);
+					if (arrRecords[i].m_objAddress == null)
 					{
-						arrRecords[i].zx363 = FindAddress(m_arrAnswer, btsHost);
+						arrRecords[i].m_objAddress = FindAddress(m_arrAnswer, btsHost);
 					}
 				}
 			}
@@ -217,16 +217,16 @@ namespace GarlaDor.Dns
 				if (objRecord.m_nType == m_nDnsTypeNS || objRecord.m_nType == m_nDnsTypeCNAME || objRecord.m_nType == m_nDnsTypePTR)
 				{
 					int nNamePos = nPos;
-					objRecord.zx1564 = ReadName(m_btsMessage, ref nNamePos);
+					objRecord.m_objRdataName = ReadName(m_btsMessage, ref nNamePos);
 				}
 				else if (objRecord.m_nType == objRecord.m_nDnsTypeA && nLength == 4)
 				{
-					objRecord.zx363 = objRecord;
+					objRecord.m_objAddress = objRecord;
 				}
 				nPos += nLength;
 				if (i > 0)
 				{
-					arrRecords[i - 1].zx365 = objRecord;
+					arrRecords[i - 1].m_objNext = objRecord;
 				}
 				arrRecords[i] = objRecord;
 			}

@@ -290,9 +290,9 @@ namespace GarlaDor.Dns
 				if (objSrcNode.NsAuthority != null)
 				{
 					m_sbNodeInfo.Append("\tNS AUTH: " + objSrcNode.NsAuthority.zx377());
-					if (objSrcNode.NsAuthority.zx363 != null)
+					if (objSrcNode.NsAuthority.m_objAddress != null)
 					{
-						m_sbNodeInfo.Append("\tNS IP ADDR: " + objSrcNode.NsAuthority.zx363.zx377());
+						m_sbNodeInfo.Append("\tNS IP ADDR: " + objSrcNode.NsAuthority.m_objAddress.zx377());
 					}
 				}
 				else
@@ -303,9 +303,9 @@ namespace GarlaDor.Dns
 				if (objSrcNode.ResolvedTarget != null)
 				{
 					m_sbNodeInfo.Append("\tRESOLVED TARGET: " + objSrcNode.ResolvedTarget.zx377());
-					if (objSrcNode.ResolvedTarget.zx363 != null)
+					if (objSrcNode.ResolvedTarget.m_objAddress != null)
 					{
-						m_sbNodeInfo.Append("\tNS IP ADDR: " + objSrcNode.ResolvedTarget.zx363.zx377());
+						m_sbNodeInfo.Append("\tNS IP ADDR: " + objSrcNode.ResolvedTarget.m_objAddress.zx377());
 					}
 				}
 			}
@@ -655,9 +655,9 @@ namespace GarlaDor.Dns
 				if (this.NsAuthority != null)
 				{
 					sbNodeInfo.Append("\tNS AUTH: " + this.NsAuthority.zx377());
-					if (this.NsAuthority.zx363 != null)
+					if (this.NsAuthority.m_objAddress != null)
 					{
-						sbNodeInfo.Append("\tNS IP ADDR: " + this.NsAuthority.zx363.zx377());
+						sbNodeInfo.Append("\tNS IP ADDR: " + this.NsAuthority.m_objAddress.zx377());
 					}
 				}
 				else
@@ -668,9 +668,9 @@ namespace GarlaDor.Dns
 				if (this.ResolvedTarget != null)
 				{
 					sbNodeInfo.Append("\tRESOLVED TARGET: " + this.ResolvedTarget.zx377());
-					if (this.ResolvedTarget.zx363 != null)
+					if (this.ResolvedTarget.m_objAddress != null)
 					{
-						sbNodeInfo.Append("\tNS IP ADDR: " + this.ResolvedTarget.zx363.zx377());
+						sbNodeInfo.Append("\tNS IP ADDR: " + this.ResolvedTarget.m_objAddress.zx377());
 					}
 				}
 
@@ -869,21 +869,21 @@ namespace GarlaDor.Dns
 				NameServerList.SYNC_FAILED_ACTIVENS();
 				m_bContinue = true;
 			}
-			else if (this.NsAuthority.zx365 != null)
+			else if (this.NsAuthority.m_objNext != null)
 			{
-				this.NsAuthority = this.NsAuthority.zx365;
+				this.NsAuthority = this.NsAuthority.m_objNext;
 				m_bContinue = true;
 			}
 			else
 			{
-				if (this.NsAuthority.zx367 != null)
+				if (this.NsAuthority.m_objHead != null)
 				{
-					this.NsAuthority = this.NsAuthority.zx367;
+					this.NsAuthority = this.NsAuthority.m_objHead;
 				}
 
-				if (this.NsAuthority.zx366 != null)
+				if (this.NsAuthority.m_objRestart != null)
 				{
-					this.NsAuthority = this.NsAuthority.zx366;
+					this.NsAuthority = this.NsAuthority.m_objRestart;
 					m_bContinue = true;
 				}
 			}
@@ -897,7 +897,7 @@ namespace GarlaDor.Dns
 			// Checks if next NS authority is present
 			bool m_bAllAuthPresent = false;
 
-			if (this.NsAuthority == null || this.NsAuthority.zx363 != null)
+			if (this.NsAuthority == null || this.NsAuthority.m_objAddress != null)
 			{
 				m_bAllAuthPresent = true;
 			}
@@ -921,9 +921,9 @@ namespace GarlaDor.Dns
 				{
 					m_IPRef = new IPAddress(System.BitConverter.ToUInt32(this.NsAuthority.m_btsRdata, 0));
 				}
-				else if (this.NsAuthority.zx363 != null)
+				else if (this.NsAuthority.m_objAddress != null)
 				{
-					m_IPRef = new IPAddress(System.BitConverter.ToUInt32(this.NsAuthority.zx363.m_btsRdata, 0));
+					m_IPRef = new IPAddress(System.BitConverter.ToUInt32(this.NsAuthority.m_objAddress.m_btsRdata, 0));
 				}
 				else
 				{
@@ -1010,35 +1010,35 @@ namespace GarlaDor.Dns
 					DnsRecord objAuthRRPrev = null;
 					while ((objAuthRRTemp != null))
 					{
-						if (objAuthRRTemp.zx363 == null)	// arrDnsIPAddress
+						if (objAuthRRTemp.m_objAddress == null)	// arrDnsIPAddress
 						{
 							byte [] byteHostName = objAuthRRTemp.GetDataStream();
 
 							DnsRecord objAddSectionTemp = objDnsAuthRR;
 							while ((objAddSectionTemp != null))
 							{
-								if (objAddSectionTemp.zx363 != null)
+								if (objAddSectionTemp.m_objAddress != null)
 								{
 									if (objAddSectionTemp.zx370(byteHostName))
 									{
-										objAuthRRTemp.zx363 = objAddSectionTemp.zx363;
+										objAuthRRTemp.m_objAddress = objAddSectionTemp.m_objAddress;
 									}
 								}
-								objAddSectionTemp = objAddSectionTemp.zx365;
+								objAddSectionTemp = objAddSectionTemp.m_objNext;
 							}
 						}
 
-						if (objAuthRRTemp.zx365 == null)
+						if (objAuthRRTemp.m_objNext == null)
 						{
 							objAuthRRPrev = objAuthRRTemp;
 						}
 
-						objAuthRRTemp = objAuthRRTemp.zx365;
+						objAuthRRTemp = objAuthRRTemp.m_objNext;
 					}
 
 					if (objAuthRRPrev != null)
 					{
-						objAuthRRPrev.zx365 = objDnsAuthRR;
+						objAuthRRPrev.m_objNext = objDnsAuthRR;
 					}
 				}
 			}
@@ -1056,25 +1056,25 @@ namespace GarlaDor.Dns
 			DnsRecord objAuthRRTemp = this.NsAuthority;
 			while ((objAuthRRTemp != null))
 			{
-				if (objAuthRRTemp.zx363 != null)
+				if (objAuthRRTemp.m_objAddress != null)
 				{
 					DnsRecord objResourceTemp = objAuthorityRR;
 					while ((objResourceTemp != null))
 					{
-						if (objResourceTemp.zx363 == null)
+						if (objResourceTemp.m_objAddress == null)
 						{
 							byte [] byteHostName = objResourceTemp.GetDataStream();
 
 							if (objAuthRRTemp.zx374(byteHostName))
 							{
-								objResourceTemp.zx363 = objAuthRRTemp.zx363;
+								objResourceTemp.m_objAddress = objAuthRRTemp.m_objAddress;
 							}
 						}
 
-						objResourceTemp = objResourceTemp.zx365;
+						objResourceTemp = objResourceTemp.m_objNext;
 					}
 				}
-				objAuthRRTemp = objAuthRRTemp.zx365;
+				objAuthRRTemp = objAuthRRTemp.m_objNext;
 			}
 		}
 
@@ -1088,9 +1088,9 @@ namespace GarlaDor.Dns
 			if (this.ResolvedTarget != null)
 			{
 				// Target RR
-				if (this.ResolvedTarget.zx365 != null)
+				if (this.ResolvedTarget.m_objNext != null)
 				{
-					DnsRecord rrTarGetRef = this.ResolvedTarget.zx365;
+					DnsRecord rrTarGetRef = this.ResolvedTarget.m_objNext;
 
 					if (rrTarGetRef.m_nType == this.m_nTargetType2Resolve)
 					{
@@ -1106,17 +1106,17 @@ namespace GarlaDor.Dns
 					}
 				}
 			}
-			else if ((this.NsAuthority != null) && (this.NsAuthority.zx365 != null))
+			else if ((this.NsAuthority != null) && (this.NsAuthority.m_objNext != null))
 			{
 				// NS Authority RR
-				DnsRecord _rrAuthRef = this.NsAuthority.zx365;
+				DnsRecord _rrAuthRef = this.NsAuthority.m_objNext;
 					
 				if (_rrAuthRef.m_nType == this.m_nDnsTypeA)
 				{
 					this.NsAuthority = _rrAuthRef;
 					result = this.AddChildFor(_rrAuthRef);
 				}
-				else if (_rrAuthRef.zx363 != null)
+				else if (_rrAuthRef.m_objAddress != null)
 				{
 					this.NsAuthority = _rrAuthRef;
 					result = this.AddChildFor(_rrAuthRef);
@@ -1125,7 +1125,7 @@ namespace GarlaDor.Dns
 				{
 					this.NsAuthority = _rrAuthRef;
 					this.m_nCurrentPendingId = this.PENDING_4AuthLookup;
-					result = this.Tree.zx341(_rrAuthRef.zx1564, this.m_nDnsTypeA, this);
+					result = this.Tree.zx341(_rrAuthRef.m_objRdataName, this.m_nDnsTypeA, this);
 				}
 			}
 
@@ -1146,7 +1146,7 @@ namespace GarlaDor.Dns
 			else if (objTargetRR.m_nType == objResolvedNode.m_nTargetType2Resolve)
 			{
 				// Set Authority as found
-				this.NsAuthority.zx363 = objTargetRR;
+				this.NsAuthority.m_objAddress = objTargetRR;
 				this.AttachAuthorities(objDnsAuthRR);
 					
 				byte [] arr2Compare = this.m_objHostName2Resolve.GetByteStream();
@@ -1162,7 +1162,7 @@ namespace GarlaDor.Dns
 			}
 			else
 			{
-				result = this.Tree.zx341(objTargetRR.zx1564, objResolvedNode.m_nTargetType2Resolve, this);
+				result = this.Tree.zx341(objTargetRR.m_objRdataName, objResolvedNode.m_nTargetType2Resolve, this);
 			}
 
 			return result;
@@ -1176,10 +1176,10 @@ namespace GarlaDor.Dns
 
 			if (this.NsAuthority != null)
 			{
-				if (this.NsAuthority.zx363 == null)
+				if (this.NsAuthority.m_objAddress == null)
 				{
 					this.m_nCurrentPendingId = this.PENDING_4AuthLookup;
-					result = this.Tree.zx341(this.NsAuthority.zx1564, this.m_nDnsTypeA, this);
+					result = this.Tree.zx341(this.NsAuthority.m_objRdataName, this.m_nDnsTypeA, this);
 				}
 				else
 				{
@@ -1244,7 +1244,7 @@ namespace GarlaDor.Dns
 						}
 						else
 						{
-							result = this.Tree.zx341(this.ResolvedTarget.zx1564, this.m_nTargetType2Resolve, null);
+							result = this.Tree.zx341(this.ResolvedTarget.m_objRdataName, this.m_nTargetType2Resolve, null);
 							if ((result.ResolvedTarget != null) && (result.ResolvedTarget.m_nType == this.m_nTargetType2Resolve))
 							{
 								result.Resolved = true;
@@ -1260,7 +1260,7 @@ namespace GarlaDor.Dns
 				{
 					result = this.AddChildFor(this.NsAuthority);
 				}
-				else if (this.NsAuthority.zx363 != null)
+				else if (this.NsAuthority.m_objAddress != null)
 				{
 					result = this.AddChildFor(this.NsAuthority);
 				}
@@ -1270,7 +1270,7 @@ namespace GarlaDor.Dns
 					if (_rrRef == null)
 					{
 						this.m_nCurrentPendingId = this.PENDING_4AuthLookup;
-						result = this.Tree.zx341(this.NsAuthority.zx1564, this.m_nDnsTypeA, this);
+						result = this.Tree.zx341(this.NsAuthority.m_objRdataName, this.m_nDnsTypeA, this);
 					}
 					else
 					{
@@ -1296,9 +1296,9 @@ namespace GarlaDor.Dns
 			else if (this.ResolvedTarget != null)
 			{
 				// Target RR
-				if (this.ResolvedTarget.zx365 != null)
+				if (this.ResolvedTarget.m_objNext != null)
 				{
-					DnsRecord rrTarGetRef = this.ResolvedTarget.zx365;
+					DnsRecord rrTarGetRef = this.ResolvedTarget.m_objNext;
 
 					if (rrTarGetRef.m_nType == this.m_nTargetType2Resolve)
 					{
@@ -1310,21 +1310,21 @@ namespace GarlaDor.Dns
 					{
 						this.ResolvedTarget = rrTarGetRef;
 						this.Resolved = true;
-						result = this.Tree.zx341(rrTarGetRef.zx1564, this.m_nTargetType2Resolve, null);
+						result = this.Tree.zx341(rrTarGetRef.m_objRdataName, this.m_nTargetType2Resolve, null);
 					}
 				}
 			}
-			else if ((this.NsAuthority != null) && (this.NsAuthority.zx365 != null))
+			else if ((this.NsAuthority != null) && (this.NsAuthority.m_objNext != null))
 			{
 				// NS Authority RR
-				DnsRecord _rrAuthRef = this.NsAuthority.zx365;
+				DnsRecord _rrAuthRef = this.NsAuthority.m_objNext;
 					
 				if (_rrAuthRef.m_nType == this.m_nDnsTypeA)
 				{
 					this.NsAuthority = _rrAuthRef;
 					result = this.AddChildFor(_rrAuthRef);
 				}
-				else if (_rrAuthRef.zx363 != null)
+				else if (_rrAuthRef.m_objAddress != null)
 				{
 					this.NsAuthority = _rrAuthRef;
 					result = this.AddChildFor(_rrAuthRef);
@@ -1333,7 +1333,7 @@ namespace GarlaDor.Dns
 				{
 					this.NsAuthority = _rrAuthRef;
 					this.m_nCurrentPendingId = this.PENDING_4AuthLookup;
-					result = this.Tree.zx341(_rrAuthRef.zx1564, this.m_nDnsTypeA, this);
+					result = this.Tree.zx341(_rrAuthRef.m_objRdataName, this.m_nDnsTypeA, this);
 				}
 			}
 
@@ -1421,7 +1421,7 @@ namespace GarlaDor.Dns
 					else
 					{
 						this.ResolvedTarget = rrResourceRef;
-						result = this.Tree.zx341(rrResourceRef.zx1564, this.m_nTargetType2Resolve, null);
+						result = this.Tree.zx341(rrResourceRef.m_objRdataName, this.m_nTargetType2Resolve, null);
 					}
 				}
 			}
@@ -1432,7 +1432,7 @@ namespace GarlaDor.Dns
 					this.NsAuthority = rrResourceRef;
 					result = this.AddChildFor(rrResourceRef);
 				}
-				else if (rrResourceRef.zx363 != null)	// NS CASHED A
+				else if (rrResourceRef.m_objAddress != null)	// NS CASHED A
 				{
 					this.NsAuthority = rrResourceRef;
 					result = this.AddChildFor(rrResourceRef);
@@ -1445,7 +1445,7 @@ namespace GarlaDor.Dns
 						// traverse partial namedomain, if referencing other - continue..
 						this.NsAuthority = rrResourceRef;
 						this.m_nCurrentPendingId = this.PENDING_4AuthLookup;
-						result = this.Tree.zx341(rrResourceRef.zx1564, this.m_nDnsTypeA, this);
+						result = this.Tree.zx341(rrResourceRef.m_objRdataName, this.m_nDnsTypeA, this);
 					}
 					else
 					{
@@ -1461,12 +1461,12 @@ namespace GarlaDor.Dns
 			}
 			else if ((rrResourceRef = objCurrentDnsMessage.zx1557(this.m_arrHostName2Resolve)) == null)	// authority RR
 			{
-				if (this.NsAuthority.zx365 != null)
+				if (this.NsAuthority.m_objNext != null)
 				{
 					objCurrentDnsMessage.zx1543 = new ObjectDictionary();
-					objCurrentDnsMessage.zx1543.Add(this.NsAuthority.zx365);
+					objCurrentDnsMessage.zx1543.Add(this.NsAuthority.m_objNext);
 
-					this.NsAuthority = this.NsAuthority.zx365;
+					this.NsAuthority = this.NsAuthority.m_objNext;
 					result = this.ApplyMessage(objCurrentDnsMessage);
 				}
 			}
@@ -1549,17 +1549,17 @@ namespace GarlaDor.Dns
 			bool _bRetVal = false;
 			DnsRecord _rrTempRef = objRRBase;
 
-			if (_rrTempRef.zx365 != null)
+			if (_rrTempRef.m_objNext != null)
 			{
 				if ((objRRBase.m_nType == m_nDnsTypeCNAME) ||
 					(objRRBase.m_nType == m_nDnsTypeNS))
 				{
-					byte [] arr2Compare = objRRBase.zx1564.GetByteStream();
+					byte [] arr2Compare = objRRBase.m_objRdataName.GetByteStream();
 
-					while ((_rrTempRef.zx365 != null) && (!_bRetVal))
+					while ((_rrTempRef.m_objNext != null) && (!_bRetVal))
 					{
 						// Next..
-						_rrTempRef = _rrTempRef.zx365;
+						_rrTempRef = _rrTempRef.m_objNext;
 
 						if (_rrTempRef.m_nType == this.m_nDnsTypeA)	// Only interested if A record Sequence is 
 						{
@@ -1617,17 +1617,17 @@ namespace GarlaDor.Dns
 			bool _bRetVal = false;
 			DnsRecord _rrTempRef = objRRBase;
 
-			while ((_rrTempRef.zx365 != null) && (!_bRetVal))
+			while ((_rrTempRef.m_objNext != null) && (!_bRetVal))
 			{
 				// Next..
-				if (_rrTempRef.zx365.zx363 != null)
+				if (_rrTempRef.m_objNext.m_objAddress != null)
 				{
 					_bRetVal = true;
-					objRRBase = _rrTempRef.zx365;
+					objRRBase = _rrTempRef.m_objNext;
 				}
 				else
 				{
-					_rrTempRef = _rrTempRef.zx365;
+					_rrTempRef = _rrTempRef.m_objNext;
 				}
 			}
 

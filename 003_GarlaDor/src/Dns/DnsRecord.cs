@@ -18,11 +18,11 @@ namespace GarlaDor.Dns
 		public ushort m_nDnsTypeA = 1;
 		private DateTime m_dtReceived = DateTime.Now;
 
-		public DnsRecord zx365 = null;		// next record of the chain
-		public DnsRecord zx363 = null;		// address record: glue of an NS, the record itself for an A
-		public DnsRecord zx367 = null;		// head of the chain (on the records after the head)
-		public DnsRecord zx366 = null;		// where the rotation goes on after the end of the chain (on the head)
-		public DnsName zx1564 = null;		// name carried in RDATA (NS, CNAME, PTR)
+		public DnsRecord m_objNext = null;		// next record of the chain
+		public DnsRecord m_objAddress = null;		// address record: glue of an NS, the record itself for an A
+		public DnsRecord m_objHead = null;		// head of the chain (on the records after the head)
+		public DnsRecord m_objRestart = null;		// where the rotation goes on after the end of the chain (on the head)
+		public DnsName m_objRdataName = null;		// name carried in RDATA (NS, CNAME, PTR)
 
 		public DnsRecord()
 		{
@@ -30,16 +30,16 @@ namespace GarlaDor.Dns
 
 		public DnsRecord NextRecord
 		{
-			get { return zx365; }
-			set { zx365 = value; }
+			get { return m_objNext; }
+			set { m_objNext = value; }
 		}
 
 		public byte[] GetDataStream()
 		{
 			byte[] btsRet = m_btsRdata;
-			if (zx1564 != null)
+			if (m_objRdataName != null)
 			{
-				btsRet = zx1564.GetByteStream();
+				btsRet = m_objRdataName.GetByteStream();
 			}
 			return btsRet;
 		}
@@ -53,13 +53,13 @@ namespace GarlaDor.Dns
 		// address bearing record belongs to host: owner of an A record, RDATA name of an NS record
 		public bool zx370(byte[] btsHostName)
 		{
-			return SameBytes((zx1564 != null) ? zx1564.GetByteStream() : m_btsOwner, btsHostName);
+			return SameBytes((m_objRdataName != null) ? m_objRdataName.GetByteStream() : m_btsOwner, btsHostName);
 		}
 
 		// carries a name in RDATA, so that the chain can be searched for that name's address
 		public bool zx371()
 		{
-			return zx1564 != null;
+			return m_objRdataName != null;
 		}
 
 		// A record owned by name
@@ -72,9 +72,9 @@ namespace GarlaDor.Dns
 		public int zx373(byte[] btsZone)
 		{
 			int nPos = -1;
-			if (zx1564 != null && btsZone != null)
+			if (m_objRdataName != null && btsZone != null)
 			{
-				nPos = FindSuffix(zx1564.GetByteStream(), btsZone);
+				nPos = FindSuffix(m_objRdataName.GetByteStream(), btsZone);
 			}
 			return nPos;
 		}
@@ -82,7 +82,7 @@ namespace GarlaDor.Dns
 		// RDATA name equals host
 		public bool zx374(byte[] btsHostName)
 		{
-			return zx1564 != null && SameBytes(zx1564.GetByteStream(), btsHostName);
+			return m_objRdataName != null && SameBytes(m_objRdataName.GetByteStream(), btsHostName);
 		}
 
 		// drops the records of the chain after this one, and their addresses, whose time to live has run out
@@ -93,17 +93,17 @@ namespace GarlaDor.Dns
 			int nMax = 256;
 			while (objPrev != null && nMax-- > 0)
 			{
-				if (objPrev.zx363 != null && objPrev.zx363 != objPrev && objPrev.zx363.IsExpired(nNow))
+				if (objPrev.m_objAddress != null && objPrev.m_objAddress != objPrev && objPrev.m_objAddress.IsExpired(nNow))
 				{
-					objPrev.zx363 = null;
+					objPrev.m_objAddress = null;
 				}
-				if (objPrev.zx365 != null && objPrev.zx365.IsExpired(nNow))
+				if (objPrev.m_objNext != null && objPrev.m_objNext.IsExpired(nNow))
 				{
-					objPrev.zx365 = objPrev.zx365.zx365;
+					objPrev.m_objNext = objPrev.m_objNext.m_objNext;
 				}
 				else
 				{
-					objPrev = objPrev.zx365;
+					objPrev = objPrev.m_objNext;
 				}
 			}
 		}
@@ -119,9 +119,9 @@ namespace GarlaDor.Dns
 			TextBuilder objText = new TextBuilder();
 			objText.Append(LabelsToString(m_btsOwner));
 			objText.Append(" TYPE " + m_nType.ToString() + " TTL " + m_nTTL.ToString() + " ");
-			if (zx1564 != null)
+			if (m_objRdataName != null)
 			{
-				objText.Append(LabelsToString(zx1564.GetByteStream()));
+				objText.Append(LabelsToString(m_objRdataName.GetByteStream()));
 			}
 			else if (m_nType == m_nDnsTypeA && m_btsRdata.Length == 4)
 			{
@@ -158,10 +158,10 @@ namespace GarlaDor.Dns
 			{
 				objCopy = (DnsRecord)this.MemberwiseClone();
 				objCopies[this] = objCopy;
-				objCopy.zx365 = (zx365 == null) ? null : zx365.CloneWith(objCopies);
-				objCopy.zx363 = (zx363 == null) ? null : zx363.CloneWith(objCopies);
-				objCopy.zx366 = (zx366 == null) ? null : zx366.CloneWith(objCopies);
-				objCopy.zx367 = (zx367 == null) ? null : zx367.CloneWith(objCopies);
+				objCopy.m_objNext = (m_objNext == null) ? null : m_objNext.CloneWith(objCopies);
+				objCopy.m_objAddress = (m_objAddress == null) ? null : m_objAddress.CloneWith(objCopies);
+				objCopy.m_objRestart = (m_objRestart == null) ? null : m_objRestart.CloneWith(objCopies);
+				objCopy.m_objHead = (m_objHead == null) ? null : m_objHead.CloneWith(objCopies);
 			}
 			return objCopy;
 		}

@@ -327,9 +327,9 @@ namespace GarlaDor.Dns
                     if (CurrentNode.NsAuthority != null)
                     {
                         lvstrbLog.Append("\tNS AUTH: " + CurrentNode.NsAuthority.zx377());
-                        if (CurrentNode.NsAuthority.zx363 != null)
+                        if (CurrentNode.NsAuthority.m_objAddress != null)
                         {
-                            lvstrbLog.Append("\tNS IP ADDR: " + CurrentNode.NsAuthority.zx363.zx377());
+                            lvstrbLog.Append("\tNS IP ADDR: " + CurrentNode.NsAuthority.m_objAddress.zx377());
                         }
                     }
                     else
