@@ -152,7 +152,7 @@ namespace GarlaDor.Dns
 		{
 			for (int i = 0; i < arrRecords.Length; i++)
 			{
-				if (arrRecords[i].zx369(btsName))
+				if (arrRecords[i].OwnerEquals(btsName))
 				{
 					return arrRecords[i];
 				}
@@ -193,7 +193,7 @@ namespace GarlaDor.Dns
 		{
 			for (int i = 0; i < arrRecords.Length; i++)
 			{
-				if (arrRecords[i].zx372(btsHost))
+				if (arrRecords[i].IsAddressOf(btsHost))
 				{
 					return arrRecords[i];
 				}

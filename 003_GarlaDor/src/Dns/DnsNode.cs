@@ -289,10 +289,10 @@ namespace GarlaDor.Dns
 
 				if (objSrcNode.NsAuthority != null)
 				{
-					m_sbNodeInfo.Append("\tNS AUTH: " + objSrcNode.NsAuthority.zx377());
+					m_sbNodeInfo.Append("\tNS AUTH: " + objSrcNode.NsAuthority.ToTraceString());
 					if (objSrcNode.NsAuthority.m_objAddress != null)
 					{
-						m_sbNodeInfo.Append("\tNS IP ADDR: " + objSrcNode.NsAuthority.m_objAddress.zx377());
+						m_sbNodeInfo.Append("\tNS IP ADDR: " + objSrcNode.NsAuthority.m_objAddress.ToTraceString());
 					}
 				}
 				else
@@ -302,10 +302,10 @@ namespace GarlaDor.Dns
 
 				if (objSrcNode.ResolvedTarget != null)
 				{
-					m_sbNodeInfo.Append("\tRESOLVED TARGET: " + objSrcNode.ResolvedTarget.zx377());
+					m_sbNodeInfo.Append("\tRESOLVED TARGET: " + objSrcNode.ResolvedTarget.ToTraceString());
 					if (objSrcNode.ResolvedTarget.m_objAddress != null)
 					{
-						m_sbNodeInfo.Append("\tNS IP ADDR: " + objSrcNode.ResolvedTarget.m_objAddress.zx377());
+						m_sbNodeInfo.Append("\tNS IP ADDR: " + objSrcNode.ResolvedTarget.m_objAddress.ToTraceString());
 					}
 				}
 			}
@@ -383,7 +383,7 @@ namespace GarlaDor.Dns
 			{
 				if (this.NsAuthority != null)
 				{
-					this.NsAuthority.zx331();
+					this.NsAuthority.DropExpired();
 				}
 			}
 			catch (Exception)
@@ -403,12 +403,12 @@ namespace GarlaDor.Dns
 				{
 					if (this.NsAuthority != null)
 					{
-						m_bExpired = this.NsAuthority.zx382(this.INIT_TIMESTAMP, TmOfReq, dnsTreeCacheLifeTime);
+						m_bExpired = this.NsAuthority.IsExpired(this.INIT_TIMESTAMP, TmOfReq, dnsTreeCacheLifeTime);
 					}
 
 					if ((!m_bExpired) && (this.ResolvedTarget != null))
 					{
-						m_bExpired = this.ResolvedTarget.zx382(this.INIT_TIMESTAMP, TmOfReq, dnsTreeCacheLifeTime);
+						m_bExpired = this.ResolvedTarget.IsExpired(this.INIT_TIMESTAMP, TmOfReq, dnsTreeCacheLifeTime);
 					}
 
 					if (m_bExpired)
@@ -529,11 +529,11 @@ namespace GarlaDor.Dns
 				DnsRecord rrNsAuth = null;
 				if (this.NsAuthority != null)
 				{
-					rrNsAuth = this.NsAuthority.zx338();
+					rrNsAuth = this.NsAuthority.DeepCopy();
 
 					if (result.Depth == 1)
 					{
-						rrNsAuth.zx331();	// Delete expired sub!
+						rrNsAuth.DropExpired();	// Delete expired sub!
 					}
 
 					result.NsAuthority = rrNsAuth;
@@ -542,7 +542,7 @@ namespace GarlaDor.Dns
 				DnsRecord rrCachedTar = null;
 				if (this.ResolvedTarget != null)
 				{
-					rrCachedTar = this.ResolvedTarget.zx338();
+					rrCachedTar = this.ResolvedTarget.DeepCopy();
 				}
 
 				byte[] byteTmpHostName2Resolve = new byte[m_arrHostName2Resolve.Length];
@@ -571,7 +571,7 @@ namespace GarlaDor.Dns
 			{
 				// Deep copy of dnsNode
 				result = CloneShallow(objParentDnsTree);		// new dnsNode object
-				result.Children = Children.zx338(objParentDnsTree, result, bDeleteExpiredDnsNodes);
+				result.Children = Children.DeepCopy(objParentDnsTree, result, bDeleteExpiredDnsNodes);
 				result.INIT_TIMESTAMP = this.INIT_TIMESTAMP;
 			}
 			catch (Exception ex)
@@ -593,7 +593,7 @@ namespace GarlaDor.Dns
 			{
 				result = CloneShallow(objParentDnsTree);
 				result.Parent = objParentNode;
-				result.Children = Children.zx338(objParentDnsTree, result, bDeleteExpiredDnsNodes);
+				result.Children = Children.DeepCopy(objParentDnsTree, result, bDeleteExpiredDnsNodes);
 				result.INIT_TIMESTAMP = this.INIT_TIMESTAMP;
 			}
 			catch (Exception ex)
@@ -654,10 +654,10 @@ namespace GarlaDor.Dns
 
 				if (this.NsAuthority != null)
 				{
-					sbNodeInfo.Append("\tNS AUTH: " + this.NsAuthority.zx377());
+					sbNodeInfo.Append("\tNS AUTH: " + this.NsAuthority.ToTraceString());
 					if (this.NsAuthority.m_objAddress != null)
 					{
-						sbNodeInfo.Append("\tNS IP ADDR: " + this.NsAuthority.m_objAddress.zx377());
+						sbNodeInfo.Append("\tNS IP ADDR: " + this.NsAuthority.m_objAddress.ToTraceString());
 					}
 				}
 				else
@@ -667,10 +667,10 @@ namespace GarlaDor.Dns
 
 				if (this.ResolvedTarget != null)
 				{
-					sbNodeInfo.Append("\tRESOLVED TARGET: " + this.ResolvedTarget.zx377());
+					sbNodeInfo.Append("\tRESOLVED TARGET: " + this.ResolvedTarget.ToTraceString());
 					if (this.ResolvedTarget.m_objAddress != null)
 					{
-						sbNodeInfo.Append("\tNS IP ADDR: " + this.ResolvedTarget.m_objAddress.zx377());
+						sbNodeInfo.Append("\tNS IP ADDR: " + this.ResolvedTarget.m_objAddress.ToTraceString());
 					}
 				}
 
@@ -702,7 +702,7 @@ namespace GarlaDor.Dns
 			// Set pending dnsNode
 			result.m_objPendingNode = this.m_objPendingNode;
 
-			if ((this.Depth > 1) && (this.NsAuthority.zx373(this.m_arrHostName2Resolve) >= 0))
+			if ((this.Depth > 1) && (this.NsAuthority.FindRdataSuffix(this.m_arrHostName2Resolve) >= 0))
 			{
 				byte [] arr2Compare = result.SetHostName2Resolve(objHostName2Resolve, this.m_nTargetType2Resolve, this.NsAuthority, 0);
 				DnsNode cachedNode = this.Tree.zx390.FindNode(objHostName2Resolve);
@@ -1019,7 +1019,7 @@ namespace GarlaDor.Dns
 							{
 								if (objAddSectionTemp.m_objAddress != null)
 								{
-									if (objAddSectionTemp.zx370(byteHostName))
+									if (objAddSectionTemp.BelongsToHost(byteHostName))
 									{
 										objAuthRRTemp.m_objAddress = objAddSectionTemp.m_objAddress;
 									}
@@ -1065,7 +1065,7 @@ namespace GarlaDor.Dns
 						{
 							byte [] byteHostName = objResourceTemp.GetDataStream();
 
-							if (objAuthRRTemp.zx374(byteHostName))
+							if (objAuthRRTemp.RdataNameEquals(byteHostName))
 							{
 								objResourceTemp.m_objAddress = objAuthRRTemp.m_objAddress;
 							}
@@ -1531,7 +1531,7 @@ namespace GarlaDor.Dns
 			//  objResourceRef should not be destroyed DNSMessage will need target research response data.
 			DnsRecord result = null;
 
-			bool _bSearchCanonical = objRRBase.zx371();
+			bool _bSearchCanonical = objRRBase.HasRdataName();
 
 			if (_bSearchCanonical)
 			{
@@ -1563,7 +1563,7 @@ namespace GarlaDor.Dns
 
 						if (_rrTempRef.m_nType == this.m_nDnsTypeA)	// Only interested if A record Sequence is 
 						{
-							if (_rrTempRef.zx372(arr2Compare))
+							if (_rrTempRef.IsAddressOf(arr2Compare))
 							{
 								_bRetVal = true;
 								objRRBase = _rrTempRef;
@@ -1598,7 +1598,7 @@ namespace GarlaDor.Dns
 					// dnsNodeRequested target type == requested target type
 					//  should cmp byte arrays, if find mismatch, it means cached
 					//  target is not resovled.. okay
-					result = this.ResolvedTarget.zx369(this.m_objHostName2Resolve.GetByteStream());
+					result = this.ResolvedTarget.OwnerEquals(this.m_objHostName2Resolve.GetByteStream());
 				}
 				else
 				{

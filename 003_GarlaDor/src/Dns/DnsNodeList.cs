@@ -29,7 +29,7 @@ namespace GarlaDor.Dns
 		}
 
 		// deep copy of the children for a new parent, expired ones left out if asked
-		public DnsNodeList zx338(DnsTree objTree, DnsNode objNewParent, bool bDeleteExpired)
+		public DnsNodeList DeepCopy(DnsTree objTree, DnsNode objNewParent, bool bDeleteExpired)
 		{
 			DnsNodeList objCopy = new DnsNodeList();
 			for (int i = 0; i < Count(); i++)

@@ -45,31 +45,31 @@ namespace GarlaDor.Dns
 		}
 
 		// owner name equals name
-		public bool zx369(byte[] btsName)
+		public bool OwnerEquals(byte[] btsName)
 		{
 			return SameBytes(m_btsOwner, btsName);
 		}
 
 		// address bearing record belongs to host: owner of an A record, RDATA name of an NS record
-		public bool zx370(byte[] btsHostName)
+		public bool BelongsToHost(byte[] btsHostName)
 		{
 			return SameBytes((m_objRdataName != null) ? m_objRdataName.GetByteStream() : m_btsOwner, btsHostName);
 		}
 
 		// carries a name in RDATA, so that the chain can be searched for that name's address
-		public bool zx371()
+		public bool HasRdataName()
 		{
 			return m_objRdataName != null;
 		}
 
 		// A record owned by name
-		public bool zx372(byte[] btsName)
+		public bool IsAddressOf(byte[] btsName)
 		{
 			return m_nType == m_nDnsTypeA && SameBytes(m_btsOwner, btsName);
 		}
 
 		// position of zone in the RDATA name (the name ends with the zone), -1 if not
-		public int zx373(byte[] btsZone)
+		public int FindRdataSuffix(byte[] btsZone)
 		{
 			int nPos = -1;
 			if (m_objRdataName != null && btsZone != null)
@@ -80,13 +80,13 @@ namespace GarlaDor.Dns
 		}
 
 		// RDATA name equals host
-		public bool zx374(byte[] btsHostName)
+		public bool RdataNameEquals(byte[] btsHostName)
 		{
 			return m_objRdataName != null && SameBytes(m_objRdataName.GetByteStream(), btsHostName);
 		}
 
 		// drops the records of the chain after this one, and their addresses, whose time to live has run out
-		public void zx331()
+		public void DropExpired()
 		{
 			long nNow = DateTime.Now.Ticks;
 			DnsRecord objPrev = this;
@@ -109,12 +109,12 @@ namespace GarlaDor.Dns
 		}
 
 		// deep copy of the record and of every record it links to
-		public DnsRecord zx338()
+		public DnsRecord DeepCopy()
 		{
 			return CloneWith(new Hashtable());
 		}
 
-		public string zx377()
+		public string ToTraceString()
 		{
 			TextBuilder objText = new TextBuilder();
 			objText.Append(LabelsToString(m_btsOwner));
@@ -135,7 +135,7 @@ namespace GarlaDor.Dns
 		}
 
 		// expired: older than its TTL, or than the cache life time if that is shorter (0: TTL only)
-		public bool zx382(DateTime dtCached, long nNowTicks, int nCacheLifeTime)
+		public bool IsExpired(DateTime dtCached, long nNowTicks, int nCacheLifeTime)
 		{
 			double nAge = (nNowTicks - dtCached.Ticks) / (double)TimeSpan.TicksPerSecond;
 			double nLimit = m_nTTL;
@@ -148,7 +148,7 @@ namespace GarlaDor.Dns
 
 		private bool IsExpired(long nNowTicks)
 		{
-			return zx382(m_dtReceived, nNowTicks, 0);
+			return IsExpired(m_dtReceived, nNowTicks, 0);
 		}
 
 		private DnsRecord CloneWith(Hashtable objCopies)

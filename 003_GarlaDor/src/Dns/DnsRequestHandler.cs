@@ -326,10 +326,10 @@ namespace GarlaDor.Dns
                     }
                     if (CurrentNode.NsAuthority != null)
                     {
-                        lvstrbLog.Append("\tNS AUTH: " + CurrentNode.NsAuthority.zx377());
+                        lvstrbLog.Append("\tNS AUTH: " + CurrentNode.NsAuthority.ToTraceString());
                         if (CurrentNode.NsAuthority.m_objAddress != null)
                         {
-                            lvstrbLog.Append("\tNS IP ADDR: " + CurrentNode.NsAuthority.m_objAddress.zx377());
+                            lvstrbLog.Append("\tNS IP ADDR: " + CurrentNode.NsAuthority.m_objAddress.ToTraceString());
                         }
                     }
                     else

@@ -28,7 +28,7 @@ namespace GarlaDor.Dns
 		{
 			DnsNode objZone = objHandler.CurrentNode.Parent;
 			if (!objHandler.CurrentNode.HasIpAddress() && objZone != null && objZone.Parent != null
-				&& objHandler.CurrentNode.NsAuthority.zx373(objZone.m_arrHostName2Resolve) >= 0)
+				&& objHandler.CurrentNode.NsAuthority.FindRdataSuffix(objZone.m_arrHostName2Resolve) >= 0)
 			{
 				// the zone's name server lies inside it and lost its address (a zone kept beyond its TTL): ask the parent for the zone again, as a fresh lookup does
 				objZone.NsAuthority = objZone.Parent.NsAuthority;
