@@ -16,7 +16,7 @@ namespace GarlaDor.Dns
 		private DnsRecord[] m_arrAnswer = new DnsRecord[0];
 		private DnsRecord[] m_arrAuthority = new DnsRecord[0];
 		private DnsRecord[] m_arrAdditional = new DnsRecord[0];
-		public ObjectDictionary zx1543 = new ObjectDictionary();	// authority records searched by zx1557
+		public ObjectDictionary m_objAuthorityList = new ObjectDictionary();	// authority records searched by FindAuthority
 
 		private byte[] m_btsMessage = null;
 		private ushort m_nDnsClassIN = 1;
@@ -58,7 +58,7 @@ namespace GarlaDor.Dns
 
 			for (int i = 0; i < m_arrAuthority.Length; i++)
 			{
-				zx1543.Add(m_arrAuthority[i]);
+				m_objAuthorityList.Add(m_arrAuthority[i]);
 				if (i > 0)
 				{
 					m_arrAuthority[i].m_objHead = m_arrAuthority[0];
@@ -88,13 +88,13 @@ namespace GarlaDor.Dns
 		}
 
 		// answer record owned by name
-		public DnsRecord zx1553(byte[] btsName)
+		public DnsRecord FindAnswer(byte[] btsName)
 		{
 			return FindOwner(m_arrAnswer, btsName);
 		}
 
 		// follows canonical names through the answer section to the record of the asked type
-		public DnsRecord zx1554(DnsRecord objRecord)
+		public DnsRecord FollowCanonical(DnsRecord objRecord)
 		{
 			DnsRecord objCurrent = objRecord;
 			for (int nHops = 0; nHops < 16 && objCurrent != null && objCurrent.m_objRdataName != null; nHops++)
@@ -109,18 +109,18 @@ namespace GarlaDor.Dns
 		}
 
 		// referral: first NS record of the authority section for a zone that holds name
-		public DnsRecord zx1556(byte[] btsName)
+		public DnsRecord FindReferral(byte[] btsName)
 		{
 			return FindZoneRecord(m_arrAuthority, btsName, m_nDnsTypeNS);
 		}
 
-		// other authority record for a zone that holds name, from zx1543
-		public DnsRecord zx1557(byte[] btsName)
+		// other authority record for a zone that holds name, from m_objAuthorityList
+		public DnsRecord FindAuthority(byte[] btsName)
 		{
 			DnsRecord objRet = null;
-			for (int i = 0; i < zx1543.Count() && objRet == null; i++)
+			for (int i = 0; i < m_objAuthorityList.Count() && objRet == null; i++)
 			{
-				DnsRecord objRecord = zx1543.Get(i) as DnsRecord;
+				DnsRecord objRecord = m_objAuthorityList.Get(i) as DnsRecord;
 				if (objRecord != null && DnsRecord.FindSuffix(btsName, objRecord.m_btsOwner) >= 0)
 				{
 					objRet = objRecord;
@@ -130,13 +130,13 @@ namespace GarlaDor.Dns
 		}
 
 		// start of authority (no data at this level) for a zone that holds name
-		public DnsRecord zx1558(byte[] btsName)
+		public DnsRecord FindSoa(byte[] btsName)
 		{
 			return FindZoneRecord(m_arrAuthority, btsName, m_nDnsTypeSOA);
 		}
 
 		// first authority record that has an address
-		public DnsRecord zx1560()
+		public DnsRecord FindAuthorityWithAddress()
 		{
 			for (int i = 0; i < m_arrAuthority.Length; i++)
 			{

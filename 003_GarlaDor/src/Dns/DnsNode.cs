@@ -1347,7 +1347,7 @@ namespace GarlaDor.Dns
 			DnsNode result = null;
 			DnsRecord rrResourceRef = null;
 
-			if ((rrResourceRef = objCurrentDnsMessage.zx1553(this.m_arrHostName2Resolve)) != null)	// Target RR..
+			if ((rrResourceRef = objCurrentDnsMessage.FindAnswer(this.m_arrHostName2Resolve)) != null)	// Target RR..
 			{
 				if (rrResourceRef.m_nType == this.m_nTargetType2Resolve)
 				{
@@ -1358,7 +1358,7 @@ namespace GarlaDor.Dns
 
 						// Set
 						this.ResolvedTarget = rrResourceRef;
-						DnsRecord _rrAuthRef = objCurrentDnsMessage.zx1556(this.m_arrHostName2Resolve);
+						DnsRecord _rrAuthRef = objCurrentDnsMessage.FindReferral(this.m_arrHostName2Resolve);
 			
 						// Call Pending
 						result = this.m_objPendingNode.ResolveViaPending(rrResourceRef, _rrAuthRef, this);
@@ -1381,7 +1381,7 @@ namespace GarlaDor.Dns
 					}
 
 					DnsRecord _rrCanRef = null;
-					if ((_rrCanRef = objCurrentDnsMessage.zx1554(rrResourceRef)) != null)
+					if ((_rrCanRef = objCurrentDnsMessage.FollowCanonical(rrResourceRef)) != null)
 					{
 						rrResourceRef = _rrCanRef;
 						if (this.m_objPendingNode != null)
@@ -1391,7 +1391,7 @@ namespace GarlaDor.Dns
 
 							// Set
 							this.ResolvedTarget = rrResourceRef;
-							DnsRecord _rrAuthRef = objCurrentDnsMessage.zx1556(this.m_arrHostName2Resolve);
+							DnsRecord _rrAuthRef = objCurrentDnsMessage.FindReferral(this.m_arrHostName2Resolve);
 			
 							// Call Pending
 							result = this.m_objPendingNode.ResolveViaPending(rrResourceRef, _rrAuthRef, this);
@@ -1413,7 +1413,7 @@ namespace GarlaDor.Dns
 
 						// Set
 						this.ResolvedTarget = rrResourceRef;
-						DnsRecord _rrAuthRef = objCurrentDnsMessage.zx1556(this.m_arrHostName2Resolve);
+						DnsRecord _rrAuthRef = objCurrentDnsMessage.FindReferral(this.m_arrHostName2Resolve);
 			
 						// Call Pending
 						result = this.m_objPendingNode.ResolveViaPending(rrResourceRef, _rrAuthRef, this);
@@ -1425,7 +1425,7 @@ namespace GarlaDor.Dns
 					}
 				}
 			}
-			else if ((rrResourceRef = objCurrentDnsMessage.zx1556(this.m_arrHostName2Resolve)) != null)	// auth response
+			else if ((rrResourceRef = objCurrentDnsMessage.FindReferral(this.m_arrHostName2Resolve)) != null)	// auth response
 			{			
 				if (rrResourceRef.m_nType == this.m_nDnsTypeA)	// RDLength 4-bytes IP! - A record -IPv4 info 4byte address
 				{
@@ -1439,7 +1439,7 @@ namespace GarlaDor.Dns
 				}
 				else
 				{
-					DnsRecord _rrRef = objCurrentDnsMessage.zx1560();
+					DnsRecord _rrRef = objCurrentDnsMessage.FindAuthorityWithAddress();
 					if (_rrRef == null)
 					{
 						// traverse partial namedomain, if referencing other - continue..
@@ -1454,17 +1454,17 @@ namespace GarlaDor.Dns
 					}
 				}
 			}
-			else if ((rrResourceRef = objCurrentDnsMessage.zx1558(this.m_arrHostName2Resolve)) != null)
+			else if ((rrResourceRef = objCurrentDnsMessage.FindSoa(this.m_arrHostName2Resolve)) != null)
 			{
 				// Not found, requires an additional dns auth info
 				result = this.AddChildFor(this.NsAuthority);
 			}
-			else if ((rrResourceRef = objCurrentDnsMessage.zx1557(this.m_arrHostName2Resolve)) == null)	// authority RR
+			else if ((rrResourceRef = objCurrentDnsMessage.FindAuthority(this.m_arrHostName2Resolve)) == null)	// authority RR
 			{
 				if (this.NsAuthority.m_objNext != null)
 				{
-					objCurrentDnsMessage.zx1543 = new ObjectDictionary();
-					objCurrentDnsMessage.zx1543.Add(this.NsAuthority.m_objNext);
+					objCurrentDnsMessage.m_objAuthorityList = new ObjectDictionary();
+					objCurrentDnsMessage.m_objAuthorityList.Add(this.NsAuthority.m_objNext);
 
 					this.NsAuthority = this.NsAuthority.m_objNext;
 					result = this.ApplyMessage(objCurrentDnsMessage);
