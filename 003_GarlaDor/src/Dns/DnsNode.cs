@@ -227,7 +227,7 @@ namespace GarlaDor.Dns
 						}
 						else
 						{
-							this.Tree.zx323();
+							this.Tree.Abort();
 						}
 					}
 				}
@@ -705,7 +705,7 @@ namespace GarlaDor.Dns
 			if ((this.Depth > 1) && (this.NsAuthority.FindRdataSuffix(this.m_arrHostName2Resolve) >= 0))
 			{
 				byte [] arr2Compare = result.SetHostName2Resolve(objHostName2Resolve, this.m_nTargetType2Resolve, this.NsAuthority, 0);
-				DnsNode cachedNode = this.Tree.zx390.FindNode(objHostName2Resolve);
+				DnsNode cachedNode = this.Tree.m_objCacheRoot.FindNode(objHostName2Resolve);
 
 				if (intOld2ResolveLength == arr2Compare.Length)
 				{
@@ -729,7 +729,7 @@ namespace GarlaDor.Dns
 				// As a extension to the standard dns protocol
 				// DnsNode should be created, even if dnsNode authority is present.
 				byte [] arr2Compare = result.SetHostName2Resolve(objHostName2Resolve, this.m_nTargetType2Resolve, this.NsAuthority, 0);
-				DnsNode cachedNode = this.Tree.zx390.FindNode(objHostName2Resolve);
+				DnsNode cachedNode = this.Tree.m_objCacheRoot.FindNode(objHostName2Resolve);
 
 				if (intOld2ResolveLength == arr2Compare.Length)
 				{
@@ -751,7 +751,7 @@ namespace GarlaDor.Dns
 			else
 			{
 				byte [] arr2Compare = result.SetHostName2Resolve(objHostName2Resolve, this.m_nTargetType2Resolve, this.NsAuthority);
-				DnsNode cachedNode = this.Tree.zx390.FindNode(objHostName2Resolve, result.Depth);
+				DnsNode cachedNode = this.Tree.m_objCacheRoot.FindNode(objHostName2Resolve, result.Depth);
 
 				if (intOld2ResolveLength == arr2Compare.Length)
 				{
@@ -987,7 +987,7 @@ namespace GarlaDor.Dns
 			this.m_objPendingNode = objPendingNode;
 			this.NsAuthority = objRRNsAuthority;
 
-			DnsNode objResolvedNode = this.Tree.zx390.FindNode(objHostName2Resolve, this.Depth);
+			DnsNode objResolvedNode = this.Tree.m_objCacheRoot.FindNode(objHostName2Resolve, this.Depth);
 
 			if (objResolvedNode != null)
 			{
@@ -1102,7 +1102,7 @@ namespace GarlaDor.Dns
 					{
 						// cname, domain change! search for...
 						this.ResolvedTarget = rrTarGetRef;
-						result = this.Tree.zx341(this.m_objHostName2Resolve, this.m_nTargetType2Resolve, null);
+						result = this.Tree.LookupFromRoot(this.m_objHostName2Resolve, this.m_nTargetType2Resolve, null);
 					}
 				}
 			}
@@ -1125,7 +1125,7 @@ namespace GarlaDor.Dns
 				{
 					this.NsAuthority = _rrAuthRef;
 					this.m_nCurrentPendingId = this.PENDING_4AuthLookup;
-					result = this.Tree.zx341(_rrAuthRef.m_objRdataName, this.m_nDnsTypeA, this);
+					result = this.Tree.LookupFromRoot(_rrAuthRef.m_objRdataName, this.m_nDnsTypeA, this);
 				}
 			}
 
@@ -1162,7 +1162,7 @@ namespace GarlaDor.Dns
 			}
 			else
 			{
-				result = this.Tree.zx341(objTargetRR.m_objRdataName, objResolvedNode.m_nTargetType2Resolve, this);
+				result = this.Tree.LookupFromRoot(objTargetRR.m_objRdataName, objResolvedNode.m_nTargetType2Resolve, this);
 			}
 
 			return result;
@@ -1179,7 +1179,7 @@ namespace GarlaDor.Dns
 				if (this.NsAuthority.m_objAddress == null)
 				{
 					this.m_nCurrentPendingId = this.PENDING_4AuthLookup;
-					result = this.Tree.zx341(this.NsAuthority.m_objRdataName, this.m_nDnsTypeA, this);
+					result = this.Tree.LookupFromRoot(this.NsAuthority.m_objRdataName, this.m_nDnsTypeA, this);
 				}
 				else
 				{
@@ -1244,7 +1244,7 @@ namespace GarlaDor.Dns
 						}
 						else
 						{
-							result = this.Tree.zx341(this.ResolvedTarget.m_objRdataName, this.m_nTargetType2Resolve, null);
+							result = this.Tree.LookupFromRoot(this.ResolvedTarget.m_objRdataName, this.m_nTargetType2Resolve, null);
 							if ((result.ResolvedTarget != null) && (result.ResolvedTarget.m_nType == this.m_nTargetType2Resolve))
 							{
 								result.Resolved = true;
@@ -1270,7 +1270,7 @@ namespace GarlaDor.Dns
 					if (_rrRef == null)
 					{
 						this.m_nCurrentPendingId = this.PENDING_4AuthLookup;
-						result = this.Tree.zx341(this.NsAuthority.m_objRdataName, this.m_nDnsTypeA, this);
+						result = this.Tree.LookupFromRoot(this.NsAuthority.m_objRdataName, this.m_nDnsTypeA, this);
 					}
 					else
 					{
@@ -1310,7 +1310,7 @@ namespace GarlaDor.Dns
 					{
 						this.ResolvedTarget = rrTarGetRef;
 						this.Resolved = true;
-						result = this.Tree.zx341(rrTarGetRef.m_objRdataName, this.m_nTargetType2Resolve, null);
+						result = this.Tree.LookupFromRoot(rrTarGetRef.m_objRdataName, this.m_nTargetType2Resolve, null);
 					}
 				}
 			}
@@ -1333,7 +1333,7 @@ namespace GarlaDor.Dns
 				{
 					this.NsAuthority = _rrAuthRef;
 					this.m_nCurrentPendingId = this.PENDING_4AuthLookup;
-					result = this.Tree.zx341(_rrAuthRef.m_objRdataName, this.m_nDnsTypeA, this);
+					result = this.Tree.LookupFromRoot(_rrAuthRef.m_objRdataName, this.m_nDnsTypeA, this);
 				}
 			}
 
@@ -1421,7 +1421,7 @@ namespace GarlaDor.Dns
 					else
 					{
 						this.ResolvedTarget = rrResourceRef;
-						result = this.Tree.zx341(rrResourceRef.m_objRdataName, this.m_nTargetType2Resolve, null);
+						result = this.Tree.LookupFromRoot(rrResourceRef.m_objRdataName, this.m_nTargetType2Resolve, null);
 					}
 				}
 			}
@@ -1445,7 +1445,7 @@ namespace GarlaDor.Dns
 						// traverse partial namedomain, if referencing other - continue..
 						this.NsAuthority = rrResourceRef;
 						this.m_nCurrentPendingId = this.PENDING_4AuthLookup;
-						result = this.Tree.zx341(rrResourceRef.m_objRdataName, this.m_nDnsTypeA, this);
+						result = this.Tree.LookupFromRoot(rrResourceRef.m_objRdataName, this.m_nDnsTypeA, this);
 					}
 					else
 					{

@@ -381,7 +381,7 @@ namespace GarlaDor.Dns
 				Cache = new DnsTree();
 			}			
 			CurrentNode = 
-                Cache.zx140(objHostName2Resolve, m_nTargetType2Resolve,objDnsCacheTree);
+                Cache.StartLookup(objHostName2Resolve, m_nTargetType2Resolve,objDnsCacheTree);
 		}
 
 		public void AddSentCount(int count)

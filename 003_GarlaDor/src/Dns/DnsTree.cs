@@ -11,12 +11,12 @@ namespace GarlaDor.Dns
 	{
 		private DnsNode m_objRoot = null;
 		private bool m_bAborted = false;
-		public DnsNode zx390 = null;	// root of the cache tree
+		public DnsNode m_objCacheRoot = null;	// root of the cache tree
 
 		public DnsTree()
 		{
 			m_objRoot = NewRoot();
-			zx390 = NewRoot();
+			m_objCacheRoot = NewRoot();
 		}
 
 		public DnsNode GetRoot()
@@ -30,24 +30,24 @@ namespace GarlaDor.Dns
 		}
 
 		// starts the lookup of name from the root, looking into the cache tree
-		public DnsNode zx140(DnsName objHostName2Resolve, ushort nTargetType2Resolve, DnsTree objCacheTree)
+		public DnsNode StartLookup(DnsName objHostName2Resolve, ushort nTargetType2Resolve, DnsTree objCacheTree)
 		{
 			if (objCacheTree != null)
 			{
-				zx390 = objCacheTree.GetRoot();
+				m_objCacheRoot = objCacheTree.GetRoot();
 			}
 			m_objRoot.SetHostName2Resolve(objHostName2Resolve, nTargetType2Resolve);
-			return zx341(objHostName2Resolve, nTargetType2Resolve, null);
+			return LookupFromRoot(objHostName2Resolve, nTargetType2Resolve, null);
 		}
 
 		// (sub-)lookup from the root: a canonical name's target, or the address of a name server for a pending node
-		public DnsNode zx341(DnsName objHostName2Resolve, ushort nTargetType2Resolve, DnsNode objPendingNode)
+		public DnsNode LookupFromRoot(DnsName objHostName2Resolve, ushort nTargetType2Resolve, DnsNode objPendingNode)
 		{
 			return m_objRoot.QueueLookup(objHostName2Resolve, nTargetType2Resolve, objPendingNode);
 		}
 
 		// loop guard: the lookup went too deep
-		public void zx323()
+		public void Abort()
 		{
 			m_bAborted = true;
 		}
