@@ -132,7 +132,7 @@ namespace GarlaDor.Dns
 				DnsNode objRoot = objTree.GetRoot();
 				TraceFileWriter.traceline("DNS CACHE " + DateTime.Now.ToString() + " NODES: " + objRoot.CountDescendants().ToString()
 					+ " UNEXPIRED: " + objRoot.CountUnexpired().ToString(), m_traceFile);
-				objRoot.SetTraceName(m_traceFile);
+				objRoot.TraceTree(m_traceFile);
 			}
 		}
 

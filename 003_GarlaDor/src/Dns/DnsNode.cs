@@ -94,7 +94,7 @@ namespace GarlaDor.Dns
 		public int CountUnexpired()
 		{
 			// Checks if dnsNode is expired, then the count..
-			int m_nExpiredSubNodeCnt = 0;
+			int m_nUnexpiredSubNodeCnt = 0;
  
 			try
 			{
@@ -103,12 +103,12 @@ namespace GarlaDor.Dns
 					DnsNode subNode = (DnsNode)this.Children.Get(i);
 					if (subNode.Expired == false)	// dnsNode.bExpired
 					{
-						m_nExpiredSubNodeCnt++;
+						m_nUnexpiredSubNodeCnt++;
 
 						int subCount = subNode.CountUnexpired();
 						if (subCount >= 0)
 						{
-							m_nExpiredSubNodeCnt = m_nExpiredSubNodeCnt + subCount;
+							m_nUnexpiredSubNodeCnt = m_nUnexpiredSubNodeCnt + subCount;
 						}
 					}
 				}
@@ -116,10 +116,10 @@ namespace GarlaDor.Dns
 			catch (Exception ex)
 			{
 				Logger.LOG_Exception(ex, this);
-				m_nExpiredSubNodeCnt = -1;
+				m_nUnexpiredSubNodeCnt = -1;
 			}
 
-			return m_nExpiredSubNodeCnt;
+			return m_nUnexpiredSubNodeCnt;
 		}
 
 
@@ -443,17 +443,17 @@ namespace GarlaDor.Dns
 		}
 
 
-		public void SetTraceName(string TlntSessionId)
+		public void TraceTree(string traceFile)
 		{
 			// Prints DnsNode as string
 			try
 			{
-				this.TraceDump(TlntSessionId);
+				this.TraceDump(traceFile);
 
 				for (int i = 0; i < this.Children.Count(); i++)
 				{
 					DnsNode subNode = (DnsNode)this.Children.Get(i);
-					subNode.SetTraceName(TlntSessionId);
+					subNode.TraceTree(traceFile);
 				}
 			}
 			catch (Exception)
@@ -462,12 +462,12 @@ namespace GarlaDor.Dns
 		}
 
 
-		public void WriteLine(string TlntSessionId)
+		public void WriteLine(string traceFile)
 		{
 			// Prints DnsNode as string
 			try
 			{
-				SetTraceName(TlntSessionId);
+				TraceTree(traceFile);
 			}
 			catch (Exception)
 			{
@@ -606,7 +606,7 @@ namespace GarlaDor.Dns
 		}
 
 
-		public void TraceDump(string TlntSessionId)
+		public void TraceDump(string traceFile)
 		{
 			// Prints DnsNode as string
 			try
@@ -674,7 +674,7 @@ namespace GarlaDor.Dns
 					}
 				}
 
-				TraceFileWriter.traceline(sbNodeInfo.ToString(), TlntSessionId);
+				TraceFileWriter.traceline(sbNodeInfo.ToString(), traceFile);
 			}
 			catch (Exception)
 			{

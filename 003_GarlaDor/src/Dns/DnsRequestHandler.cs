@@ -232,9 +232,9 @@ namespace GarlaDor.Dns
                 if (CurrentNode.HasIpAddress() == true)
                 {
                     SetServerEndPoint();
-                    DnsMessage response =
+                    DnsMessage request =
                         Responder.BuildAddressQuery(this);
-                    Responder.SendToServer(this, response);//send response and close
+                    Responder.SendToServer(this, request);//send request and close
                 }
                 else
                 {

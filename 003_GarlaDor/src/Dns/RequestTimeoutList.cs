@@ -25,14 +25,14 @@ namespace GarlaDor.Dns
 		{
 			requests = new RequestTable();
 			//berechnen wie Lange nach abarbeiten einer Anfrage wieder zeit sein kann
-			long startSeconds, endSeconds;
+			long startTicks, endTicks;
 			DateTime d1 = System.DateTime.Now;
-			startSeconds = d1.Ticks;
+			startTicks = d1.Ticks;
 
 			d1 = System.DateTime.Now;
 			d1 = d1.AddMinutes(1);
-			endSeconds = d1.Ticks;
-			maxDurationTicks = endSeconds - startSeconds;
+			endTicks = d1.Ticks;
+			maxDurationTicks = endTicks - startTicks;
 			this.traceLevel = traceLevel;
 		}
 
