@@ -36,7 +36,7 @@ namespace GarlaDor
             private INetServer m_objServerPrototype = null;
 
 
-            protected MessageQueue2 m_messageQueue = null;
+            protected ReceivedMessageQueue m_messageQueue = null;
             private SocketQueue m_socketQueue = null;
             private PortPool m_ports = null;
             private ServerCollection m_servers = null;
@@ -46,7 +46,7 @@ namespace GarlaDor
 
             public HttpProxyWorkflow()
             {
-                m_messageQueue = new MessageQueue2();
+                m_messageQueue = new ReceivedMessageQueue();
                 m_socketQueue = new SocketQueue();
             }
 

@@ -4,43 +4,43 @@ using System.Net.Sockets;
 
 namespace GarlaDor.Network
 {
-	public class MessageQueue2
+	public class ReceivedMessageQueue
 	{
 		private Queue m_oQueue;
 		private int max_size = 0;
 
-		public MessageQueue2()
+		public ReceivedMessageQueue()
 		{
 			// no size specified -> infinite number of buffer elements
 			m_oQueue = new Queue();
 		}
 
-		public MessageQueue2(int maxsize)
+		public ReceivedMessageQueue(int maxsize)
 		{
 			m_oQueue = new Queue();
 			max_size = maxsize;
 		}
 
-		public static MessageQueue2 MESSAGE_QUEUE_OBJ = null;
+		public static ReceivedMessageQueue MESSAGE_QUEUE_OBJ = null;
 		public static void NEW_MESSAGE_QUEUE(int ms)
 		{
 			// new SINGLETON
-			MessageQueue2.MESSAGE_QUEUE_OBJ = new MessageQueue2(ms);
+			ReceivedMessageQueue.MESSAGE_QUEUE_OBJ = new ReceivedMessageQueue(ms);
 		}
 
 		public static void NEW_MESSAGE_QUEUE()
 		{
 			// new SINGLETON
-			MessageQueue2.MESSAGE_QUEUE_OBJ = new MessageQueue2();
+			ReceivedMessageQueue.MESSAGE_QUEUE_OBJ = new ReceivedMessageQueue();
 		}
 
 		public static void SYNC_ENQUEUE(ReceivedMessage oMsg)
 		{
-			if(MessageQueue2.MESSAGE_QUEUE_OBJ != null && oMsg != null)
+			if(ReceivedMessageQueue.MESSAGE_QUEUE_OBJ != null && oMsg != null)
 			{
 				lock(MESSAGE_QUEUE_OBJ)
 				{
-					MessageQueue2.MESSAGE_QUEUE_OBJ.Enqueue(oMsg);
+					ReceivedMessageQueue.MESSAGE_QUEUE_OBJ.Enqueue(oMsg);
 				}
 			}
 		}
@@ -48,11 +48,11 @@ namespace GarlaDor.Network
 		public static ReceivedMessage SYNC_DEQUEUE()
 		{
 			ReceivedMessage oMsg = null;
-			if(MessageQueue2.MESSAGE_QUEUE_OBJ != null)
+			if(ReceivedMessageQueue.MESSAGE_QUEUE_OBJ != null)
 			{
-				lock(MessageQueue2.MESSAGE_QUEUE_OBJ)
+				lock(ReceivedMessageQueue.MESSAGE_QUEUE_OBJ)
 				{
-					oMsg = MessageQueue2.MESSAGE_QUEUE_OBJ.Dequeue();
+					oMsg = ReceivedMessageQueue.MESSAGE_QUEUE_OBJ.Dequeue();
 				}
 			}
 			return oMsg;
