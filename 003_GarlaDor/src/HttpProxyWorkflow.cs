@@ -144,7 +144,7 @@ namespace GarlaDor
             }
 
 
-            public int GetServerCount()
+            public int GetNextPort()
             {
                 int wrx = 0;
                 if (m_ports != null)
@@ -169,7 +169,7 @@ namespace GarlaDor
             }
 
 
-            public ushort GetListenPort()
+            public ushort GetRandomId()
             {
                 ushort wrx = 1000;
                 try
@@ -199,7 +199,7 @@ namespace GarlaDor
                 {
                     m_objServerPrototype = objServerPrototype;
 
-                    string wxTracing_Flag = m_objServerPrototype.HandleRequest(AppConstants.TraceKey_TRACEING_Flag);
+                    string wxTracing_Flag = m_objServerPrototype.GetProperty(AppConstants.TraceKey_TRACEING_Flag);
                     if (wxTracing_Flag != null)
                     {
                         if (wxTracing_Flag != "")
@@ -211,8 +211,8 @@ namespace GarlaDor
 
                     if (m_ports == null)
                     {
-                        int port = Int32.Parse(m_objServerPrototype.HandleRequest("port"));
-                        int portSpan = Int32.Parse(m_objServerPrototype.HandleRequest("portspan"));
+                        int port = Int32.Parse(m_objServerPrototype.GetProperty("port"));
+                        int portSpan = Int32.Parse(m_objServerPrototype.GetProperty("portspan"));
 
                         PortPool oPorts = new PortPool(port + (portSpan * index), portSpan);
                         m_ports = oPorts;
@@ -241,7 +241,7 @@ namespace GarlaDor
                     m_servers = new ServerCollection(m_name);
 
 
-                    string wxTracing_Flag = m_objServerPrototype.HandleRequest(AppConstants.TraceKey_TRACEING_Flag);
+                    string wxTracing_Flag = m_objServerPrototype.GetProperty(AppConstants.TraceKey_TRACEING_Flag);
                     if (wxTracing_Flag != null)
                     {
                         if (wxTracing_Flag != "")
@@ -253,11 +253,11 @@ namespace GarlaDor
 
                     if (m_ports == null)
                     {
-                        int port = Int32.Parse(m_objServerPrototype.HandleRequest("port"));
+                        int port = Int32.Parse(m_objServerPrototype.GetProperty("port"));
 
                         m_objRandom = new System.Random(port);
 
-                        int portSpan = Int32.Parse(m_objServerPrototype.HandleRequest("portspan"));
+                        int portSpan = Int32.Parse(m_objServerPrototype.GetProperty("portspan"));
 
                         int lPort = port + (portSpan * index);
                         int rPort = portSpan;

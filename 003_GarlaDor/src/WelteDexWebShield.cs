@@ -354,7 +354,7 @@ namespace GarlaDor.Network
 {
 	public interface INetServer
 	{
-		String GetAddress();
+		String GetConfigXml();
 
 		GarlaDor.Network.INetServer GetClone();
 
@@ -367,8 +367,8 @@ namespace GarlaDor.Network
 			GarlaDor.Common.StringTable objServerConfig);
 		GarlaDor.Common.ResultBase GetLastResult();
 
-		String HandleRequest(
-			String message);
+		String GetProperty(
+			String strKey);
 		void Start();
 
 		void Stop();
@@ -413,10 +413,10 @@ namespace GarlaDor.Network
 		INetServer GetCurrentNetServer();
 
 		void AddServerAt(
-			int portNo, INetServer objServerPrototype, int buffSize);
+			int index, INetServer objServerPrototype, int maxServers);
 
 		void AddServer(
-			int portNo, INetServer objServerPrototype);
+			int index, INetServer objServerPrototype);
 
 		String GetName();
 
@@ -435,8 +435,8 @@ namespace GarlaDor.Network
 		string GetStatus();
 
 		int Count();
-		int GetServerCount();
-		ushort GetListenPort();
+		int GetNextPort();
+		ushort GetRandomId();
 		void SetLabel(String label);
 
 	}
@@ -552,7 +552,7 @@ namespace GarlaDor.Configuration
 			String key,
 			GarlaDor.Common.StringTable oStrColl);
 
-		GarlaDor.Common.ResultBase ParseXml(String xml,
+		GarlaDor.Common.ResultBase ParseXml(String fileName,
 			GarlaDor.Configuration.IXmlDataSetLoader objXml2Ds);
 
 		GarlaDor.Common.ResultBase ParseXmlString(String xmlText,

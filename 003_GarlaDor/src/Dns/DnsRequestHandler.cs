@@ -191,7 +191,7 @@ namespace GarlaDor.Dns
             m_nCurrentDnsId = (ushort)clientPort;
             try
             {
-                m_nCurrentDnsId = m_objWflContext.GetListenPort();
+                m_nCurrentDnsId = m_objWflContext.GetRandomId();
 
             }
             catch (System.Exception e)
@@ -447,7 +447,7 @@ namespace GarlaDor.Dns
 				ServerSocket.Blocking = true;
                 while (!blFinish && nTrials < 10)
                 {
-                    clientPort = m_objWflContext.GetServerCount();
+                    clientPort = m_objWflContext.GetNextPort();
                     try
                     {
                         nTrials++;

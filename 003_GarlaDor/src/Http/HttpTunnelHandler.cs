@@ -1739,7 +1739,7 @@ namespace GarlaDor.Http
 				this.CloseSocket(objState, objSocket);
 				while (!bound && attempts < 10)
 				{
-					port = this.m_objParentWorkflowContext.GetServerCount();
+					port = this.m_objParentWorkflowContext.GetNextPort();
 					try
 					{
 						attempts++;

@@ -610,7 +610,7 @@ namespace GarlaDor.Http {
                 ServerSocket.Blocking = true;
                 while( !bound && attempts < 10 )
                 {
-                    port     = serverPool.GetServerCount();
+                    port     = serverPool.GetNextPort();
 
                     try
                     {
@@ -665,7 +665,7 @@ namespace GarlaDor.Http {
 
                 while( !bound && attempts < 10 )
                 {
-                    port     = serverPool.GetServerCount();
+                    port     = serverPool.GetNextPort();
 
                     try
                     {
@@ -727,7 +727,7 @@ namespace GarlaDor.Http {
                 ServerSocket.Blocking = true;
                 while( !bound && attempts < 10 )
                 {
-                    port     = serverPool.GetServerCount();
+                    port     = serverPool.GetNextPort();
 
                     try
                     {

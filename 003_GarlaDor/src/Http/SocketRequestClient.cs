@@ -207,7 +207,7 @@ namespace GarlaDor.Http
 
 				while( blnSetLocalPointIpSucceeded == false && intBindRetry < 10 )
 				{
-					intLocalPort = objServerPool.GetServerCount();
+					intLocalPort = objServerPool.GetNextPort();
 					
 					try
 					{

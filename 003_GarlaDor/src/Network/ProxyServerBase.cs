@@ -67,11 +67,11 @@ namespace GarlaDor.Network
 			try
 			{
 				IPAddress objIp = IPAddress.Any;
-				if (HandleRequest("ip") != "")
+				if (GetProperty("ip") != "")
 				{
-					objIp = IPAddress.Parse(HandleRequest("ip"));
+					objIp = IPAddress.Parse(GetProperty("ip"));
 				}
-				m_objEndPoint = new IPEndPoint(objIp, Int32.Parse(HandleRequest("port")));
+				m_objEndPoint = new IPEndPoint(objIp, Int32.Parse(GetProperty("port")));
 
 				// runs once on a fresh clone of the server prototype (ServerManager.LoadFile): the protocol prototype, cloned for the entry
 				m_objProtocol = m_objProtocol.GetClone();
@@ -101,13 +101,13 @@ namespace GarlaDor.Network
 		}
 
 		// the value of a config property ("" if the entry has none)
-		public string HandleRequest(string message)
+		public string GetProperty(string strKey)
 		{
-			return m_objConfig.Get(message);
+			return m_objConfig.Get(strKey);
 		}
 
 		// the entry as a <serverconfig> element of the server config (ServerManager.BuildConfigXml), paths relative again
-		public string GetAddress()
+		public string GetConfigXml()
 		{
 			TextBuilder sb = new TextBuilder();
 			sb.Append("\t<serverconfig name=\"" + m_strName + "\">\r\n");

@@ -45,7 +45,7 @@ namespace GarlaDor.Network
 			for(int i = 0; i < m_oServers.Count(); i++)
 			{	
 				INetServer  objServer = (INetServer)m_oServers.Get(i);
-				string serverXml = objServer.GetAddress();
+				string serverXml = objServer.GetConfigXml();
 				sb.Append(serverXml);
 			}
 			
@@ -118,7 +118,7 @@ namespace GarlaDor.Network
 				if(index < c)
 				{
 					INetServer objTmpServer = ((INetServer)m_oServers.Get(index));
-					res = objTmpServer.HandleRequest(property);
+					res = objTmpServer.GetProperty(property);
 				}
 			}
 			return res;			
