@@ -516,7 +516,7 @@ namespace GarlaDor.Services
 
 	public interface IServiceRunner
 	{
-		void Reload();
+		void Abort();
 		void Stop();
 		void Start();
 		void Sleep(

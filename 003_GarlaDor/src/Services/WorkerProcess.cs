@@ -9,7 +9,7 @@ namespace GarlaDor.Services
 	public class WorkerProcess : IServiceRunner
 	{
 		private Thread m_objProc = null;
-		private ILifecycle m_objWorkfolw;
+		private ILifecycle m_objWorkflow;
 		private string m_sObjName = "CProcess";
 		private EventRegistry m_objEvents = null;
 
@@ -17,9 +17,9 @@ namespace GarlaDor.Services
 		{
 		}
 
-		public WorkerProcess(ILifecycle m_objWorkfolw)
+		public WorkerProcess(ILifecycle objWorkflow)
 		{
-			this.m_objWorkfolw = m_objWorkfolw;
+			this.m_objWorkflow = objWorkflow;
 			this.m_objEvents = new EventRegistry();
 			this.Initialise();
 		}
@@ -32,7 +32,7 @@ namespace GarlaDor.Services
 					&& this.m_objProc.ThreadState != System.Threading.ThreadState.Aborted
 					&& this.m_objProc.ThreadState != System.Threading.ThreadState.Unstarted)
 				{
-					this.m_objWorkfolw.Shutdown();
+					this.m_objWorkflow.Shutdown();
 				}
 			}
 			catch(Exception)
@@ -58,11 +58,11 @@ namespace GarlaDor.Services
 			return state;
 		}
 
-		public void Reload()
+		public void Abort()
 		{
 			try
 			{
-				this.m_objWorkfolw.Shutdown();
+				this.m_objWorkflow.Shutdown();
 				if(this.m_objProc.ThreadState != System.Threading.ThreadState.Stopped 
 					&& this.m_objProc.ThreadState != System.Threading.ThreadState.Aborted
 					&& this.m_objProc.ThreadState != System.Threading.ThreadState.Unstarted)
@@ -145,7 +145,7 @@ namespace GarlaDor.Services
 			return;
 		}
 
-		public string GetName2()
+		public string GetObjName()
 		{
 			return m_sObjName;
 		}
@@ -189,13 +189,13 @@ namespace GarlaDor.Services
 		{
 			System.Threading.ThreadStart job = new ThreadStart(this.MthStart);
 			this.m_objProc = new Thread(job);
-			this.m_objProc.Name = m_objWorkfolw.GetName();
+			this.m_objProc.Name = m_objWorkflow.GetName();
 			return;
 		}
 
 		private void MthStart()
 		{
-			this.m_objWorkfolw.Open();
+			this.m_objWorkflow.Open();
 			return;
 		}
 	}
