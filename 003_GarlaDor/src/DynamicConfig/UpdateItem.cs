@@ -83,7 +83,7 @@ namespace GarlaDor.DynamicConfig {
 		    }
 		}
 
-		public string GetName3() {
+		public string GetUpdateName() {
 			return m_sUpdateName;
 		}
 

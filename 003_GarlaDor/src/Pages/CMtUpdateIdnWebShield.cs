@@ -330,7 +330,7 @@ namespace GarlaDor.Pages
                        m_objIdnWebShieldUpdateForm.Append(strTempTemplate2);
                    }//if
 
-                   string strName = objUpdate.GetName3();
+                   string strName = objUpdate.GetUpdateName();
                    string strFullVersion = strActVersion + " " + strActOs + " " + strActType;
                    string strType = objTemp.Get("type");
 
