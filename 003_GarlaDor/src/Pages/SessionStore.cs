@@ -269,18 +269,18 @@ namespace GarlaDor.Pages
 
 
        ///<summary>
-       ///<para>Actkind/Name/Label:   Shutdown2</para>
+       ///<para>Actkind/Name/Label:   Abort</para>
        ///<para>Description:          resets the controller process if it is running</para>
        ///<para>Duration:</para>
        ///<para>Result:</para>
        ///</summary>
-       public void Shutdown2()
+       public void Abort()
        {
         if (m_oCtrlProc != null && m_oCtrlProc.IsHealthy() == true)
          {
              m_oCtrlProc.Reset();
          }//if
-       }//method Shutdown2
+       }//method Abort
 
        ///<summary>
        ///<para>Actkind/Name/Label:   TryLock</para>
