@@ -259,14 +259,14 @@ namespace GarlaDor
 
                         int portSpan = Int32.Parse(m_objServerPrototype.GetProperty("portspan"));
 
-                        int lPort = port + (portSpan * index);
-                        int rPort = portSpan;
+                        int firstPort = port + (portSpan * index);
+                        int portCount = portSpan;
                         if (portSpan > 20)
                         {
-                            rPort = portSpan - 20;
+                            portCount = portSpan - 20;
                         }
-                        m_ports = new PortPool(lPort, rPort);
-                        PortPool.UPDATE_GlobalPorts(lPort + rPort, 20);
+                        m_ports = new PortPool(firstPort, portCount);
+                        PortPool.UPDATE_GlobalPorts(firstPort + portCount, 20);
 
                     }
 

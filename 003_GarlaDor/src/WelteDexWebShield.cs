@@ -213,9 +213,9 @@ namespace GarlaDor
 					if (Directory.Exists(baseDir))
 					{
 						String[] peekBaseFldList = Directory.GetDirectories(fsbaselist[i]);
-						bool f0 = false;
+						bool found = false;
 
-						for (int j = offset; j < peekBaseFldList.Length && !f0; j++)
+						for (int j = offset; j < peekBaseFldList.Length && !found; j++)
 						{
 							if (peekBaseFldList[j].ToLower().IndexOf(targetfldprefix.ToLower()) >= 0)
 							{
@@ -228,7 +228,7 @@ namespace GarlaDor
 								{
 									retval = GarlaDor.AppGlobals.PARSE_DirInfo(dirinfo.GetDirectories(appname), target);
 								}
-								f0 = retval.Length > 0;
+								found = retval.Length > 0;
 							}
 						}
 					}
