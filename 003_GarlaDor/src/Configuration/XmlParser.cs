@@ -11,7 +11,7 @@ namespace GarlaDor.Configuration
         private string sCon_PathPrimarykey = "PRIMARY-KEY_";
         private string sCon_PathBaseNode = "BASE_NODE_";
         private string sCon_PathKeyValueNode = "KEY_VALUE_NODE_";
-        private bool userDefinedTransaction = true;
+        private bool resolveRelativePaths = true;
 
         public XmlParser()
         {
@@ -38,9 +38,9 @@ namespace GarlaDor.Configuration
             this.objPathNameGet.Add(this.sCon_PathTagstyle + this.sCon_PathKeyValueNode + nodeKey, this.sCon_PathTagstyle + nodeValue);
         }
 
-        public void DisableTrim()
+        public void DisableRelativePaths()
         {
-            this.userDefinedTransaction = false;
+            this.resolveRelativePaths = false;
         }
 
         public ResultBase ParseXmlString(string aXmlContent, IXmlDataSetLoader objXml2Ds)
@@ -78,7 +78,7 @@ namespace GarlaDor.Configuration
                     sKeyValueNode = this.objPathNameGet.Get(nIndex).Replace(this.sCon_PathTagstyle, "");
                 }
 
-                returnValue = objLoader.LoadFromString(objXml2Ds, aXmlContent, sBaseNodeVal, aPrimaryKeyColumn, aPrimaryKeyXmlValue, sKeyValueNode, "key", "value", this.userDefinedTransaction);
+                returnValue = objLoader.LoadFromString(objXml2Ds, aXmlContent, sBaseNodeVal, aPrimaryKeyColumn, aPrimaryKeyXmlValue, sKeyValueNode, "key", "value", this.resolveRelativePaths);
             }
             catch (Exception e)
             {
@@ -123,7 +123,7 @@ namespace GarlaDor.Configuration
                     sKeyValueNode = this.objPathNameGet.Get(nIndex).Replace(this.sCon_PathTagstyle, "");
                 }
 
-                returnValue = objLoader.LoadFromFile(objXml2Ds, aXmlFilename, sBaseNodeVal, aPrimaryKeyColumn, aPrimaryKeyXmlValue, sKeyValueNode, "key", "value", this.userDefinedTransaction);
+                returnValue = objLoader.LoadFromFile(objXml2Ds, aXmlFilename, sBaseNodeVal, aPrimaryKeyColumn, aPrimaryKeyXmlValue, sKeyValueNode, "key", "value", this.resolveRelativePaths);
             }
             catch (Exception e)
             {

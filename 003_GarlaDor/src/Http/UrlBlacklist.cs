@@ -575,7 +575,7 @@ namespace GarlaDor.Http
 			objParser.AddBaseNode("blacklist");
 			objParser.AddPrimaryKey("blacklistentry","name");
 			objParser.AddKeyValueNode("properties","property");
-			objParser.DisableTrim();
+			objParser.DisableRelativePaths();
 			return objParser;
 		}
 
