@@ -60,11 +60,11 @@ namespace GarlaDor.Automation
                         {
                             for (int i = 0; i < objInstaller.Count(); i++)
                             {
-                                ResettableEvent objCurrentConn = new ResettableEvent(true);
+                                ResettableEvent objUpdEvent = new ResettableEvent(true);
                                 UpdateItem objInstall = objInstaller.Get(i);
-                                objCurrentConn.Reset();
-                                ResultBase objValid = objInstall.Process(objCurrentConn);
-                                objCurrentConn.Wait();
+                                objUpdEvent.Reset();
+                                ResultBase objValid = objInstall.Process(objUpdEvent);
+                                objUpdEvent.Wait();
                                 if (!objValid.IsValid())
                                 {
                                     TraceMessage("EXCEPTION zx967 Installation: ", objValid.Error().FormatAll(), AutomationConstants.TraceFileKey_GLOB_AutoInfo);

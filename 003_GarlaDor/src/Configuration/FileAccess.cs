@@ -437,11 +437,11 @@ namespace GarlaDor.Configuration
                 }
 
                 aFolder = this.ReplaceDate(aFolder);
-                string[] aDates = aFolder.Split(RelativePathResolver.ch_FileSystemFolderSeparator);
+                string[] aFolderParts = aFolder.Split(RelativePathResolver.ch_FileSystemFolderSeparator);
                 if (Directory.Exists(aFolder) == false)
                 {
                     //Folder missing, check parent folders
-                    string aCheckFolder = aDates[0];
+                    string aCheckFolder = aFolderParts[0];
 
                     if (aCheckFolder == "")
                     {
@@ -450,9 +450,9 @@ namespace GarlaDor.Configuration
 
                     if (Directory.Exists(aCheckFolder) == true)
                     {
-                        for (int i = 1; i < aDates.Length; i++)
+                        for (int i = 1; i < aFolderParts.Length; i++)
                         {
-                            aCheckFolder = aCheckFolder.TrimEnd(RelativePathResolver.ch_FileSystemFolderSeparator) + RelativePathResolver.ch_FileSystemFolderSeparator + aDates[i];
+                            aCheckFolder = aCheckFolder.TrimEnd(RelativePathResolver.ch_FileSystemFolderSeparator) + RelativePathResolver.ch_FileSystemFolderSeparator + aFolderParts[i];
                             if (Directory.Exists(aCheckFolder) == false)
                             {
                                 Directory.CreateDirectory(aCheckFolder);

@@ -459,15 +459,15 @@ namespace GarlaDor.DynamicConfig
 			GarlaDor.Common.ResultBase objResult = new GarlaDor.Common.SuccessResult();
 			try
 			{
-				int nKey = int.Parse(upperBorder);
+				int nUpperBorder = int.Parse(upperBorder);
 
 				if(randomFlag=="1")
 				{
-					GarlaDor.Network.NameServerList.SET_DNS_RANDOM(true, nKey);
+					GarlaDor.Network.NameServerList.SET_DNS_RANDOM(true, nUpperBorder);
 				}
 				else if(randomFlag=="0")
 				{
-					GarlaDor.Network.NameServerList.SET_DNS_RANDOM(false, nKey);
+					GarlaDor.Network.NameServerList.SET_DNS_RANDOM(false, nUpperBorder);
 				}
 				this.flagValues.SetValue("random_rootserver", randomFlag);
 				this.flagValues.SetValue("random_rootserver_uborder", upperBorder);
@@ -672,8 +672,8 @@ namespace GarlaDor.DynamicConfig
 						strValue = flagValues.Get("random_rootserver_uborder");
 						if (strValue != null && strValue != "")
 						{
-							int nKey = int.Parse(strValue);
-							GarlaDor.Network.NameServerList.SET_DNS_RANDOM(true, nKey);
+							int nUpperBorder = int.Parse(strValue);
+							GarlaDor.Network.NameServerList.SET_DNS_RANDOM(true, nUpperBorder);
 						}
 					}
 					strValue = flagValues.Get("mtsessiontimeout");

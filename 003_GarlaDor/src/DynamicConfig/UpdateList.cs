@@ -147,7 +147,7 @@ namespace GarlaDor.DynamicConfig {
 
 				try {
 					UpdateConfig objConfigCtrl = UpdateConfig.GET_Instance();
-					int iAppVersion = objConfigCtrl.GetServerPort();
+					int iServerPort = objConfigCtrl.GetServerPort();
 					string sServerIp = objConfigCtrl.GetServerIp();
 	
 					/*
@@ -155,7 +155,7 @@ namespace GarlaDor.DynamicConfig {
 					*/
 
 					HttpProxyClient objWbCons = new HttpProxyClient();
-					objWbCons.SendGet(sUrl, sServerIp, iAppVersion);
+					objWbCons.SendGet(sUrl, sServerIp, iServerPort);
 					ProxyConnection2 oConnection = objWbCons.GetState();
 					if ( oConnection.Chunked && !oConnection.KeepAlive ) {
 						string sResponse = (string)oConnection.RequestBuilder.ToString();
