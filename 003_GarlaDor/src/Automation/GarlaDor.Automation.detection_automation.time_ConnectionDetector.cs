@@ -162,11 +162,11 @@ namespace GarlaDor.Automation {
 		/// </summary>
 		/// <returns></returns>
 		public string GetProcessState() {
-			string strCurrCtrlErr = "no state info available";
+			string strCurrCtrlState = "no state info available";
 			if(m_oCtrlProc != null) {
-				strCurrCtrlErr = m_oCtrlProc.GetName();
+				strCurrCtrlState = m_oCtrlProc.GetName();
 			}
-			return strCurrCtrlErr;
+			return strCurrCtrlState;
 		}
 
 		/// <summary>
@@ -363,29 +363,29 @@ namespace GarlaDor.Automation {
             string strCurrentCallIp = "";
             try
             {
-                IPHostEntry strIpHostInfo;
+                IPHostEntry objIpHostInfo;
 
-                strIpHostInfo = System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName());
-                IPAddress[] strIpAddrList = strIpHostInfo.AddressList;
+                objIpHostInfo = System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName());
+                IPAddress[] objIpAddrList = objIpHostInfo.AddressList;
                 bool bHostNameFound = false;
                 string strLocalIps = this.m_strInternalIpList;
                 // // // strLocalIps uses a ; devider!!
                 string[] strInternalIpAdress = strLocalIps.Split(';'); 
                 // indicvate an IP address to be considered as 
                 // internal adress (eth0 class)
-                for (int i = 0; (i < strIpAddrList.Length) && !bHostNameFound; i++){
+                for (int i = 0; (i < objIpAddrList.Length) && !bHostNameFound; i++){
 
                     bool bWrongIp = true;// assumend that no valid address is given
                     // check all IPs
                     for(int j = 0; j < strInternalIpAdress.Length && bWrongIp != false; j++) {
                         string s = strInternalIpAdress[j];
-                        if(strIpAddrList[i].ToString().StartsWith(s) == true) {
+                        if(objIpAddrList[i].ToString().StartsWith(s) == true) {
                             bWrongIp = false;
                         }
                     }
                     
                     if(bWrongIp) {
-                        strCurrentCallIp = strIpAddrList[i].ToString();
+                        strCurrentCallIp = objIpAddrList[i].ToString();
                         bHostNameFound= true;
                     }
                 }

@@ -236,14 +236,14 @@ namespace GarlaDor.Gui
             try
             {
 
-                using FileStream oOStreamLog_2 = new FileStream(logFile_, FileMode.Append, FileAccess.Write);
-                StreamWriter oStreamWriter_2 = new StreamWriter(oOStreamLog_2);
+                using FileStream oOStreamLog = new FileStream(logFile_, FileMode.Append, FileAccess.Write);
+                StreamWriter oStreamWriter = new StreamWriter(oOStreamLog);
                 String date = "" + System.DateTime.Now.Day + "-" + System.DateTime.Now.Month + "-" + System.DateTime.Now.Year
                                     + " " + System.DateTime.Now.Hour + ":" + System.DateTime.Now.Minute + ":"
                                     + System.DateTime.Now.Second + "." + System.DateTime.Now.Millisecond;
-                oStreamWriter_2.WriteLine(date + "\t" + fileText);
-                oStreamWriter_2.Close();
-                oOStreamLog_2.Close();
+                oStreamWriter.WriteLine(date + "\t" + fileText);
+                oStreamWriter.Close();
+                oOStreamLog.Close();
             }
             catch (Exception)
             {
