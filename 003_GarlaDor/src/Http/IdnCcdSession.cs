@@ -652,7 +652,7 @@ namespace GarlaDor.Http{
             m_iReceivedLocalReqDomain = localRequestDomain;
             m_iDestinationType = destinationType;
             m_objPageMain = (TemplatePage) m_objPageCtrl.GetPage("mainpage");
-            m_objAntiPharmingConf = BlacklistPage2.PAGE_BLACKLIST;
+            m_objAntiPharmingConf = BlacklistWarningPage.PAGE_BLACKLIST;
           }
           catch (Exception e){
             objErr = IdnErrorProvider.GetError("CIdnCCDSession.InitToolkitPhishing", e.Message + ";" + FormatContext("idn domain name:--s1-- ace string:--s2-- remote ip", m_objDomainName, m_objAceString, m_objRemoteIp));

@@ -300,7 +300,7 @@ namespace GarlaDor.Http {
 
                 if ( ( objBlackList = objBlackHosts.Contains( HostName, url, TargetAddress, IsSslRequest, this ) ) != null )
                 {
-                    if( Pages.BlacklistPage2.PAGE_BLACKLIST != null )
+                    if( Pages.BlacklistWarningPage.PAGE_BLACKLIST != null )
                     {
                         if ( objBlackList.GetListType() == "7" || objBlackList.GetListType() == "9" )
                         {
@@ -315,20 +315,20 @@ namespace GarlaDor.Http {
                                     objSession.SetOriginalRequest( m_arrCurrentRequest, TargetAddress, TargetPort );
                                     IsBlacklisted           = true;
 
-                                    String             page = Pages.BlacklistPage2.PAGE_BLACKLIST.BuildBlacklistPage( url, HostName, TargetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
+                                    String             page = Pages.BlacklistWarningPage.PAGE_BLACKLIST.BuildBlacklistPage( url, HostName, TargetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
                                     m_arrBlacklistContent        = objSession.BuildResponse( page, m_arrCurrentRequest );
                                 }
                             }
                             else
                             {
                                 IsBlacklisted       = true;
-                                m_arrBlacklistContent = Pages.BlacklistPage2.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, TargetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
+                                m_arrBlacklistContent = Pages.BlacklistWarningPage.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, TargetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
                             }
                         }
                         else
                         {
                             IsBlacklisted       = true;
-                            m_arrBlacklistContent = Pages.BlacklistPage2.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, TargetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
+                            m_arrBlacklistContent = Pages.BlacklistWarningPage.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, TargetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
                         }
                     }
                 }
@@ -368,9 +368,9 @@ namespace GarlaDor.Http {
 
                 if ( ( objBlackList = objBlackHosts.Contains( hostName, url, targetAddress, IsSSl, this ) ) != null )
                 {
-                    if( Pages.BlacklistPage2.PAGE_BLACKLIST != null )
+                    if( Pages.BlacklistWarningPage.PAGE_BLACKLIST != null )
                     {
-                        m_arrBlacklistContent = Pages.BlacklistPage2.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, targetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
+                        m_arrBlacklistContent = Pages.BlacklistWarningPage.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, targetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
                     }
                 }
             }

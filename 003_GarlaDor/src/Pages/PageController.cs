@@ -164,8 +164,8 @@ namespace GarlaDor.Pages
 			}
 			else if(pageKey.ToLower()=="blacklistwarning")
 			{
-				BlacklistPage2.PAGE_BLACKLIST = (BlacklistPage2)new BlacklistPage2(pageKey, oStrColl, this);
-				pages.Add(pageKey, (object)BlacklistPage2.PAGE_BLACKLIST);
+				BlacklistWarningPage.PAGE_BLACKLIST = (BlacklistWarningPage)new BlacklistWarningPage(pageKey, oStrColl, this);
+				pages.Add(pageKey, (object)BlacklistWarningPage.PAGE_BLACKLIST);
 			}
 			else if(pageKey.ToLower()=="licensectrl")
 			{

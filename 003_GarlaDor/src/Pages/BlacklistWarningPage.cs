@@ -8,16 +8,16 @@ using GarlaDor.DynamicConfig;
 
 namespace GarlaDor.Pages
 {
-	public class BlacklistPage2 : PageBase
+	public class BlacklistWarningPage : PageBase
 	{
 		
-		public static BlacklistPage2 PAGE_BLACKLIST;
+		public static BlacklistWarningPage PAGE_BLACKLIST;
 
-		private BlacklistPage2()
+		private BlacklistWarningPage()
 		{
 
 		}
-		public BlacklistPage2(string pageName,StringTable objPageConfig,PageController objPageCtrl):base(pageName,objPageConfig,objPageCtrl)
+		public BlacklistWarningPage(string pageName,StringTable objPageConfig,PageController objPageCtrl):base(pageName,objPageConfig,objPageCtrl)
 		{
 		}
 		
