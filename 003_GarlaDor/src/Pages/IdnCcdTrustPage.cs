@@ -31,7 +31,7 @@ namespace GarlaDor.Pages
         public override ResultBase Init()
         {
             ResultBase retVal = new SuccessResult();
-            ErrorList arrWhiteLinks = new ErrorList();
+            ErrorList arrErrors = new ErrorList();
             TextBuilder objPage = new TextBuilder();
 
             try
@@ -39,7 +39,7 @@ namespace GarlaDor.Pages
                 ResultBase tmpRetVal = base.Init();
                 if (!tmpRetVal.IsValid())
                 {
-                    arrWhiteLinks.Add(tmpRetVal.Error());
+                    arrErrors.Add(tmpRetVal.Error());
                 }
 
                 String strTemplate = base.Config.Get("templ_idnccdtrusto");
@@ -50,7 +50,7 @@ namespace GarlaDor.Pages
                     tmpRetVal = objTemplateEngine.ReadTextFile(strTemplate, objPage, AppConstants.CP_MAINTAINACNE);
                     if (!tmpRetVal.IsValid())
                     {
-                        arrWhiteLinks.Add(tmpRetVal.Error());
+                        arrErrors.Add(tmpRetVal.Error());
                     }
                 }
 
@@ -62,19 +62,19 @@ namespace GarlaDor.Pages
                     tmpRetVal = objTemplateEngine.ReadTextFile(strTemplate, objPage, AppConstants.CP_MAINTAINACNE);
                     if (!tmpRetVal.IsValid())
                     {
-                        arrWhiteLinks.Add(tmpRetVal.Error());
+                        arrErrors.Add(tmpRetVal.Error());
                     }
                 }
 
             }
             catch (Exception exception)
             {
-                arrWhiteLinks.Add(ErrorCatalog.GetError("CMtPageIdnCCDTrust.Init", exception.Message + ";" + FormatContext("Pagename:--s1--", base.PageName, "")));
+                arrErrors.Add(ErrorCatalog.GetError("CMtPageIdnCCDTrust.Init", exception.Message + ";" + FormatContext("Pagename:--s1--", base.PageName, "")));
             }
 
-            if (arrWhiteLinks.Count() > 0)
+            if (arrErrors.Count() > 0)
             {
-                retVal = new ErrorList(arrWhiteLinks);
+                retVal = new ErrorList(arrErrors);
             }
 
             return retVal;

@@ -46,14 +46,14 @@ namespace GarlaDor.Pages
         public override ResultBase Init()
         {
             ResultBase retVal = new SuccessResult();
-            ErrorList arrWhiteLinks = new ErrorList();
+            ErrorList arrErrors = new ErrorList();
 
             try
             {
                 ResultBase tmpRetVal = base.Init();
                 if (!tmpRetVal.IsValid())
                 {
-                    arrWhiteLinks.Add(tmpRetVal.Error());
+                    arrErrors.Add(tmpRetVal.Error());
                 }
 
                 String strTemplate = base.Config.Get("whoisresult");
@@ -65,7 +65,7 @@ namespace GarlaDor.Pages
                     tmpRetVal = objTemplateEngine.ReadTextFile(strTemplate, objParam, AppConstants.CP_MAINTAINACNE);
                     if (!tmpRetVal.IsValid())
                     {
-                        arrWhiteLinks.Add(tmpRetVal.Error());
+                        arrErrors.Add(tmpRetVal.Error());
                     }
                 }
 
@@ -78,7 +78,7 @@ namespace GarlaDor.Pages
                     tmpRetVal = objTemplateEngine.ReadTextFile(strTemplate, objParam, AppConstants.CP_MAINTAINACNE);
                     if (!tmpRetVal.IsValid())
                     {
-                        arrWhiteLinks.Add(tmpRetVal.Error());
+                        arrErrors.Add(tmpRetVal.Error());
                     }
                 }
 
@@ -91,7 +91,7 @@ namespace GarlaDor.Pages
                     tmpRetVal = objTemplateEngine.ReadTextFile(strTemplate, objParam, AppConstants.CP_MAINTAINACNE);
                     if (!tmpRetVal.IsValid())
                     {
-                        arrWhiteLinks.Add(tmpRetVal.Error());
+                        arrErrors.Add(tmpRetVal.Error());
                     }
                 }
 
@@ -104,7 +104,7 @@ namespace GarlaDor.Pages
                     tmpRetVal = objTemplateEngine.ReadTextFile(strTemplate, objParam, AppConstants.CP_MAINTAINACNE);
                     if (!tmpRetVal.IsValid())
                     {
-                        arrWhiteLinks.Add(tmpRetVal.Error());
+                        arrErrors.Add(tmpRetVal.Error());
                     }
                 }
 
@@ -116,12 +116,12 @@ namespace GarlaDor.Pages
             }
             catch (Exception exception)
             {
-                arrWhiteLinks.Add(ErrorCatalog.GetError("CMtPageLinkCheck.Init", exception.Message + ";" + FormatContext("Pagename:--s1--", base.PageName, "")));
+                arrErrors.Add(ErrorCatalog.GetError("CMtPageLinkCheck.Init", exception.Message + ";" + FormatContext("Pagename:--s1--", base.PageName, "")));
             }
 
-            if (arrWhiteLinks.Count() > 0)
+            if (arrErrors.Count() > 0)
             {
-                retVal = new ErrorList(arrWhiteLinks);
+                retVal = new ErrorList(arrErrors);
             }
 
             return retVal;

@@ -26,22 +26,22 @@ namespace GarlaDor.Pages
 		public override ResultBase Init()
 		{
 			ResultBase result = new SuccessResult();
-			ErrorList lostError = new ErrorList();
+			ErrorList objErrors = new ErrorList();
 			try
 			{
 				ResultBase objRes = base.Init();
 				if(objRes.IsValid() == false)
 				{
-					lostError.Add(objRes.Error());
+					objErrors.Add(objRes.Error());
 				}
 			}
 			catch(Exception exp) 
 			{
-				lostError.Add(ErrorCatalog.GetError("CMtPageAppConfig.Init",exp.Message+";"+FormatContext("Pagename:--s1--",PageName,"")));
+				objErrors.Add(ErrorCatalog.GetError("CMtPageAppConfig.Init",exp.Message+";"+FormatContext("Pagename:--s1--",PageName,"")));
 			}
-			if(lostError.Count() > 0)
+			if(objErrors.Count() > 0)
 			{
-				result = new ErrorList(lostError);
+				result = new ErrorList(objErrors);
 			}
 			return result;
 		}
@@ -129,7 +129,7 @@ namespace GarlaDor.Pages
 		private ResultBase CollectProxySettings(StringTable objNotifyParam,StringTable objRequParam)
 		{
 			ResultBase result = new SuccessResult();
-			ErrorList lostError = new ErrorList();
+			ErrorList objErrors = new ErrorList();
 			string strHttpProxyEnabled = ObserverConstants.CONST_DISABLED;
 			string strHttpsProxyEnabled = ObserverConstants.CONST_DISABLED;
 			if(objRequParam.Contains("httpproxyhost") == true)
@@ -147,7 +147,7 @@ namespace GarlaDor.Pages
 					objNotifyParam.Add (ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyIp,strHost);			
 					objNotifyParam.Add (ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyPort,strPort);						
 				}
-				if(objRes.IsValid() == false){lostError.Add(objRes.Error());}
+				if(objRes.IsValid() == false){objErrors.Add(objRes.Error());}
 			}
 			if(objRequParam.Contains("httpsproxyhost") == true)
 			{
@@ -164,7 +164,7 @@ namespace GarlaDor.Pages
 					objNotifyParam.Add (ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyIp,strHost);			
 					objNotifyParam.Add (ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyPort,strPort);					
 				}
-				if(objRes.IsValid() == false){lostError.Add(objRes.Error());}
+				if(objRes.IsValid() == false){objErrors.Add(objRes.Error());}
 			}
 
 			if(objRequParam.Contains("httpproxyenabled") == true && objRequParam.Get("httpproxyenabled") == ObserverConstants.CONST_ENABLED)
@@ -179,9 +179,9 @@ namespace GarlaDor.Pages
 			objNotifyParam.Add (ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyEnabled,strHttpProxyEnabled);	
 			objNotifyParam.Add (ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyEnabled,strHttpsProxyEnabled);	
 		
-			if(lostError.Count() > 0)
+			if(objErrors.Count() > 0)
 			{
-				result = new ErrorList(lostError);
+				result = new ErrorList(objErrors);
 			}
 			return result;
 		}

@@ -32,13 +32,13 @@ namespace GarlaDor.Pages
 		public override ResultBase Init()
 		{
 			ResultBase result = new SuccessResult();
-			ErrorList lostError = new ErrorList();
+			ErrorList objErrors = new ErrorList();
 			try
 			{
 				ResultBase objRes = base.Init ();
 				if(objRes.IsValid() == false)
 				{
-					lostError.Add(objRes.Error());
+					objErrors.Add(objRes.Error());
 				}
 				TextBuilder loadBuff = new TextBuilder();
 				
@@ -50,7 +50,7 @@ namespace GarlaDor.Pages
 					objRes = resReader1.ReadTextFile(fileHeader, loadBuff,AppConstants.CP_MAINTAINACNE);
 					if(objRes.IsValid() == false)
 					{
-						lostError.Add (objRes.Error());
+						objErrors.Add (objRes.Error());
 					}
 					
 				}
@@ -68,7 +68,7 @@ namespace GarlaDor.Pages
 					objRes = logoController.Init(fileLogo);
 					if(objRes.IsValid() == false)
 					{
-						lostError.Add (objRes.Error());
+						objErrors.Add (objRes.Error());
 					}
 					
 				}
@@ -88,7 +88,7 @@ namespace GarlaDor.Pages
 					objRes = resReader2.ReadTextFile(fileFooter, loadBuff,AppConstants.CP_MAINTAINACNE);
 					if(objRes.IsValid() == false)
 					{
-						lostError.Add (objRes.Error());
+						objErrors.Add (objRes.Error());
 					}
 					
 				}
@@ -101,7 +101,7 @@ namespace GarlaDor.Pages
 					objRes = resReader3.ReadTextFile(fileStyles, loadBuff,AppConstants.CP_MAINTAINACNE);
 					if(objRes.IsValid() == false)
 					{
-						lostError.Add (objRes.Error());
+						objErrors.Add (objRes.Error());
 					}
 					
 				}
@@ -114,7 +114,7 @@ namespace GarlaDor.Pages
 					objRes = resReader4.ReadTextFile(fileHeadertxt, loadBuff,AppConstants.CP_MAINTAINACNE);
 					if(objRes.IsValid() == false)
 					{
-						lostError.Add (objRes.Error());
+						objErrors.Add (objRes.Error());
 					}
 					
 				}
@@ -127,7 +127,7 @@ namespace GarlaDor.Pages
 					objRes = resReader4.ReadTextFile(fileHeaderimg, loadBuff,AppConstants.CP_MAINTAINACNE);
 					if(objRes.IsValid() == false)
 					{
-						lostError.Add (objRes.Error());
+						objErrors.Add (objRes.Error());
 					}
 					
 				}
@@ -135,11 +135,11 @@ namespace GarlaDor.Pages
 			}
 			catch(Exception exp) 
 			{
-				lostError.Add(ErrorCatalog.GetError("CMtPageBase.Init",exp.Message+";"+FormatContext("Pagename:--s1--",PageName,"")));
+				objErrors.Add(ErrorCatalog.GetError("CMtPageBase.Init",exp.Message+";"+FormatContext("Pagename:--s1--",PageName,"")));
 			}
-			if(lostError.Count() > 0)
+			if(objErrors.Count() > 0)
 			{
-				result = new ErrorList(lostError);
+				result = new ErrorList(objErrors);
 			}
 			return result;
 		}
