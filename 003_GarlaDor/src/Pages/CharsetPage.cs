@@ -180,8 +180,8 @@ namespace GarlaDor.Pages
 		public override string Render()
 		{
 			string sPage=base.Render();
-			string option_charsetorigin=getSelectTelemplate(this.charsetOrigin);
-			string option_charsetidnccd=getSelectTelemplate(this.charsetIdnCcd);
+			string option_charsetorigin=getSelectOptions(this.charsetOrigin);
+			string option_charsetidnccd=getSelectOptions(this.charsetIdnCcd);
 			sPage=sPage.Replace("<%option_charsetorigin%>",option_charsetorigin);
 			sPage=sPage.Replace("<%option_charsetidnccd%>",option_charsetidnccd);
 			
@@ -215,18 +215,18 @@ namespace GarlaDor.Pages
 		
 		private string getIdnCCDTemplate()
 		{
-			string rValue="<%idnccdtablebegin%>";
-			string sBase="<%idnccdtableend%>";
-			int ibeg=this.tableTemplate.IndexOf(rValue);
-			int iend=this.tableTemplate.IndexOf(sBase);
-			string searchedIdnCCDTmpl=this.tableTemplate.Substring(ibeg,(iend-ibeg)+sBase.Length);
+			string sBegin="<%idnccdtablebegin%>";
+			string sEnd="<%idnccdtableend%>";
+			int ibeg=this.tableTemplate.IndexOf(sBegin);
+			int iend=this.tableTemplate.IndexOf(sEnd);
+			string searchedIdnCCDTmpl=this.tableTemplate.Substring(ibeg,(iend-ibeg)+sEnd.Length);
 			this.tableTemplate=this.tableTemplate.Replace(searchedIdnCCDTmpl,"<%idnccdtablepart%>");
-			searchedIdnCCDTmpl=searchedIdnCCDTmpl.Replace(sBase,"");
-			searchedIdnCCDTmpl=searchedIdnCCDTmpl.Replace(rValue,"");
+			searchedIdnCCDTmpl=searchedIdnCCDTmpl.Replace(sEnd,"");
+			searchedIdnCCDTmpl=searchedIdnCCDTmpl.Replace(sBegin,"");
 			return searchedIdnCCDTmpl;
 		}
 		
-		private string getSelectTelemplate(string selectedName)
+		private string getSelectOptions(string selectedName)
 		{
 			TextBuilder rValue= new TextBuilder(100);
 			for(int i=0;i<this.charsets.Count();i++)

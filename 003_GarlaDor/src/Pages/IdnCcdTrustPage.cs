@@ -352,8 +352,8 @@ namespace GarlaDor.Pages
             {
                 IdnTrusts arrIdnCCD = m_collisionController.GetTrustConfig();
 
-                String strIdnCCDTrustOpen = RenderTemplate(m_trustOuterTemplate);
-                String strIdnCCDTrustClose = RenderTemplate(m_trustInnerTemplate);
+                String strIdnCCDTrustOuter = RenderTemplate(m_trustOuterTemplate);
+                String strIdnCCDTrustInner = RenderTemplate(m_trustInnerTemplate);
 
                 for (int i = 0; i < arrIdnCCD.Count(); i++)
                 {
@@ -381,9 +381,9 @@ namespace GarlaDor.Pages
 
 
                         secondEntry = EncodeHtmlEntities(secondEntry);
-                        strbInnerTable.Append(strIdnCCDTrustClose.Replace("<%idnccdtrustip%>", sourceIp).Replace("<%aceccddomain%>", firstEntry).Replace("<%idnccddomain%>", secondEntry).Replace("<%tdinnerclass%>", classname2));
+                        strbInnerTable.Append(strIdnCCDTrustInner.Replace("<%idnccdtrustip%>", sourceIp).Replace("<%aceccddomain%>", firstEntry).Replace("<%idnccddomain%>", secondEntry).Replace("<%tdinnerclass%>", classname2));
                     }
-                    objReplaceParam.Append(strIdnCCDTrustOpen.Replace("<%tableidnccdtrustinner%>", strbInnerTable.ToString()).Replace("<%tdouterclass%>", classname1).Replace("<%idnccdtrustip%>", sourceIp));
+                    objReplaceParam.Append(strIdnCCDTrustOuter.Replace("<%tableidnccdtrustinner%>", strbInnerTable.ToString()).Replace("<%tdouterclass%>", classname1).Replace("<%idnccdtrustip%>", sourceIp));
                 }
             }
             return objReplaceParam.ToString();

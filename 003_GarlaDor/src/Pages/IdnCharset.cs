@@ -81,11 +81,11 @@ namespace GarlaDor.Pages
                 for (int i = 0; i < m_objCsConfig.Count(); i++)
                 {
                     int k = i + 1;
-                    string strWHexLiteral = "description" + k.ToString();
+                    string strWDescription = "description" + k.ToString();
                     string strWunicode = "unicode" + k.ToString();
-                    if (m_objCsConfig.Contains(strWHexLiteral) && m_objCsConfig.Contains(strWunicode))
+                    if (m_objCsConfig.Contains(strWDescription) && m_objCsConfig.Contains(strWunicode))
                     {
-                        m_objCharacters.Add(m_objCsConfig.Get(strWunicode), m_objCsConfig.Get(strWHexLiteral));
+                        m_objCharacters.Add(m_objCsConfig.Get(strWunicode), m_objCsConfig.Get(strWDescription));
                     }
 
                 }

@@ -268,8 +268,8 @@ namespace GarlaDor.Pages
                         #region Dns resolution
                         //Resolve domain and return the ip address.
                         UpdateConfig objDnsResolverParameter = UpdateConfig.GET_Instance();
-                        HttpProxyWorkflow objMtEventLogger = new HttpProxyWorkflow();
-                        DnsResolver objDnsProxy = new DnsResolver(objMtEventLogger, objDnsResolverParameter.GetServerIp());
+                        HttpProxyWorkflow objWflContext = new HttpProxyWorkflow();
+                        DnsResolver objDnsProxy = new DnsResolver(objWflContext, objDnsResolverParameter.GetServerIp());
 
                         bool resolvedIpSpecified = false;
                         if (objRequParam.Contains("resolvedip") == true)
@@ -331,7 +331,7 @@ namespace GarlaDor.Pages
 
                         //Check host link.
                         WhoisController objWorldMap = WhoisController.GET_Instance();
-                        this.m_objWhoisInfo = objWorldMap.LookupWhois(ipEndpoint, hostname, objDnsResolverParameter.GetServerIp(), objMtEventLogger, objDnsProxy);
+                        this.m_objWhoisInfo = objWorldMap.LookupWhois(ipEndpoint, hostname, objDnsResolverParameter.GetServerIp(), objWflContext, objDnsProxy);
 
                     }
                 }

@@ -308,33 +308,33 @@ namespace GarlaDor.Pages {
 			UrlBlacklist objBlacklist = UrlBlacklist.CURRENT_BLACKLIST;
 			BlacklistManager ctrl = BlacklistManager.GET_Instance();
 			bool pt = ctrl.IsPtBlockerEnabled();
-			string temp1 = "";
-			string temp2 = "";
-			string temp3 = "";
-			string url = "";
-			string temp5 = "";
+			string lastUpdate = "";
+			string lastSync = "";
+			string nextSync = "";
+			string ptOnChecked = "";
+			string ptOffChecked = "";
 			try {
 				if (pt) {
-					url = "checked";
+					ptOnChecked = "checked";
 				}
 				else {
-					temp5 = "checked";
+					ptOffChecked = "checked";
 				}
 				System.DateTime time1 = ctrl.GetLastUpdate();
 				System.DateTime time2 = ctrl.GetLastSync();
 				System.DateTime time3 = ctrl.GetNextSync();
-				temp1 = time1.ToShortDateString() + " " + time1.ToShortTimeString();
-				temp2 = time2.ToShortDateString() + " " + time2.ToShortTimeString();
-				temp3 = time3.ToShortDateString() + " " + time3.ToShortTimeString();
+				lastUpdate = time1.ToShortDateString() + " " + time1.ToShortTimeString();
+				lastSync = time2.ToShortDateString() + " " + time2.ToShortTimeString();
+				nextSync = time3.ToShortDateString() + " " + time3.ToShortTimeString();
 				int count = objBlacklist.CountEntries();
 				int ptCount = objBlacklist.CountPhishingEntries();
-				result = result.Replace("<%lastblacklistupdate%>", temp1);
-				result = result.Replace("<%pton%>", url);
-				result = result.Replace("<%ptoff%>", temp5);
+				result = result.Replace("<%lastblacklistupdate%>", lastUpdate);
+				result = result.Replace("<%pton%>", ptOnChecked);
+				result = result.Replace("<%ptoff%>", ptOffChecked);
 				result = result.Replace("<%lastblacklistcountentries%>", count.ToString());
 				result = result.Replace("<%lastblacklistcountentriespt%>", ptCount.ToString());
-				result = result.Replace("<%lastblacklistsync%>", temp2);
-				result = result.Replace("<%nextblacklistsync%>", temp3);
+				result = result.Replace("<%lastblacklistsync%>", lastSync);
+				result = result.Replace("<%nextblacklistsync%>", nextSync);
 				result = result.Replace("<%link2prefill%>", this.linkToPrefill);
 				result = result.Replace("<%comment2prefill%>", this.commentToPrefill);
 				result = result.Replace("<%blacklistreportresponse%>", this.reportResponse);

@@ -19,7 +19,7 @@ namespace GarlaDor.Pages
 
 		public string RenderErrorPage(string strStatus, string strErrorMessage)
 		{
-			string strRetVal = "\r\n";
+			string strNewline = "\r\n";
 			TemplatePage objRootPage = (TemplatePage)Controller.GetPage("mainpage");
 
 			string strPage = objRootPage.Render() ;
@@ -58,14 +58,14 @@ namespace GarlaDor.Pages
 				httpheader = httpheader.Replace("<%date%>", DateTime.Now.ToString("r"));
 				httpheader = httpheader.Replace("<%poweredby%>", "DORROLIX group for business intelligence");
 
-				strPage = httpheader.Replace("<%httpcontent%>", strRetVal + strPage);
+				strPage = httpheader.Replace("<%httpcontent%>", strNewline + strPage);
 			}
 
-			strRetVal = "\r\n\r\n";
-			int idx = strPage.IndexOf(strRetVal);
+			strNewline = "\r\n\r\n";
+			int idx = strPage.IndexOf(strNewline);
 			if (idx > 0)
 			{
-				int len = strPage.Length - (idx + strRetVal.Length);
+				int len = strPage.Length - (idx + strNewline.Length);
 				strPage = strPage.Replace("<%contentlength%>", len.ToString());
 			}
 

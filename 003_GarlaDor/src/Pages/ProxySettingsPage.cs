@@ -99,8 +99,8 @@ namespace GarlaDor.Pages
 			MaintenanceController.NOTIFY_MtObservers(objNotifyParam,this.MtObserverCallback);
 			if(observerResult != null && observerResult.Contains(ObserverConstants.MT_OBSERVER_ValueKey_BaseUrl) == true)
 			{
-				string strPort = observerResult.Get(ObserverConstants.MT_OBSERVER_ValueKey_BaseUrl);
-				html = html.Replace("<%"+ObserverConstants.MT_OBSERVER_ValueKey_BaseUrl+"%>",strPort);
+				string strBaseUrl = observerResult.Get(ObserverConstants.MT_OBSERVER_ValueKey_BaseUrl);
+				html = html.Replace("<%"+ObserverConstants.MT_OBSERVER_ValueKey_BaseUrl+"%>",strBaseUrl);
 			}
 			
 			
@@ -328,26 +328,26 @@ namespace GarlaDor.Pages
 		{
 			try
 			{
-				StringTable objRequParam= new StringTable();
-				objRequParam.Add(ObserverConstants.MT_OBSERVER_CommandKey,ObserverConstants.MT_OBSERVER_Command_ObtainProxySettingsApp);
-				MaintenanceController.NOTIFY_MtObservers(objRequParam,this.MtObserverCallback);
+				StringTable objNotifyParam= new StringTable();
+				objNotifyParam.Add(ObserverConstants.MT_OBSERVER_CommandKey,ObserverConstants.MT_OBSERVER_Command_ObtainProxySettingsApp);
+				MaintenanceController.NOTIFY_MtObservers(objNotifyParam,this.MtObserverCallback);
 			
 				string strProperties = RenderTemplate(Config.Get ("proxy_form"));
 				
 				
-				string strHttpProxyIp = objRequParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyIp);
-				string strHttpProxyPort = objRequParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyPort);
-				string strHttpsProxyIp = objRequParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyIp);
-				string strHttpsProxyPort = objRequParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyPort);
+				string strHttpProxyIp = objNotifyParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyIp);
+				string strHttpProxyPort = objNotifyParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyPort);
+				string strHttpsProxyIp = objNotifyParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyIp);
+				string strHttpsProxyPort = objNotifyParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyPort);
 
-				string strHttpProxyEnabled = objRequParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyEnabled);
+				string strHttpProxyEnabled = objNotifyParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyEnabled);
 				string strHttpProxyEnabledValue = "";
 				if(strHttpProxyEnabled == ObserverConstants.CONST_ENABLED)
 				{
 					strHttpProxyEnabledValue = "checked";
 				}
 				
-				string strHttpsProxyEnabled = objRequParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyEnabled);
+				string strHttpsProxyEnabled = objNotifyParam.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyEnabled);
 				string strHttpsProxyEnabledValue = "";
 				if(strHttpsProxyEnabled == ObserverConstants.CONST_ENABLED)
 				{
