@@ -101,18 +101,18 @@ namespace IdnWebShield.Tests
 		}
 
 		[Fact]
-		public void Owr33DecodesPlainValuesOnlyWithoutALicence()
+		public void DecodeValueDecodesPlainValuesOnlyWithoutALicence()
 		{
 			BlacklistManager manager = new BlacklistManager();
 			TextBuilder decoded = new TextBuilder();
-			Assert.True(manager.owr33("0x<whoisconfigs></whoisconfigs>", decoded).IsValid());
+			Assert.True(manager.DecodeValue("0x<whoisconfigs></whoisconfigs>", decoded).IsValid());
 			Assert.Equal("<whoisconfigs></whoisconfigs>", decoded.ToString());
 
 			// one round with the key from the seed positions 0..8 (the seed is not in the tree)
-			ResultBase encrypted = manager.owr33("1xQUJDREVGR0" + "0x8".PadRight(15) + "hJSktMTU5P", new TextBuilder());
+			ResultBase encrypted = manager.DecodeValue("1xQUJDREVGR0" + "0x8".PadRight(15) + "hJSktMTU5P", new TextBuilder());
 			Assert.False(encrypted.IsValid());
 			Assert.Contains("error decrypting blacklist value", encrypted.Error().FormatAll());
-			Assert.False(manager.owr33("<whoisconfigs></whoisconfigs>", new TextBuilder()).IsValid());
+			Assert.False(manager.DecodeValue("<whoisconfigs></whoisconfigs>", new TextBuilder()).IsValid());
 		}
 	}
 }

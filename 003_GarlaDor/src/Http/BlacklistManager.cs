@@ -187,7 +187,7 @@ namespace GarlaDor
             }
 
             // decodes a value of the form "<rounds>x<value>" (blacklist and whois files)
-            public ResultBase owr33(string source, TextBuilder decoded)
+            public ResultBase DecodeValue(string source, TextBuilder decoded)
             {
                 UrlBlacklist objList = new UrlBlacklist();
                 return objList.CalculateBlacklist(source, decoded);

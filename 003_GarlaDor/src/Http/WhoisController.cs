@@ -1099,7 +1099,7 @@ namespace GarlaDor.Http
             if (objRetVal.IsValid())
             {
                 BlacklistManager objXmlCore = BlacklistManager.GET_Instance();
-                objRetVal = objXmlCore.owr33(objWork.ToString(), objWork1);
+                objRetVal = objXmlCore.DecodeValue(objWork.ToString(), objWork1);
             }
             if (objRetVal.IsValid())
             {
