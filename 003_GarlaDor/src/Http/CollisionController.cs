@@ -71,7 +71,7 @@ namespace GarlaDor.Http
             return (bRet);
         }
 
-        public IdnCharCollisions GetConfigLoader() 
+        public IdnCharCollisions GetCharCollisionStore() 
         {
             return (sessionController.GetCharCollisionStore() );
         }
@@ -740,22 +740,22 @@ namespace GarlaDor.Http
             return (ra);
         }
 
-        public ResultBase FindCacheEntriesByIndex(int index, string value, StringTable objIdnCCdChars)
+        public ResultBase UpdateCharCollisions(int unicode, string description, StringTable objIdnCCdChars)
         {
-            return(sessionController.UpdateCharCollisions(index, value, objIdnCCdChars));
+            return(sessionController.UpdateCharCollisions(unicode, description, objIdnCCdChars));
         }
 
-        public ResultBase FindCacheEntries(StringTable objIdnCCdChars)
+        public ResultBase DeleteCharCollisions(StringTable objIdnCCdChars)
         {
             return (sessionController.DeleteCharCollisions(objIdnCCdChars));
         }
 
-        public ResultBase GetCacheEntries()
+        public ResultBase ReloadProtocol()
         {
             return (sessionController.ReloadProtocol());
         }
 
-        public ResultBase AddTrusts(StringTable objIdnCCdTrusts) 
+        public ResultBase DeleteIdnCCDTrusts(StringTable objIdnCCdTrusts) 
         {
             return (trustController.DeleteIdnCCDTrusts(objIdnCCdTrusts));
         }

@@ -230,7 +230,7 @@ namespace GarlaDor.Http
         }
 
 
-        public ResultBase UpdateCharCollisions(StringTable objIdnCCdChars)
+        public ResultBase DeleteCharCollisions(StringTable objIdnCCdChars)
         {
             ResultBase _hr = new SuccessResult();
 

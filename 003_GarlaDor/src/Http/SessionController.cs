@@ -69,7 +69,7 @@ namespace GarlaDor.Http
 
 			try 
 			{
-				e = m_objCharCollisions.UpdateCharCollisions( objIdnCCdChars );
+				e = m_objCharCollisions.DeleteCharCollisions( objIdnCCdChars );
 				if ( e.IsValid() )
 				{
 					TryEnter( 30000 );

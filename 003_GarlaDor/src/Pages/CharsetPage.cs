@@ -164,7 +164,7 @@ namespace GarlaDor.Pages
 				
 				if(objSelSet.Count()>0 && idnCcd!=null)
 				{
-					idnCcd.FindCacheEntriesByIndex(int.Parse(sTop,System.Globalization.NumberStyles.HexNumber),this.charsets.FindDescription(sTop),objSelSet);
+					idnCcd.UpdateCharCollisions(int.Parse(sTop,System.Globalization.NumberStyles.HexNumber),this.charsets.FindDescription(sTop),objSelSet);
 				}
 			}
 			else if(objRequParam.Contains("deleteccd"))
@@ -172,7 +172,7 @@ namespace GarlaDor.Pages
 				objSelSet=getSelectedIdnCCD(objRequParam,"chk_idnccd");
 				if(objSelSet.Count()>0)
 				{
-					idnCcd.FindCacheEntries(objSelSet);
+					idnCcd.DeleteCharCollisions(objSelSet);
 				}
 			}
 		}
@@ -252,7 +252,7 @@ namespace GarlaDor.Pages
 			TextBuilder rValue = new TextBuilder(1000);
 			IdnCharset objCs=this.charsets.GetCharset(charsetName);
 			IdnCharset objIdnCCDCs=this.charsets.GetCharset(ccdCharsetName);
-			IdnCharCollisions objColIdnCCD = objIdnCCD.GetConfigLoader();
+			IdnCharCollisions objColIdnCCD = objIdnCCD.GetCharCollisionStore();
 			ObjectDictionary objCol = objColIdnCCD.GetCollisions();
 			if (objCs != null)
 			{
@@ -311,7 +311,7 @@ namespace GarlaDor.Pages
 			TextBuilder rValue = new TextBuilder(1000);
 			IdnCharset objCs=this.charsets.GetCharset(charsetName);
 			IdnCharset objIdnCCDCs=this.charsets.GetCharset(ccdCharsetName);
-			IdnCharCollisions objColIdnCCD = objIdnCCD.GetConfigLoader();
+			IdnCharCollisions objColIdnCCD = objIdnCCD.GetCharCollisionStore();
 			ObjectDictionary objCol = objColIdnCCD.GetCollisions();
 			if (objCs != null)
 			{
@@ -478,7 +478,7 @@ namespace GarlaDor.Pages
 		private string getIdnCCDTable(string outerTemplate,string innerTemplate,CollisionController objIdnCCD)
 		{
 			// objColDic -> Collection für Testdomains
-			IdnCharCollisions objColIdnCCD = objIdnCCD.GetConfigLoader();
+			IdnCharCollisions objColIdnCCD = objIdnCCD.GetCharCollisionStore();
 			ObjectDictionary objColDic = objColIdnCCD.GetCollisions();
 			ObjectDictionary objColTestDomGrouping = new ObjectDictionary(); // Für Gruppen-IDN
 			IdnCharset objCsLeft = this.charsets.GetCharset(this.charsetOrigin);

@@ -94,7 +94,7 @@ namespace GarlaDor.Pages
 
                 if (objIdnCCDTrust.Count() > 0)
                 {
-                    retVal = m_collisionController.AddTrusts(objIdnCCDTrust);
+                    retVal = m_collisionController.DeleteIdnCCDTrusts(objIdnCCDTrust);
                     if (!retVal.IsValid())
                     {
                         m_errorText = retVal.Error().FormatAll().Replace("\n", "<br />");

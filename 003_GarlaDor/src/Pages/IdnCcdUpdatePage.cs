@@ -229,7 +229,7 @@ namespace GarlaDor.Pages
                     {
                         //data successfully downloaded and saved to our store, now update all running sessions 
                         //and the local storage for update/check ccd table data.
-                        resl = m_objIdnCcd.GetCacheEntries();
+                        resl = m_objIdnCcd.ReloadProtocol();
                         if (!resl.IsValid())
                         {
                             success = false;
