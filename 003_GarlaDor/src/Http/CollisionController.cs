@@ -110,8 +110,8 @@ namespace GarlaDor.Http
 
             try
             {
-                StringTable objCCDStrs = this.ExtractQueryStringsFromResponse(request);
-                string strResponse = this.ConvertBinaryToString(request);							
+                StringTable objCCDStrs = this.ExtractQueryStringsFromRequest(request);
+                string strRequest = this.ConvertBinaryToString(request);							
                 bool bIsRestart = false;
                 bool bIsMagic = false;
                 bool bIsTrusted = false;
@@ -148,7 +148,7 @@ namespace GarlaDor.Http
                 {
                     if (objCCDStrs.Contains("txt_idnccd_command"))
                     {
-                        objIdnCCDConfirmsRet.SetSourceUrl("?" + strResponse);
+                        objIdnCCDConfirmsRet.SetSourceUrl("?" + strRequest);
 
                         if (objCCDStrs.Get("txt_idnccd_command").Equals("confirm"))
                         {
@@ -207,41 +207,41 @@ namespace GarlaDor.Http
             return (objIdnCCDConfirmsRet);
         }
 
-        public StringTable ExtractQueryStringsFromResponse(byte[] request)
+        public StringTable ExtractQueryStringsFromRequest(byte[] request)
         {
             StringTable objRet = new StringTable();
             
             try
             {
-                string strResponse = this.ConvertBinaryToString(request);
+                string strRequest = this.ConvertBinaryToString(request);
                 int lstart, lend;
                 string lget;
 				int qsIndex, qsEnd;
 
-                if (strResponse.ToLower().IndexOf("get") >= 0)
+                if (strRequest.ToLower().IndexOf("get") >= 0)
                 {
-                    qsIndex = strResponse.IndexOf("?");
-                    qsEnd = strResponse.ToLower().IndexOf(" http", qsIndex);
-                    strResponse = strResponse.Substring(qsIndex+1, qsEnd - qsIndex);
-                    strResponse = strResponse.Trim();
+                    qsIndex = strRequest.IndexOf("?");
+                    qsEnd = strRequest.ToLower().IndexOf(" http", qsIndex);
+                    strRequest = strRequest.Substring(qsIndex+1, qsEnd - qsIndex);
+                    strRequest = strRequest.Trim();
 
                 }
                 else
                 {
                     lget = "\r\n\r\n";
 
-                    lstart = strResponse.IndexOf(lget);
+                    lstart = strRequest.IndexOf(lget);
                     lend = lstart + lget.Length;
 
-                    strResponse = strResponse.Substring(lend, strResponse.Length - lend);
+                    strRequest = strRequest.Substring(lend, strRequest.Length - lend);
 
-                    strResponse = strResponse.Trim();
+                    strRequest = strRequest.Trim();
 
-                    strResponse = strResponse.Replace("\n", "");
-                    strResponse = strResponse.Replace("\r", "");
+                    strRequest = strRequest.Replace("\n", "");
+                    strRequest = strRequest.Replace("\r", "");
                 }
 
-                string[] pairs = strResponse.Split('&');
+                string[] pairs = strRequest.Split('&');
                 string[] kvs;
 
                 //store the strings separately
@@ -264,12 +264,12 @@ namespace GarlaDor.Http
 
             try
             {
-                StringTable oObserve = this.ExtractQueryStringsFromResponse(request);
-                string strResponse = this.ConvertBinaryToString(request);
+                StringTable oObserve = this.ExtractQueryStringsFromRequest(request);
+                string strRequest = this.ConvertBinaryToString(request);
 
                 bool bIsRestart = false;
 
-                if (strResponse.IndexOf(this.testDomainPrefix) >= 0 && strResponse.IndexOf(this.testDomainSuffix) >= 0)
+                if (strRequest.IndexOf(this.testDomainPrefix) >= 0 && strRequest.IndexOf(this.testDomainSuffix) >= 0)
                 {
                     bIsRestart = true;
                 }
@@ -304,7 +304,7 @@ namespace GarlaDor.Http
                 else
                 {
 
-                    oIdnCCDConfirmsRet.SetSourceUrl("?" + strResponse);
+                    oIdnCCDConfirmsRet.SetSourceUrl("?" + strRequest);
 
                     if (oObserve.Get("txt_idnccd_command").Equals("confirm"))
                     {
@@ -840,16 +840,16 @@ namespace GarlaDor.Http
 
             try
             {
-                string strResponse = request;
+                string strRequest = request;
                 int lstart, lend;
                 string lget;
                 int qsIndex, qsEnd;
-                if (strResponse.ToLower().IndexOf("get") >= 0)
+                if (strRequest.ToLower().IndexOf("get") >= 0)
                 {
-                    qsIndex = strResponse.ToLower().IndexOf(" http/");
+                    qsIndex = strRequest.ToLower().IndexOf(" http/");
                     if (qsIndex > 0)
                     {
-                        string strQs = strResponse.Substring(4, qsIndex - 4);
+                        string strQs = strRequest.Substring(4, qsIndex - 4);
                         string[] segments = strQs.Split('/');
 
                         if (segments.Length > 0)
@@ -868,36 +868,36 @@ namespace GarlaDor.Http
 
                     }
 
-                    qsIndex = strResponse.IndexOf("?");
+                    qsIndex = strRequest.IndexOf("?");
                     if (qsIndex > 0)
                     {
 
-                        qsEnd = strResponse.ToLower().IndexOf(" http", qsIndex);
-                        strResponse = strResponse.Substring(qsIndex + 1, qsEnd - qsIndex);
+                        qsEnd = strRequest.ToLower().IndexOf(" http", qsIndex);
+                        strRequest = strRequest.Substring(qsIndex + 1, qsEnd - qsIndex);
 
-                        strResponse = strResponse.Trim();
+                        strRequest = strRequest.Trim();
                     }
                     else
                     {
-                        strResponse = "";
+                        strRequest = "";
                     }
                 }
                 else
                 {
                     lget = "\r\n\r\n";
 
-                    lstart = strResponse.IndexOf(lget);
+                    lstart = strRequest.IndexOf(lget);
                     lend = lstart + lget.Length;
 
-                    strResponse = strResponse.Substring(lend, strResponse.Length - lend);
+                    strRequest = strRequest.Substring(lend, strRequest.Length - lend);
 
-                    strResponse = strResponse.Trim();
+                    strRequest = strRequest.Trim();
 
-                    strResponse = strResponse.Replace("\n", "");
-                    strResponse = strResponse.Replace("\r", "");
+                    strRequest = strRequest.Replace("\n", "");
+                    strRequest = strRequest.Replace("\r", "");
                 }
 
-                string[] pairs = strResponse.Split('&');
+                string[] pairs = strRequest.Split('&');
                 
                 for (int qsCount = 0; qsCount < pairs.Length; qsCount++)
                 {

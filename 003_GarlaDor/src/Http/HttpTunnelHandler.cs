@@ -891,7 +891,7 @@ namespace GarlaDor.Http
 			{
 				if (session.IsConfirmed())
 				{
-					StringTable queryStrings = this.collisionController.ExtractQueryStringsFromResponse(request);
+					StringTable queryStrings = this.collisionController.ExtractQueryStringsFromRequest(request);
 					bool decoded = false;
 					byte[] originalRequest = null;
 					if (queryStrings.Contains("txt_original_request"))
