@@ -13,7 +13,7 @@ namespace GarlaDor.Http
     public class CollisionController : IXmlDataSetLoader
     {
         public UpdateController UpdateService = null;
-        public PageController ResponseBuilder = null;
+        public PageController PageCtrl = null;
         public StringTable ConfigValues = null;
         public static CollisionController OBJ_CTRL = null;
         public string ProtocolName = "";
@@ -27,7 +27,7 @@ namespace GarlaDor.Http
 
         public CollisionController()
         {
-            ResponseBuilder = new PageController();
+            PageCtrl = new PageController();
         }
 
         public static void SET_Instance(CollisionController objInstance)
@@ -141,7 +141,7 @@ namespace GarlaDor.Http
                 if (objIdnCCDConfirmsRet == null)
                 {
                     objIdnCCDConfirmsRet = new IdnCcdSession();
-                    objIdnCCDConfirmsRet.SetPageController(this.ResponseBuilder);
+                    objIdnCCDConfirmsRet.SetPageController(this.PageCtrl);
                     objIdnCCDConfirmsRet.SetException("A server timeout occured on processing the zx428.");
                 }
                 else
@@ -201,7 +201,7 @@ namespace GarlaDor.Http
             {
                 IdnErrorProvider.GetError("CIdnCharCollisionDetectionProtocol.ProcessIdnCCDConfirmation", e.Message + ";" + this.FormatContext("remote ip:--s1--", remoteIp, ""));
                 objIdnCCDConfirmsRet = new IdnCcdSession();
-                objIdnCCDConfirmsRet.SetPageController(this.ResponseBuilder);
+                objIdnCCDConfirmsRet.SetPageController(this.PageCtrl);
                 objIdnCCDConfirmsRet.SetException(e.Message);
             }
             return (objIdnCCDConfirmsRet);
@@ -298,7 +298,7 @@ namespace GarlaDor.Http
                 if (oIdnCCDConfirmsRet == null)
                 {
                     oIdnCCDConfirmsRet = new IdnCcdSession();
-                    oIdnCCDConfirmsRet.SetPageController(this.ResponseBuilder);
+                    oIdnCCDConfirmsRet.SetPageController(this.PageCtrl);
                     oIdnCCDConfirmsRet.SetException("A server timeout occured on processing the zx428.");
                 }
                 else
@@ -377,7 +377,7 @@ namespace GarlaDor.Http
             {
                 IdnErrorProvider.GetError("CIdnCharCollisionDetectionProtocol.ProcessIdnCCDConfirmation", e.Message + ";" + this.FormatContext("remote ip:--s1--", remoteIp, ""));
                 oIdnCCDConfirmsRet = new IdnCcdSession();
-                oIdnCCDConfirmsRet.SetPageController(this.ResponseBuilder);
+                oIdnCCDConfirmsRet.SetPageController(this.PageCtrl);
                 oIdnCCDConfirmsRet.SetException(e.Message);
             }
 
@@ -452,7 +452,7 @@ namespace GarlaDor.Http
                                 tm = tm.AddMinutes(this.sessionTimeout);
 
                                 timeout = tm.Ticks;
-                                p = ra.InitIdnCharWarning(this.ResponseBuilder, strMagic, port, domainName, aceString, request, remoteIp, arr, timeout, localIp, localPort, session, bIdSSL);
+                                p = ra.InitIdnCharWarning(this.PageCtrl, strMagic, port, domainName, aceString, request, remoteIp, arr, timeout, localIp, localPort, session, bIdSSL);
 
                                 if (p.IsValid() == true)
                                 {
@@ -523,7 +523,7 @@ namespace GarlaDor.Http
 
                             timeout = tm.Ticks;
 
-                            p = ra.InitAntiPharmingWarning(this.ResponseBuilder, host, port, request, hostInfo, remoteIp, timeout, localIp, localPort, session, expectedAddress, bIsSSL);
+                            p = ra.InitAntiPharmingWarning(this.PageCtrl, host, port, request, hostInfo, remoteIp, timeout, localIp, localPort, session, expectedAddress, bIsSSL);
 
                             if (p.IsValid() == true)
                             {
@@ -595,7 +595,7 @@ namespace GarlaDor.Http
 
                         timeout = tm.Ticks;
 
-                        p = ra.InitToolkitPhishing(this.ResponseBuilder, host, strDomain, port, request, remoteIp, timeout, localIp, localPort, session, bIsSSL);
+                        p = ra.InitToolkitPhishing(this.PageCtrl, host, strDomain, port, request, remoteIp, timeout, localIp, localPort, session, bIsSSL);
 
                         if (p.IsValid() == true)
                         {
@@ -717,7 +717,7 @@ namespace GarlaDor.Http
 
                             timeout = tm.Ticks;
 
-                            p = ra.InitConventionalWarning(this.ResponseBuilder, host, port, request, hostInfo, remoteIp, timeout, localIp, localPort, session, bIsSSL);
+                            p = ra.InitConventionalWarning(this.PageCtrl, host, port, request, hostInfo, remoteIp, timeout, localIp, localPort, session, bIsSSL);
 
                             if (p.IsValid() == true)
                             {
@@ -1069,7 +1069,7 @@ namespace GarlaDor.Http
                 strVal = ConfigValues.Get("idnccdpages");
 
 
-                ResultBase oRetTmpIdnCC = ResponseBuilder.InitPages(strVal, this);
+                ResultBase oRetTmpIdnCC = PageCtrl.InitPages(strVal, this);
 
                 if (!oRetTmpIdnCC.IsValid())
                 {
