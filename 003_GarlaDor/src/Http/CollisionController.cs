@@ -169,12 +169,12 @@ namespace GarlaDor.Http
 
 						if(bIsTrusted && trustDetectionEnabled)
 						{
-							string strAppName = objIdnCCDConfirmsRet.GetAceString();
-							if(strAppName == null || strAppName == "")
+							string strDomain = objIdnCCDConfirmsRet.GetAceString();
+							if(strDomain == null || strDomain == "")
 							{
-								strAppName = objIdnCCDConfirmsRet.GetDomainWithPort();					
+								strDomain = objIdnCCDConfirmsRet.GetDomainWithPort();					
 							}
-							trustController.QueueTrust(remoteIp, strAppName);
+							trustController.QueueTrust(remoteIp, strDomain);
 						}
 
                         if (bIsMagic == false) 
@@ -264,7 +264,7 @@ namespace GarlaDor.Http
 
             try
             {
-                StringTable oObserve = this.ExtractQueryStringsFromRequest(request);
+                StringTable oCCDStrs = this.ExtractQueryStringsFromRequest(request);
                 string strRequest = this.ConvertBinaryToString(request);
 
                 bool bIsRestart = false;
@@ -278,12 +278,12 @@ namespace GarlaDor.Http
                 bool bIsTrusted = false;
                 TextBuilder pro = new TextBuilder();
 
-                if (oObserve.Contains("txt_session_prefix"))
+                if (oCCDStrs.Contains("txt_session_prefix"))
                 {
-                    pro.Append(oObserve.Get("txt_session_prefix"));
+                    pro.Append(oCCDStrs.Get("txt_session_prefix"));
                 }
 
-                pro.Append(oObserve.Get("txt_idnccd_domainname"));
+                pro.Append(oCCDStrs.Get("txt_idnccd_domainname"));
                 pro.Append(remoteIp);
                 string strSess = pro.ToString();
 
@@ -306,28 +306,28 @@ namespace GarlaDor.Http
 
                     oIdnCCDConfirmsRet.SetSourceUrl("?" + strRequest);
 
-                    if (oObserve.Get("txt_idnccd_command").Equals("confirm"))
+                    if (oCCDStrs.Get("txt_idnccd_command").Equals("confirm"))
                     {
                         bIsMagic = true;
                     }
-                    else if (oObserve.Get("txt_idnccd_command").Equals("deletehostsentry"))
+                    else if (oCCDStrs.Get("txt_idnccd_command").Equals("deletehostsentry"))
                     {
                         bIsMagic = true;
                         oIdnCCDConfirmsRet.EnableLookup();
                     }
-                    else if (oObserve.Get("txt_idnccd_command").Equals("continuewithhostsentry"))
+                    else if (oCCDStrs.Get("txt_idnccd_command").Equals("continuewithhostsentry"))
                     {
                         bIsMagic = true;
                         oIdnCCDConfirmsRet.DisableLookup();
                     }
 
                     bool bDisablePT = false;
-                    if (oObserve.Contains("chk_disable_pt") && oObserve.Get("chk_disable_pt") == "0")
+                    if (oCCDStrs.Contains("chk_disable_pt") && oCCDStrs.Get("chk_disable_pt") == "0")
                     {
                         bDisablePT = true;
                     }
 
-                    string strVal = oObserve.Get("chk_idnccd_trust");
+                    string strVal = oCCDStrs.Get("chk_idnccd_trust");
 
                     if (strVal.Length > 0)
                     {
@@ -347,12 +347,12 @@ namespace GarlaDor.Http
 
                     if(bIsTrusted && trustDetectionEnabled)
                     {
-                        string strAppName = oIdnCCDConfirmsRet.GetAceString();
-                        if(strAppName == null || strAppName == "")
+                        string strDomain = oIdnCCDConfirmsRet.GetAceString();
+                        if(strDomain == null || strDomain == "")
                         {
-                            strAppName = oIdnCCDConfirmsRet.GetDomainWithPort();					
+                            strDomain = oIdnCCDConfirmsRet.GetDomainWithPort();					
                         }
-                        trustController.QueueTrust(remoteIp, strAppName);
+                        trustController.QueueTrust(remoteIp, strDomain);
                     }
 
 
@@ -385,10 +385,10 @@ namespace GarlaDor.Http
             return (oIdnCCDConfirmsRet);
         }
 
-        public IdnCcdSession DetectIdnCollision(string domainName, string aceString, string collisionChars, string request, int port, string remoteIp, string localIp, int localPort, bool bIdSSL)
+        public IdnCcdSession DetectIdnCollision(string domainName, string aceString, string collisionChars, string request, int port, string remoteIp, string localIp, int localPort, bool bIsSSL)
         {
-            IdnCcdSession ra = null;
-            ResultBase p = new SuccessResult();
+            IdnCcdSession objSession = null;
+            ResultBase objRet = new SuccessResult();
 
             if (remoteIp.Equals(localIp))
             {
@@ -415,9 +415,9 @@ namespace GarlaDor.Http
                         byte[] binary = this.ConvertStringToBinary(session);
                         session = Convert.ToBase64String(binary);
 
-                        ra = sessionController.GetSession(session);
+                        objSession = sessionController.GetSession(session);
 
-                        if (ra == null || ra.IsConfirmed() == false)
+                        if (objSession == null || objSession.IsConfirmed() == false)
                         {
                             //Generate a magic character for the suspicious domain name
                             string strMagic = collisionChars;
@@ -435,16 +435,16 @@ namespace GarlaDor.Http
                             foreach (char c in strMagic.ToCharArray())
                             {
                                 Int32 charCode = Convert.ToInt32(c);
-                                Int32 nRand = -1;
-                                if( (nRand = sessionController.FindIndex(charCode)) >= 0 )
+                                Int32 nIndex = -1;
+                                if( (nIndex = sessionController.FindIndex(charCode)) >= 0 )
                                 {
-                                    arr.Add(sessionController.GetCollision(nRand));
+                                    arr.Add(sessionController.GetCollision(nIndex));
                                 }
                             }
 
                             if (arr.Count() > 0)
                             {
-                                ra = new IdnCcdSession();
+                                objSession = new IdnCcdSession();
                                 this.sessionTimeout = DynamicFlagsConfig.CHECK_4_SESSION_TIMEOUT_UPDATE(this.sessionTimeout);
                                 long timeout;
 
@@ -452,11 +452,11 @@ namespace GarlaDor.Http
                                 tm = tm.AddMinutes(this.sessionTimeout);
 
                                 timeout = tm.Ticks;
-                                p = ra.InitIdnCharWarning(this.PageCtrl, strMagic, port, domainName, aceString, request, remoteIp, arr, timeout, localIp, localPort, session, bIdSSL);
+                                objRet = objSession.InitIdnCharWarning(this.PageCtrl, strMagic, port, domainName, aceString, request, remoteIp, arr, timeout, localIp, localPort, session, bIsSSL);
 
-                                if (p.IsValid() == true)
+                                if (objRet.IsValid() == true)
                                 {
-                                    sessionController.Add(session, ra);
+                                    sessionController.Add(session, objSession);
 
                                 }
                             }
@@ -464,23 +464,23 @@ namespace GarlaDor.Http
                     }
                     catch (Exception ex)
                     {
-                        p = IdnErrorProvider.GetError("CIdnCharCollisionDetectionProtocol.IdnCharCollisionDetected", ex.Message + ";" + this.FormatContext("received domain name:--s1-- ace string:--s2-- remote ip:--s3--", domainName, aceString, remoteIp));
+                        objRet = IdnErrorProvider.GetError("CIdnCharCollisionDetectionProtocol.IdnCharCollisionDetected", ex.Message + ";" + this.FormatContext("received domain name:--s1-- ace string:--s2-- remote ip:--s3--", domainName, aceString, remoteIp));
                     }
                 }
             }
 
-            if (p.IsValid() == false)
+            if (objRet.IsValid() == false)
             {
-                ra = null;
+                objSession = null;
             }
 
-            return (ra);
+            return (objSession);
         }
 
         public IdnCcdSession DetectPortCollision(string host, int port, string collisionChars, string request, string hostInfo, string remoteIp, string localIp, int localPort, string expectedAddress, bool bIsSSL)
         {
-            IdnCcdSession ra = null;
-            ResultBase p = new SuccessResult();
+            IdnCcdSession objSession = null;
+            ResultBase objRet = new SuccessResult();
 
             if (remoteIp.Equals(localIp))
             {
@@ -510,11 +510,11 @@ namespace GarlaDor.Http
                         byte[] binary = this.ConvertStringToBinary(session);
                         session = Convert.ToBase64String(binary);
 
-                        ra = sessionController.GetSession(session);
+                        objSession = sessionController.GetSession(session);
 
-                        if (ra == null || ra.IsConfirmed() == false)
+                        if (objSession == null || objSession.IsConfirmed() == false)
                         {
-                            ra = new IdnCcdSession();
+                            objSession = new IdnCcdSession();
                             this.sessionTimeout = DynamicFlagsConfig.CHECK_4_SESSION_TIMEOUT_UPDATE(this.sessionTimeout);
                             long timeout;
 
@@ -523,33 +523,33 @@ namespace GarlaDor.Http
 
                             timeout = tm.Ticks;
 
-                            p = ra.InitAntiPharmingWarning(this.PageCtrl, host, port, request, hostInfo, remoteIp, timeout, localIp, localPort, session, expectedAddress, bIsSSL);
+                            objRet = objSession.InitAntiPharmingWarning(this.PageCtrl, host, port, request, hostInfo, remoteIp, timeout, localIp, localPort, session, expectedAddress, bIsSSL);
 
-                            if (p.IsValid() == true)
+                            if (objRet.IsValid() == true)
                             {
-                                sessionController.Add(session, ra);												
+                                sessionController.Add(session, objSession);												
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        p = IdnErrorProvider.GetError("CIdnCharCollisionDetectionProtocol.IdnCharCollisionDetected", ex.Message + ";" + this.FormatContext("received domain name:--s1-- http rec:--s2-- remote port:--s3--", host, port.ToString(), remoteIp));
+                        objRet = IdnErrorProvider.GetError("CIdnCharCollisionDetectionProtocol.IdnCharCollisionDetected", ex.Message + ";" + this.FormatContext("received domain name:--s1-- http rec:--s2-- remote port:--s3--", host, port.ToString(), remoteIp));
                     }
                 }
             }
 
-            if (p.IsValid() == false)
+            if (objRet.IsValid() == false)
             {
-                ra = null;
+                objSession = null;
             }
 
-            return (ra);
+            return (objSession);
         }
 
         public IdnCcdSession DetectPhishingToolkit(string host, int port, string request, string remoteIp, string localIp, int localPort, bool bIsSSL)
         {
-            IdnCcdSession ra = null;
-            ResultBase p = new SuccessResult();
+            IdnCcdSession objSession = null;
+            ResultBase objRet = new SuccessResult();
 
             if (remoteIp.Equals(localIp))
             {
@@ -565,10 +565,10 @@ namespace GarlaDor.Http
 
                     if(this.IsIpAddress(strDomain) == false) 
                     {
-                        string[] mw = host.Split('.');
-                        if (mw.Length >= 2) 
+                        string[] strHostParts = host.Split('.');
+                        if (strHostParts.Length >= 2) 
                         {
-                            strDomain = mw[mw.Length - 2] + "." + mw[mw.Length - 1];
+                            strDomain = strHostParts[strHostParts.Length - 2] + "." + strHostParts[strHostParts.Length - 1];
                         }
                     }
 
@@ -582,11 +582,11 @@ namespace GarlaDor.Http
                     byte[] binary = this.ConvertStringToBinary(session);
                     session = Convert.ToBase64String(binary);
 
-                    ra = sessionController.GetSession(session);
+                    objSession = sessionController.GetSession(session);
 
-                    if (ra == null || ra.IsConfirmed() == false)
+                    if (objSession == null || objSession.IsConfirmed() == false)
                     {
-                        ra = new IdnCcdSession();
+                        objSession = new IdnCcdSession();
                         this.sessionTimeout = DynamicFlagsConfig.CHECK_4_SESSION_TIMEOUT_UPDATE(this.sessionTimeout);
                         long timeout;
 
@@ -595,27 +595,27 @@ namespace GarlaDor.Http
 
                         timeout = tm.Ticks;
 
-                        p = ra.InitToolkitPhishing(this.PageCtrl, host, strDomain, port, request, remoteIp, timeout, localIp, localPort, session, bIsSSL);
+                        objRet = objSession.InitToolkitPhishing(this.PageCtrl, host, strDomain, port, request, remoteIp, timeout, localIp, localPort, session, bIsSSL);
 
-                        if (p.IsValid() == true)
+                        if (objRet.IsValid() == true)
                         {
-                            sessionController.Add(session, ra);												
+                            sessionController.Add(session, objSession);												
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    p = IdnErrorProvider.GetError("CIdnCharCollisionDetectionProtocol.ProcessPhishingToolkit", ex.Message + ";" + this.FormatContext("received domain name:--s1-- http rec:--s2-- remote port:--s3--", host, port.ToString(), remoteIp));
+                    objRet = IdnErrorProvider.GetError("CIdnCharCollisionDetectionProtocol.ProcessPhishingToolkit", ex.Message + ";" + this.FormatContext("received domain name:--s1-- http rec:--s2-- remote port:--s3--", host, port.ToString(), remoteIp));
                 }
                 
             }
 
-            if (p.IsValid() == false)
+            if (objRet.IsValid() == false)
             {
-                ra = null;
+                objSession = null;
             }
 
-            return (ra);
+            return (objSession);
         }
 
         private byte[] ConvertHttpStringToBinary(string text)
@@ -630,30 +630,30 @@ namespace GarlaDor.Http
 
         private bool IsIpAddress(string host)
         {
-            bool bx = false;
+            bool bIsIpAdd = false;
             if(host != null && host.Length > 0) 
             {
-                byte[] rb = this.ConvertHttpStringToBinary(host);
-                if(rb.Length <= 15) 
+                byte[] ipchararray = this.ConvertHttpStringToBinary(host);
+                if(ipchararray.Length <= 15) 
                 {
-                    bx = true;
-                    for(int i=0; i<rb.Length && bx != false; i++) 
+                    bIsIpAdd = true;
+                    for(int i=0; i<ipchararray.Length && bIsIpAdd != false; i++) 
                     {
-                        byte rc = rb[i];
-                        if(!((rc >= 48 && rc <=57) || (rc == 46))) 
+                        byte characterchecked = ipchararray[i];
+                        if(!((characterchecked >= 48 && characterchecked <=57) || (characterchecked == 46))) 
                         {
-                            bx = false;
+                            bIsIpAdd = false;
                         }
                     }
                 }
             }
-            return(bx);
+            return(bIsIpAdd);
         }
 
         public IdnCcdSession DetectCollisionByHost(string host, int port, string collisionChars, string request, string hostInfo, string remoteIp, string localIp, int localPort, bool bIsSSL)
         {
-            IdnCcdSession ra = null;
-            ResultBase p = new SuccessResult();
+            IdnCcdSession objSession = null;
+            ResultBase objRet = new SuccessResult();
 
             if (remoteIp.Equals(localIp))
             {
@@ -704,11 +704,11 @@ namespace GarlaDor.Http
                         byte[] binary = this.ConvertStringToBinary(session);
                         session = Convert.ToBase64String(binary);
 
-                        ra = sessionController.GetSession(session);
+                        objSession = sessionController.GetSession(session);
 
-                        if (ra == null || ra.IsConfirmed() == false)
+                        if (objSession == null || objSession.IsConfirmed() == false)
                         {
-                            ra = new IdnCcdSession();
+                            objSession = new IdnCcdSession();
                             this.sessionTimeout = DynamicFlagsConfig.CHECK_4_SESSION_TIMEOUT_UPDATE(this.sessionTimeout);
                             long timeout;
 
@@ -717,27 +717,27 @@ namespace GarlaDor.Http
 
                             timeout = tm.Ticks;
 
-                            p = ra.InitConventionalWarning(this.PageCtrl, host, port, request, hostInfo, remoteIp, timeout, localIp, localPort, session, bIsSSL);
+                            objRet = objSession.InitConventionalWarning(this.PageCtrl, host, port, request, hostInfo, remoteIp, timeout, localIp, localPort, session, bIsSSL);
 
-                            if (p.IsValid() == true)
+                            if (objRet.IsValid() == true)
                             {
-                                sessionController.Add(session, ra);												
+                                sessionController.Add(session, objSession);												
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        p = IdnErrorProvider.GetError("CIdnCharCollisionDetectionProtocol.IdnCharCollisionDetected", ex.Message + ";" + this.FormatContext("received domain name:--s1-- http rec:--s2-- remote port:--s3--", host, port.ToString(), remoteIp));
+                        objRet = IdnErrorProvider.GetError("CIdnCharCollisionDetectionProtocol.IdnCharCollisionDetected", ex.Message + ";" + this.FormatContext("received domain name:--s1-- http rec:--s2-- remote port:--s3--", host, port.ToString(), remoteIp));
                     }
                 }
             }
 
-            if (p.IsValid() == false)
+            if (objRet.IsValid() == false)
             {
-                ra = null;
+                objSession = null;
             }
 
-            return (ra);
+            return (objSession);
         }
 
         public ResultBase UpdateCharCollisions(int unicode, string description, StringTable objIdnCCdChars)
@@ -1007,7 +1007,7 @@ namespace GarlaDor.Http
                 {
                     string txt_idnccdConfigs;
                     ResultBase oRetTmp = null;
-                    UnicodeCollisionList oCaes;
+                    UnicodeCollisionList oAccessList;
 
                     IdnCharCollisions objConfig = new IdnCharCollisions();
 
@@ -1020,9 +1020,9 @@ namespace GarlaDor.Http
                     }
                     else
                     {
-                        oCaes = new UnicodeCollisionList();
-                        objConfig.FillAccessList(oCaes);
-                        sessionController = new SessionController(this.ProtocolName, txt_idnccdConfigs, objConfig, oCaes);
+                        oAccessList = new UnicodeCollisionList();
+                        objConfig.FillAccessList(oAccessList);
+                        sessionController = new SessionController(this.ProtocolName, txt_idnccdConfigs, objConfig, oAccessList);
 
                         SessionController.SET_Instance(sessionController);
                     }
@@ -1033,10 +1033,10 @@ namespace GarlaDor.Http
                     string txt_trustConfigs;
                     ResultBase oRetTmp = null;
                                         
-                    IdnTrusts objTrustCalls = new IdnTrusts();
+                    IdnTrusts objTrusts = new IdnTrusts();
                     txt_trustConfigs = ConfigValues.Get("idntrustconfig");
-                    oRetTmp = objTrustCalls.LoadTrusts(txt_trustConfigs);
-                    trustController = new TrustController(objTrustCalls, txt_trustConfigs);
+                    oRetTmp = objTrusts.LoadTrusts(txt_trustConfigs);
+                    trustController = new TrustController(objTrusts, txt_trustConfigs);
                     TrustController.SET_TrustCtrl(trustController);
 
                     if (oRetTmp.IsValid() == false)
