@@ -567,7 +567,7 @@ namespace GarlaDor.Http
 					{
 						if (objState.IsSslRequest)
 						{
-							string requestInfo = session.GetRequestInfo();
+							string requestInfo = session.GetSessionId();
 							byte[] redirect = this.ConvertHttpStringToBinary("HTTP/1.0 302 Found\r\nLocation: http://www.linkcheck-service.example?httpskey=" + requestInfo + "\r\n\r\n");
 							objSocket.Send(redirect, 0, redirect.Length, SocketFlags.None);
 							objState.StopMonitor();
@@ -682,7 +682,7 @@ namespace GarlaDor.Http
 					{
 						if (objState.IsSslRequest)
 						{
-							string requestInfo = session.GetRequestInfo();
+							string requestInfo = session.GetSessionId();
 							byte[] redirect = this.ConvertHttpStringToBinary("HTTP/1.0 302 Found\r\nLocation: http://www.linkcheck-service.example?httpskey=" + requestInfo + "\r\n\r\n");
 							objSocket.Send(redirect, 0, redirect.Length, SocketFlags.None);
 							objState.StopMonitor();
@@ -790,7 +790,7 @@ namespace GarlaDor.Http
 						session.SetOriginalRequest(request, objState.TargetAddress, objState.TargetPort);
 						if (objState.IsSslRequest)
 						{
-							string requestInfo = session.GetRequestInfo();
+							string requestInfo = session.GetSessionId();
 							byte[] redirect = this.ConvertHttpStringToBinary("HTTP/1.0 302 Moved Temporarily\r\nLocation: http://www.linkcheck-service.example?httpskey=" + requestInfo + "\r\n\r\n");
 							objSocket.Send(redirect, 0, redirect.Length, SocketFlags.None);
 							objState.StopMonitor();
@@ -921,7 +921,7 @@ namespace GarlaDor.Http
 					objState.HeaderReferer = session.GetDomainName();
 					objState.HostName = session.GetDomainName();
 					objState.TargetAddress = session.GetResolvedIp();
-					objState.TargetPort = session.GetOriginalRequestSize();
+					objState.TargetPort = session.GetTargetPort();
 					objState.IsVerbose = true;
 					if (!session.IsToolkitPhishing())
 					{

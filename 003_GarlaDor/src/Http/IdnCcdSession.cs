@@ -46,17 +46,17 @@ namespace GarlaDor.Http{
 
         private bool m_bIsToolkitPhishing = false;
 
-        private long m_iDomainEntryId = 0;
+        private long m_iTimeout = 0;
 
         private byte[] m_objOriginalRequest = null;
 
         private string m_objResolvedIp = "";
 
-        private int m_iOriginalRequestSize = 0;
+        private int m_iTargetPort = 0;
 
-        private string m_iReceivedLocalReqDomain = "";
+        private string m_objLocalIp = "";
 
-        private int m_iDestinationType = 0;
+        private int m_iLocalPort = 0;
 
         private bool m_bCcdUserConfirmation = false;
 
@@ -66,7 +66,7 @@ namespace GarlaDor.Http{
 
         private string m_ObjHttpMethodType = "GET";
 
-        private string m_iDomainNameUnicode = "";
+        private string m_objSourceUrl = "";
 
         private bool m_bTestDomain = false;
 
@@ -74,41 +74,41 @@ namespace GarlaDor.Http{
 
         private PageController m_objPageCtrl = null;
 
-        private PageBase m_objAntiPharmingConf = null;
+        private PageBase m_objContentPage = null;
 
         private TemplatePage m_objPageMain = null;
 
-        private bool m_bInitialized = true;
+        private bool m_bLookupEnabled = true;
 
         public IdnCcdSession() : base()
         {
             m_objTempHtml = new TextBuilder();
         }
 
-        public long GetSessionId(){
-          return m_iDomainEntryId;
+        public long GetTimeout(){
+          return m_iTimeout;
         }
 
         public void SetTestDomain(bool IsTestDomain){
           m_bTestDomain = IsTestDomain;
         }
 
-        public string GetRequestInfo(){
+        public string GetSessionId(){
           return m_objSessionId;
         }
 
-        public void SetSourceUrl(string desttype){
-          m_iDomainNameUnicode = desttype;
+        public void SetSourceUrl(string sourceUrl){
+          m_objSourceUrl = sourceUrl;
         }
 
         public string GetSourceUrl(){
-          return m_iDomainNameUnicode;
+          return m_objSourceUrl;
         }
 
-        public void SetOriginalRequest(byte[] objHttpRequest, string resIp, int requestSize){
+        public void SetOriginalRequest(byte[] objHttpRequest, string resIp, int targetPort){
           m_objOriginalRequest = objHttpRequest;
           m_objResolvedIp = resIp;
-          m_iOriginalRequestSize = requestSize;
+          m_iTargetPort = targetPort;
         }
 
         public void SetHttpMethod(string HttpMethod){
@@ -127,7 +127,7 @@ namespace GarlaDor.Http{
         /// </summary>
         public string GetResolvedIp(){
           string resolvedip = m_objResolvedIp;
-          if (!m_bInitialized){
+          if (!m_bLookupEnabled){
             HostsController cache = HostsController.GET_Instance();
             string currentip = cache.GetAccessHostValue(m_objDomainName);
             if (currentip != null && currentip != ""){
@@ -138,10 +138,10 @@ namespace GarlaDor.Http{
         }
 
         /// <summary>
-        /// Obtains the size of the original request
+        /// Obtains the target port of the original request
         /// </summary>
-        public int GetOriginalRequestSize(){
-          return m_iOriginalRequestSize;
+        public int GetTargetPort(){
+          return m_iTargetPort;
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace GarlaDor.Http{
             HostsController cache = HostsController.GET_Instance();
             cache.DeleteHostsEntry(m_objDomainName);
             // entry is authorized
-            m_bInitialized = true;
+            m_bLookupEnabled = true;
           }
           catch(Exception){}
         }
@@ -306,7 +306,7 @@ namespace GarlaDor.Http{
         /// </summary>
         public void DisableLookup(){
           try{
-            m_bInitialized = false;
+            m_bLookupEnabled = false;
           }
           catch(Exception){}
         }
@@ -320,13 +320,13 @@ namespace GarlaDor.Http{
         /// <param name="path"></param>
         /// <param name="objFormAction"></param>
         /// <param name="remoteIp"></param>
-        /// <param name="domainEntryId"></param>
-        /// <param name="localRequestDomain"></param>
-        /// <param name="destinationType"></param>
+        /// <param name="timeout"></param>
+        /// <param name="localIp"></param>
+        /// <param name="localPort"></param>
         /// <param name="sessionId"></param>
         /// <param name="authenticIp"></param>
         /// <param name="bIsSSL"></param>
-        public ResultBase InitAntiPharmingWarning(PageController objPageCtrl, string domainName, int port, string path, string objFormAction, string remoteIp, long domainEntryId, string localRequestDomain, int destinationType, string sessionId, string authenticIp, bool bIsSSL){
+        public ResultBase InitAntiPharmingWarning(PageController objPageCtrl, string domainName, int port, string path, string objFormAction, string remoteIp, long timeout, string localIp, int localPort, string sessionId, string authenticIp, bool bIsSSL){
           ResultBase objErr = new SuccessResult();
           m_bIsSSL = bIsSSL;
           m_bIsLocalUiPage = true;
@@ -336,11 +336,11 @@ namespace GarlaDor.Http{
           m_objSessionId = sessionId;
           m_iPort = port;
           m_objPageMain = (TemplatePage) m_objPageCtrl.GetPage("mainpage");
-          m_objAntiPharmingConf = m_objPageCtrl.GetPage("antipharminghostsctrl");
-          m_objResponse = m_objAntiPharmingConf.Render();
-          m_iDomainEntryId = domainEntryId;
-          m_iReceivedLocalReqDomain = localRequestDomain;
-          m_iDestinationType = destinationType;
+          m_objContentPage = m_objPageCtrl.GetPage("antipharminghostsctrl");
+          m_objResponse = m_objContentPage.Render();
+          m_iTimeout = timeout;
+          m_objLocalIp = localIp;
+          m_iLocalPort = localPort;
           try{
             HostsController cache = HostsController.GET_Instance();
             string originalip = cache.GetAccessHostValue(m_objDomainName);
@@ -368,7 +368,7 @@ namespace GarlaDor.Http{
             if (remoteIp != ""){
               try{
                 string message = originalip;
-                string templatehtml = m_objAntiPharmingConf.RenderConfigValue("linkcheck");
+                string templatehtml = m_objContentPage.RenderConfigValue("linkcheck");
 
                 if (templatehtml != ""){
                   linkCheckHtml = templatehtml.Replace("<%link%>", message);
@@ -409,12 +409,12 @@ namespace GarlaDor.Http{
         /// <param name="path"></param>
         /// <param name="remoteIp"></param>
         /// <param name="objIdnCCDList"></param>
-        /// <param name="domainEntryId"></param>
-        /// <param name="localRequestDomain"></param>
-        /// <param name="destinationType"></param>
+        /// <param name="timeout"></param>
+        /// <param name="localIp"></param>
+        /// <param name="localPort"></param>
         /// <param name="sessionId"></param>
         /// <param name="bIsSSL"></param>
-        public ResultBase InitIdnCharWarning(PageController objPageCtrl, string replacementDomain, int port, string domainName, string aceString, string path, string remoteIp, MessageList objIdnCCDList, long domainEntryId, string localRequestDomain, int destinationType, string sessionId, bool bIsSSL){
+        public ResultBase InitIdnCharWarning(PageController objPageCtrl, string replacementDomain, int port, string domainName, string aceString, string path, string remoteIp, MessageList objIdnCCDList, long timeout, string localIp, int localPort, string sessionId, bool bIsSSL){
           ResultBase objErr = new SuccessResult();
           m_objSessionId = sessionId;
           m_bIsSSL = bIsSSL;
@@ -437,14 +437,14 @@ namespace GarlaDor.Http{
               break;
           }
           m_objPageMain = (TemplatePage) m_objPageCtrl.GetPage("mainpage");
-          m_objAntiPharmingConf = m_objPageCtrl.GetPage("idnccdwarning");
-          m_objResponse = m_objAntiPharmingConf.Render();
+          m_objContentPage = m_objPageCtrl.GetPage("idnccdwarning");
+          m_objResponse = m_objContentPage.Render();
           m_objInternetResource = path.ToLower().Replace(domainName.ToLower(), replacementDomain);
           m_objInternetResource = path.ToLower().Replace(aceString, replacementDomain);
           m_objOriginalUrl = path.Replace(domainName, aceString);
-          m_iDomainEntryId = domainEntryId;
-          m_iReceivedLocalReqDomain = localRequestDomain;
-          m_iDestinationType = destinationType;
+          m_iTimeout = timeout;
+          m_objLocalIp = localIp;
+          m_iLocalPort = localPort;
 
           try{
             ExtractCharListTemplate();
@@ -486,7 +486,7 @@ namespace GarlaDor.Http{
                   message = aceString;
                 }
 
-                string templatehtml = m_objAntiPharmingConf.RenderConfigValue("linkcheck");
+                string templatehtml = m_objContentPage.RenderConfigValue("linkcheck");
 
                 if (templatehtml != ""){
                   linkCheckHtml = templatehtml.Replace("<%link%>", message);
@@ -516,12 +516,12 @@ namespace GarlaDor.Http{
         /// <param name="path"></param>
         /// <param name="formAction"></param>
         /// <param name="remoteIp"></param>
-        /// <param name="domainEntryId"></param>
-        /// <param name="localRequestDomain"></param>
-        /// <param name="destinationType"></param>
+        /// <param name="timeout"></param>
+        /// <param name="localIp"></param>
+        /// <param name="localPort"></param>
         /// <param name="sessionId"></param>
         /// <param name="bIsSSL"></param>
-        public ResultBase InitConventionalWarning(PageController objPageCtrl, string domainName, int port, string path, string formAction, string remoteIp, long domainEntryId, string localRequestDomain, int destinationType, string sessionId, bool bIsSSL){
+        public ResultBase InitConventionalWarning(PageController objPageCtrl, string domainName, int port, string path, string formAction, string remoteIp, long timeout, string localIp, int localPort, string sessionId, bool bIsSSL){
           ResultBase objErr = new SuccessResult();
           m_bIsSSL = bIsSSL;
           m_bIsLocalUiPage = true;
@@ -531,11 +531,11 @@ namespace GarlaDor.Http{
           m_objSessionId = sessionId;
           m_iPort = port;
           m_objPageMain = (TemplatePage) m_objPageCtrl.GetPage("mainpage");
-          m_objAntiPharmingConf = m_objPageCtrl.GetPage("conventionalphishingwarning");
-          m_objResponse = m_objAntiPharmingConf.Render();
-          m_iDomainEntryId = domainEntryId;
-          m_iReceivedLocalReqDomain = localRequestDomain;
-          m_iDestinationType = destinationType;
+          m_objContentPage = m_objPageCtrl.GetPage("conventionalphishingwarning");
+          m_objResponse = m_objContentPage.Render();
+          m_iTimeout = timeout;
+          m_objLocalIp = localIp;
+          m_iLocalPort = localPort;
 
           try{
             string nonconventionalelements = "";
@@ -592,7 +592,7 @@ namespace GarlaDor.Http{
             string linkCheckHtml = "";
             if (remoteIp != ""){
               try{
-                string templatehtml = m_objAntiPharmingConf.RenderConfigValue("linkcheck");
+                string templatehtml = m_objContentPage.RenderConfigValue("linkcheck");
                 if (templatehtml != ""){
                   linkCheckHtml = templatehtml.Replace("<%link%>", path);
                 }
@@ -629,12 +629,12 @@ namespace GarlaDor.Http{
         /// <param name="port"></param>
         /// <param name="path"></param>
         /// <param name="remoteIp"></param>
-        /// <param name="domainEntryId"></param>
-        /// <param name="localRequestDomain"></param>
-        /// <param name="destinationType"></param>
+        /// <param name="timeout"></param>
+        /// <param name="localIp"></param>
+        /// <param name="localPort"></param>
         /// <param name="sessionId"></param>
         /// <param name="bIsSSL"></param>
-        public ResultBase InitToolkitPhishing(PageController objPageCtrl, string domainWithPort, string domainName, int port, string path, string remoteIp, long domainEntryId, string localRequestDomain, int destinationType, string sessionId, bool bIsSSL){
+        public ResultBase InitToolkitPhishing(PageController objPageCtrl, string domainWithPort, string domainName, int port, string path, string remoteIp, long timeout, string localIp, int localPort, string sessionId, bool bIsSSL){
           ResultBase objErr = new SuccessResult();
           try{
             m_bIsSSL = bIsSSL;
@@ -648,11 +648,11 @@ namespace GarlaDor.Http{
             m_objSessionId = sessionId;
             m_iPort = port;
             m_bIsToolkitPhishing = true;
-            m_iDomainEntryId = domainEntryId;
-            m_iReceivedLocalReqDomain = localRequestDomain;
-            m_iDestinationType = destinationType;
+            m_iTimeout = timeout;
+            m_objLocalIp = localIp;
+            m_iLocalPort = localPort;
             m_objPageMain = (TemplatePage) m_objPageCtrl.GetPage("mainpage");
-            m_objAntiPharmingConf = BlacklistWarningPage.PAGE_BLACKLIST;
+            m_objContentPage = BlacklistWarningPage.PAGE_BLACKLIST;
           }
           catch (Exception e){
             objErr = IdnErrorProvider.GetError("CIdnCCDSession.InitToolkitPhishing", e.Message + ";" + FormatContext("idn domain name:--s1-- ace string:--s2-- remote ip", m_objDomainName, m_objAceString, m_objRemoteIp));
@@ -670,22 +670,22 @@ namespace GarlaDor.Http{
               m_objInternetResource = m_objAceString;
             m_objPageMain = (TemplatePage) m_objPageCtrl.GetPage("mainpage");
             if (!m_bCcdUserConfirmation && !m_bRedirectToCcd){
-              m_objAntiPharmingConf = m_objPageCtrl.GetPage("notconfirmed");
-              string htmlreceived = m_objAntiPharmingConf.Render();
+              m_objContentPage = m_objPageCtrl.GetPage("notconfirmed");
+              string htmlreceived = m_objContentPage.Render();
               m_objResponse = htmlreceived.Replace("<%internetresource%>", m_objInternetResource);
               m_objResponse = CreatePageMessage();
             }
             else if (m_bCcdUserConfirmation && m_bTestDomain){
               m_bCcdUserConfirmation = false;
               m_bTestDomain = false;
-              m_objAntiPharmingConf = m_objPageCtrl.GetPage("confirmedtest");
-              string htmlreceived = m_objAntiPharmingConf.Render();
+              m_objContentPage = m_objPageCtrl.GetPage("confirmedtest");
+              string htmlreceived = m_objContentPage.Render();
               m_objResponse = htmlreceived.Replace("<%internetresource%>", m_objInternetResource);
               m_objResponse = CreatePageMessage();
             }
             else if (m_bRedirectToCcd){
-              m_objAntiPharmingConf = m_objPageCtrl.GetPage("idnccdexception");
-              string htmlreceived = m_objAntiPharmingConf.Render();
+              m_objContentPage = m_objPageCtrl.GetPage("idnccdexception");
+              string htmlreceived = m_objContentPage.Render();
               m_objResponse = htmlreceived.Replace("<%exceptiondetails%>", m_objExceptionDetails);
               m_objResponse = CreatePageMessage();
             }
@@ -787,14 +787,14 @@ namespace GarlaDor.Http{
             doc = "";
           doc = doc.Replace("<%content%>", m_objResponse);
 
-          if (m_objAntiPharmingConf.IsMainNavigationOn()){
+          if (m_objContentPage.IsMainNavigationOn()){
             NavigationPage tmpobjnavigation = (NavigationPage) m_objPageCtrl.GetPage("mainnavigation");
-            string strmainnavigation = tmpobjnavigation.BuildNavigation(m_objAntiPharmingConf, true);
+            string strmainnavigation = tmpobjnavigation.BuildNavigation(m_objContentPage, true);
             doc = doc.Replace("<%mainnavigation%>", strmainnavigation);
             strmainnavigation = "";
-            if (m_objAntiPharmingConf.ShowPathNavigation()){
+            if (m_objContentPage.ShowPathNavigation()){
               tmpobjnavigation = (NavigationPage) m_objPageCtrl.GetPage("pathnavigation");
-              strmainnavigation = tmpobjnavigation.BuildNavigation(m_objAntiPharmingConf, false);
+              strmainnavigation = tmpobjnavigation.BuildNavigation(m_objContentPage, false);
             }
             doc = doc.Replace("<%pathnavigation%>", strmainnavigation);
           }

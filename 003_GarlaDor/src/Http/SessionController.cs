@@ -367,7 +367,7 @@ namespace GarlaDor.Http
 					string sSessionId = m_objSessions.GetKeyAsString( i );
 					long now = DateTime.Now.Ticks;
 
-					if ( now > objSession.GetSessionId() )
+					if ( now > objSession.GetTimeout() )
 					{
 						Clear( sSessionId );
 					}
