@@ -92,7 +92,7 @@ namespace GarlaDor.Http
 				catch (Exception)
 				{
 				}
-				if (objState.IsBlacklistCheckDone())
+				if (objState.IsRequestBlacklisted())
 				{
 					if (objState.IsSslRequest)
 					{
@@ -119,7 +119,7 @@ namespace GarlaDor.Http
 				}
 				else
 				{
-					if (objState.ErrorCountLow <= 0 || objState.PacketCountLow <= 0)
+					if (objState.ClientReceivedLow <= 0 || objState.ClientSentLow <= 0)
 					{
 						string currentRequestLine = this.GetRequestLine(objState, request);
 						if (objState.IsSslRequest)
@@ -209,14 +209,14 @@ namespace GarlaDor.Http
 						request = combined;
 					}
 					length = request.Length;
-					state.AddErrors(length);
+					state.AddClientReceived(length);
 					byte[] requestData = request;
 					if (length > 0)
 					{
 						string targetAddress = this.ParseRequest(state, requestData);
-						if (state.IsCompressed)
+						if (state.HasHttpsBlacklistKey)
 						{
-							int keyIndex = state.AuthUser.IndexOf("httpsblacklistkey");
+							int keyIndex = state.LowerRequestText.IndexOf("httpsblacklistkey");
 							if (keyIndex > 0)
 							{
 								string requestText = this.ConvertBinaryToHttpString(requestData);
@@ -238,9 +238,9 @@ namespace GarlaDor.Http
 						}
 						else
 						{
-							if (state.IsChunked)
+							if (state.HasHttpsErrorKey)
 							{
-								int keyIndex = state.AuthUser.IndexOf("httpserrorkey");
+								int keyIndex = state.LowerRequestText.IndexOf("httpserrorkey");
 								if (keyIndex > 0)
 								{
 									string requestText = this.ConvertBinaryToHttpString(requestData);
@@ -268,25 +268,25 @@ namespace GarlaDor.Http
 							{
 								if (targetAddress.Equals(state.TargetAddress))
 								{
-									state.IsKeepAliveEnabled = false;
+									state.IsNewTarget = false;
 								}
 								else
 								{
-									state.IsKeepAliveEnabled = true;
+									state.IsNewTarget = true;
 								}
 								state.TargetAddress = targetAddress;
-								if (state.TargetPort == state.ConnectionId && targetAddress.Equals(state.ResolverName))
+								if (state.TargetPort == state.LocalPort && targetAddress.Equals(state.LocalAddress))
 								{
-									state.IsCancelled = ((!state.IsHeaderParsed) ? true : false);
+									state.IsMaintenanceRequest = ((!state.IsIdnHost) ? true : false);
 								}
-								if (targetAddress.Length > 0 || state.IsReadComplete || state.IsCancelled || (state.IsClientShutdown && state.IsSslRequest) || state.IsBusy)
+								if (targetAddress.Length > 0 || state.IsServiceRequest || state.IsMaintenanceRequest || (state.IsHttpsProxyEnabled && state.IsSslRequest) || state.IsHttpProxyEnabled)
 								{
 									if (this.traceLevel > 0)
 									{
 										this.requestLine = this.GetRequestLine(state, requestData);
-										state.ProxyName = this.requestLine;
+										state.RequestLine = this.requestLine;
 									}
-									if (state.IsReadComplete)
+									if (state.IsServiceRequest)
 									{
 										this.ProcessConfirmationRequest(clientSocket, requestData, state);
 									}
@@ -298,7 +298,7 @@ namespace GarlaDor.Http
 										}
 										else
 										{
-											if (state.IsCancelled)
+											if (state.IsMaintenanceRequest)
 											{
 												this.ProcessMaintenanceRequest(clientSocket, requestData, state);
 											}
@@ -310,14 +310,14 @@ namespace GarlaDor.Http
 												}
 												else
 												{
-													if (state.RetryCount > 0 && state.RetryCount <= state.LastErrorCode)
+													if (state.UrlFormatLevel > 0 && state.UrlFormatLevel <= state.ConventionalPhishingWarningLevel)
 													{
 														state.BeginBlacklistCheck(requestData);
 														this.ProcessHostCollisionRequest(clientSocket, requestData, state);
 													}
 													else
 													{
-														if (state.IsHeaderParsed)
+														if (state.IsIdnHost)
 														{
 															state.BeginBlacklistCheck(requestData);
 															this.ProcessIdnCollisionRequest(clientSocket, requestData, state);
@@ -326,11 +326,11 @@ namespace GarlaDor.Http
 														{
 															if (state.IsSslRequest)
 															{
-																if (state.IsKeepAliveEnabled || state.ServerSocket == null || !state.ServerSocket.Connected)
+																if (state.IsNewTarget || state.ServerSocket == null || !state.ServerSocket.Connected)
 																{
 																	state.BeginBlacklistCheck(requestData);
 																}
-																if (state.IsClientShutdown)
+																if (state.IsHttpsProxyEnabled)
 																{
 																	this.ProcessHttpsProxyRequest(clientSocket, requestData, state);
 																}
@@ -341,11 +341,11 @@ namespace GarlaDor.Http
 															}
 															else
 															{
-																if (state.IsKeepAliveEnabled || state.ServerSocket == null || !state.ServerSocket.Connected)
+																if (state.IsNewTarget || state.ServerSocket == null || !state.ServerSocket.Connected)
 																{
 																	state.BeginBlacklistCheck(requestData);
 																}
-																if (state.IsBusy)
+																if (state.IsHttpProxyEnabled)
 																{
 																	this.ProcessProxyRequest(clientSocket, requestData, state);
 																}
@@ -382,7 +382,7 @@ namespace GarlaDor.Http
 			bool result = true;
 			ProxySession session = null;
 			string objUrl = this.GetRequestUrl(objState, request);
-			if (this.maintenanceController != null && (session = this.maintenanceController.ProcessRequest(request, objUrl, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.ResolverName, objState.ConnectionId)) != null)
+			if (this.maintenanceController != null && (session = this.maintenanceController.ProcessRequest(request, objUrl, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.LocalAddress, objState.LocalPort)) != null)
 			{
 				byte[] response = session.GetCurrentMessage();
 				objSocket.BeginSend(response, 0, response.Length, SocketFlags.None, new AsyncCallback(this.OnClientSendCompletedAndClose), objState);
@@ -430,7 +430,7 @@ namespace GarlaDor.Http
 			bool isBlacklisted = false;
 			if (objState.IsVerbose)
 			{
-				bool checkDone = objState.IsBlacklistCheckDone();
+				bool checkDone = objState.IsRequestBlacklisted();
 				if (checkDone)
 				{
 					isBlacklisted = true;
@@ -444,14 +444,14 @@ namespace GarlaDor.Http
 			}
 			else
 			{
-				if (objState.IsKeepAliveEnabled || objState.ServerSocket == null || !objState.ServerSocket.Connected)
+				if (objState.IsNewTarget || objState.ServerSocket == null || !objState.ServerSocket.Connected)
 				{
 					connected = objState.ConnectServerByAddress(this.m_objParentWorkflowContext);
 				}
 				if (connected)
 				{
 					serverSocket = objState.ServerSocket;
-					objState.AuthUser = string.Empty;
+					objState.LowerRequestText = string.Empty;
 					objState.IsSessionNew = false;
 					serverSocket.BeginSend(request, 0, request.Length, SocketFlags.None, new AsyncCallback(this.OnServerSendCompleted), objState);
 				}
@@ -469,7 +469,7 @@ namespace GarlaDor.Http
 			connected = objState.ConnectServerByAddress(this.m_objParentWorkflowContext);
 			if (connected)
 			{
-				bool checkDone = objState.IsBlacklistCheckDone();
+				bool checkDone = objState.IsRequestBlacklisted();
 				if (checkDone)
 				{
 					byte[] blacklistData = this.ConvertHttpStringToBinary(string.Concat(new object[]
@@ -509,7 +509,7 @@ namespace GarlaDor.Http
 			connected = objState.ConnectSecondaryServer(this.m_objParentWorkflowContext);
 			if (connected)
 			{
-				bool checkDone = objState.IsBlacklistCheckDone();
+				bool checkDone = objState.IsRequestBlacklisted();
 				if (checkDone)
 				{
 					byte[] hostData = this.ConvertHttpStringToBinary(objState.HostName + ";" + objState.RequestedUrl + ";" + objState.TargetAddress + ";" + objState.TargetPort);
@@ -538,26 +538,26 @@ namespace GarlaDor.Http
 			string requestText = this.ConvertBinaryToUnicodeString(request);
 			string requestUrl = this.GetRequestUrl(objState, request).ToLower();
 			string replacedUrl = requestUrl;
-			if (objState.IsHeaderParsed)
+			if (objState.IsIdnHost)
 			{
-				requestText = requestText.Replace(objState.HeaderUserAgent, objState.HeaderCookie);
+				requestText = requestText.Replace(objState.UnicodeHost, objState.AceHost);
 				request = this.ConvertUnicodeStringToBinary(requestText);
 				requestText = this.ConvertBinaryToHttpString(request);
-				requestText = requestText.Replace(objState.HeaderReferer, objState.HeaderCookie);
-				requestText = requestText.Replace(objState.HeaderReferer.ToLower(), objState.HeaderCookie);
-				requestText = requestText.Replace(objState.HeaderUserAgent, objState.HeaderCookie);
-				objState.AuthUser = requestText.ToLower();
-				requestUrl = requestUrl.Replace(objState.HostName, objState.HeaderUserAgent);
-				requestUrl = requestUrl.Replace(objState.HeaderCookie, objState.HeaderUserAgent);
-				replacedUrl = requestUrl.Replace(objState.HeaderUserAgent, objState.HeaderCookie);
-				objState.HostName = objState.HeaderCookie;
+				requestText = requestText.Replace(objState.DomainName, objState.AceHost);
+				requestText = requestText.Replace(objState.DomainName.ToLower(), objState.AceHost);
+				requestText = requestText.Replace(objState.UnicodeHost, objState.AceHost);
+				objState.LowerRequestText = requestText.ToLower();
+				requestUrl = requestUrl.Replace(objState.HostName, objState.UnicodeHost);
+				requestUrl = requestUrl.Replace(objState.AceHost, objState.UnicodeHost);
+				replacedUrl = requestUrl.Replace(objState.UnicodeHost, objState.AceHost);
+				objState.HostName = objState.AceHost;
 			}
 			IdnCcdSession session = null;
-			if (this.collisionController != null && (session = this.collisionController.DetectPortCollision(objState.HostName, objState.TargetPort, objState.HeaderUserAgent, requestUrl, replacedUrl, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.ResolverName, objState.ConnectionId, objState.TargetAddress, objState.IsSslRequest)) != null)
+			if (this.collisionController != null && (session = this.collisionController.DetectPortCollision(objState.HostName, objState.TargetPort, objState.UnicodeHost, requestUrl, replacedUrl, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.LocalAddress, objState.LocalPort, objState.TargetAddress, objState.IsSslRequest)) != null)
 			{
 				if (!session.IsResponseBuilt())
 				{
-					bool checkDone = objState.IsBlacklistCheckDone();
+					bool checkDone = objState.IsRequestBlacklisted();
 					if (checkDone)
 					{
 						objSocket.Send(objState.m_arrBlacklistContent, 0, objState.m_arrBlacklistContent.Length, SocketFlags.None);
@@ -592,7 +592,7 @@ namespace GarlaDor.Http
 					objState.TargetAddress = session.GetResolvedIp();
 					if (objState.IsSslRequest)
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessHttpsProxyRequest(objSocket, request, objState);
 						}
@@ -603,7 +603,7 @@ namespace GarlaDor.Http
 					}
 					else
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessProxyRequest(objSocket, request, objState);
 						}
@@ -621,7 +621,7 @@ namespace GarlaDor.Http
 					request = this.ConvertHttpStringToBinary(requestText);
 					if (objState.IsSslRequest)
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessHttpsProxyRequest(objSocket, request, objState);
 						}
@@ -632,7 +632,7 @@ namespace GarlaDor.Http
 					}
 					else
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessProxyRequest(objSocket, request, objState);
 						}
@@ -653,26 +653,26 @@ namespace GarlaDor.Http
 			string requestText = this.ConvertBinaryToUnicodeString(request);
 			string requestUrl = this.GetRequestUrl(objState, request).ToLower();
 			string replacedUrl = requestUrl;
-			if (objState.IsHeaderParsed)
+			if (objState.IsIdnHost)
 			{
-				requestText = requestText.Replace(objState.HeaderUserAgent, objState.HeaderCookie);
+				requestText = requestText.Replace(objState.UnicodeHost, objState.AceHost);
 				request = this.ConvertUnicodeStringToBinary(requestText);
 				requestText = this.ConvertBinaryToHttpString(request);
-				requestText = requestText.Replace(objState.HeaderReferer, objState.HeaderCookie);
-				requestText = requestText.Replace(objState.HeaderReferer.ToLower(), objState.HeaderCookie);
-				requestText = requestText.Replace(objState.HeaderUserAgent, objState.HeaderCookie);
-				objState.AuthUser = requestText.ToLower();
-				requestUrl = requestUrl.Replace(objState.HostName, objState.HeaderUserAgent);
-				requestUrl = requestUrl.Replace(objState.HeaderCookie, objState.HeaderUserAgent);
-				replacedUrl = requestUrl.Replace(objState.HeaderUserAgent, objState.HeaderCookie);
-				objState.HostName = objState.HeaderCookie;
+				requestText = requestText.Replace(objState.DomainName, objState.AceHost);
+				requestText = requestText.Replace(objState.DomainName.ToLower(), objState.AceHost);
+				requestText = requestText.Replace(objState.UnicodeHost, objState.AceHost);
+				objState.LowerRequestText = requestText.ToLower();
+				requestUrl = requestUrl.Replace(objState.HostName, objState.UnicodeHost);
+				requestUrl = requestUrl.Replace(objState.AceHost, objState.UnicodeHost);
+				replacedUrl = requestUrl.Replace(objState.UnicodeHost, objState.AceHost);
+				objState.HostName = objState.AceHost;
 			}
 			IdnCcdSession session = null;
-			if (this.collisionController != null && (session = this.collisionController.DetectCollisionByHost(objState.HostName, objState.TargetPort, objState.HeaderUserAgent, requestUrl, replacedUrl, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.ResolverName, objState.ConnectionId, objState.IsSslRequest)) != null)
+			if (this.collisionController != null && (session = this.collisionController.DetectCollisionByHost(objState.HostName, objState.TargetPort, objState.UnicodeHost, requestUrl, replacedUrl, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.LocalAddress, objState.LocalPort, objState.IsSslRequest)) != null)
 			{
 				if (!session.IsResponseBuilt())
 				{
-					bool checkDone = objState.IsBlacklistCheckDone();
+					bool checkDone = objState.IsRequestBlacklisted();
 					if (checkDone)
 					{
 						objSocket.Send(objState.m_arrBlacklistContent, 0, objState.m_arrBlacklistContent.Length, SocketFlags.None);
@@ -706,7 +706,7 @@ namespace GarlaDor.Http
 					request = this.ConvertHttpStringToBinary(requestText);
 					if (objState.IsSslRequest)
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessHttpsProxyRequest(objSocket, request, objState);
 						}
@@ -717,7 +717,7 @@ namespace GarlaDor.Http
 					}
 					else
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessProxyRequest(objSocket, request, objState);
 						}
@@ -735,7 +735,7 @@ namespace GarlaDor.Http
 					request = this.ConvertHttpStringToBinary(requestText);
 					if (objState.IsSslRequest)
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessHttpsProxyRequest(objSocket, request, objState);
 						}
@@ -746,7 +746,7 @@ namespace GarlaDor.Http
 					}
 					else
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessProxyRequest(objSocket, request, objState);
 						}
@@ -765,20 +765,20 @@ namespace GarlaDor.Http
 			bool result = true;
 			objState.m_objCurrentBufferCl = new byte[0];
 			string requestText = this.ConvertBinaryToUnicodeString(request);
-			requestText = requestText.Replace(objState.HeaderUserAgent, objState.HeaderCookie);
+			requestText = requestText.Replace(objState.UnicodeHost, objState.AceHost);
 			request = this.ConvertUnicodeStringToBinary(requestText);
 			requestText = this.ConvertBinaryToHttpString(request);
-			requestText = requestText.Replace(objState.HeaderReferer, objState.HeaderCookie);
-			requestText = requestText.Replace(objState.HeaderReferer.ToLower(), objState.HeaderCookie);
-			requestText = requestText.Replace(objState.HeaderUserAgent, objState.HeaderCookie);
-			objState.AuthUser = requestText.ToLower();
+			requestText = requestText.Replace(objState.DomainName, objState.AceHost);
+			requestText = requestText.Replace(objState.DomainName.ToLower(), objState.AceHost);
+			requestText = requestText.Replace(objState.UnicodeHost, objState.AceHost);
+			objState.LowerRequestText = requestText.ToLower();
 			IdnCcdSession session = null;
 			string objOriginalServer = this.GetRequestUrl(objState, request);
-			if (this.collisionController != null && (session = this.collisionController.DetectIdnCollision(objState.HeaderReferer, objState.HeaderCookie, objState.HeaderUserAgent, objOriginalServer, objState.TargetPort, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.ResolverName, objState.ConnectionId, objState.IsSslRequest)) != null)
+			if (this.collisionController != null && (session = this.collisionController.DetectIdnCollision(objState.DomainName, objState.AceHost, objState.UnicodeHost, objOriginalServer, objState.TargetPort, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.LocalAddress, objState.LocalPort, objState.IsSslRequest)) != null)
 			{
 				if (!session.IsResponseBuilt())
 				{
-					bool checkDone = objState.IsBlacklistCheckDone();
+					bool checkDone = objState.IsRequestBlacklisted();
 					if (checkDone)
 					{
 						objSocket.Send(objState.m_arrBlacklistContent, 0, objState.m_arrBlacklistContent.Length, SocketFlags.None);
@@ -812,7 +812,7 @@ namespace GarlaDor.Http
 					request = this.ConvertHttpStringToBinary(requestText);
 					if (objState.IsSslRequest)
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessHttpsProxyRequest(objSocket, request, objState);
 						}
@@ -823,7 +823,7 @@ namespace GarlaDor.Http
 					}
 					else
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessProxyRequest(objSocket, request, objState);
 						}
@@ -841,7 +841,7 @@ namespace GarlaDor.Http
 					request = this.ConvertHttpStringToBinary(requestText);
 					if (objState.IsSslRequest)
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessHttpsProxyRequest(objSocket, request, objState);
 						}
@@ -852,7 +852,7 @@ namespace GarlaDor.Http
 					}
 					else
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessProxyRequest(objSocket, request, objState);
 						}
@@ -871,11 +871,11 @@ namespace GarlaDor.Http
 			bool result = true;
 			IdnCcdSession session = null;
 			string objAddressClient = ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString();
-			if (objAddressClient.Equals(objState.ResolverName))
+			if (objAddressClient.Equals(objState.LocalAddress))
 			{
 				objAddressClient = "local";
 			}
-			if (objState.IsRedirected)
+			if (objState.HasHttpsKey)
 			{
 				session = this.collisionController.ProcessConfirmation(request, objAddressClient);
 			}
@@ -915,10 +915,10 @@ namespace GarlaDor.Http
 						originalRequest = session.GetOriginalRequestData();
 					}
 					request = this.check4AuthorizationHeader(originalRequest, request);
-					objState.AuthUser = string.Empty;
-					objState.HeaderUserAgent = session.GetReplacementDomain();
-					objState.HeaderCookie = session.GetAceString();
-					objState.HeaderReferer = session.GetDomainName();
+					objState.LowerRequestText = string.Empty;
+					objState.UnicodeHost = session.GetReplacementDomain();
+					objState.AceHost = session.GetAceString();
+					objState.DomainName = session.GetDomainName();
 					objState.HostName = session.GetDomainName();
 					objState.TargetAddress = session.GetResolvedIp();
 					objState.TargetPort = session.GetTargetPort();
@@ -936,7 +936,7 @@ namespace GarlaDor.Http
 					}
 					else
 					{
-						if (objState.IsBusy)
+						if (objState.IsHttpProxyEnabled)
 						{
 							this.ProcessProxyRequest(objSocket, request, objState);
 						}
@@ -1031,7 +1031,7 @@ namespace GarlaDor.Http
 						{
 							if (state.TotalBytesOutLow == 0)
 							{
-								if (state.IsBlacklistCheckDone())
+								if (state.IsRequestBlacklisted())
 								{
 									state.ClientSocket.Send(state.m_arrBlacklistContent, 0, state.m_arrBlacklistContent.Length, SocketFlags.None);
 								}
@@ -1046,7 +1046,7 @@ namespace GarlaDor.Http
 							if (state.IsDraining && !state.IsPaused)
 							{
 								keepAlive = this.IsKeepAliveResponse(response);
-								if (keepAlive && state.IsResponseSent && !state.IsSslRequest)
+								if (keepAlive && state.IsKeepAliveRequest && !state.IsSslRequest)
 								{
 									state.BeginReceiveClient(new AsyncCallback(this.OnClientRequestReceived));
 								}
@@ -1075,7 +1075,7 @@ namespace GarlaDor.Http
 							if (length > 0 && !state.IsClosed)
 							{
 								Socket clientSocket = state.ClientSocket;
-								if (state.IsBlacklistCheckDone())
+								if (state.IsRequestBlacklisted())
 								{
 									clientSocket.Send(state.m_arrBlacklistContent, 0, state.m_arrBlacklistContent.Length, SocketFlags.None);
 									state.StopMonitor();
@@ -1230,7 +1230,7 @@ namespace GarlaDor.Http
 			if (length > 0)
 			{
 				Socket clientSocket = objState.ClientSocket;
-				if (objState.IsBlacklistCheckDone())
+				if (objState.IsRequestBlacklisted())
 				{
 					clientSocket.Send(objState.m_arrBlacklistContent, 0, objState.m_arrBlacklistContent.Length, SocketFlags.None);
 					objState.StopMonitor();
@@ -1293,8 +1293,8 @@ namespace GarlaDor.Http
 				int sent = clientSocket.EndSend(objAr);
 				if (sent > 0)
 				{
-					state.AddPackets(sent);
-					if (!state.IsResponseSent && !state.IsSslRequest)
+					state.AddClientSent(sent);
+					if (!state.IsKeepAliveRequest && !state.IsSslRequest)
 					{
 						state.BeginReceiveClient(new AsyncCallback(this.OnClientRequestReceived));
 					}
@@ -1315,7 +1315,7 @@ namespace GarlaDor.Http
 				int sent = clientSocket.EndSend(objAr);
 				if (sent > 0)
 				{
-					state.AddPackets(sent);
+					state.AddClientSent(sent);
 					state.StopMonitor();
 				}
 			}
@@ -1336,7 +1336,7 @@ namespace GarlaDor.Http
 				{
 					state.AddBytesIn(sent);
 					state.BeginReceiveServer(new AsyncCallback(this.OnServerResponseReceived));
-					if (state.IsResponseSent || !state.IsSslRequest)
+					if (state.IsKeepAliveRequest || !state.IsSslRequest)
 					{
 						state.BeginReceiveClient(new AsyncCallback(this.OnClientRequestReceived));
 					}
@@ -1468,7 +1468,7 @@ namespace GarlaDor.Http
 						}
 					}
 					length = state.m_objCurrentBufferCl.Length;
-					state.AddErrors(length);
+					state.AddClientReceived(length);
 					byte[] data = new byte[length];
 					if (length > 0)
 					{
@@ -1510,7 +1510,7 @@ namespace GarlaDor.Http
 				int sent = clientSocket.EndSend(objAr);
 				if (sent > 0)
 				{
-					state.AddPackets(sent);
+					state.AddClientSent(sent);
 					if (!state.IsClientReceiving)
 					{
 						state.IsClientReceiving = true;
@@ -1572,11 +1572,11 @@ namespace GarlaDor.Http
 				}
 				string headerName = "proxy-connection:";
 				string requestText = string.Empty;
-				if (objState.AuthUser.Length <= 0)
+				if (objState.LowerRequestText.Length <= 0)
 				{
-					objState.AuthUser = this.ConvertBinaryToHttpString(result).ToLower();
+					objState.LowerRequestText = this.ConvertBinaryToHttpString(result).ToLower();
 				}
-				requestText = objState.AuthUser;
+				requestText = objState.LowerRequestText;
 				int headerIndex = requestText.IndexOf(headerName);
 				if (headerIndex > 0 && headerIndex < headerEnd)
 				{
@@ -1590,7 +1590,7 @@ namespace GarlaDor.Http
 						Array.Copy(request, 0, result, 0, headerIndex);
 						Array.Copy(keepAliveHeader, 0, result, headerIndex, keepAliveHeader.Length);
 						Array.Copy(request, lineEnd, result, headerIndex + keepAliveHeader.Length, request.Length - lineEnd);
-						objState.IsResponseSent = true;
+						objState.IsKeepAliveRequest = true;
 					}
 					else
 					{
@@ -1600,7 +1600,7 @@ namespace GarlaDor.Http
 						Array.Copy(request, 0, result, 0, headerIndex);
 						Array.Copy(closeHeader, 0, result, headerIndex, closeHeader.Length);
 						Array.Copy(request, lineEnd, result, headerIndex + closeHeader.Length, request.Length - lineEnd);
-						objState.IsResponseSent = false;
+						objState.IsKeepAliveRequest = false;
 					}
 				}
 				else
@@ -1616,7 +1616,7 @@ namespace GarlaDor.Http
 					int insertIndex = headerIndex + 2;
 					Array.Copy(keepAliveHeader, 0, result, insertIndex, keepAliveHeader.Length);
 					Array.Copy(request, lineEnd, result, headerIndex + keepAliveHeader.Length + 2, request.Length - lineEnd);
-					objState.IsResponseSent = true;
+					objState.IsKeepAliveRequest = true;
 				}
 			}
 			return result;
@@ -1629,7 +1629,7 @@ namespace GarlaDor.Http
 			{
 				string headerName = "proxy-connection";
 				string requestText = string.Empty;
-				requestText = objState.AuthUser.ToLower();
+				requestText = objState.LowerRequestText.ToLower();
 				int headerIndex = requestText.IndexOf(headerName);
 				if (headerIndex > 0)
 				{
@@ -1688,11 +1688,11 @@ namespace GarlaDor.Http
 			if (request != null)
 			{
 				string requestText = string.Empty;
-				if (objState.AuthUser.Length <= 0)
+				if (objState.LowerRequestText.Length <= 0)
 				{
-					objState.AuthUser = this.ConvertBinaryToHttpString(result).ToLower();
+					objState.LowerRequestText = this.ConvertBinaryToHttpString(result).ToLower();
 				}
-				requestText = objState.AuthUser;
+				requestText = objState.LowerRequestText;
 				string scheme = "http://";
 				int schemeIndex = requestText.IndexOf(scheme);
 				if (schemeIndex > 0)
@@ -1743,7 +1743,7 @@ namespace GarlaDor.Http
 					try
 					{
 						attempts++;
-						IPEndPoint localEP = new IPEndPoint(IPAddress.Parse(objState.ResolverName), port);
+						IPEndPoint localEP = new IPEndPoint(IPAddress.Parse(objState.LocalAddress), port);
 						objSocket.Bind(localEP);
 						bound = true;
 					}
@@ -1780,11 +1780,11 @@ namespace GarlaDor.Http
 				if (request != null)
 				{
 					string requestText = string.Empty;
-					if (objState.AuthUser.Length <= 0)
+					if (objState.LowerRequestText.Length <= 0)
 					{
-						objState.AuthUser = this.ConvertBinaryToHttpString(request).ToLower();
+						objState.LowerRequestText = this.ConvertBinaryToHttpString(request).ToLower();
 					}
-					requestText = objState.AuthUser;
+					requestText = objState.LowerRequestText;
 					int methodIndex = requestText.IndexOf("get ");
 					if (methodIndex != 0)
 					{
@@ -1847,11 +1847,11 @@ namespace GarlaDor.Http
 				if (request != null)
 				{
 					string requestText = string.Empty;
-					if (objState.AuthUser.Length <= 0)
+					if (objState.LowerRequestText.Length <= 0)
 					{
-						objState.AuthUser = this.ConvertBinaryToHttpString(request).ToLower();
+						objState.LowerRequestText = this.ConvertBinaryToHttpString(request).ToLower();
 					}
-					requestText = objState.AuthUser;
+					requestText = objState.LowerRequestText;
 					int methodIndex = requestText.IndexOf("get ");
 					if (methodIndex < 0)
 					{
@@ -1888,14 +1888,14 @@ namespace GarlaDor.Http
 			string result = "";
 			try
 			{
-				objState.IsReadComplete = false;
-				objState.IsRedirected = false;
-				objState.IsCompressed = false;
-				objState.IsCancelled = false;
+				objState.IsServiceRequest = false;
+				objState.HasHttpsKey = false;
+				objState.HasHttpsBlacklistKey = false;
+				objState.IsMaintenanceRequest = false;
 				objState.IsAddressChanged = false;
 				objState.IsSslRequest = false;
-				objState.RetryCount = 0;
-				objState.RequestHeaderLength = 0;
+				objState.UrlFormatLevel = 0;
+				objState.RequestLineLength = 0;
 				objState.RequestCount = 0;
 				objState.PriorityLevel = 1;
 				objState.IsDnsLookupDone = false;
@@ -1906,28 +1906,28 @@ namespace GarlaDor.Http
 				bool isGet = false;
 				string requestText = string.Empty;
 				requestText = this.ConvertBinaryToHttpString(request);
-				objState.AuthUser = requestText.ToLower();
-				objState.RequestedUrl = objState.AuthUser;
+				objState.LowerRequestText = requestText.ToLower();
+				objState.RequestedUrl = objState.LowerRequestText;
 				int firstLineEnd = -1;
 				string host = "";
 				int port = 80;
 				int lineEnd = this.FindLineEnd(request, 0);
-				objState.RequestHeaderLength = lineEnd;
+				objState.RequestLineLength = lineEnd;
 				firstLineEnd = lineEnd;
 				string firstLine = "";
 				if (firstLineEnd > 0)
 				{
-					firstLine = objState.AuthUser.Substring(0, firstLineEnd).Trim();
+					firstLine = objState.LowerRequestText.Substring(0, firstLineEnd).Trim();
 				}
 				int methodIndex = firstLine.IndexOf("get ");
-				int serviceIndex = objState.AuthUser.IndexOf("linkcheck-service");
+				int serviceIndex = objState.LowerRequestText.IndexOf("linkcheck-service");
 				if (serviceIndex > 0)
 				{
 					bool isServiceRequest = true;
-					int refererIndex = objState.AuthUser.IndexOf("referer");
+					int refererIndex = objState.LowerRequestText.IndexOf("referer");
 					if (refererIndex > 0)
 					{
-						int refererEnd = objState.AuthUser.IndexOf("\r\n", refererIndex);
+						int refererEnd = objState.LowerRequestText.IndexOf("\r\n", refererIndex);
 						if (refererIndex < serviceIndex && serviceIndex < refererEnd)
 						{
 							isServiceRequest = false;
@@ -1935,33 +1935,33 @@ namespace GarlaDor.Http
 					}
 					if (isServiceRequest)
 					{
-						objState.IsReadComplete = true;
-						int httpsKeyIndex = objState.AuthUser.IndexOf("httpskey");
+						objState.IsServiceRequest = true;
+						int httpsKeyIndex = objState.LowerRequestText.IndexOf("httpskey");
 						if (httpsKeyIndex > 0 && httpsKeyIndex < lineEnd)
 						{
-							objState.IsRedirected = true;
+							objState.HasHttpsKey = true;
 						}
 						else
 						{
-							int blacklistKeyIndex = objState.AuthUser.IndexOf("httpsblacklistkey");
+							int blacklistKeyIndex = objState.LowerRequestText.IndexOf("httpsblacklistkey");
 							if (blacklistKeyIndex > 0 && blacklistKeyIndex < lineEnd)
 							{
-								objState.IsReadComplete = true;
-								objState.IsCompressed = true;
+								objState.IsServiceRequest = true;
+								objState.HasHttpsBlacklistKey = true;
 							}
 							else
 							{
-								int errorKeyIndex = objState.AuthUser.IndexOf("httpserrorkey");
+								int errorKeyIndex = objState.LowerRequestText.IndexOf("httpserrorkey");
 								if (errorKeyIndex > 0 && errorKeyIndex < lineEnd)
 								{
-									objState.IsReadComplete = true;
-									objState.IsChunked = true;
+									objState.IsServiceRequest = true;
+									objState.HasHttpsErrorKey = true;
 								}
 							}
 						}
 					}
 				}
-				if (!objState.IsReadComplete)
+				if (!objState.IsServiceRequest)
 				{
 					if (methodIndex == 0)
 					{
@@ -2053,11 +2053,11 @@ namespace GarlaDor.Http
 						host = this.GetHostWithoutPort(host);
 						if (host.StartsWith("/"))
 						{
-							int hostIndex = objState.AuthUser.IndexOf("host:");
-							if (hostIndex > 0 && hostIndex < objState.AuthUser.IndexOf("\r\n\r\n", hostIndex))
+							int hostIndex = objState.LowerRequestText.IndexOf("host:");
+							if (hostIndex > 0 && hostIndex < objState.LowerRequestText.IndexOf("\r\n\r\n", hostIndex))
 							{
-								int hostLineEnd = objState.AuthUser.IndexOf("\r\n", hostIndex);
-								host = objState.AuthUser.Substring(hostIndex, hostLineEnd - hostIndex);
+								int hostLineEnd = objState.LowerRequestText.IndexOf("\r\n", hostIndex);
+								host = objState.LowerRequestText.Substring(hostIndex, hostLineEnd - hostIndex);
 								host = host.TrimEnd(new char[]
 								{
 									'\r',
@@ -2070,14 +2070,14 @@ namespace GarlaDor.Http
 							}
 							else
 							{
-								host = objState.ResolverName;
-								port = objState.ConnectionId;
+								host = objState.LocalAddress;
+								port = objState.LocalPort;
 							}
 						}
 					}
 					if (host.Length > 0 && !host.Equals(objState.HostName))
 					{
-						objState.DefaultPort = objState.TargetPort;
+						objState.PreviousTargetPort = objState.TargetPort;
 						objState.TargetPort = port;
 						objState.HostName = host;
 						objState.DnsAnswer = null;
@@ -2088,24 +2088,24 @@ namespace GarlaDor.Http
 							{
 							case 80:
 							case 443:
-								objState.RetryCount = 4;
+								objState.UrlFormatLevel = 4;
 								if (requestText.IndexOf("?") > 0)
 								{
 									if (requestText.IndexOf("?") < firstLineEnd)
 									{
-										objState.RetryCount = 3;
+										objState.UrlFormatLevel = 3;
 									}
 								}
 								else
 								{
 									if (requestText.IndexOf("/.") > 0 && requestText.IndexOf("/.") < firstLineEnd)
 									{
-										objState.RetryCount = 3;
+										objState.UrlFormatLevel = 3;
 									}
 								}
 								break;
 							default:
-								objState.RetryCount = 1;
+								objState.UrlFormatLevel = 1;
 								break;
 							}
 						}
@@ -2118,7 +2118,7 @@ namespace GarlaDor.Http
 							case 443:
 								break;
 							default:
-								objState.RetryCount = 2;
+								objState.UrlFormatLevel = 2;
 								break;
 							}
 							TextBuilder hostBuilder = new TextBuilder();
@@ -2128,8 +2128,8 @@ namespace GarlaDor.Http
 							});
 							if (labels.Length == 1)
 							{
-								objState.IsBusy = false;
-								objState.IsClientShutdown = false;
+								objState.IsHttpProxyEnabled = false;
+								objState.IsHttpsProxyEnabled = false;
 								objState.LastLookupSucceeded = true;
 							}
 							IdnConverter converter = new IdnConverter();
@@ -2139,7 +2139,7 @@ namespace GarlaDor.Http
 								for (int i = 0; i < labels.Length; i++)
 								{
 									byte[] labelData = this.ConvertHttpStringToBinary(labels[i]);
-									objState.ParserState.Add((byte)i, labelData);
+									objState.HostLabels.Add((byte)i, labelData);
 									byte[] requestedLabel = converter.process_requested_lable(0u, labelData, (uint)labelData.Length);
 									convertedLabels = convertedLabels + this.ConvertBinaryToHttpString(requestedLabel) + ".";
 									byte[] aceLabel = converter.process_idn(requestedLabel);
@@ -2156,17 +2156,17 @@ namespace GarlaDor.Http
 								});
 								if (!aceHost.Equals(host))
 								{
-									objState.IsHeaderParsed = true;
+									objState.IsIdnHost = true;
 									objState.IsBodyReceived = true;
-									objState.HeaderCookie = aceHost;
-									objState.HeaderReferer = host;
-									objState.HeaderUserAgent = convertedLabels;
+									objState.AceHost = aceHost;
+									objState.DomainName = host;
+									objState.UnicodeHost = convertedLabels;
 									host = aceHost;
 								}
 							}
 							else
 							{
-								objState.IsHeaderParsed = true;
+								objState.IsIdnHost = true;
 								objState.IsBodyReceived = true;
 								for (int i = 0; i < labels.Length; i++)
 								{
@@ -2176,14 +2176,14 @@ namespace GarlaDor.Http
 										byte[] aceData = this.ConvertHttpStringToBinary(aceLabel);
 										convertedLabels = convertedLabels + labels[i] + ".";
 										byte[] unicodeLabel = converter.process_ace(aceData);
-										objState.ParserState.Add((byte)i, unicodeLabel);
+										objState.HostLabels.Add((byte)i, unicodeLabel);
 										hostBuilder.Append(Encoding.Unicode.GetString(unicodeLabel));
 										hostBuilder.Append(".");
 									}
 									else
 									{
 										byte[] labelData = this.ConvertHttpStringToBinary(labels[i]);
-										objState.ParserState.Add((byte)i, labelData);
+										objState.HostLabels.Add((byte)i, labelData);
 										convertedLabels = convertedLabels + labels[i] + ".";
 										hostBuilder.Append(labels[i]);
 										hostBuilder.Append(".");
@@ -2193,21 +2193,21 @@ namespace GarlaDor.Http
 								{
 									'.'
 								});
-								objState.HeaderCookie = host;
-								objState.HeaderReferer = host;
-								objState.HeaderUserAgent = unicodeHost;
+								objState.AceHost = host;
+								objState.DomainName = host;
+								objState.UnicodeHost = unicodeHost;
 							}
 							if (result.Length == 0)
 							{
 								int testIndex = -1;
-								if (objState.IsHeaderParsed)
+								if (objState.IsIdnHost)
 								{
 									testIndex = host.IndexOf("localcheck-");
 								}
 								if (testIndex >= 0)
 								{
-									result = objState.ResolverName;
-									objState.TargetPort = objState.ConnectionId;
+									result = objState.LocalAddress;
+									objState.TargetPort = objState.LocalPort;
 								}
 								else
 								{
@@ -2215,7 +2215,7 @@ namespace GarlaDor.Http
 									{
 										if (host.IndexOf("idnwebshield") > 0)
 										{
-											objState.IsCancelled = true;
+											objState.IsMaintenanceRequest = true;
 										}
 										else
 										{
@@ -2276,7 +2276,7 @@ namespace GarlaDor.Http
 				}
 				else
 				{
-					if ((!objState.IsSslRequest && objState.IsBusy) || (objState.IsSslRequest && objState.IsClientShutdown))
+					if ((!objState.IsSslRequest && objState.IsHttpProxyEnabled) || (objState.IsSslRequest && objState.IsHttpsProxyEnabled))
 					{
 						result = "";
 					}
@@ -2306,7 +2306,7 @@ namespace GarlaDor.Http
 			string result = "";
 			try
 			{
-				if ((!objState.IsSslRequest && objState.IsBusy) || (objState.IsSslRequest && objState.IsClientShutdown))
+				if ((!objState.IsSslRequest && objState.IsHttpProxyEnabled) || (objState.IsSslRequest && objState.IsHttpsProxyEnabled))
 				{
 					result = "";
 				}
@@ -2557,9 +2557,9 @@ namespace GarlaDor.Http
 					builder.Append(" SERVER SEND: ");
 					builder.Append(objState.TotalBytesInLow.ToString());
 					builder.Append(" CLIENT RECEIVED: ");
-					builder.Append(objState.ErrorCountLow.ToString());
+					builder.Append(objState.ClientReceivedLow.ToString());
 					builder.Append(" CLIENT SEND: ");
-					builder.Append(objState.PacketCountLow.ToString());
+					builder.Append(objState.ClientSentLow.ToString());
 					text = builder.ToString();
 				}
 			}
@@ -3051,11 +3051,11 @@ namespace GarlaDor.Http
 				if (request != null)
 				{
 					string requestText = string.Empty;
-					if (objState.AuthUser.Length <= 0)
+					if (objState.LowerRequestText.Length <= 0)
 					{
-						objState.AuthUser = this.ConvertBinaryToHttpString(request).ToLower();
+						objState.LowerRequestText = this.ConvertBinaryToHttpString(request).ToLower();
 					}
-					requestText = objState.AuthUser;
+					requestText = objState.LowerRequestText;
 					int contentLengthIndex = requestText.IndexOf("content-length");
 					int postIndex = requestText.IndexOf("post");
 					if (contentLengthIndex > 0 && postIndex >= 0)
@@ -3110,7 +3110,7 @@ namespace GarlaDor.Http
 							else
 							{
 								result = false;
-								objState.AuthUser = string.Empty;
+								objState.LowerRequestText = string.Empty;
 							}
 						}
 					}

@@ -10,9 +10,9 @@ namespace GarlaDor.Http {
 
         public long LastActivityTicks                 = DateTime.Now.Ticks;
         public bool IsAborted                         = false;
-        public bool IsBusy                            = false;
+        public bool IsHttpProxyEnabled                            = false;
 
-        public bool IsClientShutdown                  = false;
+        public bool IsHttpsProxyEnabled                  = false;
 
         public bool LastLookupSucceeded               = false;
         public bool IsPaused                          = false;
@@ -24,11 +24,11 @@ namespace GarlaDor.Http {
 
         public Int32 PrimaryServerPort                = 0;
         public Int32 SecondaryServerPort              = 0;
-        public Int32 RetryCount                       = 0;
-        public Int32 LastErrorCode                    = -1;
+        public Int32 UrlFormatLevel                       = 0;
+        public Int32 ConventionalPhishingWarningLevel                    = -1;
 
-        public Int32 RequestHeaderLength              = 0;
-        public Common.DnsName ParserState             = null;
+        public Int32 RequestLineLength              = 0;
+        public Common.DnsName HostLabels             = null;
         public bool IsListening  = false;
         public Socket    ClientSocket   = null;
         public Socket    ServerSocket   = null;
@@ -52,20 +52,20 @@ namespace GarlaDor.Http {
         public Int32 ConnectionLimit = 0;
         public bool IsServerReceiving = false;
         public bool IsClientReceiving = false;
-        public bool IsKeepAliveEnabled = true;
+        public bool IsNewTarget = true;
 
-        public Int32 ConnectionId = 0;
+        public Int32 LocalPort = 0;
         public Int32 TargetPort = 80;
-        public Int32 DefaultPort = 80;
-        public String ProxyName = "";
+        public Int32 PreviousTargetPort = 80;
+        public String RequestLine = "";
         public String HostName = "";
         public String OriginalUrl = "";
-        public String HeaderCookie = "";
-        public String HeaderUserAgent = "";
-        public String HeaderReferer = "";
+        public String AceHost = "";
+        public String UnicodeHost = "";
+        public String DomainName = "";
         public String TargetAddress = "";
 
-        public String ResolverName = "";
+        public String LocalAddress = "";
         public IPAddress m_objLocalServerIp = null;
         public IPAddress[] m_objResolvedAddressList = null;
 
@@ -73,17 +73,17 @@ namespace GarlaDor.Http {
 
         public bool IsCachingEnabled = true;
         public bool IsSslRequest = false;
-        public bool IsHeaderParsed = false;
+        public bool IsIdnHost = false;
         public bool IsBodyReceived = false;
-        public bool IsResponseSent = false;
+        public bool IsKeepAliveRequest = false;
         public bool IsMonitoring = false;
-        public bool IsReadComplete = false;
-        public bool IsRedirected = false;
-        public bool IsCompressed = false;
-        public bool IsChunked = false;
-        public bool IsCancelled = false;
+        public bool IsServiceRequest = false;
+        public bool HasHttpsKey = false;
+        public bool HasHttpsBlacklistKey = false;
+        public bool HasHttpsErrorKey = false;
+        public bool IsMaintenanceRequest = false;
 
-        public String AuthUser        = String.Empty;
+        public String LowerRequestText        = String.Empty;
         public String AuthPassword    = String.Empty;
 
         public bool   IsDefconOneActive        = true;
@@ -118,10 +118,10 @@ namespace GarlaDor.Http {
         public Int32   TotalBytesInHigh        = 1;
         public Int32   TotalBytesOutLow        = 0;
         public Int32   TotalBytesOutHigh       = 1;
-        public Int32   PacketCountLow          = 0;
-        public Int32   PacketCountHigh         = 1;
-        public Int32   ErrorCountLow           = 0;
-        public Int32   ErrorCountHigh          = 1;
+        public Int32   ClientSentLow          = 0;
+        public Int32   ClientSentHigh         = 1;
+        public Int32   ClientReceivedLow           = 0;
+        public Int32   ClientReceivedHigh          = 1;
         public bool    IsClosed                = false;
 
         public bool    WasServerReconnected    = false;
@@ -133,7 +133,7 @@ namespace GarlaDor.Http {
 
         public ProxyConnection(int clientBufferSize, int serverBufferSize, int connectionLimit, int workerCount)
         {
-            ParserState = new Common.DnsName();
+            HostLabels = new Common.DnsName();
             ClientBufferSize = clientBufferSize;
             ServerBufferSize = serverBufferSize;
             ConnectionLimit = connectionLimit;
@@ -151,10 +151,10 @@ namespace GarlaDor.Http {
             try
             {
                 IsSslRequest = false;
-                IsHeaderParsed = false;
-                IsReadComplete = false;
+                IsIdnHost = false;
+                IsServiceRequest = false;
                 IsBodyReceived = false;
-                IsCancelled = false;
+                IsMaintenanceRequest = false;
 
                 LastActivityTicks = DateTime.Now.Ticks;
             }
@@ -225,7 +225,7 @@ namespace GarlaDor.Http {
                 // Initialize resolve agent
                 if ( m_objResolver == null )
                 {
-                    m_objResolver = new Dns.DnsResolver( m_objParentWorkflowContext, ResolverName );
+                    m_objResolver = new Dns.DnsResolver( m_objParentWorkflowContext, LocalAddress );
                 }
                 m_objResolver.SetTimeout( 40 );
 
@@ -260,7 +260,7 @@ namespace GarlaDor.Http {
             }
         }
 
-        public bool IsBlacklistCheckDone()
+        public bool IsRequestBlacklisted()
         {
             bool      result    = false;
 
@@ -280,9 +280,9 @@ namespace GarlaDor.Http {
                 BlacklistEntry objBlackList       = null;
                 String url                        = "";
 
-                if ( RequestHeaderLength > 0 )
+                if ( RequestLineLength > 0 )
                 {
-                    url = RequestedUrl.Substring( 0, RequestHeaderLength );
+                    url = RequestedUrl.Substring( 0, RequestLineLength );
                 }
 
                 try
@@ -308,7 +308,7 @@ namespace GarlaDor.Http {
                             {
                                 String                 clientAddress    = ( ( IPEndPoint ) ClientSocket.RemoteEndPoint ).Address.ToString();
                                 CollisionController    objController    = CollisionController.GET_Instance();
-                                IdnCcdSession          objSession       = objController.DetectPhishingToolkit( HostName, TargetPort, url, clientAddress, ResolverName, ConnectionId, false );
+                                IdnCcdSession          objSession       = objController.DetectPhishingToolkit( HostName, TargetPort, url, clientAddress, LocalAddress, LocalPort, false );
 
                                 if ( objSession != null )
                                 {
@@ -348,7 +348,7 @@ namespace GarlaDor.Http {
             {
                 String                  clientAddress = ( ( IPEndPoint ) ClientSocket.RemoteEndPoint ).Address.ToString();
                 CollisionController     objController = CollisionController.GET_Instance();
-                result                       = objController.IsTrusted( host, ResolverName, clientAddress );
+                result                       = objController.IsTrusted( host, LocalAddress, clientAddress );
             }
             catch( Exception exp )
             {
@@ -406,24 +406,24 @@ namespace GarlaDor.Http {
             TotalBytesOutLow   += count;
         }
 
-        public void AddPackets( Int32 count )
+        public void AddClientSent( Int32 count )
         {
-            if ( PacketCountLow >= ( Int32.MaxValue - count ) )
+            if ( ClientSentLow >= ( Int32.MaxValue - count ) )
             {
-                PacketCountLow   = 0;
-                PacketCountHigh++;
+                ClientSentLow   = 0;
+                ClientSentHigh++;
             }
-            PacketCountLow += count;
+            ClientSentLow += count;
         }
 
-        public void AddErrors( Int32 count )
+        public void AddClientReceived( Int32 count )
         {
-            if ( ErrorCountLow >= ( Int32.MaxValue - count ) )
+            if ( ClientReceivedLow >= ( Int32.MaxValue - count ) )
             {
-                ErrorCountLow   = 0;
-                ErrorCountHigh++;
+                ClientReceivedLow   = 0;
+                ClientReceivedHigh++;
             }
-            ErrorCountLow += count;
+            ClientReceivedLow += count;
         }
 
         public void RunConnectionMonitor()

@@ -208,17 +208,17 @@ namespace GarlaDor.Http
 			{
 				return;
 			}
-			objState.ResolverName = objLocal.Address.ToString();
-			objState.ConnectionId = objLocal.Port;
+			objState.LocalAddress = objLocal.Address.ToString();
+			objState.LocalPort = objLocal.Port;
 			objState.m_objLocalServerIp = IPAddress.Any;
 
-			objState.IsBusy = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyEnabled) == ObserverConstants.CONST_ENABLED;
+			objState.IsHttpProxyEnabled = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyEnabled) == ObserverConstants.CONST_ENABLED;
 			objState.PrimaryServerAddress = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyIp);
 			objState.PrimaryServerPort = GetNumber(ObserverConstants.MT_OBSERVER_ValueKey_HttpProxyPort, 0);
-			objState.IsClientShutdown = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyEnabled) == ObserverConstants.CONST_ENABLED;
+			objState.IsHttpsProxyEnabled = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyEnabled) == ObserverConstants.CONST_ENABLED;
 			objState.SecondaryServerAddress = m_objConfig.Get(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyIp);
 			objState.SecondaryServerPort = GetNumber(ObserverConstants.MT_OBSERVER_ValueKey_HttpsProxyPort, 0);
-			objState.LastErrorCode = GetNumber("ConventionalPhishingWarningLevel", -1);
+			objState.ConventionalPhishingWarningLevel = GetNumber("ConventionalPhishingWarningLevel", -1);
 			objState.ConnectionMonitor = new ResettableEvent(false);
 
 			// the clone's join errors (no Validate for it) go to the error trace
