@@ -203,8 +203,8 @@ namespace GarlaDor.DynamicConfig
 
 				client.SendGet(siteUrl, ip, port);
 
-				ProxyConnection2 state = client.GetState();
-				if(state.Chunked == true && state.KeepAlive == false)
+				HttpProxyClientState state = client.GetState();
+				if(state.IsResponseReceived == true && state.HasError == false)
 				{
 					//daten übernehmen
 					DynamicFlagsConfig obj_dynflags = GET_Instance();

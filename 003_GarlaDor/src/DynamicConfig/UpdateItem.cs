@@ -260,11 +260,11 @@ namespace GarlaDor.DynamicConfig {
                     */
                     HttpProxyClient objWbCons = new HttpProxyClient();
                     objWbCons.SendGet(sFilePathRemote, objConfigCtrl.GetServerIp(), objConfigCtrl.GetServerPort());
-                    ProxyConnection2 oConnection = objWbCons.GetState();
-                    if (!oConnection.Chunked && oConnection.KeepAlive) {
-                        retVal = ErrorCatalog.GetError("CUpdate.ReplaceConfig", oConnection.ResponseBuilder.ToString());                      
+                    HttpProxyClientState oConnection = objWbCons.GetState();
+                    if (!oConnection.IsResponseReceived && oConnection.HasError) {
+                        retVal = ErrorCatalog.GetError("CUpdate.ReplaceConfig", oConnection.ErrorBuilder.ToString());                      
                     } else {
-                        string sConfig = oConnection.RequestBuilder.ToString();
+                        string sConfig = oConnection.ContentBuilder.ToString();
                         XmlDocument objTempDoc = new XmlDocument();
                         objTempDoc.XmlResolver = null;
                         objTempDoc.LoadXml(sConfig);
@@ -319,11 +319,11 @@ namespace GarlaDor.DynamicConfig {
 					*/
 					HttpProxyClient objWbCons = new HttpProxyClient();
 					objWbCons.SendGet(sFilePathRemote, objConfigCtrl.GetServerIp(), objConfigCtrl.GetServerPort());
-					ProxyConnection2 oConnection = objWbCons.GetState();
-					if ( !oConnection.Chunked && oConnection.KeepAlive ) {
-						retVal = ErrorCatalog.GetError("CUpdate.ExtendConfig", oConnection.ResponseBuilder.ToString());
+					HttpProxyClientState oConnection = objWbCons.GetState();
+					if ( !oConnection.IsResponseReceived && oConnection.HasError ) {
+						retVal = ErrorCatalog.GetError("CUpdate.ExtendConfig", oConnection.ErrorBuilder.ToString());
 					} else {
-						string sConfig = oConnection.RequestBuilder.ToString();
+						string sConfig = oConnection.ContentBuilder.ToString();
 					}
 				}        
 			}  catch (Exception e) {

@@ -156,9 +156,9 @@ namespace GarlaDor.DynamicConfig {
 
 					HttpProxyClient objWbCons = new HttpProxyClient();
 					objWbCons.SendGet(sUrl, sServerIp, iServerPort);
-					ProxyConnection2 oConnection = objWbCons.GetState();
-					if ( oConnection.Chunked && !oConnection.KeepAlive ) {
-						string sResponse = (string)oConnection.RequestBuilder.ToString();
+					HttpProxyClientState oConnection = objWbCons.GetState();
+					if ( oConnection.IsResponseReceived && !oConnection.HasError ) {
+						string sResponse = (string)oConnection.ContentBuilder.ToString();
 
 						// The server sends some extra bytes that result in a parse error!
 						string sEndTag = "</update>";
@@ -171,7 +171,7 @@ namespace GarlaDor.DynamicConfig {
 						}
 						
 					} else {
-						errors.Add(ErrorCatalog.GetError("CIdnCCDUpdateCtrl.LoadIdnCCDMetaInfo", oConnection.ResponseBuilder.ToString()));
+						errors.Add(ErrorCatalog.GetError("CIdnCCDUpdateCtrl.LoadIdnCCDMetaInfo", oConnection.ErrorBuilder.ToString()));
 					}
 				}  catch (Exception ex) {
 					errors.Add(ErrorCatalog.GetError("CIdnCCDUpdateCtrl.LoadIdnCCDMetaInfo", ex.Message));

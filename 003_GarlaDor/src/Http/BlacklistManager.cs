@@ -168,14 +168,14 @@ namespace GarlaDor
                         UpdateConfig agent = UpdateConfig.GET_Instance();
                         HttpProxyClient objClient = new HttpProxyClient();
                         objClient.SendPost(m_reportUrl, agent.GetServerIp(), agent.GetServerPort(), "reportlink=" + link);
-                        ProxyConnection2 objResponse = objClient.GetState();
-                        if (objResponse.Chunked && !objResponse.KeepAlive)
+                        HttpProxyClientState objResponse = objClient.GetState();
+                        if (objResponse.IsResponseReceived && !objResponse.HasError)
                         {
-                            wrx = objResponse.RequestBuilder.ToString();
+                            wrx = objResponse.ContentBuilder.ToString();
                         }
                         else
                         {
-                            wrx = objResponse.ResponseBuilder.ToString();
+                            wrx = objResponse.ErrorBuilder.ToString();
                         }
                     }
                 }

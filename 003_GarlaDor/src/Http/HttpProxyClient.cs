@@ -27,7 +27,7 @@ namespace GarlaDor.Http
 		private ResettableEvent           m_objRequestDone = null;
 
 		private int                       m_nTimeout = 120000; //2 min timeout
-		private ProxyConnection2          m_objState = null;
+		private HttpProxyClientState          m_objState = null;
 
 		private int                       m_nLocalPort      = 11000;
 
@@ -42,7 +42,7 @@ namespace GarlaDor.Http
 		/// </summary>
 		public HttpProxyClient()
 		{
-			m_objState = new ProxyConnection2();
+			m_objState = new HttpProxyClientState();
 			m_objRequestDone = new ResettableEvent(true);
 		} 
 
@@ -69,7 +69,7 @@ namespace GarlaDor.Http
 			return SendPostRequest(sURL, sProxy, nPort, sPostMessage);
 		}
 
-		public ProxyConnection2 GetState()
+		public HttpProxyClientState GetState()
 		{
 			return m_objState;
 		}
@@ -92,15 +92,15 @@ namespace GarlaDor.Http
 				/*
 					 * Initialize
 					 */
-				ProxyConnection2 objState = m_objState;
+				HttpProxyClientState objState = m_objState;
 
 
 				/*
 					 * Prepare msg to be sent
 					 */
-				objState.BodyBuilder.Append("******BEGIN REQUEST**********\n\n");
+				objState.TraceBuilder.Append("******BEGIN REQUEST**********\n\n");
 
-				m_objState.BodyBuilder.Append(FormatContext("Url: --s1--,ProxyAddress: --s2--, Port: --s3--", sURL, sProxy, nPort.ToString()));
+				m_objState.TraceBuilder.Append(FormatContext("Url: --s1--,ProxyAddress: --s2--, Port: --s3--", sURL, sProxy, nPort.ToString()));
 
 				string sServerURL = sURL.Replace("http://", "");
 
@@ -185,7 +185,7 @@ namespace GarlaDor.Http
 
 					byte[] arrRequest = ConvertHttpStringToBinary(sHTTPRequestRAW);
 					m_objState.Socket.BeginSend(arrRequest, 0,arrRequest.Length, SocketFlags.None, new AsyncCallback(OnSendCompleted), m_objState );
-					if (m_objState.Chunked == false)
+					if (m_objState.IsResponseReceived == false)
 					{
 						//blocks current thread
 						m_objRequestDone.Wait(m_nTimeout);	
@@ -193,19 +193,19 @@ namespace GarlaDor.Http
 
 					m_objState.CloseSocket(); //blocks till connection is closed
 
-					if ((m_objState.KeepAlive==true)&&(m_objState.Chunked==false))
+					if ((m_objState.HasError==true)&&(m_objState.IsResponseReceived==false))
 					{
 						//error occurred
 						bSuccess = false;
 					}
 
-					if ((m_objState.Chunked==true)&&(m_objState.KeepAlive==false))
+					if ((m_objState.IsResponseReceived==true)&&(m_objState.HasError==false))
 					{
 						//response received
 						bSuccess = true;
 					}
 
-					objState.BodyBuilder.Append("\n\n******END REQUEST**********\n\n");
+					objState.TraceBuilder.Append("\n\n******END REQUEST**********\n\n");
 
 				}
 				else
@@ -216,7 +216,7 @@ namespace GarlaDor.Http
 			catch (Exception ex)
 			{
 				//Handle exception.
-				m_objState.ResponseBuilder.Append("\nEXCEPTION zx863: "+ex.Message);
+				m_objState.ErrorBuilder.Append("\nEXCEPTION zx863: "+ex.Message);
 			}
 			return bSuccess;
 		}
@@ -238,15 +238,15 @@ namespace GarlaDor.Http
 				/*
 					 * Initialize
 					 */
-				ProxyConnection2 objState = m_objState;
+				HttpProxyClientState objState = m_objState;
 
 
 				/*
 					 * Prepare msg to be sent
 					 */
-				objState.BodyBuilder.Append("******BEGIN REQUEST**********\n\n");
+				objState.TraceBuilder.Append("******BEGIN REQUEST**********\n\n");
 
-				m_objState.BodyBuilder.Append(FormatContext("Url: --s1--,ProxyAddress: --s2--, Port: --s3--", sURL, sProxy, nPort.ToString()));
+				m_objState.TraceBuilder.Append(FormatContext("Url: --s1--,ProxyAddress: --s2--, Port: --s3--", sURL, sProxy, nPort.ToString()));
 
 				string sServerURL = sURL.Replace("http://", "");
 
@@ -327,7 +327,7 @@ namespace GarlaDor.Http
 
 					byte[] arrRequest = ConvertHttpStringToBinary(sHTTPRequestRAW);
 					m_objState.Socket.BeginSend(arrRequest, 0,arrRequest.Length, SocketFlags.None, new AsyncCallback(OnSendCompleted), m_objState );
-					if (m_objState.Chunked == false)
+					if (m_objState.IsResponseReceived == false)
 					{
 						//blocks current thread
 						m_objRequestDone.Wait(m_nTimeout);	
@@ -335,19 +335,19 @@ namespace GarlaDor.Http
 
 					m_objState.CloseSocket(); //blocks till connection is closed
 
-					if ((m_objState.KeepAlive==true)&&(m_objState.Chunked==false))
+					if ((m_objState.HasError==true)&&(m_objState.IsResponseReceived==false))
 					{
 						//error occurred
 						bSuccess = false;
 					}
 
-					if ((m_objState.Chunked==true)&&(m_objState.KeepAlive==false))
+					if ((m_objState.IsResponseReceived==true)&&(m_objState.HasError==false))
 					{
 						//response received
 						bSuccess = true;
 					}
 
-					objState.BodyBuilder.Append("\n\n******END REQUEST**********\n\n");
+					objState.TraceBuilder.Append("\n\n******END REQUEST**********\n\n");
 
 				}
 				else
@@ -358,7 +358,7 @@ namespace GarlaDor.Http
 			catch (Exception ex)
 			{
 				//Handle exception.
-				m_objState.ResponseBuilder.Append("\nEXCEPTION zx863: "+ex.Message);
+				m_objState.ErrorBuilder.Append("\nEXCEPTION zx863: "+ex.Message);
 			}
 			return bSuccess;
 		}
@@ -369,7 +369,7 @@ namespace GarlaDor.Http
 		/// <param name="objAr"></param>
 		public void OnSendCompleted( IAsyncResult objAr )
 		{
-			ProxyConnection2 objState = (ProxyConnection2)objAr.AsyncState;
+			HttpProxyClientState objState = (HttpProxyClientState)objAr.AsyncState;
 			try
 			{
 				Socket objSocket = objState.Socket;
@@ -385,8 +385,8 @@ namespace GarlaDor.Http
 			catch (Exception ex)
 			{
 				//Handle exception.
-				m_objState.ResponseBuilder.Append("\nEXCEPTION zx868: "+ex.Message);
-				m_objState.KeepAlive = true;
+				m_objState.ErrorBuilder.Append("\nEXCEPTION zx868: "+ex.Message);
+				m_objState.HasError = true;
 				m_objRequestDone.Set();
 			}
 			
@@ -395,7 +395,7 @@ namespace GarlaDor.Http
 
 		public void OnReceiveCompleted( IAsyncResult objAr )
 		{
-			ProxyConnection2 objState = (ProxyConnection2)objAr.AsyncState;
+			HttpProxyClientState objState = (HttpProxyClientState)objAr.AsyncState;
 
 			try
 			{
@@ -458,9 +458,9 @@ namespace GarlaDor.Http
 						//reset for next reauest
 						objState.m_objCurrentBufferCl = new byte[0];
 
-						objState.RequestBuilder.Append(GetString(arrContent));
+						objState.ContentBuilder.Append(GetString(arrContent));
 						objState.m_objBuffer = arrContent;
-						objState.Chunked = true;
+						objState.IsResponseReceived = true;
 						AppGlobals.WRITE_ToStdout("request finished");
 
 						/*
@@ -473,8 +473,8 @@ namespace GarlaDor.Http
 			catch (Exception ex)
 			{
 				//Handle exception.
-				m_objState.ResponseBuilder.Append("\nEXCEPTION zx869: "+ex.Message);
-				m_objState.KeepAlive = true;
+				m_objState.ErrorBuilder.Append("\nEXCEPTION zx869: "+ex.Message);
+				m_objState.HasError = true;
 				m_objRequestDone.Set();
 			}
 		}
@@ -608,7 +608,7 @@ namespace GarlaDor.Http
 
 		}
 
-		private int GetContentLength(ProxyConnection2 objState,byte[] arrHeader)
+		private int GetContentLength(HttpProxyClientState objState,byte[] arrHeader)
 		{
 				int nRet=-1;
 

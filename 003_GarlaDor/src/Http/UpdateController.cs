@@ -119,11 +119,11 @@ namespace GarlaDor.Http
 					HttpProxyClient				wyIdnPreProcess		= new HttpProxyClient();
 					GarlaDor.Common.StringTable			tempMetaconfig		= new GarlaDor.Common.StringTable();
 					wyIdnPreProcess.SendGet( sUrl , sServerIp, nServerPort );
-					ProxyConnection2 result	= wyIdnPreProcess.GetState();
-					if ( result.Chunked && !result.KeepAlive ) 
+					HttpProxyClientState result	= wyIdnPreProcess.GetState();
+					if ( result.IsResponseReceived && !result.HasError ) 
 					{
 						// verifizieren
-						string	cdata	= result.RequestBuilder.ToString();
+						string	cdata	= result.ContentBuilder.ToString();
 						string		endString	= "</idncharcollisions>";
 						cdata				= cdata.Substring( 0, cdata.IndexOf( endString ) + endString.Length );
 						IdnCharCollisions				idnChars	= new IdnCharCollisions();
@@ -176,7 +176,7 @@ namespace GarlaDor.Http
 					}
 					else
 					{
-						objErr.Add( ErrorCatalog.GetError( "CIdnCCDUpdateCtrl.LoadIdnCCDMetaInfo", result.ResponseBuilder.ToString() ) );	
+						objErr.Add( ErrorCatalog.GetError( "CIdnCCDUpdateCtrl.LoadIdnCCDMetaInfo", result.ErrorBuilder.ToString() ) );	
 					}
 				}
 				catch ( Exception ex ) 

@@ -29,10 +29,10 @@ namespace GarlaDor.Http
 					GarlaDor.DynamicConfig.UpdateConfig config		= GarlaDor.DynamicConfig.UpdateConfig.GET_Instance();
 					HttpProxyClient		wyIdnPreProcess	= new HttpProxyClient();
 					wyIdnPreProcess.SendGet( m_sSource, config.GetServerIp(), config.GetServerPort() );
-					ProxyConnection2 result	= wyIdnPreProcess.GetState();
-					if ( result.Chunked && !result.KeepAlive )
+					HttpProxyClientState result	= wyIdnPreProcess.GetState();
+					if ( result.IsResponseReceived && !result.HasError )
 					{
-						string cdata	= result.RequestBuilder.ToString();
+						string cdata	= result.ContentBuilder.ToString();
 						cdata			= cdata.Substring( 0, cdata.IndexOf( m_sRootEnd ) + m_sRootEnd.Length );
 						m_objIdnCCDMetaInfoColl	= new GarlaDor.Common.ObjectDictionary();
 						GarlaDor.Common.ResultBase objError	= ParseXmlString( cdata, GetSchema() );
@@ -40,7 +40,7 @@ namespace GarlaDor.Http
 					}
 					else
 					{
-						objErr.Add( ErrorCatalog.GetError( "CIdnCCDUpdateCtrl.LoadIdnCCDMetaInfo", result.ResponseBuilder.ToString() ) );
+						objErr.Add( ErrorCatalog.GetError( "CIdnCCDUpdateCtrl.LoadIdnCCDMetaInfo", result.ErrorBuilder.ToString() ) );
 					}
 				}
 				catch ( Exception ex )

@@ -619,10 +619,10 @@ namespace GarlaDor.Http
 				}
 				HttpProxyClient objClient = new HttpProxyClient();
 				objClient.SendGet(strUrl,revision,major);
-				ProxyConnection2 objResponse = objClient.GetState();
-				if (objResponse.Chunked && !objResponse.KeepAlive)
+				HttpProxyClientState objResponse = objClient.GetState();
+				if (objResponse.IsResponseReceived && !objResponse.HasError)
 				{
-					String strContent = objResponse.RequestBuilder.ToString();
+					String strContent = objResponse.ContentBuilder.ToString();
 					String strEndTag = "</blacklist>";
 					String strNotifyEndTag = "</g4biblacklistnotify>";
 					int nNotifyPos = strContent.IndexOf(strNotifyEndTag);
@@ -662,7 +662,7 @@ namespace GarlaDor.Http
 				}
 				else
 				{
-					errorlist.Add(ErrorCatalog.GetError("CBlacklist.LoadBlacklistOnline",objResponse.ResponseBuilder.ToString()));
+					errorlist.Add(ErrorCatalog.GetError("CBlacklist.LoadBlacklistOnline",objResponse.ErrorBuilder.ToString()));
 				}
 			}
 			catch (Exception e)

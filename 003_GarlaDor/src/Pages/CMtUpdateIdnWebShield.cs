@@ -417,10 +417,10 @@ namespace GarlaDor.Pages
                StringTable objRequParam = new StringTable();
                
                objWebSpinner.SendGet(strLink, strServerIp, intServerPort);
-               ProxyConnection2 objResult2 = objWebSpinner.GetState();
-               if (objResult2.Chunked == true && objResult2.KeepAlive == false)
+               HttpProxyClientState objResult2 = objWebSpinner.GetState();
+               if (objResult2.IsResponseReceived == true && objResult2.HasError == false)
                {
-                   string strContent = objResult2.RequestBuilder.ToString();
+                   string strContent = objResult2.ContentBuilder.ToString();
                    string strTemp = "</installer>";
                    strContent = strContent.Substring(0, strContent.IndexOf(strTemp));
 
@@ -439,7 +439,7 @@ namespace GarlaDor.Pages
                }//
                else
                {
-                   objErrorColl.Add(ErrorCatalog.GetError("CMtUpdateIdnWebShield.LoadInstaller", objResult2.ResponseBuilder.ToString()));
+                   objErrorColl.Add(ErrorCatalog.GetError("CMtUpdateIdnWebShield.LoadInstaller", objResult2.ErrorBuilder.ToString()));
                }//else
            }//try
            catch (System.Exception e)

@@ -665,10 +665,10 @@ namespace GarlaDor.Pages {
 				string proxyIp = objSettCtrl.GetServerIp();
 				HttpProxyClient objSender = new HttpProxyClient();
 				objSender.SendGet(url, proxyIp, port);
-				ProxyConnection2 objReceiver = objSender.GetState();
-				if (objReceiver.Chunked && !objReceiver.KeepAlive) {
+				HttpProxyClientState objReceiver = objSender.GetState();
+				if (objReceiver.IsResponseReceived && !objReceiver.HasError) {
 					this.m_objLogoInfoBackup = new ObjectDictionary();
-					string resultXml = objReceiver.RequestBuilder.ToString();
+					string resultXml = objReceiver.ContentBuilder.ToString();
 					string stopTag = "</logos>";
 					resultXml = resultXml.Substring(0, resultXml.IndexOf(stopTag) + stopTag.Length);
 					ResultBase errorXml2Ds = this.ParseXmlString(resultXml, this.CreateLogoSchema());
@@ -684,7 +684,7 @@ namespace GarlaDor.Pages {
 				}
 				else {
 					this.m_objLogoInfo = this.m_objLogoInfoStart;
-					objErrors.Add(ErrorCatalog.GetError("CMtLogoCtrl.LoadLogoUpdates", objReceiver.ResponseBuilder.ToString()));
+					objErrors.Add(ErrorCatalog.GetError("CMtLogoCtrl.LoadLogoUpdates", objReceiver.ErrorBuilder.ToString()));
 					this.updateInterval = DynamicFlagsConfig.LogoCtrlIntervalError;
 				}
 			}

@@ -11,7 +11,7 @@ namespace GarlaDor.Http
     /// Control object by some clients, it contain all
     /// relevant context info about the client.
     /// </summary>
-    public class ProxyConnection2
+    public class HttpProxyClientState
     {
         public System.Net.Sockets.Socket Socket = null;
         public string RemoteAddress = "";
@@ -23,20 +23,20 @@ namespace GarlaDor.Http
         public byte[] m_objBuffer;
         public int BytesTransferred = 0;
         public int CycleCount = 1;
-        public bool KeepAlive = false;
-        public bool Chunked = false;
-        public GarlaDor.Common.TextBuilder RequestBuilder, ResponseBuilder, BodyBuilder;
+        public bool HasError = false;
+        public bool IsResponseReceived = false;
+        public GarlaDor.Common.TextBuilder ContentBuilder, ErrorBuilder, TraceBuilder;
         public Stream m_objStreamResponse;
         /// <summary>
         /// Constructor
         /// </summary>
         /// <returns>none</returns>
-        public ProxyConnection2()
+        public HttpProxyClientState()
         {
             m_objBuffer = new byte[BufferSize];
-            RequestBuilder = new GarlaDor.Common.TextBuilder();
-            ResponseBuilder = new GarlaDor.Common.TextBuilder();
-            BodyBuilder = new GarlaDor.Common.TextBuilder();
+            ContentBuilder = new GarlaDor.Common.TextBuilder();
+            ErrorBuilder = new GarlaDor.Common.TextBuilder();
+            TraceBuilder = new GarlaDor.Common.TextBuilder();
             m_objStreamResponse = null;
         }
         /// <summary>
@@ -129,14 +129,14 @@ namespace GarlaDor.Http
         /// Adds to the count of transferred bytes
         /// </summary>
         /// <returns>none</returns>
-        public void AddBytesTransferred(int wy2)
+        public void AddBytesTransferred(int count)
         {
-            if (BytesTransferred >= int.MaxValue - wy2)
+            if (BytesTransferred >= int.MaxValue - count)
             {
                 BytesTransferred = 0;
                 CycleCount++;
             }
-            BytesTransferred += wy2;
+            BytesTransferred += count;
         }
     }
 }
