@@ -21,14 +21,14 @@ namespace GarlaDor
 
         public class ClientConnection
         {
-            public DnsRecord Options = null;
+            public DnsRecord DnsRecord = null;
             public Socket Socket = null;
             public string RemoteHost = "";
 
-            public int SentinelByte = 043;
+            public int RemotePort = 043;
             public int BufferCapacity = 8 * 1024;
             public int ReceiveTimeoutMs = 10000;
-            public int PollIntervalMs = 500;
+            public int PollCount = 500;
 
             public byte[] m_objBuffer = null;
             public byte[] m_objResponseBuffer = new byte[] { };

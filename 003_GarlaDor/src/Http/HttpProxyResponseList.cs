@@ -73,11 +73,11 @@ namespace GarlaDor.Http
             }
             return wrContent.ToString();
         }
-        public GarlaDor.Common.ResultBase LoadResponses(string acceptConfigfile)
+        public GarlaDor.Common.ResultBase LoadResponses(string responseConfigFile)
         {
             GarlaDor.Common.ResultBase objResult = new GarlaDor.Common.SuccessResult();
             GarlaDor.Common.ErrorList objErrors = new GarlaDor.Common.ErrorList();
-            objResult = ParseXml(acceptConfigfile, GetConfigXmlNodes());
+            objResult = ParseXml(responseConfigFile, GetConfigXmlNodes());
             if (objResult.IsValid() == true)
             {
                 for (int i = 0; i < responseFiles.Count(); i++)
@@ -95,14 +95,14 @@ namespace GarlaDor.Http
             }
             return objResult;
         }
-        public GarlaDor.Common.ResultBase ParseXmlString(string wy7, IXmlDataSetLoader objXml2Ds)
+        public GarlaDor.Common.ResultBase ParseXmlString(string xml, IXmlDataSetLoader objXml2Ds)
         {
             return null;
         }
-        public GarlaDor.Common.ResultBase ParseXml(string wy5, IXmlDataSetLoader objXml2Ds)
+        public GarlaDor.Common.ResultBase ParseXml(string fileName, IXmlDataSetLoader objXml2Ds)
         {
             GarlaDor.Common.ResultBase objResult = new GarlaDor.Common.SuccessResult();
-            objResult = objXml2Ds.ParseXml(wy5, this);
+            objResult = objXml2Ds.ParseXml(fileName, this);
             return objResult;
         }
         public void LoadFile(string name, GarlaDor.Common.StringTable oStrColl)

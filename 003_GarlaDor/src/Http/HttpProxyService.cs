@@ -505,14 +505,14 @@ namespace GarlaDor.Http
             }
             objLockedEvent.Set();
         }
-        public ResultBase ParseXmlString(string wy17, IXmlDataSetLoader objXml2Ds)
+        public ResultBase ParseXmlString(string xml, IXmlDataSetLoader objXml2Ds)
         {
             return null;
         }
-        public ResultBase ParseXml(string wy5, IXmlDataSetLoader objXml2Ds)
+        public ResultBase ParseXml(string fileName, IXmlDataSetLoader objXml2Ds)
         {
             ResultBase objResult = new SuccessResult();
-            objResult = objXml2Ds.ParseXml(wy5, this);
+            objResult = objXml2Ds.ParseXml(fileName, this);
             return objResult;
         }
         public void LoadFile(string name, StringTable oStrColl)

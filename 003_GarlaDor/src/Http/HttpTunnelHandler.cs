@@ -773,8 +773,8 @@ namespace GarlaDor.Http
 			requestText = requestText.Replace(objState.UnicodeHost, objState.AceHost);
 			objState.LowerRequestText = requestText.ToLower();
 			IdnCcdSession session = null;
-			string objOriginalServer = this.GetRequestUrl(objState, request);
-			if (this.collisionController != null && (session = this.collisionController.DetectIdnCollision(objState.DomainName, objState.AceHost, objState.UnicodeHost, objOriginalServer, objState.TargetPort, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.LocalAddress, objState.LocalPort, objState.IsSslRequest)) != null)
+			string requestUrl = this.GetRequestUrl(objState, request);
+			if (this.collisionController != null && (session = this.collisionController.DetectIdnCollision(objState.DomainName, objState.AceHost, objState.UnicodeHost, requestUrl, objState.TargetPort, ((IPEndPoint)objSocket.RemoteEndPoint).Address.ToString(), objState.LocalAddress, objState.LocalPort, objState.IsSslRequest)) != null)
 			{
 				if (!session.IsResponseBuilt())
 				{

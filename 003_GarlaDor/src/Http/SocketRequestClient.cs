@@ -14,7 +14,7 @@ namespace GarlaDor.Http
 	{
 		protected DnsRecord DnsRecord = null;
 		protected Socket Connection = null;
-		protected string ErrorText = "";
+		protected string ServerName = "";
 		protected int WhoisPort = 43;        
 		protected int BufferSize = 8192;
 		protected int ReceiveTimeout = 10000; 
@@ -63,9 +63,9 @@ namespace GarlaDor.Http
 			try
 			{
 				Socket objSocket = objConnection.Socket;
-				int intReceived = objSocket.EndSend( objAr );
+				int intSent = objSocket.EndSend( objAr );
 				
-				if( intReceived > 0 )
+				if( intSent > 0 )
 				{
 
 					Connection.BeginReceive( objConnection.m_objBuffer, 0, objConnection.m_objBuffer.Length, SocketFlags.None, new AsyncCallback( this.OnReceiveComplete ), objConnection );
@@ -130,7 +130,7 @@ namespace GarlaDor.Http
 
 						bool blnContinue = false;
 
-						if( HasPendingData( objSocket, currentState.PollIntervalMs ) )
+						if( HasPendingData( objSocket, currentState.PollCount ) )
 						{
 							blnContinue = true;
 						}
@@ -153,7 +153,7 @@ namespace GarlaDor.Http
 
 							blnContinue = false;
 
-							if( HasPendingData( objSocket, currentState.PollIntervalMs ) ) 
+							if( HasPendingData( objSocket, currentState.PollCount ) ) 
 							{
 								blnContinue = true;
 							}

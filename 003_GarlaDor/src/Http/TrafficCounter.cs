@@ -25,8 +25,8 @@ namespace GarlaDor.Http
 		private int    m_nLblZeroReadCounter = 0;
 		private int    m_nRmtZeroReadCounter = 0;
 		private int    m_nLblConnMaxPacket= 0;	
-		private int    m_nLblREGID        = 0;
-		private int    m_nRmtREGID        = 0;
+		private int    m_nLblZeroReadLimit        = 0;
+		private int    m_nRmtZeroReadLimit        = 0;
 
 		private bool   m_bZeroReadCounterIsCalculatedByAddition=true;
 
@@ -40,14 +40,14 @@ namespace GarlaDor.Http
 			m_bZeroReadCounterIsCalculatedByAddition=zeroReadCounterIncludesBothEnds;
 		}
 
-		public TrafficCounter(string sLblQueue, int nLblConnID, string sRmtQueue, int nRmtConnID, int nLblREGID, int nRmtREGID)
+		public TrafficCounter(string sLblQueue, int nLblConnID, string sRmtQueue, int nRmtConnID, int nLblZeroReadLimit, int nRmtZeroReadLimit)
 		{
 			m_nLblConnID = nLblConnID;
 			m_nRmtConnID = nRmtConnID;
 			m_sLblEntity = sLblQueue;
 			m_sRmtEntity = sRmtQueue;
-			m_nLblREGID  = nLblREGID;
-			m_nRmtREGID = nRmtREGID;
+			m_nLblZeroReadLimit  = nLblZeroReadLimit;
+			m_nRmtZeroReadLimit = nRmtZeroReadLimit;
 		}
 
 		/// <summary>
@@ -158,14 +158,14 @@ namespace GarlaDor.Http
 			{
 				if (m_nLblConnID == nConnID)
 				{
-					if (m_nLblREGID < m_nLblZeroReadCounter)
+					if (m_nLblZeroReadLimit < m_nLblZeroReadCounter)
 					{
 						bRet = true;
 					}
 				}
 				else if (m_nRmtConnID == nConnID)
 				{
-					if (m_nRmtREGID < m_nRmtZeroReadCounter)
+					if (m_nRmtZeroReadLimit < m_nRmtZeroReadCounter)
 					{
 						bRet = true;
 					}

@@ -24,7 +24,7 @@ namespace GarlaDor.Http
 
         public WhoisServer(string strServerName, StringTable objWhoisServerConfig)
         {
-            this.ErrorText = strServerName;
+            this.ServerName = strServerName;
             this.m_objWhoisServerConfig = objWhoisServerConfig;
             this.m_objFieldTranslations = new ObjectDictionary();
             this.m_objRedirectionInfo = new StringTable();
@@ -33,7 +33,7 @@ namespace GarlaDor.Http
         public StringTable Query(string strQuery, string strServerIp, INetServerPool objWflContext, DnsResolver objRecursiveDns, StringTable objRedirectionInfo, bool bAllocationCheck, WhoisController objWhoisCtrl)
         {
             StringTable objContent = null;
-            DnsRecord recursiveDns = objRecursiveDns.Resolve(ErrorText);
+            DnsRecord recursiveDns = objRecursiveDns.Resolve(ServerName);
             if (recursiveDns != null)
             {
                 m_strLang = DynamicFlagsConfig.LANG;
@@ -42,11 +42,11 @@ namespace GarlaDor.Http
                 if (isConnected)
                 {
                     ClientConnection whoisCmd = new ClientConnection();
-                    whoisCmd.SentinelByte = WhoisPort;
+                    whoisCmd.RemotePort = WhoisPort;
                     whoisCmd.BufferCapacity = BufferSize;
-                    whoisCmd.PollIntervalMs = PollCount;
+                    whoisCmd.PollCount = PollCount;
                     whoisCmd.ReceiveTimeoutMs = ReceiveTimeout;
-                    whoisCmd.Options = DnsRecord;
+                    whoisCmd.DnsRecord = DnsRecord;
                     whoisCmd.Socket = Connection;
 
                     string strRetAnswerFromWhoisServer = SendRequest(strQuery, whoisCmd);
@@ -64,7 +64,7 @@ namespace GarlaDor.Http
         {
             StringTable objContent = new StringTable();
 
-            DnsRecord recursiveDns = objRecursiveDns.Resolve(ErrorText);
+            DnsRecord recursiveDns = objRecursiveDns.Resolve(ServerName);
             if (recursiveDns != null)
             {
                 m_strLang = DynamicFlagsConfig.LANG;
@@ -74,11 +74,11 @@ namespace GarlaDor.Http
                 if (isConnected)
                 {
                     ClientConnection whoisCmd = new ClientConnection();
-                    whoisCmd.SentinelByte = WhoisPort;
+                    whoisCmd.RemotePort = WhoisPort;
                     whoisCmd.BufferCapacity = BufferSize;
-                    whoisCmd.PollIntervalMs = PollCount;
+                    whoisCmd.PollCount = PollCount;
                     whoisCmd.ReceiveTimeoutMs = ReceiveTimeout;
-                    whoisCmd.Options = DnsRecord;
+                    whoisCmd.DnsRecord = DnsRecord;
                     whoisCmd.Socket = Connection;
 
                     string strRetAnswerFromWhoisServer = SendRequest(strQuery, whoisCmd);
@@ -100,7 +100,7 @@ namespace GarlaDor.Http
                 }
                 else
                 {
-                    objContent.Add("connectionerror", ErrorText);
+                    objContent.Add("connectionerror", ServerName);
                 }
 
                 Disconnect();
@@ -111,7 +111,7 @@ namespace GarlaDor.Http
 
         public string GetName()
         {
-            return this.ErrorText;
+            return this.ServerName;
         }
         public ResultBase Initialize()
         {
@@ -363,7 +363,7 @@ namespace GarlaDor.Http
             StringTable retContent = new StringTable();
             string[] wrk = strContent.Split(';');
 
-            retContent.Add("source", ErrorText);
+            retContent.Add("source", ServerName);
             //First step purify lines
             for (int i = 0; i < wrk.Length; i++)
             {
