@@ -80,7 +80,7 @@ namespace IdnWebShield.Tests
 			Func<string, string, string, string> match = (host, path, ip) =>
 			{
 				BlacklistEntry entry = blacklist.Contains(host, host + path, ip, false, connection);
-				return entry == null ? null : entry.RedirectionUrl.Get("en");
+				return entry == null ? null : entry.Descriptions.Get("en");
 			};
 			Assert.Equal("bad.example", match("www.bad.example", "/", "10.0.0.1"));
 			Assert.Equal("bank.example", match("www.bank.example", "/", "10.0.0.1"));	// second entry of the prefix "ba"

@@ -18,9 +18,9 @@ namespace GarlaDor.Http
 		private String[] m_objSubdomainParts = new String[0];
 
 		// Datum der Aufnahme in die Liste (Warnseite: <%internetresource_date%>)
-		public String Reason = "";
+		public String LastChange = "";
 		// Beschreibungen je Sprache ("en", "de", ...) (Warnseite: <%internetresource_details%>)
-		public StringTable RedirectionUrl = null;
+		public StringTable Descriptions = null;
 
 		public BlacklistEntry(String strName, StringTable objProperties)
 		{
@@ -32,14 +32,14 @@ namespace GarlaDor.Http
 		public void Initialize()
 		{
 			m_strType = m_objProperties.Get("type");
-			Reason = m_objProperties.Get("lastchange");
-			RedirectionUrl = new StringTable();
+			LastChange = m_objProperties.Get("lastchange");
+			Descriptions = new StringTable();
 			for (int i = 0; i < m_objProperties.Count(); i++)
 			{
 				String strKey = m_objProperties.GetKeyAt(i);
 				if (strKey != null && strKey.IndexOf("desc_") == 0)
 				{
-					RedirectionUrl.Add(strKey.Substring(5), m_objProperties.Get(i));
+					Descriptions.Add(strKey.Substring(5), m_objProperties.Get(i));
 				}
 			}
 		}

@@ -315,20 +315,20 @@ namespace GarlaDor.Http {
                                     objSession.SetOriginalRequest( m_arrCurrentRequest, TargetAddress, TargetPort );
                                     IsBlacklisted           = true;
 
-                                    String             page = Pages.BlacklistWarningPage.PAGE_BLACKLIST.BuildBlacklistPage( url, HostName, TargetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
+                                    String             page = Pages.BlacklistWarningPage.PAGE_BLACKLIST.BuildBlacklistPage( url, HostName, TargetAddress, objBlackList.LastChange, objBlackList.Descriptions );
                                     m_arrBlacklistContent        = objSession.BuildResponse( page, m_arrCurrentRequest );
                                 }
                             }
                             else
                             {
                                 IsBlacklisted       = true;
-                                m_arrBlacklistContent = Pages.BlacklistWarningPage.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, TargetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
+                                m_arrBlacklistContent = Pages.BlacklistWarningPage.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, TargetAddress, objBlackList.LastChange, objBlackList.Descriptions );
                             }
                         }
                         else
                         {
                             IsBlacklisted       = true;
-                            m_arrBlacklistContent = Pages.BlacklistWarningPage.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, TargetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
+                            m_arrBlacklistContent = Pages.BlacklistWarningPage.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, TargetAddress, objBlackList.LastChange, objBlackList.Descriptions );
                         }
                     }
                 }
@@ -370,7 +370,7 @@ namespace GarlaDor.Http {
                 {
                     if( Pages.BlacklistWarningPage.PAGE_BLACKLIST != null )
                     {
-                        m_arrBlacklistContent = Pages.BlacklistWarningPage.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, targetAddress, objBlackList.Reason, objBlackList.RedirectionUrl );
+                        m_arrBlacklistContent = Pages.BlacklistWarningPage.PAGE_BLACKLIST.GenerateBlacklistWarning( url, HostName, targetAddress, objBlackList.LastChange, objBlackList.Descriptions );
                     }
                 }
             }
