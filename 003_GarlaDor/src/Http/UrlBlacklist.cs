@@ -196,7 +196,7 @@ namespace GarlaDor.Http
 			Boolean bOK = false;
 			BlacklistEntry objBlacklistEntry = null;
 			String fmdomain = "";
-			String fmtok1ls = "";
+			String fmdomainbody = "";
 
 			try
 			{
@@ -205,33 +205,33 @@ namespace GarlaDor.Http
 				if (fmhostnameparts.Length >= 2)
 				{
 					fmdomain = fmhostnameparts[fmhostnameparts.Length-2] + "." + fmhostnameparts[fmhostnameparts.Length-1];
-					fmtok1ls = fmhostnameparts[fmhostnameparts.Length-2];
+					fmdomainbody = fmhostnameparts[fmhostnameparts.Length-2];
 				}
 
 				if (m_bWhiteListActive)
 				{
 				for (int i = 0; i < m_objWhiteList.Count() && !bOK; i++)
 				{
-					String type = m_objWhiteList.GetKeyAt(i);
-					String value = m_objWhiteList.Get(i);
-					if (value == "10") 
+					String strEntry = m_objWhiteList.GetKeyAt(i);
+					String strType = m_objWhiteList.Get(i);
+					if (strType == "10") 
 					{
-						if (fmdomain == type) 
+						if (fmdomain == strEntry) 
 						{
 							bOK = true;
 						}
 					}
-					else if (value == "11") 
+					else if (strType == "11") 
 					{
-						if (fmhostname == type) 
+						if (fmhostname == strEntry) 
 						{
 							bOK = true;
 						}
 					}
-					else if (value == "12")
+					else if (strType == "12")
 					{
 						String fmwlpath = fmhostpath;
-						String fmwldomain = type.Replace(fmhostname,"");
+						String fmwldomain = strEntry.Replace(fmhostname,"");
 						if (fmwlpath.IndexOf(fmwldomain) >= 0) 
 						{
 							bOK = true;
@@ -274,11 +274,11 @@ namespace GarlaDor.Http
 						bFound = false;
 						for (int i = 0; i < m_objBlacklistDomainPatterns.Count() && !bFound; i++)
 						{
-							String type = m_objBlacklistDomainPatterns.GetKeyAt(i);
-							if (fmhostname.IndexOf(type) >= 0) 
+							String strPattern = m_objBlacklistDomainPatterns.GetKeyAt(i);
+							if (fmhostname.IndexOf(strPattern) >= 0) 
 							{
 								bFound = true;
-								objBlacklistEntry = (BlacklistEntry)m_objBlacklistExtensions.Get(type);
+								objBlacklistEntry = (BlacklistEntry)m_objBlacklistExtensions.Get(strPattern);
 							}
 						}
 					}
@@ -288,11 +288,11 @@ namespace GarlaDor.Http
 						bFound = false;
 						for (int i = 0; i < m_objBlacklistLinkPatterns.Count() && !bFound; i++)
 						{
-							String type = m_objBlacklistLinkPatterns.GetKeyAt(i);
-							if (fmhostpath.IndexOf(type) >= 0) 
+							String strPattern = m_objBlacklistLinkPatterns.GetKeyAt(i);
+							if (fmhostpath.IndexOf(strPattern) >= 0) 
 							{
 								bFound = true;
-								objBlacklistEntry = (BlacklistEntry)m_objBlacklistExtensions.Get(type);
+								objBlacklistEntry = (BlacklistEntry)m_objBlacklistExtensions.Get(strPattern);
 							}
 						}
 					}
@@ -302,22 +302,22 @@ namespace GarlaDor.Http
 						bFound = false;
 						for (int i = 0; i < m_objBlacklistExtendedLinkPatterns.Count() && !bFound; i++)
 						{
-							String type = m_objBlacklistExtendedLinkPatterns.GetKeyAt(i);
-							if (fmhostpath.IndexOf(type) >= 0) 
+							String strPattern = m_objBlacklistExtendedLinkPatterns.GetKeyAt(i);
+							if (fmhostpath.IndexOf(strPattern) >= 0) 
 							{
-								BlacklistEntry ebe = (BlacklistEntry)m_objBlacklistExtensions.Get(type);
-								String[] excdomains = ebe.GetExcludedDomainlist();
-								if (ebe.IsCompareDomainBodyOnly())
+								BlacklistEntry objEntry = (BlacklistEntry)m_objBlacklistExtensions.Get(strPattern);
+								String[] excdomains = objEntry.GetExcludedDomainlist();
+								if (objEntry.IsCompareDomainBodyOnly())
 								{
 									Boolean ex = false;
 									for (int j = 0; j < excdomains.Length && !ex; j++)
 									{
-										if (excdomains[j] == fmtok1ls) { ex = true; }
+										if (excdomains[j] == fmdomainbody) { ex = true; }
 									}
 									if (!ex)
 									{
 										bFound = true;
-										objBlacklistEntry = ebe;
+										objBlacklistEntry = objEntry;
 									} 
 								}
 								else 
@@ -330,7 +330,7 @@ namespace GarlaDor.Http
 									if (!ex)
 									{
 										bFound = true;
-										objBlacklistEntry = ebe;
+										objBlacklistEntry = objEntry;
 									} 
 								}
 							}
@@ -405,23 +405,23 @@ namespace GarlaDor.Http
 						bFound = false;
 						for (int i = 0; i < m_objBlacklistPhishingToolkits.Count() && !bFound; i++)
 						{
-							String type = m_objBlacklistPhishingToolkits.GetKeyAt(i);
-							int tpos = fmhostpath.IndexOf(type);
+							String strPattern = m_objBlacklistPhishingToolkits.GetKeyAt(i);
+							int tpos = fmhostpath.IndexOf(strPattern);
 							if (tpos >= 0) 
 							{
-								BlacklistEntry sbi = (BlacklistEntry)m_objBlacklistExtensions.Get(type);
+								BlacklistEntry objEntry = (BlacklistEntry)m_objBlacklistExtensions.Get(strPattern);
 									if (!objState.CheckHostAccess(fmdomain)) 
 									{
-										int tlvl = sbi.GetPosition();
+										int tlvl = objEntry.GetPosition();
 										if (tlvl < 0)
 										{
 											bFound = true;
-											objBlacklistEntry = sbi;
+											objBlacklistEntry = objEntry;
 										}
 										else if (tlvl == tpos)
 										{
 											bFound = true;
-											objBlacklistEntry = sbi;
+											objBlacklistEntry = objEntry;
 										}
 									}
 							}
@@ -433,19 +433,19 @@ namespace GarlaDor.Http
 						bFound = false;
 						for (int i = 0; i < m_objBlacklistPhishingDomainPatternPosition.Count() && !bFound; i++)
 						{
-							String type = m_objBlacklistPhishingDomainPatternPosition.GetKeyAt(i);
-							int tpos = fmhostname.IndexOf(type);
+							String strPattern = m_objBlacklistPhishingDomainPatternPosition.GetKeyAt(i);
+							int tpos = fmhostname.IndexOf(strPattern);
 							if (tpos >= 0)
 							{
 								if (!objState.CheckHostAccess(fmdomain)) 
 								{
-									BlacklistEntry sbi = (BlacklistEntry)m_objBlacklistExtensions.Get(type);
-									int lvl = sbi.GetPosition();
+									BlacklistEntry objEntry = (BlacklistEntry)m_objBlacklistExtensions.Get(strPattern);
+									int lvl = objEntry.GetPosition();
 									if (lvl >= 0)
 									{
-										if (!sbi.IsCompareDomainBodyOnly())
+										if (!objEntry.IsCompareDomainBodyOnly())
 										{
-											String[] tlists = sbi.GetSubdomainParts();
+											String[] tlists = objEntry.GetSubdomainParts();
 											Boolean checkmatch = true;
 											if (fmhostnameparts.Length >= tlists.Length && lvl < fmhostnameparts.Length)
 											{
@@ -463,16 +463,16 @@ namespace GarlaDor.Http
 											if (!checkmatch) 
 											{
 												bFound = true;
-												objBlacklistEntry = sbi;
+												objBlacklistEntry = objEntry;
 											}
 										}
 										else
 										{
 											// if DOMAIN MUST START WITH PATTERN
-											if (fmdomain.IndexOf(type) != 0)
+											if (fmdomain.IndexOf(strPattern) != 0)
 											{
 												bFound = true;
-												objBlacklistEntry = sbi;
+												objBlacklistEntry = objEntry;
 											}
 										}
 									}
@@ -486,19 +486,19 @@ namespace GarlaDor.Http
 						bFound = false;
 						for (int i = 0; i < m_objBlacklistPhishingToolkitDomainPatternPosition.Count() && !bFound; i++)
 						{
-							String type = m_objBlacklistPhishingToolkitDomainPatternPosition.GetKeyAt(i);
-							int tpos = fmhostname.IndexOf(type);
+							String strPattern = m_objBlacklistPhishingToolkitDomainPatternPosition.GetKeyAt(i);
+							int tpos = fmhostname.IndexOf(strPattern);
 							if (tpos >= 0)
 							{
 								if (!objState.CheckHostAccess(fmdomain)) 
 								{
-									BlacklistEntry sbi = (BlacklistEntry)m_objBlacklistExtensions.Get(type);
-									int lvl = sbi.GetPosition();
+									BlacklistEntry objEntry = (BlacklistEntry)m_objBlacklistExtensions.Get(strPattern);
+									int lvl = objEntry.GetPosition();
 									if (lvl >= 0)
 									{
-										if (!sbi.IsCompareDomainBodyOnly())
+										if (!objEntry.IsCompareDomainBodyOnly())
 										{
-											String[] tlists = sbi.GetSubdomainParts();
+											String[] tlists = objEntry.GetSubdomainParts();
 											Boolean checkmatch = true;
 											if (fmhostnameparts.Length >= tlists.Length && lvl < fmhostnameparts.Length)
 											{
@@ -516,16 +516,16 @@ namespace GarlaDor.Http
 											if (!checkmatch) 
 											{
 												bFound = true;
-												objBlacklistEntry = sbi;
+												objBlacklistEntry = objEntry;
 											}
 										}
 										else
 										{
 											// if DOMAIN MUST START WITH PATTERN
-											if (fmdomain.IndexOf(type) != 0)
+											if (fmdomain.IndexOf(strPattern) != 0)
 											{
 												bFound = true;
-												objBlacklistEntry = sbi;
+												objBlacklistEntry = objEntry;
 											}
 										}
 									}
@@ -742,7 +742,7 @@ namespace GarlaDor.Http
 
 		public void LoadFile(String strName, StringTable oStrColl)
 		{
-			BlacklistEntry sir = new BlacklistEntry(strName,oStrColl);
+			BlacklistEntry objEntry = new BlacklistEntry(strName,oStrColl);
 			if (oStrColl.Contains("type"))
 			{
 				String type = oStrColl.Get("type");
@@ -756,10 +756,10 @@ namespace GarlaDor.Http
 							if (sppos > 0)
 							{
 								String sdpth = strName.Substring(0,sppos);
-								int divscore = int.Parse(sdpth);
-								if (divscore >= 0) { sir.SetPosition(divscore); }
+								int nPosition = int.Parse(sdpth);
+								if (nPosition >= 0) { objEntry.SetPosition(nPosition); }
 								strName = strName.Substring(sppos);
-								sir.SetName(strName);
+								objEntry.SetName(strName);
 							}
 						}
 						catch (Exception) {}
@@ -771,12 +771,12 @@ namespace GarlaDor.Http
 							int sppos = strName.IndexOf("/");
 							String sdpth = strName.Substring(sppos);
 							String exccs = strName.Substring(0,sppos);
-							Boolean domoid = true;
-							if (exccs.IndexOf(".") > 0) { domoid = false; } 
+							Boolean bCompareDomainBodyOnly = true;
+							if (exccs.IndexOf(".") > 0) { bCompareDomainBodyOnly = false; } 
 							String[] excl = exccs.ToLower().Split(";".ToCharArray());
-							sir.SetName(sdpth);
+							objEntry.SetName(sdpth);
 							strName = sdpth;
-							sir.SetExcludedDomainlist(excl,domoid);
+							objEntry.SetExcludedDomainlist(excl,bCompareDomainBodyOnly);
 						}
 						catch (Exception) {}
 					}
@@ -788,15 +788,15 @@ namespace GarlaDor.Http
 							if (sppos > 0)
 							{
 								String sdpth = strName.Substring(sppos + 1);
-								String divscore = strName.Substring(0,sppos);
-								int divscorei = int.Parse(divscore);
-								Boolean directhit = true;
-								if (sdpth.IndexOf(".") > 0) { directhit = false; } 
-								sir.SetName(sdpth);
-								sir.SetPosition(divscorei);
+								String strPosition = strName.Substring(0,sppos);
+								int nPosition = int.Parse(strPosition);
+								Boolean bCompareDomainBodyOnly = true;
+								if (sdpth.IndexOf(".") > 0) { bCompareDomainBodyOnly = false; } 
+								objEntry.SetName(sdpth);
+								objEntry.SetPosition(nPosition);
 								String[] supd = sdpth.ToLower().Split(".".ToCharArray());
-								sir.SetFlagCompareDomainBodyOnly(directhit);
-								sir.SetSubdomainParts(supd);
+								objEntry.SetFlagCompareDomainBodyOnly(bCompareDomainBodyOnly);
+								objEntry.SetSubdomainParts(supd);
 								strName = sdpth;
 							}
 						}
@@ -810,26 +810,26 @@ namespace GarlaDor.Http
 							if (sppos > 0)
 							{
 								String sdpth = strName.Substring(sppos + 1);
-								String divscore = strName.Substring(0,sppos);
-								int divscorei = int.Parse(divscore);
-								Boolean directhit = true;
-								if (sdpth.IndexOf(".") > 0) { directhit = false; } 
-								sir.SetName(sdpth);
-								sir.SetPosition(divscorei);
+								String strPosition = strName.Substring(0,sppos);
+								int nPosition = int.Parse(strPosition);
+								Boolean bCompareDomainBodyOnly = true;
+								if (sdpth.IndexOf(".") > 0) { bCompareDomainBodyOnly = false; } 
+								objEntry.SetName(sdpth);
+								objEntry.SetPosition(nPosition);
 								String[] supd = sdpth.ToLower().Split(".".ToCharArray());
-								sir.SetFlagCompareDomainBodyOnly(directhit);
-								sir.SetSubdomainParts(supd);
+								objEntry.SetFlagCompareDomainBodyOnly(bCompareDomainBodyOnly);
+								objEntry.SetSubdomainParts(supd);
 								strName = sdpth;
 							}
 						}
 						catch (Exception) {}
 					}
-					m_objBlacklistExtensions.AppendEntry(strName.ToLower().Trim(),sir);
+					m_objBlacklistExtensions.AppendEntry(strName.ToLower().Trim(),objEntry);
 				}
 				else
 				{
 					m_objBlacklistTypes.AppendEntry(strName.ToLower().Trim(),oStrColl.Get("type"));
-					m_objBlacklist.AppendEntry(strName.ToLower().Trim(),sir);
+					m_objBlacklist.AppendEntry(strName.ToLower().Trim(),objEntry);
 				}
 			}
 		}
