@@ -190,17 +190,17 @@ namespace GarlaDor.Http
         /// <summary>
         /// This method gets the status image for an country
         /// </summary>
-        public string GetMapValue(int Country)
+        public string GetMapValue(int iIndex)
         {
-            return m_objWhoisMap.Get(Country);
+            return m_objWhoisMap.Get(iIndex);
         }//end GetMapValue
         
         /// <summary>
         /// This method gets the country code at the given position
         /// </summary>
-        public string GetMapKey(int Country)
+        public string GetMapKey(int iIndex)
         {
-            return m_objWhoisMap.GetKeyAt(Country);
+            return m_objWhoisMap.GetKeyAt(iIndex);
         }//end GetMapKey
 
         /// <summary>
@@ -403,7 +403,7 @@ namespace GarlaDor.Http
             {
 
                 //check whether lookups are enabled or not
-                if (m_bActiveConnections)
+                if (m_bWhoisEnabled)
                 {
                     bool bServerFinisched = false;
                     try
@@ -617,7 +617,7 @@ namespace GarlaDor.Http
             {
 
                 //check whether lookups are enabled or not
-                if (m_bActiveConnections)
+                if (m_bWhoisEnabled)
                 {
                     bool bServerFinisched = false;
                     try
@@ -746,14 +746,14 @@ namespace GarlaDor.Http
         /// </summary >
         public void EnableWhois()
         {
-           this.m_bActiveConnections = true;
+           this.m_bWhoisEnabled = true;
         }//end EnableWhois
         /// <summary >
         /// Disables lookup
         /// </summary >
         public void DisableWhois()
         {
-            this.m_bActiveConnections = false;
+            this.m_bWhoisEnabled = false;
         }//end DisableWhois
 
         /// <summary >
@@ -804,11 +804,11 @@ namespace GarlaDor.Http
             {
                 for (int iCtrls = 0; iCtrls < this.m_objWhoisServerColl.Count(); ++iCtrls)
                 {
-                    WhoisServer tmpGwcbCtrl = ((WhoisServer)this.m_objWhoisServerColl.Get(iCtrls));
-                    ResultBase tmpGwcbCtrlState = tmpGwcbCtrl.Initialize();
-                    if (!tmpGwcbCtrlState.IsValid())
+                    WhoisServer tmpWhoisServer = ((WhoisServer)this.m_objWhoisServerColl.Get(iCtrls));
+                    ResultBase tmpWhoisServerState = tmpWhoisServer.Initialize();
+                    if (!tmpWhoisServerState.IsValid())
                     {
-                        objReadConfigErrors.Add(tmpGwcbCtrlState.Error());
+                        objReadConfigErrors.Add(tmpWhoisServerState.Error());
                     }
                 }
 
@@ -877,11 +877,11 @@ namespace GarlaDor.Http
                 {
                     for (int iCtrls = 0; iCtrls < this.m_objWhoisServerColl.Count(); ++iCtrls)
                     {
-                        WhoisServer tmpGwcbCtrl = ((WhoisServer)this.m_objWhoisServerColl.Get(iCtrls));
-                        ResultBase tmpGwcbCtrlState = tmpGwcbCtrl.Initialize();
-                        if (!tmpGwcbCtrlState.IsValid())
+                        WhoisServer tmpWhoisServer = ((WhoisServer)this.m_objWhoisServerColl.Get(iCtrls));
+                        ResultBase tmpWhoisServerState = tmpWhoisServer.Initialize();
+                        if (!tmpWhoisServerState.IsValid())
                         {
-                            objReadConfigErrors.Add(tmpGwcbCtrlState.Error());
+                            objReadConfigErrors.Add(tmpWhoisServerState.Error());
                         }
                     }
 
@@ -1089,21 +1089,21 @@ namespace GarlaDor.Http
         /// </summary>
         public ResultBase LoadFromTextFile(string strFilename)
         {
-            TextBuilder objWork = new TextBuilder();
-            TextBuilder objWork1 = new TextBuilder();
+            TextBuilder objContent = new TextBuilder();
+            TextBuilder objDecoded = new TextBuilder();
 
             GarlaDor.Configuration.FileAccess objLoadXml = new GarlaDor.Configuration.FileAccess();
 
-            ResultBase objRetVal = objLoadXml.ReadTextFile(strFilename, objWork, AppConstants.CP_MAINTAINACNE);
+            ResultBase objRetVal = objLoadXml.ReadTextFile(strFilename, objContent, AppConstants.CP_MAINTAINACNE);
 
             if (objRetVal.IsValid())
             {
-                BlacklistManager objXmlCore = BlacklistManager.GET_Instance();
-                objRetVal = objXmlCore.DecodeValue(objWork.ToString(), objWork1);
+                BlacklistManager objBlacklistCtrl = BlacklistManager.GET_Instance();
+                objRetVal = objBlacklistCtrl.DecodeValue(objContent.ToString(), objDecoded);
             }
             if (objRetVal.IsValid())
             {
-                objRetVal = ParseXmlString(objWork1.ToString(), BuildConfigSchema());
+                objRetVal = ParseXmlString(objDecoded.ToString(), BuildConfigSchema());
             }
             
             return objRetVal;
@@ -1185,7 +1185,7 @@ namespace GarlaDor.Http
         private string m_strServiceName = "IBosLwWorkflow.CWhoisCtrl";
         private string m_strConfigFile = "";
         private string m_strLanguage = "en";
-        private bool m_bActiveConnections = true;
+        private bool m_bWhoisEnabled = true;
         private int m_iVersion = 1;
         private int m_iInitVersion = 1;
 
