@@ -150,18 +150,18 @@ namespace GarlaDor.Http
 		public string ToXml()
 		{		
 			GarlaDor.Common.TextBuilder sb = new GarlaDor.Common.TextBuilder();
-			string xmldat = "\t<idncharcollision name=\"<%name%>\">\n\t\t<properties>\n\t\t\t<property key=\"unicode\" value=\"<%unicode%>\" />\n\t\t\t<property key=\"description\" value=\"<%desc%>\" />\n";
-			string xmldat2 = "\t\t\t<property key=\"idncharcollision<%index%>\" value=\"<%nameidnccd%>\" />\n";
-			string xmldat3 = "\t\t</properties>\n\t</idncharcollision>\n\n";
+			string xmlEntryStart = "\t<idncharcollision name=\"<%name%>\">\n\t\t<properties>\n\t\t\t<property key=\"unicode\" value=\"<%unicode%>\" />\n\t\t\t<property key=\"description\" value=\"<%desc%>\" />\n";
+			string xmlCollisionProperty = "\t\t\t<property key=\"idncharcollision<%index%>\" value=\"<%nameidnccd%>\" />\n";
+			string xmlEntryEnd = "\t\t</properties>\n\t</idncharcollision>\n\n";
 
-			sb.Append( xmldat.Replace( "<%name%>", m_sName ).Replace( "<%desc%>", m_sDescription ).Replace( "<%unicode%>", m_nUnicode.ToString( "X2" ) ) );
+			sb.Append( xmlEntryStart.Replace( "<%name%>", m_sName ).Replace( "<%desc%>", m_sDescription ).Replace( "<%unicode%>", m_nUnicode.ToString( "X2" ) ) );
 			
 			for ( int i=0; i<m_objCollisions.Count(); i++ )
 			{
 				string key = m_objCollisions.GetKeyAsString( i );
-				sb.Append( xmldat2.Replace( "<%index%>", i.ToString() ).Replace( "<%nameidnccd%>", key ) );
+				sb.Append( xmlCollisionProperty.Replace( "<%index%>", i.ToString() ).Replace( "<%nameidnccd%>", key ) );
 			}
-			sb.Append( xmldat3 );
+			sb.Append( xmlEntryEnd );
 
 			return sb.ToString();
 		}

@@ -359,8 +359,8 @@ namespace GarlaDor.Http
 
             try
             {
-                UpdateController objfcmt = UpdateController.GET_Instance();
-                objfcmt.UpdateMetadata("manually modified",
+                UpdateController objUpdateCtrl = UpdateController.GET_Instance();
+                objUpdateCtrl.UpdateMetadata("manually modified",
                     GetTimestamp());
 
                 string _xmlHeader = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>\n" + "<idncharcollisions>\n";

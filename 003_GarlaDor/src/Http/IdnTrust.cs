@@ -161,11 +161,11 @@ namespace GarlaDor.Http
             {
                 for (int i = 0; i < config.Count(); i++)
                 {
-                    string ccc, key = config.GetKeyAt(i);
+                    string value, key = config.GetKeyAt(i);
                     if (key.IndexOf("idntrust") >= 0)
                     {
-                        ccc = config.Get(i);
-                        values.Add(ccc);
+                        value = config.Get(i);
+                        values.Add(value);
                     }
                 }
             }
@@ -198,8 +198,8 @@ namespace GarlaDor.Http
                 //			<property key="property1" value="trusted!" />
                 for (int i = 0; i < values.Count(); i++)
                 {
-                    int ccc = i + 1;
-                    string _key = "idntrust" + ccc.ToString();
+                    int _nr = i + 1;
+                    string _key = "idntrust" + _nr.ToString();
                     string _val = (string) values.Get(i);
 
                     rslt.Append("\n\t\t\t" + propertyTag.Replace("<%key%>",

@@ -27,16 +27,16 @@ namespace GarlaDor.Http
 
         public IdnTrust Dequeue()
         {
-            IdnTrust _tud = null;
+            IdnTrust _trust = null;
             lock (queue)
             {
                 if (queue.Count > 0)
                 {
-                    _tud = (IdnTrust) queue.Dequeue();
+                    _trust = (IdnTrust) queue.Dequeue();
                 }
             }
 
-            return _tud;
+            return _trust;
         }
 
 

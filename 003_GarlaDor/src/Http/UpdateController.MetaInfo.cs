@@ -27,9 +27,9 @@ namespace GarlaDor.Http
 				try
 				{
 					GarlaDor.DynamicConfig.UpdateConfig config		= GarlaDor.DynamicConfig.UpdateConfig.GET_Instance();
-					HttpProxyClient		wyIdnPreProcess	= new HttpProxyClient();
-					wyIdnPreProcess.SendGet( m_sSource, config.GetServerIp(), config.GetServerPort() );
-					HttpProxyClientState result	= wyIdnPreProcess.GetState();
+					HttpProxyClient		objClient	= new HttpProxyClient();
+					objClient.SendGet( m_sSource, config.GetServerIp(), config.GetServerPort() );
+					HttpProxyClientState result	= objClient.GetState();
 					if ( result.IsResponseReceived && !result.HasError )
 					{
 						string cdata	= result.ContentBuilder.ToString();

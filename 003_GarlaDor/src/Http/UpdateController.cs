@@ -116,10 +116,10 @@ namespace GarlaDor.Http
 					int						nServerPort	= config.GetServerPort();
 					string					sServerIp	= config.GetServerIp();
 
-					HttpProxyClient				wyIdnPreProcess		= new HttpProxyClient();
+					HttpProxyClient				objClient		= new HttpProxyClient();
 					GarlaDor.Common.StringTable			tempMetaconfig		= new GarlaDor.Common.StringTable();
-					wyIdnPreProcess.SendGet( sUrl , sServerIp, nServerPort );
-					HttpProxyClientState result	= wyIdnPreProcess.GetState();
+					objClient.SendGet( sUrl , sServerIp, nServerPort );
+					HttpProxyClientState result	= objClient.GetState();
 					if ( result.IsResponseReceived && !result.HasError ) 
 					{
 						// verifizieren
