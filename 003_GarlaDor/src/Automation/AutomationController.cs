@@ -238,9 +238,7 @@ namespace GarlaDor.Automation {
 			return null;
 		}
 		public ResultBase ParseXml(string strXmlFile, IXmlDataSetLoader objXml2Ds) {
-			ResultBase objError = new SuccessResult();
-			objError = objXml2Ds.ParseXml(strXmlFile, this);
-			return objError;
+			return objXml2Ds.ParseXml(strXmlFile, this);
 		}
 		public void LoadFile(string strConfigName, StringTable oStrColl) {
 			if(strConfigName.ToLower()=="detectconnection") { 

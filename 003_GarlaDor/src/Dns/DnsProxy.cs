@@ -190,11 +190,7 @@ namespace GarlaDor.Dns
 		}
 		public ResultBase ParseXml(string sCommandLine, IXmlDataSetLoader objXml2Ds)
 		{
-			ResultBase objErrLst = new SuccessResult();
-
-			objErrLst = objXml2Ds.ParseXml(sCommandLine, this);
-
-			return objErrLst;
+			return objXml2Ds.ParseXml(sCommandLine, this);
 		}
 
 		//Init variables

@@ -749,9 +749,7 @@ namespace GarlaDor.DynamicConfig
 		/// </summary>
 		public GarlaDor.Common.ResultBase ParseXml(string fileName, GarlaDor.Configuration.IXmlDataSetLoader objXml2Ds)
 		{
-			GarlaDor.Common.ResultBase objResult = new GarlaDor.Common.SuccessResult();
-			objResult = objXml2Ds.ParseXml(fileName, this);
-			return objResult;
+			return objXml2Ds.ParseXml(fileName, this);
 		}
 		/// <summary>
 		/// USED
@@ -1181,9 +1179,7 @@ namespace GarlaDor.DynamicConfig
 		/// </summary>
 		public GarlaDor.Common.ResultBase ParseXml(string fileName, GarlaDor.Configuration.IXmlDataSetLoader objXml2Ds)
 		{
-			GarlaDor.Common.ResultBase objResult = new GarlaDor.Common.SuccessResult();
-			objResult = objXml2Ds.ParseXml(fileName, this);
-			return objResult;
+			return objXml2Ds.ParseXml(fileName, this);
 		}
 
 		/// <summary>

@@ -112,15 +112,11 @@ namespace GarlaDor.DynamicConfig {
 		}
 
 		public ResultBase ParseXmlString(string sXml, IXmlDataSetLoader objXml2Settings) {
-			ResultBase retVal = new SuccessResult();
-			retVal = objXml2Settings.ParseXmlString(sXml, this);
-			return retVal;
+			return objXml2Settings.ParseXmlString(sXml, this);
 		}
 
 		public ResultBase ParseXml(string sXml, IXmlDataSetLoader objXml2Settings) {
-			ResultBase retVal = new SuccessResult();
-			retVal = objXml2Settings.ParseXml(sXml, this);
-			return retVal;
+			return objXml2Settings.ParseXml(sXml, this);
 		}
 
 		public void LoadFile(string sUpdateName, StringTable oStrColl) {

@@ -67,19 +67,13 @@ namespace GarlaDor.Gui
 
 		public ResultBase ParseXmlString(	string szXml,  IXmlDataSetLoader objXml2Ds )
 		{
-			ResultBase objRet = new SuccessResult();
-			objRet = objXml2Ds.ParseXmlString( szXml, this );
-		
-			return objRet;
+			return objXml2Ds.ParseXmlString( szXml, this );
 		}
 
 
 		public ResultBase ParseXml(	string sz_xml_file_path,  IXmlDataSetLoader objXml2Ds )
 		{
-			ResultBase objRet = new SuccessResult();
-			objRet = objXml2Ds.ParseXml( sz_xml_file_path, this );
-		
-			return objRet;
+			return objXml2Ds.ParseXml( sz_xml_file_path, this );
 		}
 
 

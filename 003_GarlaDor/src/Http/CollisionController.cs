@@ -784,9 +784,7 @@ namespace GarlaDor.Http
 
         public ResultBase ParseXml(string fileName, IXmlDataSetLoader objXml2Ds)
         {
-           ResultBase objRet = new SuccessResult();
-			objRet = objXml2Ds.ParseXml(fileName, this);
-           return (objRet);
+           return objXml2Ds.ParseXml(fileName, this);
         }
 
         public void LoadFile(string protocolName, StringTable oStrColl)

@@ -488,17 +488,11 @@ namespace GarlaDor
 
             public ResultBase ParseXmlString(string xmlSource, IXmlDataSetLoader objXml2Ds)
             {
-                ResultBase wrx = new SuccessResult();
-
-                wrx = objXml2Ds.ParseXmlString(xmlSource, this);
-                return wrx;
+                return objXml2Ds.ParseXmlString(xmlSource, this);
             }
             public ResultBase ParseXml(string xmlSource, IXmlDataSetLoader objXml2Ds)
             {
-                ResultBase wrx = new SuccessResult();
-
-                wrx = objXml2Ds.ParseXml(xmlSource, this);
-                return wrx;
+                return objXml2Ds.ParseXml(xmlSource, this);
             }
 
             public void LoadFile(string name, StringTable oStrColl)

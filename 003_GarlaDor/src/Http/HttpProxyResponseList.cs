@@ -101,9 +101,7 @@ namespace GarlaDor.Http
         }
         public GarlaDor.Common.ResultBase ParseXml(string fileName, IXmlDataSetLoader objXml2Ds)
         {
-            GarlaDor.Common.ResultBase objResult = new GarlaDor.Common.SuccessResult();
-            objResult = objXml2Ds.ParseXml(fileName, this);
-            return objResult;
+            return objXml2Ds.ParseXml(fileName, this);
         }
         public void LoadFile(string name, GarlaDor.Common.StringTable oStrColl)
         {

@@ -511,9 +511,7 @@ namespace GarlaDor.Http
         }
         public ResultBase ParseXml(string fileName, IXmlDataSetLoader objXml2Ds)
         {
-            ResultBase objResult = new SuccessResult();
-            objResult = objXml2Ds.ParseXml(fileName, this);
-            return objResult;
+            return objXml2Ds.ParseXml(fileName, this);
         }
         public void LoadFile(string name, StringTable oStrColl)
         {

@@ -110,24 +110,14 @@ namespace GarlaDor.Http
         public ResultBase ParseXmlString(string xml,
             IXmlDataSetLoader objXml2Ds)
         {
-            ResultBase rslt = new SuccessResult();
-
-            rslt = objXml2Ds.ParseXmlString(xml,
-                this);
-
-            return rslt;
+            return objXml2Ds.ParseXmlString(xml, this);
         }
 
 
         public ResultBase ParseXml(string filePath,
             IXmlDataSetLoader objXml2Ds)
         {
-            ResultBase rslt = new SuccessResult();
-
-            rslt = objXml2Ds.ParseXml(filePath,
-                this);
-
-            return rslt;
+            return objXml2Ds.ParseXml(filePath, this);
         }
 
         public void LoadFile(string nodeName,

@@ -80,12 +80,7 @@ namespace GarlaDor.Http
         public ResultBase ParseXml(string filePath,
             IXmlDataSetLoader objXml2Ds)
         {
-            ResultBase rslt = new SuccessResult();
-
-            rslt = objXml2Ds.ParseXml(filePath,
-                this);
-
-            return rslt;
+            return objXml2Ds.ParseXml(filePath, this);
         }
 
         public void LoadFile(string nodeName,

@@ -728,16 +728,12 @@ namespace GarlaDor.Http
 
 		public ResultBase ParseXmlString(String strXml, IXmlDataSetLoader objXml2Ds)
 		{
-			ResultBase objRes = new SuccessResult();
-			objRes = objXml2Ds.ParseXmlString(strXml,this);
-			return objRes;
+			return objXml2Ds.ParseXmlString(strXml,this);
 		}
 
 		public ResultBase ParseXml(String strFileName, IXmlDataSetLoader objXml2Ds)
 		{
-			ResultBase objRes = new SuccessResult();
-			objRes = objXml2Ds.ParseXml(strFileName,this);
-			return objRes;
+			return objXml2Ds.ParseXml(strFileName,this);
 		}
 
 		public void LoadFile(String strName, StringTable oStrColl)

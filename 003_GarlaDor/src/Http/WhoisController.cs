@@ -1114,11 +1114,7 @@ namespace GarlaDor.Http
         /// </summary>
         public ResultBase ParseXmlString(string strXml, IXmlDataSetLoader objXml2Ds)
         {
-            ResultBase objRetVal = new SuccessResult();
-
-            objRetVal = objXml2Ds.ParseXmlString(strXml, this);
-
-            return objRetVal;
+            return objXml2Ds.ParseXmlString(strXml, this);
         }//end ParseXmlString
         
         /// <summary>
@@ -1126,11 +1122,7 @@ namespace GarlaDor.Http
         /// </summary>
         public ResultBase ParseXml(string strXml, IXmlDataSetLoader objXml2Ds)
         {
-            ResultBase objRetVal = new SuccessResult();
-
-            objRetVal = objXml2Ds.ParseXml(strXml, this);
-
-            return objRetVal;
+            return objXml2Ds.ParseXml(strXml, this);
         }//end ParseXml
         #endregion
         #endregion

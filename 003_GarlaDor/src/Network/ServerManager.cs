@@ -324,9 +324,7 @@ namespace GarlaDor.Network
         }
 		public GarlaDor.Common.ResultBase ParseXml(string fileName, GarlaDor.Configuration.IXmlDataSetLoader objXml2Ds)
 		{
-			GarlaDor.Common.ResultBase Error = new GarlaDor.Common.SuccessResult();
-			Error = objXml2Ds.ParseXml(fileName,this);
-			return Error;
+			return objXml2Ds.ParseXml(fileName,this);
 		}
 
 		public void LoadFile(

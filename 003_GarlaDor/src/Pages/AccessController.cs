@@ -60,9 +60,7 @@ namespace GarlaDor.Pages
         }
         public ResultBase ParseXml(string strConfigFile, IXmlDataSetLoader objXml2Ds)
         {
-            ResultBase err = new SuccessResult();
-            err = objXml2Ds.ParseXml(strConfigFile, this);
-            return err;
+            return objXml2Ds.ParseXml(strConfigFile, this);
         }
         public void LoadFile(string strName, StringTable oStrColl)
         {

@@ -697,14 +697,10 @@ namespace GarlaDor.Pages {
 			return objError;
 		}
 		public ResultBase ParseXmlString(string xml, IXmlDataSetLoader objXml2Ds) {
-			ResultBase objError = new SuccessResult();
-			objError = objXml2Ds.ParseXmlString(xml, this);
-			return objError;
+			return objXml2Ds.ParseXmlString(xml, this);
 		}
 		public ResultBase ParseXml(string fileName, IXmlDataSetLoader objXml2Ds) {
-			ResultBase objError = new SuccessResult();
-			objError = objXml2Ds.ParseXml(fileName, this);
-			return objError;
+			return objXml2Ds.ParseXml(fileName, this);
 		}
 		public void LoadFile(string key, StringTable oStrColl) {
 			this.m_objLogoInfoBackup.Add(key, oStrColl);

@@ -108,11 +108,7 @@ namespace GarlaDor.Pages
 
 		public ResultBase ParseXml(string configFile, IXmlDataSetLoader objXml2Ds)
 		{
-			ResultBase objRetVal = new SuccessResult();
-
-			objRetVal = objXml2Ds.ParseXml(configFile, this);
-
-			return objRetVal;
+			return objXml2Ds.ParseXml(configFile, this);
 		}
 
 
