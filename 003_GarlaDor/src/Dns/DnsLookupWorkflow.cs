@@ -57,7 +57,7 @@ namespace GarlaDor.Dns
 							DnsRequest mydata = GetRequest();
 							//#5 get id from pool
 							id = RequestIdPool.SYNC_GET_ID();
-							if ( id == (int)0x00)
+							if ( id == 0x00)
 							{
 								ErrorRequest(mydata, (ushort)1);
 							}

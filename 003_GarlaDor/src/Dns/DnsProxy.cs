@@ -114,7 +114,7 @@ namespace GarlaDor.Dns
 
 			if (objErrLst.IsValid() == true)
 			{
-				NameServerList list = NameServerList.GET_Instance();
+				NameServerList.GET_Instance();
 				bool isNsFlgSet = false;
 				for (int i = 0; i < m_oProperties.Count(); i++)
 				{

@@ -369,8 +369,7 @@ namespace GarlaDor.Dns
 			{
 				//nameserver update
 				System.Net.IPAddress objServer = CurrentNode.GetNameserver();
-				System.Net.IPEndPoint objEp = new IPEndPoint(objServer, NameserverPort);
-				m_objEpServerSide = objEp;
+				m_objEpServerSide = new IPEndPoint(objServer, NameserverPort);
 			}
 		}
 

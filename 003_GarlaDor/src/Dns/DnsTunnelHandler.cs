@@ -20,8 +20,7 @@ namespace GarlaDor.Dns
 		public DnsMessage BuildAddressQuery(DnsRequestHandler objHandler)
 		{
 			DnsNode objNode = objHandler.CurrentNode;
-			DnsMessage objQuery = new DnsMessage(objHandler.GetId(), objNode.GetHostName2Resolve(), objNode.m_nTargetType2Resolve);
-			return objQuery;
+			return new DnsMessage(objHandler.GetId(), objNode.GetHostName2Resolve(), objNode.m_nTargetType2Resolve);
 		}
 
 		public void SendToServer(DnsRequestHandler objHandler, DnsMessage objQuery)
