@@ -83,13 +83,12 @@ namespace GarlaDor
 
 		public static void TRACE_2_FILE( string sFile, string sLevelKey, string sMessage, int tracelevel )
 		{
-			string	sTempFile	= sFile;
 			try
 			{
 				if( TRACEING_OBJ != null && TRACEING_FILES != null )
 				{
 					string	sLevel	= TRACEING_FILES.Get( sLevelKey );
-					if( sTempFile != null && sTempFile != "" )
+					if( sFile != null && sFile != "" )
 					{
 						int		iLevel	= TRACE_LEVEL_UPPER_BORDER;
 						if( sLevel != null && sLevel != "" )
@@ -98,7 +97,7 @@ namespace GarlaDor
 						}
 						if( tracelevel <= iLevel )
 						{
-							TRACEING_OBJ.AppendTimestampedLines( sMessage, sTempFile );
+							TRACEING_OBJ.AppendTimestampedLines( sMessage, sFile );
 						}
 					}
 				}

@@ -243,8 +243,7 @@ namespace GarlaDor
 		public static String PARSE_DirInfo(DirectoryInfo[] objDI, String target)
 		{
 			String retval = "";
-			String realTarget = target;
-			String[] target_folders = realTarget.Split(GarlaDor.AppGlobals.FOLDER_SEPARATOR);
+			String[] target_folders = target.Split(GarlaDor.AppGlobals.FOLDER_SEPARATOR);
 			for (int i = 0; i < objDI.Length && retval.Length == 0; i++)
 			{
 				try

@@ -138,9 +138,7 @@ namespace GarlaDor
 
             public INetServerPool GetClone()
             {
-                HttpProxyWorkflow wrx = new HttpProxyWorkflow();
-
-                return wrx;
+                return new HttpProxyWorkflow();
             }
 
 
@@ -214,8 +212,7 @@ namespace GarlaDor
                         int port = Int32.Parse(m_objServerPrototype.GetProperty("port"));
                         int portSpan = Int32.Parse(m_objServerPrototype.GetProperty("portspan"));
 
-                        PortPool oPorts = new PortPool(port + (portSpan * index), portSpan);
-                        m_ports = oPorts;
+                        m_ports = new PortPool(port + (portSpan * index), portSpan);
 
                     }
                 }
@@ -341,8 +338,7 @@ namespace GarlaDor
 
             public ProxyMessage ReceiveMessage()
             {
-                ProxyMessage wrx = null;
-                return wrx;
+                return null;
             }
 
             public void SendMessage(ProxyMessage objMsg)

@@ -106,8 +106,7 @@ namespace GarlaDor.Network
 		public void Add(string ip, bool isActive)
 		{
 			// add a nameserver to nameserver list
-			IPAddress nstemp = IPAddress.Parse(ip);
-			this.m_objDnsList[m_iDnsCount] = nstemp;
+			this.m_objDnsList[m_iDnsCount] = IPAddress.Parse(ip);
 			if(isActive)
 			{
 				this.m_iActiveNS = this.m_iDnsCount;

@@ -117,8 +117,7 @@ namespace GarlaDor.Network
 				int c = m_oServers.Count();
 				if(index < c)
 				{
-					INetServer objTmpServer = ((INetServer)m_oServers.Get(index));
-					res = objTmpServer.GetProperty(property);
+					res = ((INetServer)m_oServers.Get(index)).GetProperty(property);
 				}
 			}
 			return res;			
