@@ -69,7 +69,7 @@ namespace GarlaDor.Automation {
 		}
 
 		public void Start() {
-			m_oCtrlProc = new WorkerProcess((ILifecycle)this);
+			m_oCtrlProc = new WorkerProcess(this);
 			m_oCtrlProc.Unregister(m_strWorkflow);
 			m_oCtrlProc.Start();
 		}

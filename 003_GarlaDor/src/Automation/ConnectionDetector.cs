@@ -139,7 +139,7 @@ namespace GarlaDor.Automation {
 		/// </summary>
 		public void Start() {
 			
-			m_oCtrlProc = new WorkerProcess((ILifecycle)this);
+			m_oCtrlProc = new WorkerProcess(this);
 			m_oCtrlProc.Unregister(m_strWorkflow);
 			
 			m_oCtrlProc.Start();
@@ -405,8 +405,7 @@ namespace GarlaDor.Automation {
                 try {
                     objSocket.Shutdown(SocketShutdown.Both);
                 }
-                catch (Exception e) {
-                    string strNotUsed = e.Message;
+                catch (Exception) {
                 }
             }
         }

@@ -234,8 +234,7 @@ namespace GarlaDor.Automation
 
 		private StringTable CreateObserverParameters()
 		{
-			StringTable objParam = new StringTable();
-			return objParam;
+			return new StringTable();
 		}
 
         /// <summary>

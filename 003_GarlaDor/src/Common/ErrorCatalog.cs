@@ -11,8 +11,7 @@ namespace GarlaDor.Common {
 		}
 // --------- CreateError --------- 
 		public ErrorList CreateError(string source,string detail) {
-			ErrorList objErr=new ErrorList(this,source,detail);
-			return objErr;
+			return new ErrorList(this,source,detail);
 		}
 // --------- ToIdentifier --------- 
 		public int ToIdentifier(string source) {

@@ -121,7 +121,7 @@ namespace GarlaDor.DynamicConfig {
 
 		public void LoadFile(string sUpdateName, StringTable oStrColl) {
 			UpdateItem oUpdate = new UpdateItem(sUpdateName, oStrColl);
-			m_oUpdates.Add(sUpdateName,(object)oUpdate);
+			m_oUpdates.Add(sUpdateName,oUpdate);
 		}
 
 		public ObjectDictionary GetItems() {
@@ -154,7 +154,7 @@ namespace GarlaDor.DynamicConfig {
 					objWbCons.SendGet(sUrl, sServerIp, iServerPort);
 					HttpProxyClientState oConnection = objWbCons.GetState();
 					if ( oConnection.IsResponseReceived && !oConnection.HasError ) {
-						string sResponse = (string)oConnection.ContentBuilder.ToString();
+						string sResponse = oConnection.ContentBuilder.ToString();
 
 						// The server sends some extra bytes that result in a parse error!
 						string sEndTag = "</update>";

@@ -178,7 +178,6 @@ namespace GarlaDor.Gui
 		
 		private string CONVERT_DATETIME2STRING(DateTime dt_ )
 		{
-			string strRet = "";
 			TextBuilder oSb  = new TextBuilder();
 			
 			oSb.Append(dt_.Day.ToString( ));
@@ -196,8 +195,7 @@ namespace GarlaDor.Gui
 			oSb.Append(dt_.Millisecond.ToString( ));
 
 
-			strRet = oSb.ToString();
-			return strRet;
+			return oSb.ToString();
 		}
 
 		public void write(string szMessage)

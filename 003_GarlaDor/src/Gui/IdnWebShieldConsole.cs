@@ -413,7 +413,6 @@ namespace GarlaDor.Gui
 
         private string FormatTimestamp(DateTime dt_)
         {
-            string result = "";
             TextBuilder sb_ = new TextBuilder();
             sb_.Append(dt_.Day.ToString());
             sb_.Append(".");
@@ -428,8 +427,7 @@ namespace GarlaDor.Gui
             sb_.Append(dt_.Second.ToString());
             sb_.Append(" ");
             sb_.Append(dt_.Millisecond.ToString());
-            result = sb_.ToString();
-            return result;
+            return sb_.ToString();
         }
     }
 }

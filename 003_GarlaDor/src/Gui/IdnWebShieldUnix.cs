@@ -164,7 +164,6 @@ namespace GarlaDor.Gui
 
         protected String GetDateTime(DateTime dt_)
         {
-            String ret = "";
             TextBuilder strbError = new TextBuilder();
             strbError.Append(dt_.Day.ToString());
             strbError.Append(".");
@@ -179,9 +178,7 @@ namespace GarlaDor.Gui
             strbError.Append(dt_.Second.ToString());
             strbError.Append(" ");
             strbError.Append(dt_.Millisecond.ToString());
-            ret = strbError.ToString();
-
-            return ret;
+            return strbError.ToString();
         }
 
         #region IMessageWriter Members

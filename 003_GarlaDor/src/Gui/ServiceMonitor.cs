@@ -92,7 +92,6 @@ namespace GarlaDor.Gui
 					IsWorkerPaused();
 					if(m_bKeepRunning)
 					{
-						ErrorList oReportedError = new ErrorList();
 						IsWorkerRunning();
 						string szState = GET_ServiceControllerState();
 						StringTable objReturn = new StringTable();
