@@ -67,13 +67,13 @@ namespace GarlaDor.Pages
 				for(int loopCounter=0; loopCounter<pages.Count();loopCounter++)
 				{
 					PageBase cmtPage = (PageBase)pages.Get(loopCounter);
-					NavigationPage mainNavPage = (NavigationPage)cmtPage.BuildSubPage("mainnavigation");
+					NavigationPage mainNavPage = cmtPage.BuildSubPage("mainnavigation");
 					if(mainNavPage != null)
 					{
 						objResult = mainNavPage.Init();
 						if(objResult.IsValid())
 						{
-							NavigationPage pageNavPage = (NavigationPage)pages.Get((string)cmtPage.ResolveKeyPrefix("mainnavigation"));
+							NavigationPage pageNavPage = (NavigationPage)pages.Get(cmtPage.ResolveKeyPrefix("mainnavigation"));
 							if(pageNavPage != null)
 							{
 								pageNavPage.RegisterPage(mainNavPage);
@@ -116,52 +116,52 @@ namespace GarlaDor.Pages
 		{
 			if(pageKey.ToLower()=="mainpage")
 			{
-				pages.Add(pageKey, (object)new TemplatePage(pageKey, oStrColl, this));
+				pages.Add(pageKey, new TemplatePage(pageKey, oStrColl, this));
 			}
 			else if(pageKey.ToLower()=="idnccdconfig")
 			{
-				pages.Add(pageKey, (object)new CharsetPage(pageKey, oStrColl, idnController, this));
+				pages.Add(pageKey, new CharsetPage(pageKey, oStrColl, idnController, this));
 			}
 			else if(pageKey.ToLower()=="firewall")
 			{
-				pages.Add(pageKey, (object)new FirewallPage(pageKey, oStrColl, this));
+				pages.Add(pageKey, new FirewallPage(pageKey, oStrColl, this));
 			}
 			else if(pageKey.ToLower()=="urlmonitor")
 			{
-				pages.Add(pageKey, (object)new UrlMonitorPage(pageKey, oStrColl, this));
+				pages.Add(pageKey, new UrlMonitorPage(pageKey, oStrColl, this));
 			}
 			else if(pageKey.ToLower()=="linkcheck")
 			{
-				pages.Add(pageKey, (object)new LinkCheckPage(pageKey, oStrColl, this));
+				pages.Add(pageKey, new LinkCheckPage(pageKey, oStrColl, this));
 			}
 			else if(pageKey.ToLower()=="antipharmingdefcon")
 			{
-				pages.Add(pageKey, (object)new AntiPharmingDefconPage(pageKey, oStrColl, this));
+				pages.Add(pageKey, new AntiPharmingDefconPage(pageKey, oStrColl, this));
 			}
 			else if(pageKey.ToLower()=="idnccdtrustconfig")
 			{
-				pages.Add(pageKey, (object)new IdnCcdTrustPage(pageKey, oStrColl, idnController, this));
+				pages.Add(pageKey, new IdnCcdTrustPage(pageKey, oStrColl, idnController, this));
 			}
 			else if(pageKey.ToLower()=="idnwebshieldconfig")
 			{
-				pages.Add(pageKey, (object)new ProxySettingsPage(pageKey, oStrColl, idnController, this));
+				pages.Add(pageKey, new ProxySettingsPage(pageKey, oStrColl, idnController, this));
 			}
             else if (pageKey.ToLower().IndexOf("mainnavigation") >= 0)
 			{
-				pages.Add(pageKey, (object)new NavigationPage(pageKey, oStrColl, this));
+				pages.Add(pageKey, new NavigationPage(pageKey, oStrColl, this));
 			}
 			else if(pageKey.ToLower()=="pathnavigation")
 			{
-				pages.Add(pageKey, (object)new NavigationPage(pageKey, oStrColl, this));
+				pages.Add(pageKey, new NavigationPage(pageKey, oStrColl, this));
 			}
 			else if(pageKey.ToLower()=="updateidnwebshield")
 			{
-				pages.Add(pageKey, (object)new CMtUpdateIdnWebShield(pageKey, oStrColl, this));
+				pages.Add(pageKey, new CMtUpdateIdnWebShield(pageKey, oStrColl, this));
 			}
 			else if(pageKey.ToLower()=="blacklistwarning")
 			{
-				BlacklistWarningPage.PAGE_BLACKLIST = (BlacklistWarningPage)new BlacklistWarningPage(pageKey, oStrColl, this);
-				pages.Add(pageKey, (object)BlacklistWarningPage.PAGE_BLACKLIST);
+				BlacklistWarningPage.PAGE_BLACKLIST = new BlacklistWarningPage(pageKey, oStrColl, this);
+				pages.Add(pageKey, BlacklistWarningPage.PAGE_BLACKLIST);
 			}
 			else if(pageKey.ToLower()=="licensectrl")
 			{
@@ -171,26 +171,26 @@ namespace GarlaDor.Pages
 			}
 			else if(pageKey.ToLower()=="antiphishingblacklist")
 			{
-				pages.Add(pageKey, (object)new BlacklistPage(pageKey, oStrColl, this));
+				pages.Add(pageKey, new BlacklistPage(pageKey, oStrColl, this));
 			}
 			else if(pageKey.ToLower()=="antipharminghostsctrl")
 			{
-				ProxyPage.PAGE_AP = (ProxyPage)new ProxyPage(pageKey, oStrColl, this);
-          	pages.Add(pageKey, (object)ProxyPage.PAGE_AP);
+				ProxyPage.PAGE_AP = new ProxyPage(pageKey, oStrColl, this);
+          	pages.Add(pageKey, ProxyPage.PAGE_AP);
 			}
 			else if(pageKey.ToLower()=="proxyerror")
 			{
-				ProxyErrorPage.PAGE_PROXY_ERROR = (ProxyErrorPage)new ProxyErrorPage(pageKey, oStrColl, this);
-          	pages.Add(pageKey, (object)ProxyErrorPage.PAGE_PROXY_ERROR);
+				ProxyErrorPage.PAGE_PROXY_ERROR = new ProxyErrorPage(pageKey, oStrColl, this);
+          	pages.Add(pageKey, ProxyErrorPage.PAGE_PROXY_ERROR);
 			}
             else if (pageKey.ToLower() == "updateidnccd")
             {
-                pages.Add(pageKey, (object)new IdnCcdUpdatePage(pageKey, oStrColl, idnController, this));
+                pages.Add(pageKey, new IdnCcdUpdatePage(pageKey, oStrColl, idnController, this));
             }
 
 			else
 			{
-              	pages.Add(pageKey, (object)new PageBase(pageKey, oStrColl, this));
+              	pages.Add(pageKey, new PageBase(pageKey, oStrColl, this));
 			}
 		}
 
