@@ -42,11 +42,10 @@ namespace GarlaDor.Pages
 			{
 				try
 				{
-					string link = resource;
 					string linkTemplate = RenderConfigValue("linkcheck");
 					if(linkTemplate != "")
 					{
-						linkCheck = linkTemplate.Replace("<%link%>",link);
+						linkCheck = linkTemplate.Replace("<%link%>",resource);
 						linkCheck = linkCheck.Replace("<%resolvedip%>",resolvedIp);
 					}
 				}catch(Exception){}
@@ -122,11 +121,10 @@ namespace GarlaDor.Pages
 			{
 				try
 				{
-					string link = resource;
 					string linkTemplate = RenderConfigValue("linkcheck");
 					if(linkTemplate != "")
 					{
-						linkCheck = linkTemplate.Replace("<%link%>",link);
+						linkCheck = linkTemplate.Replace("<%link%>",resource);
 						linkCheck = linkCheck.Replace("<%resolvedip%>",resolvedIp);
 					}
 				}catch(Exception){}

@@ -64,7 +64,6 @@ namespace GarlaDor.Pages
        {
            ResultBase objResult = new SuccessResult();
            ErrorList objErrorColl = new ErrorList();
-           TextBuilder objReqParam = new TextBuilder();
            TextBuilder objTemp = new TextBuilder();
        
            try
@@ -191,7 +190,6 @@ namespace GarlaDor.Pages
        public override void ProcessCommand(StringTable objRequParam)
        {
            m_objIdnWebShieldUpdateError = new TextBuilder();
-           StringTable objInstallerParams = new StringTable(); 
            UpdateList objUpdateList = new UpdateList();    
            
            if (objRequParam.Contains("searchupdates"))
@@ -414,7 +412,6 @@ namespace GarlaDor.Pages
 
                HttpProxyClient objWebSpinner = new HttpProxyClient();
                // Datei wird herunter geladen und entsprechend im Filesystem gespeichert
-               StringTable objRequParam = new StringTable();
                
                objWebSpinner.SendGet(strLink, strServerIp, intServerPort);
                HttpProxyClientState objResult2 = objWebSpinner.GetState();

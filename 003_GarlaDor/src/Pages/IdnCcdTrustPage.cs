@@ -252,8 +252,7 @@ namespace GarlaDor.Pages
 
             try
             {
-                String ipAddress = ip;
-                String[] ipOctets = ipAddress.Split('.');
+                String[] ipOctets = ip.Split('.');
 
                 //Check whether we have enough octets.
                 if ((ipOctets.Length < 4) || (ipOctets.Length > 4))
@@ -283,9 +282,7 @@ namespace GarlaDor.Pages
             String retVal = domain;
             TextBuilder strbDomainUni = new TextBuilder();
 
-            String idnHost = domain;
-
-            String[] idnLables = idnHost.Split('.');
+            String[] idnLables = domain.Split('.');
             IdnConverter objIdna = new IdnConverter();
 
             for (int i = 0; i < idnLables.Length; i++)

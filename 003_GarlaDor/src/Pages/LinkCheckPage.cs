@@ -456,9 +456,7 @@ namespace GarlaDor.Pages
             String retVal = hostname;
             TextBuilder strbHostUni = new TextBuilder();
 
-            String idnHost = hostname;
-
-            String[] idnLables = idnHost.Split('.');
+            String[] idnLables = hostname.Split('.');
             IdnConverter objIdna = new IdnConverter();
             for (int i = 0; i < idnLables.Length; i++)
             {

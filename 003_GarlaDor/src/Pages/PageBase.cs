@@ -141,8 +141,7 @@ namespace GarlaDor.Pages {
 			TextBuilder strResult = new TextBuilder();
 			try {
 				FileAccess file = new FileAccess();
-				ResultBase objError;
-				objError = file.ReadTextFile(fileName, strResult, AppConstants.CP_MAINTAINACNE);
+				file.ReadTextFile(fileName, strResult, AppConstants.CP_MAINTAINACNE);
 			}
 			catch (System.Exception) {}
 			return strResult.ToString();

@@ -286,8 +286,7 @@ namespace GarlaDor.Pages
 		{
 			ResultBase result = new SuccessResult();	
 			try{
-				string val = value;
-				string[] ipblocks = val.Split('.');
+				string[] ipblocks = value.Split('.');
 				if(ipblocks.Length < 4 || ipblocks.Length > 4)
 				{
 					throw new Exception("Invalid ip format!");
