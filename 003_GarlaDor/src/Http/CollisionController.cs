@@ -106,7 +106,6 @@ namespace GarlaDor.Http
         public IdnCcdSession ProcessConfirmation(byte[] request, string remoteIp)
         {
             IdnCcdSession objIdnCCDConfirmsRet = null;
-            ResultBase objRet = new SuccessResult();
 
             try
             {
@@ -260,7 +259,6 @@ namespace GarlaDor.Http
         public IdnCcdSession ProcessConfirmationWithSession(byte[] request, string remoteIp)
         {
             IdnCcdSession oIdnCCDConfirmsRet = null;
-            ResultBase objRet = new SuccessResult();
 
             try
             {
@@ -966,9 +964,7 @@ namespace GarlaDor.Http
 
         public string GetIdnCcdConfig()
         {
-            string cfgfile = ConfigValues.Get("idnccdconfig");
-
-            return (cfgfile);
+            return ConfigValues.Get("idnccdconfig");
         }
 
         public ResultBase Initialize() 

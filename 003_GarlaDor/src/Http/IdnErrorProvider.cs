@@ -17,14 +17,12 @@ namespace GarlaDor.Http
 
 		public static ErrorList GetError(string sClass, string sMethod)
 		{
-			IdnErrorProvider objError = new IdnErrorProvider();
-			return objError.CreateError(sClass, sMethod);
+			return new IdnErrorProvider().CreateError(sClass, sMethod);
 		}
 
 		public ErrorList CreateError(string sClass, string sMethod)
 		{
-			ErrorList objErrorInfo= new ErrorList(this, sClass, sMethod);
-			return objErrorInfo;
+			return new ErrorList(this, sClass, sMethod);
 		}
 
 		public int ToIdentifier(string sMethod)

@@ -162,9 +162,7 @@ namespace GarlaDor.Http
 
 		public int Count()
 		{
-			int e =0;
-			e = m_objEntries.Count();
-			return e;
+			return m_objEntries.Count();
 		}
 
 		public string GetName()

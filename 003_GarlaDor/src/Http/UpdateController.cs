@@ -117,7 +117,6 @@ namespace GarlaDor.Http
 					string					sServerIp	= config.GetServerIp();
 
 					HttpProxyClient				objClient		= new HttpProxyClient();
-					GarlaDor.Common.StringTable			tempMetaconfig		= new GarlaDor.Common.StringTable();
 					objClient.SendGet( sUrl , sServerIp, nServerPort );
 					HttpProxyClientState result	= objClient.GetState();
 					if ( result.IsResponseReceived && !result.HasError ) 

@@ -550,8 +550,7 @@ namespace GarlaDor.Http
 
 		public int CountEntries()
 		{
-			int count = m_objBlacklist.Count() + m_objBlacklistExtensions.Count();
-			return count;
+			return m_objBlacklist.Count() + m_objBlacklistExtensions.Count();
 		}
 
 		private String GetHostName()

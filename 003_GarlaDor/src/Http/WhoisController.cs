@@ -777,11 +777,9 @@ namespace GarlaDor.Http
         /// </summary >
         public ResultBase SetConfigFile(string strConfigFile)
         {
-            ResultBase objRetVal = new SuccessResult();
-
             this.m_strConfigFile = strConfigFile;
 
-            return objRetVal;
+            return new SuccessResult();
         }//end SetConfigFile
 
         /// <summary>
@@ -816,8 +814,7 @@ namespace GarlaDor.Http
                 {
                     try
                     {
-                        int iVersion = Int32.Parse(this.m_objWhoisGeneralInfo.Get("version"));
-                        m_iVersion = iVersion;
+                        m_iVersion = Int32.Parse(this.m_objWhoisGeneralInfo.Get("version"));
                     }
                     catch (Exception ex)
                     {
@@ -828,8 +825,7 @@ namespace GarlaDor.Http
                 {
                     try
                     {
-                        int iVersion = Int32.Parse(this.m_objWhoisGeneralInfo.Get("init_version"));
-                        m_iInitVersion = iVersion;
+                        m_iInitVersion = Int32.Parse(this.m_objWhoisGeneralInfo.Get("init_version"));
                     }
                     catch (Exception ex)
                     {
@@ -889,8 +885,7 @@ namespace GarlaDor.Http
                     {
                         try
                         {
-                            int iVersion = Int32.Parse(this.m_objWhoisGeneralInfo.Get("version"));
-                            m_iVersion = iVersion;
+                            m_iVersion = Int32.Parse(this.m_objWhoisGeneralInfo.Get("version"));
                         }
                         catch (Exception ex)
                         {
@@ -901,8 +896,7 @@ namespace GarlaDor.Http
                     {
                         try
                         {
-                            int iVersion = Int32.Parse(this.m_objWhoisGeneralInfo.Get("init_version"));
-                            m_iInitVersion = iVersion;
+                            m_iInitVersion = Int32.Parse(this.m_objWhoisGeneralInfo.Get("init_version"));
                         }
                         catch (Exception ex)
                         {
