@@ -105,8 +105,7 @@ namespace GarlaDor.Http
 				string sServerURL = sURL.Replace("http://", "");
 
 				//Get server from the URL
-				string sTmpURL=sServerURL;
-				string [] sTmpResource = sTmpURL.Split(new Char[] {'/'});
+				string [] sTmpResource = sServerURL.Split(new Char[] {'/'});
 				string sServerName = sTmpResource[0];
 
 				int nMsgLength = sPostMessage.Length;
@@ -149,8 +148,7 @@ namespace GarlaDor.Http
 				}
 
 
-				string sIP = GetLocalIPAddress();
-				objState.LocalAddress = sIP;
+				objState.LocalAddress = GetLocalIPAddress();
 
 				//first attempt
 				AppGlobals.WRITE_ToStdout("connect to server: "+sServerName);
@@ -251,8 +249,7 @@ namespace GarlaDor.Http
 				string sServerURL = sURL.Replace("http://", "");
 
 				//Get server from the URL
-				string sTmpURL=sServerURL;
-				string [] sTmpResource = sTmpURL.Split(new Char[] {'/'});
+				string [] sTmpResource = sServerURL.Split(new Char[] {'/'});
 				string sServerName = sTmpResource[0];
 				
 				string sHTTPRequestRAW =
@@ -291,8 +288,7 @@ namespace GarlaDor.Http
 				}
 
 
-				string sIP = GetLocalIPAddress();
-				objState.LocalAddress = sIP;
+				objState.LocalAddress = GetLocalIPAddress();
 
 				//first attempt
 				AppGlobals.WRITE_ToStdout("connect to server: "+sServerName);

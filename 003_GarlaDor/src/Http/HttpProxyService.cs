@@ -159,7 +159,7 @@ namespace GarlaDor.Http
         public void Start()
         {
             workflowName = configName;
-            m_oCtrlProc = new WorkerProcess(this as ILifecycle);
+            m_oCtrlProc = new WorkerProcess(this);
             m_oCtrlProc.Unregister(workflowName);
             m_oCtrlProc.Start();
         }

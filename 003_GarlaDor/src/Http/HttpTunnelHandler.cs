@@ -82,7 +82,6 @@ namespace GarlaDor.Http
 
 		public void SendErrorPage(ProxyConnection objState, string errorMessage, byte[] request)
 		{
-			bool sent = false;
 			try
 			{
 				try
@@ -109,12 +108,10 @@ namespace GarlaDor.Http
 						string blacklistKey = Convert.ToBase64String(blacklistData);
 						byte[] redirect = this.ConvertHttpStringToBinary("HTTP/1.0 302 Moved Temporarily\r\nLocation: http://www.linkcheck-service.example?httpsblacklistkey=" + blacklistKey + "\r\n\r\n");
 						objState.ClientSocket.Send(redirect, 0, redirect.Length, SocketFlags.None);
-						sent = true;
 					}
 					else
 					{
 						objState.ClientSocket.Send(objState.m_arrBlacklistContent, 0, objState.m_arrBlacklistContent.Length, SocketFlags.None);
-						sent = true;
 					}
 				}
 				else
@@ -128,7 +125,6 @@ namespace GarlaDor.Http
 							string errorKey = Convert.ToBase64String(errorData);
 							byte[] redirect = this.ConvertHttpStringToBinary("HTTP/1.0 302 Moved Temporarily\r\nLocation: http://www.linkcheck-service.example?httpserrorkey=" + errorKey + "\r\n\r\n");
 							objState.ClientSocket.Send(redirect, 0, redirect.Length, SocketFlags.None);
-							sent = true;
 						}
 						else
 						{
@@ -137,15 +133,12 @@ namespace GarlaDor.Http
 							{
 								byte[] pageData = this.ConvertHttpMaintainanceStringToBinary(page);
 								objState.ClientSocket.Send(pageData, 0, pageData.Length, SocketFlags.None);
-								sent = true;
 							}
 						}
 					}
 				}
 				// the page is complete: end the connection as the other answers do
-				{
-					objState.StopMonitor();
-				}
+				objState.StopMonitor();
 			}
 			catch (Exception)
 			{
@@ -430,8 +423,7 @@ namespace GarlaDor.Http
 			bool isBlacklisted = false;
 			if (objState.IsVerbose)
 			{
-				bool checkDone = objState.IsRequestBlacklisted();
-				if (checkDone)
+				if (objState.IsRequestBlacklisted())
 				{
 					isBlacklisted = true;
 				}
@@ -469,8 +461,7 @@ namespace GarlaDor.Http
 			connected = objState.ConnectServerByAddress(this.m_objParentWorkflowContext);
 			if (connected)
 			{
-				bool checkDone = objState.IsRequestBlacklisted();
-				if (checkDone)
+				if (objState.IsRequestBlacklisted())
 				{
 					byte[] blacklistData = this.ConvertHttpStringToBinary(string.Concat(new object[]
 					{
@@ -509,8 +500,7 @@ namespace GarlaDor.Http
 			connected = objState.ConnectSecondaryServer(this.m_objParentWorkflowContext);
 			if (connected)
 			{
-				bool checkDone = objState.IsRequestBlacklisted();
-				if (checkDone)
+				if (objState.IsRequestBlacklisted())
 				{
 					byte[] hostData = this.ConvertHttpStringToBinary(objState.HostName + ";" + objState.RequestedUrl + ";" + objState.TargetAddress + ";" + objState.TargetPort);
 					string blacklistKey = Convert.ToBase64String(hostData);
@@ -557,8 +547,7 @@ namespace GarlaDor.Http
 			{
 				if (!session.IsResponseBuilt())
 				{
-					bool checkDone = objState.IsRequestBlacklisted();
-					if (checkDone)
+					if (objState.IsRequestBlacklisted())
 					{
 						objSocket.Send(objState.m_arrBlacklistContent, 0, objState.m_arrBlacklistContent.Length, SocketFlags.None);
 						objState.StopMonitor();
@@ -672,8 +661,7 @@ namespace GarlaDor.Http
 			{
 				if (!session.IsResponseBuilt())
 				{
-					bool checkDone = objState.IsRequestBlacklisted();
-					if (checkDone)
+					if (objState.IsRequestBlacklisted())
 					{
 						objSocket.Send(objState.m_arrBlacklistContent, 0, objState.m_arrBlacklistContent.Length, SocketFlags.None);
 						objState.StopMonitor();
@@ -778,8 +766,7 @@ namespace GarlaDor.Http
 			{
 				if (!session.IsResponseBuilt())
 				{
-					bool checkDone = objState.IsRequestBlacklisted();
-					if (checkDone)
+					if (objState.IsRequestBlacklisted())
 					{
 						objSocket.Send(objState.m_arrBlacklistContent, 0, objState.m_arrBlacklistContent.Length, SocketFlags.None);
 						objState.StopMonitor();
@@ -1549,8 +1536,7 @@ namespace GarlaDor.Http
 
 		public byte[] ManipulateClientRequestProxy(ProxyConnection objState, byte[] request)
 		{
-			byte[] result = this.SetRequestConnectionInformationProxy(objState, request);
-			return result;
+			return this.SetRequestConnectionInformationProxy(objState, request);
 		}
 
 		public byte[] ManipulateClientRequest(ProxyConnection objState, byte[] request)

@@ -810,7 +810,7 @@ namespace GarlaDor.Http {
                         {
                             if ( !currentFound )
                             {
-                                IPAddress currentIp  = ( IPAddress )m_objResolvedAddressList[index];
+                                IPAddress currentIp  = m_objResolvedAddressList[index];
                                 String currentText = currentIp.ToString();
 
                                 if ( currentText == TargetAddress )
@@ -820,7 +820,7 @@ namespace GarlaDor.Http {
                             }
                             else
                             {
-                                IPAddress nextIp = ( IPAddress )m_objResolvedAddressList[index];
+                                IPAddress nextIp = m_objResolvedAddressList[index];
 
                                 TargetAddress = nextIp.ToString();
 

@@ -220,9 +220,7 @@ namespace GarlaDor.Http
 
 		public int Count()
 		{
-			int e =0;
-			e = m_objSessions.Count();
-			return e;
+			return m_objSessions.Count();
 		}
 
 		public IdnCcdSession GetSession( string sSessionId )

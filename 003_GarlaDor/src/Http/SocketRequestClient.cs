@@ -32,7 +32,6 @@ namespace GarlaDor.Http
 			{
 				if( strRequest != null && strRequest != "" )
 				{
-					BinaryBuilder objBinary = new BinaryBuilder();
 					
 					byte [] btsRequest = System.Text.Encoding.ASCII.GetBytes( strRequest );
 					byte [] btsPacket = new byte[ btsRequest.Length + 2 ];
