@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.IO;
 using System.Threading;
 using GarlaDor.Common;
@@ -104,15 +105,15 @@ namespace IdnWebShield.Tests
 		public void DecodeValueDecodesPlainValuesOnlyWithoutALicence()
 		{
 			BlacklistManager manager = new BlacklistManager();
-			TextBuilder decoded = new TextBuilder();
+			StringBuilder decoded = new StringBuilder();
 			Assert.True(manager.DecodeValue("0x<whoisconfigs></whoisconfigs>", decoded).IsValid());
 			Assert.Equal("<whoisconfigs></whoisconfigs>", decoded.ToString());
 
 			// one round with the key from the seed positions 0..8 (the seed is not in the tree)
-			ResultBase encrypted = manager.DecodeValue("1xQUJDREVGR0" + "0x8".PadRight(15) + "hJSktMTU5P", new TextBuilder());
+			ResultBase encrypted = manager.DecodeValue("1xQUJDREVGR0" + "0x8".PadRight(15) + "hJSktMTU5P", new StringBuilder());
 			Assert.False(encrypted.IsValid());
 			Assert.Contains("error decrypting blacklist value", encrypted.Error().FormatAll());
-			Assert.False(manager.DecodeValue("<whoisconfigs></whoisconfigs>", new TextBuilder()).IsValid());
+			Assert.False(manager.DecodeValue("<whoisconfigs></whoisconfigs>", new StringBuilder()).IsValid());
 		}
 	}
 }

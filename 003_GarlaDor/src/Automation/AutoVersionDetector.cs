@@ -6,7 +6,7 @@ namespace GarlaDor.Automation {
 	using ErrorCatalog = GarlaDor.Common.ErrorCatalog;
 	using ErrorList = GarlaDor.Common.ErrorList;
 	using StringTable = GarlaDor.Common.StringTable;
-	using TextBuilder = GarlaDor.Common.TextBuilder;
+	using System.Text;
 	using UpdateList = GarlaDor.DynamicConfig.UpdateList;
 	using UpdateItem = GarlaDor.DynamicConfig.UpdateItem;
 	using WorkerProcess = GarlaDor.Services.WorkerProcess;
@@ -140,7 +140,7 @@ namespace GarlaDor.Automation {
 				objAutObserverParam.Add(AutomationConstants.AUT_OBSERVER_ValueKey_UPD_FLAG, AutomationConstants.AUT_OBSERVER_ValueKey_UPD_ERROR);
 				objAutObserverParam.Add(AutomationConstants.AUT_OBSERVER_ValueKey_UPD_INFOS, objLoadError.Error().FormatAll());
 			} else {
-				TextBuilder objInfos = new TextBuilder();
+				StringBuilder objInfos = new StringBuilder();
 				int nCount = 0;
 				for(int i=0;i<objUpdates.Count();i++) {
 					UpdateItem objUpdate = objUpdates.Get(i);

@@ -8,7 +8,7 @@ namespace GarlaDor.Automation {
 	using ErrorCatalog = GarlaDor.Common.ErrorCatalog;
 	using ErrorList = GarlaDor.Common.ErrorList;
 	using StringTable = GarlaDor.Common.StringTable;
-	using TextBuilder = GarlaDor.Common.TextBuilder;
+	using System.Text;
 
 	/// <summary>
 	/// AutomationBase ist die Automationsbasisklasse welche die einzelne Aktion zur Verfuegung stellt.
@@ -61,7 +61,7 @@ namespace GarlaDor.Automation {
 		/// <returns></returns>
 		public string ToXml() {
 			
-			TextBuilder objXmlWriter = new TextBuilder();
+			StringBuilder objXmlWriter = new StringBuilder();
 			objXmlWriter.Append("\t<AutomationConfig name=\""+automationName+"\">\r\n");
 			objXmlWriter.Append("\t\t<properties>\r\n");
 			
@@ -195,7 +195,7 @@ namespace GarlaDor.Automation {
 			{
 				if(verbosity>0)
 				{
-					TextBuilder objStrWrt = new TextBuilder();
+					StringBuilder objStrWrt = new StringBuilder();
 					objStrWrt.Append("\n");
 					objStrWrt.Append(strMsg);
 					TraceRouter.TRACE(strTraceKey, objStrWrt.ToString());
@@ -211,7 +211,7 @@ namespace GarlaDor.Automation {
 			{
 				if(verbosity>0)
 				{
-					TextBuilder objStrWrt = new TextBuilder();
+					StringBuilder objStrWrt = new StringBuilder();
 					objStrWrt.Append("\n");
 					objStrWrt.Append(strMsg);
 					objStrWrt.Append(strMsg2);
@@ -228,7 +228,7 @@ namespace GarlaDor.Automation {
 			{
 				if(verbosity>0)
 				{
-					TextBuilder objStrWrt = new TextBuilder();
+					StringBuilder objStrWrt = new StringBuilder();
 					objStrWrt.Append("\n");
 					objStrWrt.Append(strMsg);
 					objStrWrt.Append(strMsg2);
@@ -246,7 +246,7 @@ namespace GarlaDor.Automation {
 			{
 				if(verbosity>0)
 				{
-					TextBuilder objStrWrt = new TextBuilder();
+					StringBuilder objStrWrt = new StringBuilder();
 					objStrWrt.Append("\n");
 					objStrWrt.Append(strMsg);
 					objStrWrt.Append(strMsg2);
@@ -265,7 +265,7 @@ namespace GarlaDor.Automation {
 			{
 				if(verbosity>0)
 				{
-					TextBuilder objStrWrt = new TextBuilder();
+					StringBuilder objStrWrt = new StringBuilder();
 					objStrWrt.Append("\n");
 					objStrWrt.Append(strMsg);
 					objStrWrt.Append(strMsg2);
@@ -285,7 +285,7 @@ namespace GarlaDor.Automation {
 			{
 				if(verbosity>0)
 				{
-					TextBuilder objStrWrt = new TextBuilder();
+					StringBuilder objStrWrt = new StringBuilder();
 					objStrWrt.Append("\n");
 					objStrWrt.Append(strMsg);
 					objStrWrt.Append(strMsg2);
@@ -305,7 +305,7 @@ namespace GarlaDor.Automation {
 			{
 				if(verbosity>0)
 				{
-					TextBuilder objStrWrt = new TextBuilder();
+					StringBuilder objStrWrt = new StringBuilder();
 					objStrWrt.Append("\n");
 					objStrWrt.Append(strMsg);
 					objStrWrt.Append(strMsg2);
@@ -323,7 +323,7 @@ namespace GarlaDor.Automation {
 		protected void TraceError(string strMsg, string strMsg2, string strTraceKey) {
 			try
 			{
-				TextBuilder objStrWrt = new TextBuilder();
+				StringBuilder objStrWrt = new StringBuilder();
 				objStrWrt.Append("\n");
 				objStrWrt.Append(strMsg);
 				objStrWrt.Append(strMsg2);
@@ -337,7 +337,7 @@ namespace GarlaDor.Automation {
 		protected void TraceError(string strMsg, string strMsg2, string strMsg3, string strTraceKey) {
 			try
 			{
-				TextBuilder objStrWrt = new TextBuilder();
+				StringBuilder objStrWrt = new StringBuilder();
 				objStrWrt.Append("\n");
 				objStrWrt.Append(strMsg);
 				objStrWrt.Append(strMsg2);
@@ -356,7 +356,7 @@ namespace GarlaDor.Automation {
 			string strValue = "";
 			if(verbosity>0)
 			{
-				TextBuilder objStrWrt = new TextBuilder();
+				StringBuilder objStrWrt = new StringBuilder();
 				objStrWrt.Append(dt_.Day.ToString());
 				objStrWrt.Append(".");
 				objStrWrt.Append(dt_.Month.ToString());

@@ -9,7 +9,7 @@ namespace GarlaDor.Automation {
 	using ObjectDictionary = GarlaDor.Common.ObjectDictionary;
 	using MessageList = GarlaDor.Common.MessageList;
 	using StringTable = GarlaDor.Common.StringTable;
-	using TextBuilder = GarlaDor.Common.TextBuilder;
+	using System.Text;
 	using IXmlDataSetLoader = GarlaDor.Configuration.IXmlDataSetLoader;
 	using FileAccess = GarlaDor.Configuration.FileAccess;
 	using XmlParser = GarlaDor.Configuration.XmlParser;
@@ -136,7 +136,7 @@ namespace GarlaDor.Automation {
 			ResultBase objCurrentError = new SuccessResult();
 			ErrorList objErrorCollector = new ErrorList();
 				
-			TextBuilder objConfigWriter = new TextBuilder();
+			StringBuilder objConfigWriter = new StringBuilder();
 			objConfigWriter.Append("<?xml version=\"1.0\" encoding=\"utf-8\" ?>\r\n");
 			objConfigWriter.Append("<AutomationConfigs>\r\n");
 			int nCoutnt =  m_objCurrentAutControllerConfig.Count();

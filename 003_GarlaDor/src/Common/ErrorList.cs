@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 namespace GarlaDor.Common {
 	public class ErrorList : ResultBase {
@@ -47,7 +48,7 @@ namespace GarlaDor.Common {
 		}
 // --------- FormatAll --------- 
 		public string FormatAll() {
-			TextBuilder sb=new TextBuilder();
+			StringBuilder sb=new StringBuilder();
 			for (int idx=0;idx<Count();idx++) {
 				ErrorInfo objRow=Get(idx);
 				sb.Append(objRow.FormatMessage(" ")+"\n");

@@ -33,7 +33,7 @@ namespace GarlaDor.Configuration
             return returnValue;
         }
 
-        public ResultBase WriteText(string aFilename, TextBuilder objStringBuilder)
+        public ResultBase WriteText(string aFilename, StringBuilder objStringBuilder)
         {
             ResultBase returnValue = new SuccessResult();
 
@@ -332,7 +332,7 @@ namespace GarlaDor.Configuration
             return returnValue;
         }
 
-        public ResultBase ReadTextFile(string aFilename, TextBuilder objContent, int aEncoding)
+        public ResultBase ReadTextFile(string aFilename, StringBuilder objContent, int aEncoding)
         {
 
             ResultBase returnValue = new SuccessResult();
@@ -361,7 +361,7 @@ namespace GarlaDor.Configuration
             return returnValue;
         }
 
-        public ResultBase GetLatestFileInFolder(string aFolder, string aFilenamePattern, TextBuilder objFilename)
+        public ResultBase GetLatestFileInFolder(string aFolder, string aFilenamePattern, StringBuilder objFilename)
         {
             ResultBase returnValue = new SuccessResult();
 

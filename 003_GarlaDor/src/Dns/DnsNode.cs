@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Net;
 
 using GarlaDor.Common;
@@ -264,7 +265,7 @@ namespace GarlaDor.Dns
 			// Used by cache
 			try
 			{
-				TextBuilder m_sbNodeInfo = new TextBuilder();
+				StringBuilder m_sbNodeInfo = new StringBuilder();
 
 				// Tabs for indexed
 				for (int i = 1; i < this.Depth; i++)
@@ -321,7 +322,7 @@ namespace GarlaDor.Dns
 			try
 			{
 				// Trace details
-				TextBuilder sbTrcDetail = new TextBuilder();
+				StringBuilder sbTrcDetail = new StringBuilder();
 				sbTrcDetail.Append("\n\nINFO:\t");
 				sbTrcDetail.Append(logdetail);
 			}
@@ -611,7 +612,7 @@ namespace GarlaDor.Dns
 			// Prints DnsNode as string
 			try
 			{
-				TextBuilder sbNodeInfo = new TextBuilder();
+				StringBuilder sbNodeInfo = new StringBuilder();
 
 				// Tabs for different dnsNode indexing
 				for (int i = 0; i < this.Depth; i++)
@@ -1655,7 +1656,7 @@ namespace GarlaDor.Dns
 
 		private string LabelsToString(byte[] labels)
 		{
-			TextBuilder sbTemp = new TextBuilder();
+			StringBuilder sbTemp = new StringBuilder();
 
 			try
 			{

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Collections;
 using System.Net;
 
@@ -116,7 +117,7 @@ namespace GarlaDor.Dns
 
 		public string ToTraceString()
 		{
-			TextBuilder objText = new TextBuilder();
+			StringBuilder objText = new StringBuilder();
 			objText.Append(LabelsToString(m_btsOwner));
 			objText.Append(" TYPE " + m_nType.ToString() + " TTL " + m_nTTL.ToString() + " ");
 			if (m_objRdataName != null)
@@ -205,7 +206,7 @@ namespace GarlaDor.Dns
 
 		internal static string LabelsToString(byte[] btsLabels)
 		{
-			TextBuilder objText = new TextBuilder();
+			StringBuilder objText = new StringBuilder();
 			int i = 0;
 			while (btsLabels != null && i < btsLabels.Length)
 			{

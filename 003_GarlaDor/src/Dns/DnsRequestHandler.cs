@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -25,8 +26,8 @@ namespace GarlaDor.Dns
         public byte[] m_objCurrentBufferSrv = new byte[0];
         public  ushort m_nTargetType2Resolve;
         public  DnsMessage Query = null;
-        public TextBuilder ClientBuilder = new TextBuilder();
-        public TextBuilder ServerBuilder = new TextBuilder();
+        public StringBuilder ClientBuilder = new StringBuilder();
+        public StringBuilder ServerBuilder = new StringBuilder();
         
         public DnsName HostToResolve = null;
         public string ResolvedName = string.Empty;
@@ -316,7 +317,7 @@ namespace GarlaDor.Dns
             try
             {
                 //logging
-                TextBuilder lvstrbLog = new TextBuilder();
+                StringBuilder lvstrbLog = new StringBuilder();
                 lvstrbLog.Append(message);
                 if (CurrentNode != null)
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using GarlaDor.Common;
 using GarlaDor.Services;
 
@@ -127,7 +128,7 @@ namespace GarlaDor.Dns
             {
                 if (traceLevel > 0)
                 {
-                    TextBuilder lvstrbLog = new TextBuilder();
+                    StringBuilder lvstrbLog = new StringBuilder();
                     lvstrbLog.Append(prefix);
                     lvstrbLog.Append(objItem);
                     lvstrbLog.Append(separator);

@@ -774,7 +774,7 @@ namespace GarlaDor.DynamicConfig
 			GarlaDor.Common.ResultBase objResult = new GarlaDor.Common.SuccessResult();
 			try
 			{
-				GarlaDor.Common.TextBuilder strBuf = new GarlaDor.Common.TextBuilder();
+				System.Text.StringBuilder strBuf = new System.Text.StringBuilder();
 				strBuf.Append(this.xmlHeader);
 				strBuf.Append(this.rootOpen);
 				strBuf.Append(this.flagOpen.Replace("<%name%>", this.flagName));
@@ -1198,7 +1198,7 @@ namespace GarlaDor.DynamicConfig
 			GarlaDor.Common.ResultBase objResult = new GarlaDor.Common.SuccessResult();
 			GarlaDor.Common.ErrorList erg = new GarlaDor.Common.ErrorList();
 
-			GarlaDor.Common.TextBuilder strBuf = new GarlaDor.Common.TextBuilder();
+			System.Text.StringBuilder strBuf = new System.Text.StringBuilder();
 			strBuf.Append("<?xml version=\"1.0\" encoding=\"utf-8\" ?>\r\n");
 			strBuf.Append("<update>\r\n");
 				strBuf.Append("\t<updateinfo name=\"\">\r\n");

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Diagnostics;
 
 using System.Xml;
@@ -339,7 +340,7 @@ namespace GarlaDor.DynamicConfig {
         protected void Trace(string sMsg1, string sTraceKey) {
             try {
                 if (m_nTraceLevel > 0) {
-                    TextBuilder sb = new TextBuilder();
+                    StringBuilder sb = new StringBuilder();
 
                     sb.Append("\n");
                     sb.Append(sMsg1);
@@ -351,7 +352,7 @@ namespace GarlaDor.DynamicConfig {
         protected void Trace(string sMsg1, string sMsg2, string sTraceKey) {
             try {
                 if (m_nTraceLevel > 0) {
-                    TextBuilder sb = new TextBuilder();
+                    StringBuilder sb = new StringBuilder();
 
                     sb.Append("\n");
                     sb.Append(sMsg1);
@@ -365,7 +366,7 @@ namespace GarlaDor.DynamicConfig {
         protected void Trace(string sMsg1, string sMsg2, string sMsg3, string sTraceKey) {
             try {
                 if (m_nTraceLevel > 0) {
-                    TextBuilder sb = new TextBuilder();
+                    StringBuilder sb = new StringBuilder();
 
                     sb.Append("\n");
                     sb.Append(sMsg1);
@@ -380,7 +381,7 @@ namespace GarlaDor.DynamicConfig {
         protected void Trace(string sMsg1, string sMsg2, string sMsg3, string sMsg4, string sTraceKey) {
             try {
                 if (m_nTraceLevel > 0) {
-                    TextBuilder sb = new TextBuilder();
+                    StringBuilder sb = new StringBuilder();
 
                     sb.Append("\n");
                     sb.Append(sMsg1);
@@ -395,7 +396,7 @@ namespace GarlaDor.DynamicConfig {
         protected void Trace(string sMsg1, string sMsg2, string sMsg3, string sMsg4, int n1, string sTraceKey) {
             try {
                 if (m_nTraceLevel > 0) {
-                    TextBuilder sb = new TextBuilder();
+                    StringBuilder sb = new StringBuilder();
 
                     sb.Append("\n");
                     sb.Append(sMsg1);
@@ -411,7 +412,7 @@ namespace GarlaDor.DynamicConfig {
         protected void Trace(string sMsg1, string sMsg2, int n1, string sMsg3, int n2, string sTraceKey) {
             try {
                 if (m_nTraceLevel > 0) {
-                    TextBuilder sb = new TextBuilder();
+                    StringBuilder sb = new StringBuilder();
 
                     sb.Append("\n");
                     sb.Append(sMsg1);
@@ -427,7 +428,7 @@ namespace GarlaDor.DynamicConfig {
         protected void Trace(string sMsg1, string sMsg2, string sMsg3, string sMsg4, string sMsg5, string sTraceKey) {
             try {
                 if (m_nTraceLevel > 0) {
-                    TextBuilder sb = new TextBuilder();
+                    StringBuilder sb = new StringBuilder();
 
                     sb.Append("\n");
                     sb.Append(sMsg1);
@@ -442,7 +443,7 @@ namespace GarlaDor.DynamicConfig {
 
         protected void TraceError(string sMsg1, string sMsg2, string sTraceKey) {
             try {
-                TextBuilder sb = new TextBuilder();
+                StringBuilder sb = new StringBuilder();
 
                 sb.Append("\n");
                 sb.Append(sMsg1);
@@ -453,7 +454,7 @@ namespace GarlaDor.DynamicConfig {
 
         protected void TraceError(string sMsg1, string sMsg2, string sMsg3, string sTraceKey) {
             try {
-                TextBuilder sb = new TextBuilder();
+                StringBuilder sb = new StringBuilder();
 
                 sb.Append("\n");
                 sb.Append(sMsg1);
@@ -467,7 +468,7 @@ namespace GarlaDor.DynamicConfig {
             string sResult = "";
 
             if (m_nTraceLevel > 0) {
-                TextBuilder sb = new TextBuilder();
+                StringBuilder sb = new StringBuilder();
                 sb.Append(dt_.Day.ToString());
                 sb.Append(".");
                 sb.Append(dt_.Month.ToString());

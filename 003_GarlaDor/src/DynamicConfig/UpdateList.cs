@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 
 using GarlaDor.Common;
@@ -94,9 +95,9 @@ namespace GarlaDor.DynamicConfig {
 			return retVal;
 		}
 
-		public TextBuilder GetDescriptions() {
+		public StringBuilder GetDescriptions() {
 
-			TextBuilder returnStr = new TextBuilder();
+			StringBuilder returnStr = new StringBuilder();
 
 			try {
 				for(int i=0; i < m_oUpdates.Count(); i++) {

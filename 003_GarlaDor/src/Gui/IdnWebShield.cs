@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.IO;
 using GarlaDor.Common;
 using GarlaDor.Http;
@@ -178,7 +179,7 @@ namespace GarlaDor.Gui
 		
 		private string CONVERT_DATETIME2STRING(DateTime dt_ )
 		{
-			TextBuilder oSb  = new TextBuilder();
+			StringBuilder oSb  = new StringBuilder();
 			
 			oSb.Append(dt_.Day.ToString( ));
 			oSb.Append(".");

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 using GarlaDor.Common;
 using GarlaDor.Http;
@@ -413,7 +414,7 @@ namespace GarlaDor.Gui
 
         private string FormatTimestamp(DateTime dt_)
         {
-            TextBuilder sb_ = new TextBuilder();
+            StringBuilder sb_ = new StringBuilder();
             sb_.Append(dt_.Day.ToString());
             sb_.Append(".");
             sb_.Append(dt_.Month.ToString());

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.IO;
 using GarlaDor.Common;
 using GarlaDor.Http;
@@ -164,7 +165,7 @@ namespace GarlaDor.Gui
 
         protected String GetDateTime(DateTime dt_)
         {
-            TextBuilder strbError = new TextBuilder();
+            StringBuilder strbError = new StringBuilder();
             strbError.Append(dt_.Day.ToString());
             strbError.Append(".");
             strbError.Append(dt_.Month.ToString());

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.IO;
 using GarlaDor.Common;
 using GarlaDor.Services;
@@ -187,7 +188,7 @@ namespace GarlaDor
             }
 
             // decodes a value of the form "<rounds>x<value>" (blacklist and whois files)
-            public ResultBase DecodeValue(string source, TextBuilder decoded)
+            public ResultBase DecodeValue(string source, StringBuilder decoded)
             {
                 UrlBlacklist objList = new UrlBlacklist();
                 return objList.CalculateBlacklist(source, decoded);

@@ -111,7 +111,7 @@ namespace GarlaDor.Http
 		public string ToHtmlEntity()
 		{
 			// HTML entity representation
-			GarlaDor.Common.TextBuilder objsb = new GarlaDor.Common.TextBuilder();
+			System.Text.StringBuilder objsb = new System.Text.StringBuilder();
 			objsb.Append( "&#" );
 			objsb.Append( m_nUnicode.ToString() );
 			objsb.Append( ";" );
@@ -121,7 +121,7 @@ namespace GarlaDor.Http
 
 		public string ToHtmlCollisions()
 		{
-			GarlaDor.Common.TextBuilder objsb = new GarlaDor.Common.TextBuilder();
+			System.Text.StringBuilder objsb = new System.Text.StringBuilder();
 			if ( m_objCollisions.Count() > 0 )
 			{ 
 				for ( int i=0; i<m_objCollisions.Count(); i++ )
@@ -149,7 +149,7 @@ namespace GarlaDor.Http
 
 		public string ToXml()
 		{		
-			GarlaDor.Common.TextBuilder sb = new GarlaDor.Common.TextBuilder();
+			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			string xmlEntryStart = "\t<idncharcollision name=\"<%name%>\">\n\t\t<properties>\n\t\t\t<property key=\"unicode\" value=\"<%unicode%>\" />\n\t\t\t<property key=\"description\" value=\"<%desc%>\" />\n";
 			string xmlCollisionProperty = "\t\t\t<property key=\"idncharcollision<%index%>\" value=\"<%nameidnccd%>\" />\n";
 			string xmlEntryEnd = "\t\t</properties>\n\t</idncharcollision>\n\n";

@@ -114,7 +114,7 @@ namespace GarlaDor.Http
                 bool bIsRestart = false;
                 bool bIsMagic = false;
                 bool bIsTrusted = false;
-                TextBuilder objProp = new TextBuilder();
+                StringBuilder objProp = new StringBuilder();
                 string strSess = "";
 
                 if (objCCDStrs.Contains("httpskey") == true)
@@ -274,7 +274,7 @@ namespace GarlaDor.Http
 
                 bool bIsMagic = false;
                 bool bIsTrusted = false;
-                TextBuilder pro = new TextBuilder();
+                StringBuilder pro = new StringBuilder();
 
                 if (oCCDStrs.Contains("txt_session_prefix"))
                 {
@@ -406,7 +406,7 @@ namespace GarlaDor.Http
                 {
                     try
                     {
-                        TextBuilder query = new TextBuilder();
+                        StringBuilder query = new StringBuilder();
                         query.Append(aceString);
                         query.Append(remoteIp);
                         string session = query.ToString();
@@ -494,7 +494,7 @@ namespace GarlaDor.Http
                 {
                     try
                     {
-                        TextBuilder query = new TextBuilder();
+                        StringBuilder query = new StringBuilder();
                         if (port == 80 || port == 443)
                         {
                             query.Append(host);
@@ -570,7 +570,7 @@ namespace GarlaDor.Http
                         }
                     }
 
-                    TextBuilder query = new TextBuilder();					
+                    StringBuilder query = new StringBuilder();					
                     query.Append("PhishingToolkit");	
 
                     query.Append(strDomain);
@@ -687,7 +687,7 @@ namespace GarlaDor.Http
                 {				
                     try
                     {
-                        TextBuilder query = new TextBuilder();
+                        StringBuilder query = new StringBuilder();
                         if (port == 80)
                         {
                             query.Append(host);

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.IO;
 using GarlaDor.Http;
 using GarlaDor.Common;
@@ -111,7 +112,7 @@ namespace GarlaDor
                     host = host.Trim().ToLower();
                     if (host.Length > 0)
                     {
-                        TextBuilder objStr = new TextBuilder();
+                        StringBuilder objStr = new StringBuilder();
 
                         for (int i = 0; i < m_hostsEntries.Count(); i++)
                         {
@@ -159,7 +160,7 @@ namespace GarlaDor
 
             }
 
-            public ResultBase WriteHostsFile(string fileName, TextBuilder objStr)
+            public ResultBase WriteHostsFile(string fileName, StringBuilder objStr)
             {
                 ResultBase wrx = new SuccessResult();
                 try

@@ -25,7 +25,7 @@ namespace GarlaDor.Http
         public int CycleCount = 1;
         public bool HasError = false;
         public bool IsResponseReceived = false;
-        public GarlaDor.Common.TextBuilder ContentBuilder, ErrorBuilder, TraceBuilder;
+        public System.Text.StringBuilder ContentBuilder, ErrorBuilder, TraceBuilder;
         public Stream m_objStreamResponse;
         /// <summary>
         /// Constructor
@@ -34,9 +34,9 @@ namespace GarlaDor.Http
         public HttpProxyClientState()
         {
             m_objBuffer = new byte[BufferSize];
-            ContentBuilder = new GarlaDor.Common.TextBuilder();
-            ErrorBuilder = new GarlaDor.Common.TextBuilder();
-            TraceBuilder = new GarlaDor.Common.TextBuilder();
+            ContentBuilder = new System.Text.StringBuilder();
+            ErrorBuilder = new System.Text.StringBuilder();
+            TraceBuilder = new System.Text.StringBuilder();
             m_objStreamResponse = null;
         }
         /// <summary>

@@ -37,7 +37,7 @@ namespace GarlaDor.Http
         }
         public string BuildResponse(string extendInfo, string url)
         {
-            GarlaDor.Common.TextBuilder wrContent = new GarlaDor.Common.TextBuilder();
+            System.Text.StringBuilder wrContent = new System.Text.StringBuilder();
             if (extendInfo != null && url != null)
             {
                 if (extendInfo.IndexOf("404") >= 0)

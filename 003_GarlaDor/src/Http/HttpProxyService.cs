@@ -642,7 +642,7 @@ namespace GarlaDor.Http
             {
                 if (traceLevel > 0)
                 {
-                    GarlaDor.Common.TextBuilder sbMessage = new GarlaDor.Common.TextBuilder();
+                    System.Text.StringBuilder sbMessage = new System.Text.StringBuilder();
                     sbMessage.Append("\n");
                     sbMessage.Append(prefix);
                     sbMessage.Append(context);
@@ -661,7 +661,7 @@ namespace GarlaDor.Http
             {
                 if (traceLevel > 0)
                 {
-                    GarlaDor.Common.TextBuilder sbMessage = new GarlaDor.Common.TextBuilder();
+                    System.Text.StringBuilder sbMessage = new System.Text.StringBuilder();
                     sbMessage.Append("\n");
                     sbMessage.Append(prefix);
                     sbMessage.Append(context);
@@ -680,7 +680,7 @@ namespace GarlaDor.Http
             {
                 if (traceLevel > 0)
                 {
-                    GarlaDor.Common.TextBuilder sbMessage = new GarlaDor.Common.TextBuilder();
+                    System.Text.StringBuilder sbMessage = new System.Text.StringBuilder();
                     sbMessage.Append("\n");
                     sbMessage.Append(prefix);
                     sbMessage.Append(context);
@@ -701,7 +701,7 @@ namespace GarlaDor.Http
             {
                 if (traceLevel > 0)
                 {
-                    GarlaDor.Common.TextBuilder sbMessage = new GarlaDor.Common.TextBuilder();
+                    System.Text.StringBuilder sbMessage = new System.Text.StringBuilder();
                     sbMessage.Append("\n");
                     sbMessage.Append(prefix);
                     sbMessage.Append(message);
@@ -722,7 +722,7 @@ namespace GarlaDor.Http
             {
                 if (traceLevel > 0)
                 {
-                    GarlaDor.Common.TextBuilder sbMessage = new GarlaDor.Common.TextBuilder();
+                    System.Text.StringBuilder sbMessage = new System.Text.StringBuilder();
                     sbMessage.Append("\n");
                     sbMessage.Append(prefix);
                     sbMessage.Append(context);
@@ -741,7 +741,7 @@ namespace GarlaDor.Http
         {
             try
             {
-                GarlaDor.Common.TextBuilder sbMessage = new GarlaDor.Common.TextBuilder();
+                System.Text.StringBuilder sbMessage = new System.Text.StringBuilder();
                 sbMessage.Append("\n");
                 sbMessage.Append(prefix);
                 sbMessage.Append(context);
@@ -758,7 +758,7 @@ namespace GarlaDor.Http
             string dateTimeString = "";
             if (traceLevel > 0)
             {
-                GarlaDor.Common.TextBuilder dt = new GarlaDor.Common.TextBuilder();
+                System.Text.StringBuilder dt = new System.Text.StringBuilder();
                 dt.Append("" + dt_.Day.ToString());
                 dt.Append(".");
                 dt.Append("" + dt_.Month.ToString());

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Net.Sockets;
 
 using GarlaDor.Common;
@@ -562,7 +563,7 @@ namespace GarlaDor
                 {
                     if (m_traceLevel > 0)
                     {
-                        TextBuilder objStr = new TextBuilder();
+                        StringBuilder objStr = new StringBuilder();
                         objStr.Append("\n");
                         objStr.Append(text1);
                         objStr.Append(text2);
@@ -592,7 +593,7 @@ namespace GarlaDor
                 {
                     if (m_traceLevel > 0)
                     {
-                        TextBuilder objStr = new TextBuilder();
+                        StringBuilder objStr = new StringBuilder();
                         objStr.Append("\n");
                         objStr.Append(text1);
                         objStr.Append(text2);
@@ -622,7 +623,7 @@ namespace GarlaDor
                 {
                     if (m_traceLevel > 0)
                     {
-                        TextBuilder objStr = new TextBuilder();
+                        StringBuilder objStr = new StringBuilder();
                         objStr.Append("\n");
                         objStr.Append(text1);
                         objStr.Append(text2);
@@ -653,7 +654,7 @@ namespace GarlaDor
                 {
                     if (m_traceLevel > 0)
                     {
-                        TextBuilder objStr = new TextBuilder();
+                        StringBuilder objStr = new StringBuilder();
                         objStr.Append("\n");
                         objStr.Append(text1);
                         objStr.Append(text2);
@@ -684,7 +685,7 @@ namespace GarlaDor
                 {
                     if (m_traceLevel > 0)
                     {
-                        TextBuilder objStr = new TextBuilder();
+                        StringBuilder objStr = new StringBuilder();
                         objStr.Append("\n");
                         objStr.Append(text1);
                         objStr.Append(text2);
@@ -712,7 +713,7 @@ namespace GarlaDor
             {
                 try
                 {
-                    TextBuilder objStr = new TextBuilder();
+                    StringBuilder objStr = new StringBuilder();
                     objStr.Append("\n");
                     objStr.Append(text1);
                     objStr.Append(text2);
@@ -731,7 +732,7 @@ namespace GarlaDor
                 string wrx = "";
                 if (m_traceLevel > 0)
                 {
-                    TextBuilder wxText = new TextBuilder();
+                    StringBuilder wxText = new StringBuilder();
 
                     wxText.Append(dt_.Day.ToString());
                     wxText.Append(".");

@@ -17,9 +17,9 @@ namespace GarlaDor.Http
 
 		private ProxyConnection connectionState = null;
 
-		public TextBuilder TraceBuffer;
+		public StringBuilder TraceBuffer;
 
-		public TextBuilder ErrorBuffer;
+		public StringBuilder ErrorBuffer;
 
 		private int traceLevel;
 
@@ -58,8 +58,8 @@ namespace GarlaDor.Http
 			this.m_objParentWorkflowContext = serverPool;
 			this.traceLevel = traceLevel;
 			this.connectionOption = option;
-			this.ErrorBuffer = new TextBuilder();
-			this.TraceBuffer = new TextBuilder();
+			this.ErrorBuffer = new StringBuilder();
+			this.TraceBuffer = new StringBuilder();
 		}
 
 		public void Start(ProxyConnection objHttpTunnelingState, CollisionController objIdnCCDProtocol, MaintenanceController objMtCtrl)
@@ -2107,7 +2107,7 @@ namespace GarlaDor.Http
 								objState.UrlFormatLevel = 2;
 								break;
 							}
-							TextBuilder hostBuilder = new TextBuilder();
+							StringBuilder hostBuilder = new StringBuilder();
 							string[] labels = host.Split(new char[]
 							{
 								'.'
@@ -2537,7 +2537,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0 && objState != null)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(" SERVER RECEIVED: ");
 					builder.Append(objState.TotalBytesOutLow.ToString());
 					builder.Append(" SERVER SEND: ");
@@ -2564,7 +2564,7 @@ namespace GarlaDor.Http
 				{
 					if (objSocket != null)
 					{
-						TextBuilder builder = new TextBuilder();
+						StringBuilder builder = new StringBuilder();
 						builder.Append(" Local Endpoint: ");
 						builder.Append(((IPEndPoint)objSocket.LocalEndPoint).Address.ToString());
 						builder.Append(":");
@@ -2588,7 +2588,7 @@ namespace GarlaDor.Http
 			string result = "";
 			if (this.traceLevel > 0)
 			{
-				TextBuilder builder = new TextBuilder();
+				StringBuilder builder = new StringBuilder();
 				builder.Append(date.Day.ToString());
 				builder.Append(".");
 				builder.Append(date.Month.ToString());
@@ -2649,7 +2649,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(lastPart);
 					if (this.TraceBuffer != null)
@@ -2669,7 +2669,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(part2);
 					builder.Append(lastPart);
@@ -2690,7 +2690,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(part2);
 					builder.Append(part3);
@@ -2712,7 +2712,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(part2);
 					builder.Append(n1.ToString());
@@ -2735,7 +2735,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(part2);
 					builder.Append(b1.ToString());
@@ -2758,7 +2758,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(part2);
 					builder.Append(part3);
@@ -2782,7 +2782,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(part2);
 					builder.Append(n1.ToString());
@@ -2803,7 +2803,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(part2);
 					builder.Append(part3);
@@ -2825,7 +2825,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(part2);
 					builder.Append(part3);
@@ -2848,7 +2848,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(part2);
 					builder.Append(part3);
@@ -2871,7 +2871,7 @@ namespace GarlaDor.Http
 			{
 				if (this.traceLevel > 0)
 				{
-					TextBuilder builder = new TextBuilder();
+					StringBuilder builder = new StringBuilder();
 					builder.Append(part1);
 					builder.Append(part2);
 					builder.Append(part3);
@@ -2893,7 +2893,7 @@ namespace GarlaDor.Http
 		{
 			try
 			{
-				TextBuilder builder = new TextBuilder();
+				StringBuilder builder = new StringBuilder();
 				builder.Append(part1);
 				builder.Append(part2);
 				builder.Append(part3);
@@ -2920,7 +2920,7 @@ namespace GarlaDor.Http
 		{
 			try
 			{
-				TextBuilder builder = new TextBuilder();
+				StringBuilder builder = new StringBuilder();
 				builder.Append(part1);
 				builder.Append(part2);
 				builder.Append(part3);
@@ -2946,7 +2946,7 @@ namespace GarlaDor.Http
 		{
 			try
 			{
-				TextBuilder builder = new TextBuilder();
+				StringBuilder builder = new StringBuilder();
 				builder.Append(part1);
 				builder.Append(part2);
 				builder.Append(part3);
@@ -2970,7 +2970,7 @@ namespace GarlaDor.Http
 		{
 			try
 			{
-				TextBuilder builder = new TextBuilder();
+				StringBuilder builder = new StringBuilder();
 				builder.Append(part1);
 				builder.Append(part2);
 				builder.Append(part3);
@@ -2993,7 +2993,7 @@ namespace GarlaDor.Http
 		{
 			try
 			{
-				TextBuilder builder = new TextBuilder();
+				StringBuilder builder = new StringBuilder();
 				builder.Append(part1);
 				builder.Append(part2);
 				builder.Append(lastPart);

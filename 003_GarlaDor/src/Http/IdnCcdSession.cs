@@ -22,7 +22,7 @@ namespace GarlaDor.Http{
 
         private string m_objTmpCharListbegin = "";
 
-        private TextBuilder m_objTempHtml = null;
+        private StringBuilder m_objTempHtml = null;
 
         private string m_objReplacementDomain = "";
 
@@ -82,7 +82,7 @@ namespace GarlaDor.Http{
 
         public IdnCcdSession() : base()
         {
-            m_objTempHtml = new TextBuilder();
+            m_objTempHtml = new StringBuilder();
         }
 
         public long GetTimeout(){
@@ -925,7 +925,7 @@ namespace GarlaDor.Http{
         /// Converts the url into HTML character references
         /// </summary>
         private string ConvertUrlToHtmlEntities(string urlText){
-          TextBuilder tmphtmlurl = new TextBuilder();
+          StringBuilder tmphtmlurl = new StringBuilder();
           char[] url = urlText.ToCharArray();
           for (int i = 0; i < url.Length; i++){
             try{

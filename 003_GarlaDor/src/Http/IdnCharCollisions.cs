@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using GarlaDor.Common;
 using GarlaDor.Configuration;
 
@@ -356,7 +357,7 @@ namespace GarlaDor.Http
                 string _xmlHeader = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>\n" + "<idncharcollisions>\n";
                 string _rootCloseTag = "</idncharcollisions>\n";
 
-                TextBuilder _sb = new TextBuilder();
+                StringBuilder _sb = new StringBuilder();
                 _sb.Append(_xmlHeader);
 
                 int _size = objCollisionDetections.Count();

@@ -1,3 +1,4 @@
+using System.Text;
 using GarlaDor.Common;
 using GarlaDor.Configuration;
 
@@ -184,7 +185,7 @@ namespace GarlaDor.Http
 
         public string ToXml()
         {
-            TextBuilder rslt = new TextBuilder();
+            StringBuilder rslt = new StringBuilder();
 
             if (values.Count() > 0)
             {

@@ -1,3 +1,4 @@
+using System.Text;
 using GarlaDor.Common;
 using GarlaDor.Configuration;
 
@@ -247,7 +248,7 @@ namespace GarlaDor.Http
             {
                 /// Build a string with xml attribute nodes
                 /// it will be written into a file...
-                TextBuilder _sb = new TextBuilder();
+                StringBuilder _sb = new StringBuilder();
                 _sb.Append(xmlHeader);
                 _sb.Append(rootOpenTag);
 

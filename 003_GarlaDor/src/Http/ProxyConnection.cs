@@ -41,8 +41,8 @@ namespace GarlaDor.Http {
         public byte [] m_objCurrentBufferCl = new byte[0];
         public byte [] m_objCurrentBufferSrv = new byte[0];
 
-        public Common.TextBuilder ClientChunks  = new Common.TextBuilder();
-        public Common.TextBuilder ServerChunks  = new Common.TextBuilder();
+        public System.Text.StringBuilder ClientChunks  = new System.Text.StringBuilder();
+        public System.Text.StringBuilder ServerChunks  = new System.Text.StringBuilder();
         public String RawRequest = String.Empty;
         public Services.ResettableEvent ConnectionMonitor = null;
 

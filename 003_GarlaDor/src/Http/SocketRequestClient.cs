@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Net;
 using System.Net.Sockets;
 
@@ -26,7 +27,7 @@ namespace GarlaDor.Http
 
 		protected string SendRequest( string strRequest, ClientConnection objState )
 		{
-			TextBuilder objResult = new TextBuilder(); 
+			StringBuilder objResult = new StringBuilder(); 
 			
 			try
 			{

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 using System.Net.Sockets;
 
@@ -74,7 +75,7 @@ namespace GarlaDor.Http
 		/// <returns></returns>
 		public string BuildReport()
 		{
-			TextBuilder sb = new TextBuilder();
+			StringBuilder sb = new StringBuilder();
 			
 			try
 			{

@@ -203,7 +203,7 @@ namespace GarlaDor.Http
 			GarlaDor.Common.ResultBase e = new GarlaDor.Common.SuccessResult();
 			try
 			{
-				GarlaDor.Common.TextBuilder sb = new GarlaDor.Common.TextBuilder();
+				System.Text.StringBuilder sb = new System.Text.StringBuilder();
 				sb.Append( m_sXmlHeader );
 				sb.Append( m_sRootStart );
 				sb.Append( m_sNodeStart.Replace( "<%name%>",m_sName ) );

@@ -105,7 +105,7 @@ namespace GarlaDor.Http
 				{
                     String strFileContent = ReadBlacklistFile(strSource);
 					String strEndTag = "</blacklist>";
-					TextBuilder objDecoded = new TextBuilder();
+					StringBuilder objDecoded = new StringBuilder();
                     objRes = CalculateBlacklist(strFileContent, objDecoded);
 					String strBlacklist = objDecoded.ToString();
 
@@ -589,7 +589,7 @@ namespace GarlaDor.Http
 				String revision = agent.GetServerIp();
 				if (strSendLicense == "on")
 				{
-					TextBuilder s = new TextBuilder();
+					StringBuilder s = new StringBuilder();
 					String hostname = GetHostName();
 					s.Append(hostname);
 					s.Append(";");
@@ -634,7 +634,7 @@ namespace GarlaDor.Http
 					}
 					strContent = strContent.Substring(0,strContent.LastIndexOf(strEndTag));
 
-					TextBuilder objDecoded = new TextBuilder();
+					StringBuilder objDecoded = new StringBuilder();
 					ResultBase objDecodeRes = CalculateBlacklist(strContent,objDecoded);
 					if (objDecodeRes.IsValid())
 					{
@@ -834,7 +834,7 @@ namespace GarlaDor.Http
 			ResultBase objRes = new SuccessResult();
 			try
 			{
-				TextBuilder s = new TextBuilder();
+				StringBuilder s = new StringBuilder();
 				s.Append(m_strOnlineBlacklist);
 				if (File.Exists(strFileName))
 				{
@@ -871,7 +871,7 @@ namespace GarlaDor.Http
 
 		// Method....: CalculateBlacklist
 		// Purpose...: Kalkuliert die lokale Blacklist
-		public ResultBase CalculateBlacklist(String strSource, TextBuilder objStrBldBlacklist)
+		public ResultBase CalculateBlacklist(String strSource, StringBuilder objStrBldBlacklist)
 		{
 			ResultBase objRes = new SuccessResult();
 
@@ -948,7 +948,7 @@ namespace GarlaDor.Http
 			String strResult = "";
 			try
 			{
-				TextBuilder objBase64 = new TextBuilder();
+				StringBuilder objBase64 = new StringBuilder();
 				objBase64.Append(strValue.Substring(0,10));
 				String head = strValue.Substring(10,15);
 				objBase64.Append(strValue.Substring(25));
@@ -1051,7 +1051,7 @@ namespace GarlaDor.Http
 
 		private String ConvertTextToXml(String strText)
 		{
-			TextBuilder objXml = new TextBuilder();
+			StringBuilder objXml = new StringBuilder();
 			String strXmlHeader = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>\n";
 			String strListStart = "<blacklist>\n";
 			String strListEnd = "</blacklist>\n";
@@ -1120,14 +1120,14 @@ namespace GarlaDor.Http
 			}
 			catch (Exception) 
 			{
-				objXml = new TextBuilder();
+				objXml = new StringBuilder();
 			}
 			return objXml.ToString();
 		}
 
 		private String ReadBlacklistFile(string strFileName)
 		{
-			TextBuilder objContent = new TextBuilder();
+			StringBuilder objContent = new StringBuilder();
 			try
 			{
 				GarlaDor.Configuration.FileAccess objFile = new GarlaDor.Configuration.FileAccess();

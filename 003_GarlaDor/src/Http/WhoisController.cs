@@ -1,5 +1,6 @@
 #region Using
 using System;
+using System.Text;
 using System.IO;
 using GarlaDor.Common;
 using GarlaDor.Network;
@@ -302,7 +303,7 @@ namespace GarlaDor.Http
             ResultBase objRetVal = new SuccessResult();
             try
             {
-                TextBuilder strXml = new TextBuilder();
+                StringBuilder strXml = new StringBuilder();
 
                 string strXmlStart = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>\n";
                 string strTagWhoisMaps = "<whoismaps>\n";
@@ -383,7 +384,7 @@ namespace GarlaDor.Http
         {
 
             StringTable objWhoisData = new StringTable();
-            TextBuilder objWhoisDataForStream = new TextBuilder();
+            StringBuilder objWhoisDataForStream = new StringBuilder();
 
             m_strLanguage = m_strLanguage = DynamicFlagsConfig.LANG;
 
@@ -1083,8 +1084,8 @@ namespace GarlaDor.Http
         /// </summary>
         public ResultBase LoadFromTextFile(string strFilename)
         {
-            TextBuilder objContent = new TextBuilder();
-            TextBuilder objDecoded = new TextBuilder();
+            StringBuilder objContent = new StringBuilder();
+            StringBuilder objDecoded = new StringBuilder();
 
             GarlaDor.Configuration.FileAccess objLoadXml = new GarlaDor.Configuration.FileAccess();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Net;
 using System.Net.Sockets;
 using GarlaDor.Common;
@@ -109,7 +110,7 @@ namespace GarlaDor.Network
 		// the entry as a <serverconfig> element of the server config (ServerManager.BuildConfigXml), paths relative again
 		public string GetConfigXml()
 		{
-			TextBuilder sb = new TextBuilder();
+			StringBuilder sb = new StringBuilder();
 			sb.Append("\t<serverconfig name=\"" + m_strName + "\">\r\n");
 			sb.Append("\t\t<properties>\r\n");
 			for (int i = 0; i < m_objConfig.Count(); i++)

@@ -36,7 +36,7 @@ namespace GarlaDor.Network
         }
 		public string CreateUniqueKey(string key) 
 		{
-			GarlaDor.Common.TextBuilder sb = new GarlaDor.Common.TextBuilder();
+			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			if(key != null)
 			{
 				long ticks = System.DateTime.Now.Ticks;

@@ -37,7 +37,7 @@ namespace GarlaDor.Network
 			GarlaDor.Common.ResultBase Error = new GarlaDor.Common.SuccessResult();
 			GarlaDor.Common.ErrorList ErrorCol = new GarlaDor.Common.ErrorList();
 
-			GarlaDor.Common.TextBuilder sb = new GarlaDor.Common.TextBuilder();
+			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			
 			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\" ?>\r\n");
 			sb.Append("<server>\r\n");
@@ -88,7 +88,7 @@ namespace GarlaDor.Network
 
 		public string DescribeServers()
 		{
-			GarlaDor.Common.TextBuilder res = new GarlaDor.Common.TextBuilder();
+			System.Text.StringBuilder res = new System.Text.StringBuilder();
 			if(m_oServers != null)
 			{
 				for(int i = 0; i < m_oServers.Count(); i++)

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Net.Sockets;
 using GarlaDor.Common;
 
@@ -119,7 +120,7 @@ namespace GarlaDor.Network
 
 		public string DescribeServers()
 		{
-			TextBuilder res = new TextBuilder();
+			StringBuilder res = new StringBuilder();
 			for (int i = 0; i < m_oPools.Count(); i++)
 			{
 				INetServerPool objPool = (INetServerPool)m_oPools.Get(i);

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 using System.Diagnostics;
@@ -22,9 +23,9 @@ namespace GarlaDor.Pages
        private string m_strPathIdnWebShieldUpdateInfoRow = "";
        private string m_strPathIdnWebShieldUpdateForm = "";
        private string m_strPathIdnWebShieldUpdateError = "";
-       private TextBuilder m_objIdnWebShieldUpdateInfo = null;  
-       private TextBuilder m_objIdnWebShieldUpdateError = null; 
-       private TextBuilder m_objIdnWebShieldUpdateForm = null; 
+       private StringBuilder m_objIdnWebShieldUpdateInfo = null;  
+       private StringBuilder m_objIdnWebShieldUpdateError = null; 
+       private StringBuilder m_objIdnWebShieldUpdateForm = null; 
        
        private string m_strAutomaticUpdateLink = "";
        private string m_strUpdateUrl = "";
@@ -49,9 +50,9 @@ namespace GarlaDor.Pages
       public CMtUpdateIdnWebShield(string strPageName, StringTable objPageConfig, PageController objPageCtrl)
            :base(strPageName, objPageConfig, objPageCtrl)
       {
-          m_objIdnWebShieldUpdateInfo = new TextBuilder();
-          m_objIdnWebShieldUpdateError = new TextBuilder();
-          m_objIdnWebShieldUpdateForm = new TextBuilder();
+          m_objIdnWebShieldUpdateInfo = new StringBuilder();
+          m_objIdnWebShieldUpdateError = new StringBuilder();
+          m_objIdnWebShieldUpdateForm = new StringBuilder();
       }//constructor
 
       ///<summary>
@@ -64,7 +65,7 @@ namespace GarlaDor.Pages
        {
            ResultBase objResult = new SuccessResult();
            ErrorList objErrorColl = new ErrorList();
-           TextBuilder objTemp = new TextBuilder();
+           StringBuilder objTemp = new StringBuilder();
        
            try
            {
@@ -102,7 +103,7 @@ namespace GarlaDor.Pages
                    }//if
                }//if
                
-               objTemp = new TextBuilder();
+               objTemp = new StringBuilder();
                strPathTmp = Config.Get("templ_idnwebshieldupdateinfo");
                if (strPathTmp != null && strPathTmp != "")
                {
@@ -123,7 +124,7 @@ namespace GarlaDor.Pages
                    m_strUpdateUrl = strPathTmp;
                }//if
 
-               objTemp = new TextBuilder();
+               objTemp = new StringBuilder();
                strPathTmp = Config.Get("templ_idnwebshieldupdateinforow");
                if (strPathTmp != null && strPathTmp != "")
                {
@@ -138,7 +139,7 @@ namespace GarlaDor.Pages
                    }//if
                }//if
 
-               objTemp = new TextBuilder();
+               objTemp = new StringBuilder();
                strPathTmp = Config.Get("templ_idnwebshieldnoupdateinfo");
                if (strPathTmp != null && strPathTmp != "")
                {
@@ -153,7 +154,7 @@ namespace GarlaDor.Pages
                    }//if
                }//if
 
-               objTemp = new TextBuilder();
+               objTemp = new StringBuilder();
                strPathTmp = Config.Get("templ_idnwebshieldupdateerror");
                if (strPathTmp != null && strPathTmp != "")
                {
@@ -189,7 +190,7 @@ namespace GarlaDor.Pages
        ///</summary>
        public override void ProcessCommand(StringTable objRequParam)
        {
-           m_objIdnWebShieldUpdateError = new TextBuilder();
+           m_objIdnWebShieldUpdateError = new StringBuilder();
            UpdateList objUpdateList = new UpdateList();    
            
            if (objRequParam.Contains("searchupdates"))
@@ -284,9 +285,9 @@ namespace GarlaDor.Pages
                                             string strTempTemplateRow,
                                             string strlang)
        {
-           TextBuilder objTempParams1 = new TextBuilder();
-           m_objIdnWebShieldUpdateInfo = new TextBuilder();
-           m_objIdnWebShieldUpdateForm = new TextBuilder();
+           StringBuilder objTempParams1 = new StringBuilder();
+           m_objIdnWebShieldUpdateInfo = new StringBuilder();
+           m_objIdnWebShieldUpdateForm = new StringBuilder();
 
            for (int i = 0; i < objUpdateColl.Count(); i++)
            {

@@ -50,7 +50,7 @@ namespace GarlaDor.Pages
 		{
 			ResultBase rValue = new SuccessResult();
 			ErrorList objColError=new ErrorList();
-			TextBuilder objSbTemplate=new TextBuilder();
+			StringBuilder objSbTemplate=new StringBuilder();
 			try
 			{
 				// Initialisierung der Basisklasse
@@ -228,7 +228,7 @@ namespace GarlaDor.Pages
 		
 		private string getSelectOptions(string selectedName)
 		{
-			TextBuilder rValue= new TextBuilder(100);
+			StringBuilder rValue= new StringBuilder(100);
 			for(int i=0;i<this.charsets.Count();i++)
 			{
 				int idx=i+1;				
@@ -249,7 +249,7 @@ namespace GarlaDor.Pages
 		
 		private string getCharSet(string charsetName, string nameSuffix, CollisionController objIdnCCD, string ccdCharsetName)
 		{
-			TextBuilder rValue = new TextBuilder(1000);
+			StringBuilder rValue = new StringBuilder(1000);
 			IdnCharset objCs=this.charsets.GetCharset(charsetName);
 			IdnCharset objIdnCCDCs=this.charsets.GetCharset(ccdCharsetName);
 			IdnCharCollisions objColIdnCCD = objIdnCCD.GetCharCollisionStore();
@@ -308,7 +308,7 @@ namespace GarlaDor.Pages
 
 		private string getCharSetOrigin(string charsetName, CollisionController objIdnCCD, bool highlighted, string ccdCharsetName)
 		{
-			TextBuilder rValue = new TextBuilder(1000);
+			StringBuilder rValue = new StringBuilder(1000);
 			IdnCharset objCs=this.charsets.GetCharset(charsetName);
 			IdnCharset objIdnCCDCs=this.charsets.GetCharset(ccdCharsetName);
 			IdnCharCollisions objColIdnCCD = objIdnCCD.GetCharCollisionStore();
@@ -522,11 +522,11 @@ namespace GarlaDor.Pages
 					}
 				}
 			}
-			TextBuilder rValue=new TextBuilder();
+			StringBuilder rValue=new StringBuilder();
 			// Erzeugen einer IDNA - Testdomainenliste für die Gruppen
 			for (int ii=0;ii<objColTestDomGrouping.Count();ii++)
 			{
-				TextBuilder sbTableRow=new TextBuilder();
+				StringBuilder sbTableRow=new StringBuilder();
 				string sUKey=objColTestDomGrouping.GetKeyAsString(ii);
 				string[] arrS1=sUKey.Split(';');				
 				MessageList objlDictOriginChar = (MessageList)objColTestDomGrouping.Get(ii);
@@ -637,7 +637,7 @@ namespace GarlaDor.Pages
 		private string get_ustring(string domain)
 		{
 			string rValue=domain;
-			TextBuilder objSb = new TextBuilder();
+			StringBuilder objSb = new StringBuilder();
 			GarlaDor.Dns.IdnConverter objIdnAFull = new GarlaDor.Dns.IdnConverter();
 			string[] labels=domain.Split('.');
 			string status="";
@@ -678,7 +678,7 @@ namespace GarlaDor.Pages
 		private string get_ace_string(string domain)
 		{
 			string rValue=domain;
-			TextBuilder objSb = new TextBuilder();
+			StringBuilder objSb = new StringBuilder();
 			GarlaDor.Dns.IdnConverter objIdnAFull = new GarlaDor.Dns.IdnConverter();
 			string[] labels=domain.Split('.');
 			for(int i = 0; i < labels.Length;i++)

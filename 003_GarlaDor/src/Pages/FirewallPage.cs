@@ -176,7 +176,7 @@ namespace GarlaDor.Pages
 
 		private string InsertErrorMessages(string html)
 		{
-			TextBuilder oStrBuilder = new TextBuilder();
+			StringBuilder oStrBuilder = new StringBuilder();
 		    string htmlTemplate = "<div zx547='formerror'><%error%></div>";
 			for(int loopCounter = 0; loopCounter<messages.Count(); loopCounter++)
 			{

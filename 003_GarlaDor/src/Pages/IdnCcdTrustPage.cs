@@ -32,7 +32,7 @@ namespace GarlaDor.Pages
         {
             ResultBase retVal = new SuccessResult();
             ErrorList arrErrors = new ErrorList();
-            TextBuilder objPage = new TextBuilder();
+            StringBuilder objPage = new StringBuilder();
 
             try
             {
@@ -280,7 +280,7 @@ namespace GarlaDor.Pages
         private String ConvertAceToUnicode(String domain)
         {
             String retVal = domain;
-            TextBuilder strbDomainUni = new TextBuilder();
+            StringBuilder strbDomainUni = new StringBuilder();
 
             String[] idnLables = domain.Split('.');
             IdnConverter objIdna = new IdnConverter();
@@ -343,7 +343,7 @@ namespace GarlaDor.Pages
 
         private String BuildTrustTable()
         {
-            TextBuilder objReplaceParam = new TextBuilder(1000);
+            StringBuilder objReplaceParam = new StringBuilder(1000);
 
             if (m_collisionController != null)
             {
@@ -364,7 +364,7 @@ namespace GarlaDor.Pages
                         classname1 = " class='tdouterodd' ";
                     }
 
-                    TextBuilder strbInnerTable = new TextBuilder();
+                    StringBuilder strbInnerTable = new StringBuilder();
                     for (int dd = 0; dd < recIdnCCD.GetValueCount(); dd++)
                     {
                         classname2 = " class='tdinnereven' ";
@@ -388,7 +388,7 @@ namespace GarlaDor.Pages
 
         private String EncodeHtmlEntities(String tmpInput)
         {
-            TextBuilder strbOutput = new TextBuilder();
+            StringBuilder strbOutput = new StringBuilder();
 
             Char[] arrInputChars = tmpInput.ToCharArray();
             foreach (Char curChar in arrInputChars)

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 using GarlaDor.Http;
 using GarlaDor.Configuration;
@@ -19,8 +20,8 @@ namespace GarlaDor.Pages
         private string m_strTemplUpdateError = "";
         private string m_strTemplNoUpdateInfo = "";
 
-        private GarlaDor.Common.TextBuilder m_objUpdateInfo = null;
-        private GarlaDor.Common.TextBuilder m_objUpdateError = null;
+        private System.Text.StringBuilder m_objUpdateInfo = null;
+        private System.Text.StringBuilder m_objUpdateError = null;
         private GarlaDor.Common.ObjectDictionary m_objUpdateList = null;
         
         
@@ -34,8 +35,8 @@ namespace GarlaDor.Pages
         {
             m_objIdnCcd = objIdnCCD;
 
-            m_objUpdateInfo = new GarlaDor.Common.TextBuilder();
-            m_objUpdateError = new GarlaDor.Common.TextBuilder();
+            m_objUpdateInfo = new System.Text.StringBuilder();
+            m_objUpdateError = new System.Text.StringBuilder();
         }
 
 
@@ -43,7 +44,7 @@ namespace GarlaDor.Pages
         {
             GarlaDor.Common.ResultBase rval = new SuccessResult();
             GarlaDor.Common.ErrorList objError = new ErrorList();
-            GarlaDor.Common.TextBuilder objParam = new GarlaDor.Common.TextBuilder();
+            System.Text.StringBuilder objParam = new System.Text.StringBuilder();
 
             //init the template parts of the page
 
@@ -79,7 +80,7 @@ namespace GarlaDor.Pages
 
                 //idnccdupdateinfo
                 //---------------------------------------
-                objParam = new GarlaDor.Common.TextBuilder();
+                objParam = new System.Text.StringBuilder();
                 strTmp = Config.Get("templ_idnccdupdateinfo");
                 if (strTmp != null && strTmp != "")
                 {
@@ -95,7 +96,7 @@ namespace GarlaDor.Pages
 
                 //idnccdupdateinforow
                 //---------------------------------------
-                objParam = new GarlaDor.Common.TextBuilder();
+                objParam = new System.Text.StringBuilder();
                 strTmp = Config.Get("templ_idnccdupdateinforow");
                 if (strTmp != null && strTmp != "")
                 {
@@ -111,7 +112,7 @@ namespace GarlaDor.Pages
 
                 //idnccdnoupdateinfo
                 //---------------------------------------
-                objParam = new GarlaDor.Common.TextBuilder();
+                objParam = new System.Text.StringBuilder();
                 strTmp = Config.Get("templ_idnccdnoupdateinfo");
                 if (strTmp != null && strTmp != "")
                 {
@@ -128,7 +129,7 @@ namespace GarlaDor.Pages
 
                 //idnccdupdateerror
                 //---------------------------------------
-                objParam = new GarlaDor.Common.TextBuilder();
+                objParam = new System.Text.StringBuilder();
                 strTmp = Config.Get("templ_idnccdupdateerror");
                 if (strTmp != null && strTmp != "")
                 {
@@ -159,7 +160,7 @@ namespace GarlaDor.Pages
         {
 
 
-            m_objUpdateError = new TextBuilder();
+            m_objUpdateError = new StringBuilder();
 
 
 
@@ -340,8 +341,8 @@ namespace GarlaDor.Pages
 
         private void  BuildUpdateInfo(string strBodyTemplate, string strRowTemplate, string strLanguage)
         {
-            GarlaDor.Common.TextBuilder rPartUpd = new TextBuilder();
-            m_objUpdateInfo = new TextBuilder();
+            System.Text.StringBuilder rPartUpd = new StringBuilder();
+            m_objUpdateInfo = new StringBuilder();
 
             GarlaDor.Http.UpdateController objRedirect = UpdateController.GET_Instance();
             StringTable obj = objRedirect.GetMetaInfo();

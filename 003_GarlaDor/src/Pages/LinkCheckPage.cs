@@ -57,7 +57,7 @@ namespace GarlaDor.Pages
                 }
 
                 String strTemplate = base.Config.Get("whoisresult");
-                TextBuilder objParam = new TextBuilder();
+                StringBuilder objParam = new StringBuilder();
                 if ((strTemplate != null) && (strTemplate != ""))
                 {
                     m_whoisResultTemplate = strTemplate;
@@ -70,7 +70,7 @@ namespace GarlaDor.Pages
                 }
 
                 strTemplate = base.Config.Get("whoismap");
-                objParam = new TextBuilder();
+                objParam = new StringBuilder();
                 if ((strTemplate != null) && (strTemplate != ""))
                 {
                     m_whoisMapTemplate = strTemplate;
@@ -83,7 +83,7 @@ namespace GarlaDor.Pages
                 }
 
                 strTemplate = base.Config.Get("whoismapmatrixrow");
-                objParam = new TextBuilder();
+                objParam = new StringBuilder();
                 if ((strTemplate != null) && (strTemplate != ""))
                 {
                     m_mapMatrixRowTemplate = strTemplate;
@@ -96,7 +96,7 @@ namespace GarlaDor.Pages
                 }
 
                 strTemplate = base.Config.Get("whoismapmatrixcol");
-                objParam = new TextBuilder();
+                objParam = new StringBuilder();
                 if ((strTemplate != null) && (strTemplate != ""))
                 {
                     m_mapMatrixColTemplate = strTemplate;
@@ -371,7 +371,7 @@ namespace GarlaDor.Pages
 
         private String AddWhoisErrors(ErrorList objError, String strInput)
         {
-            TextBuilder strbError = new TextBuilder();
+            StringBuilder strbError = new StringBuilder();
 
             String strFormat = "<div zx547='formerror'><%error%></div>";
 
@@ -386,7 +386,7 @@ namespace GarlaDor.Pages
 
         private String AddErrorMessages(String input)
         {
-            TextBuilder strbErrors = new TextBuilder();
+            StringBuilder strbErrors = new StringBuilder();
 
             String strFormat = "<div zx547='formerror'><%error%></div>";
 
@@ -454,7 +454,7 @@ namespace GarlaDor.Pages
         private String CheckAceConvertToUnicode(String hostname)
         {
             String retVal = hostname;
-            TextBuilder strbHostUni = new TextBuilder();
+            StringBuilder strbHostUni = new StringBuilder();
 
             String[] idnLables = hostname.Split('.');
             IdnConverter objIdna = new IdnConverter();
@@ -502,7 +502,7 @@ namespace GarlaDor.Pages
             try
             {
                 String errorMessage = "";
-                TextBuilder strbErrorMessage = new TextBuilder();
+                StringBuilder strbErrorMessage = new StringBuilder();
 
                 String errorWhoisMessage = "";
                 String whoisInfo = "";
@@ -518,7 +518,7 @@ namespace GarlaDor.Pages
                 String IpEndpoint = m_objWhoisInfo.Get("ipaddress");
                 String strDomainname = m_objWhoisInfo.Get("domainname");
 
-                TextBuilder strbWhoisText = new TextBuilder();
+                StringBuilder strbWhoisText = new StringBuilder();
 
                 String mapMode = objWorldMap.GetImgMapType();
                 String staticMapUrl = objWorldMap.GetMapBackgroundUrl();
@@ -641,7 +641,7 @@ namespace GarlaDor.Pages
 
         public String BuildMapMatrix()
         {
-            TextBuilder retVal = new TextBuilder();
+            StringBuilder retVal = new StringBuilder();
 
             try
             {
@@ -662,7 +662,7 @@ namespace GarlaDor.Pages
                 for (int i = 0; i < imgSrcRowCount; i++)
                 {
 
-                    TextBuilder strbMapMatrix = new TextBuilder();
+                    StringBuilder strbMapMatrix = new StringBuilder();
 
                     for (int j = 0; j < imgSrcColCount; j++)
                     {

@@ -72,8 +72,8 @@ namespace GarlaDor.Pages
             try
             {
 
-                GarlaDor.Common.TextBuilder objParam = new GarlaDor.Common.TextBuilder();
-                GarlaDor.Common.TextBuilder tmp = new GarlaDor.Common.TextBuilder();
+                System.Text.StringBuilder objParam = new System.Text.StringBuilder();
+                System.Text.StringBuilder tmp = new System.Text.StringBuilder();
                 GarlaDor.Configuration.FileAccess objRdr = new GarlaDor.Configuration.FileAccess();
 
                 if (TemplateName.Length > 0)

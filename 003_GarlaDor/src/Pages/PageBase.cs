@@ -1,3 +1,4 @@
+using System.Text;
 using GarlaDor.Common;
 using GarlaDor.Configuration;
 using GarlaDor.Http;
@@ -82,7 +83,7 @@ namespace GarlaDor.Pages {
 		}
 		public virtual ResultBase Init() {
 			ResultBase objError = new SuccessResult();
-			TextBuilder strResult = new TextBuilder();
+			StringBuilder strResult = new StringBuilder();
 			this.Title = this.Config.Get("title");
 			this.TemplateName = this.Config.Get("pagetemplate");
 			FileAccess file = new FileAccess();
@@ -115,7 +116,7 @@ namespace GarlaDor.Pages {
 		public virtual string Render() {
 			string result = "";
 			try {
-				TextBuilder strResult = new TextBuilder();
+				StringBuilder strResult = new StringBuilder();
 				FileAccess file = new FileAccess();
 				if (this.TemplateName.Length > 0) {
 					ResultBase objError;
@@ -138,7 +139,7 @@ namespace GarlaDor.Pages {
 			return result;
 		}
 		public string RenderTemplate(string fileName) {
-			TextBuilder strResult = new TextBuilder();
+			StringBuilder strResult = new StringBuilder();
 			try {
 				FileAccess file = new FileAccess();
 				file.ReadTextFile(fileName, strResult, AppConstants.CP_MAINTAINACNE);
@@ -234,7 +235,7 @@ namespace GarlaDor.Pages {
 					b64Str = b64Str.Replace("/", "%2F");
 					b64Str = b64Str.Replace("+", "%2B");
 					BlacklistManager ctrl = BlacklistManager.GET_Instance();
-					TextBuilder strParam = new TextBuilder();
+					StringBuilder strParam = new StringBuilder();
 					string response;
 					response = ctrl.ReportLink(b64Str);
 					string[] str = response.Split(new char[] { '\r', '\n' });
@@ -287,7 +288,7 @@ namespace GarlaDor.Pages {
 			return result;
 		}
 		private string InsertErrorMessages(string html) {
-			TextBuilder strHtml = new TextBuilder();
+			StringBuilder strHtml = new StringBuilder();
 			string template = "<div zx547='formerror'><%error%></div>";
 			for (int i = 0; i < this.errorMessages.Count(); i++) {
 				strHtml.Append(template.Replace("<%error%>", (string)this.errorMessages.Get(i)));

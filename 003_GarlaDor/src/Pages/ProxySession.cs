@@ -394,7 +394,7 @@ namespace GarlaDor.Pages
 
         private string  EncodeHtmlEntities(string strText)
         {
-            GarlaDor.Common.TextBuilder rtval = new TextBuilder();
+            System.Text.StringBuilder rtval = new System.Text.StringBuilder();
 
             foreach (char c in strText.ToCharArray())
             {

@@ -367,7 +367,7 @@ namespace GarlaDor.Pages
 		{
 			string result="";
 			try{
-				TextBuilder objContent = new TextBuilder();
+				StringBuilder objContent = new StringBuilder();
 				
 				string[] arrProtocols = {"all", "http", "https", "ftp", "gopher", "socks"};
 				
@@ -402,7 +402,7 @@ namespace GarlaDor.Pages
 
 		private string RenderErrorMessages(string html)
 		{
-			TextBuilder strErr = new TextBuilder();
+			StringBuilder strErr = new StringBuilder();
 			string strPattern = "<div zx547='formerror'><%error%></div>";
 			for(int i=0;i<errorMessages.Count(); i++)
 			{

@@ -40,7 +40,7 @@ namespace GarlaDor.Pages
 				{
 					objErrors.Add(objRes.Error());
 				}
-				TextBuilder loadBuff = new TextBuilder();
+				StringBuilder loadBuff = new StringBuilder();
 				
 				string fileHeader = Config.Get("header");
 				if(fileHeader != null && fileHeader != "")
@@ -79,7 +79,7 @@ namespace GarlaDor.Pages
 					notifyContext = fileContext;
 				}
 				
-				loadBuff = new TextBuilder();
+				loadBuff = new StringBuilder();
 				string fileFooter = Config.Get("footer");
 				if(fileFooter != null && fileFooter != "")
 				{
@@ -92,7 +92,7 @@ namespace GarlaDor.Pages
 					}
 					
 				}
-				loadBuff = new TextBuilder();
+				loadBuff = new StringBuilder();
 				string fileStyles = Config.Get("styles");
 				if(fileStyles != null && fileStyles != "")
 				{
@@ -105,7 +105,7 @@ namespace GarlaDor.Pages
 					}
 					
 				}
-				loadBuff = new TextBuilder();
+				loadBuff = new StringBuilder();
 				string fileHeadertxt = Config.Get("headertxt");
 				if(fileHeadertxt != null && fileHeadertxt != "")
 				{
@@ -118,7 +118,7 @@ namespace GarlaDor.Pages
 					}
 					
 				}
-				loadBuff = new TextBuilder();
+				loadBuff = new StringBuilder();
 				string fileHeaderimg = Config.Get("headerimg");
 				if(fileHeaderimg != null && fileHeaderimg != "")
 				{
@@ -145,7 +145,7 @@ namespace GarlaDor.Pages
 		}
 		public string GetHeaderText()
 		{
-			TextBuilder reader = new TextBuilder();
+			StringBuilder reader = new StringBuilder();
 			FileAccess resReader = new FileAccess();
 			
 			resReader.ReadTextFile(headerTextFile, reader,AppConstants.CP_MAINTAINACNE);
@@ -160,7 +160,7 @@ namespace GarlaDor.Pages
 		
 		public string GetHeaderImageHtml()
 		{
-			TextBuilder reader = new TextBuilder();
+			StringBuilder reader = new StringBuilder();
 			FileAccess resReader = new FileAccess();
 			
 			resReader.ReadTextFile(headerImageFile, reader,AppConstants.CP_MAINTAINACNE);

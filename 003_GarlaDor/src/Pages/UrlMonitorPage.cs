@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 using GarlaDor.Common;
 
@@ -109,7 +110,7 @@ namespace GarlaDor.Pages
 
 		private string ApplyErrorMessages(string strPage)
 		{
-			TextBuilder rPart1 = new TextBuilder();
+			StringBuilder rPart1 = new StringBuilder();
 			string temp = "<div zx547='formerror'><%error%></div>";
 			for (int i = 0; i < m_objErrors.Count(); i++)
 			{
