@@ -153,11 +153,11 @@ namespace GarlaDor.Dns
 
 		public XmlParser BuildConfigSchema()
 		{
-			XmlParser wrx = new XmlParser();
-			wrx.AddBaseNode("dnscacheconfig");
-			wrx.AddPrimaryKey("dnscache", "name");
-			wrx.AddKeyValueNode("properties", "property");
-			return wrx;
+			XmlParser result = new XmlParser();
+			result.AddBaseNode("dnscacheconfig");
+			result.AddPrimaryKey("dnscache", "name");
+			result.AddKeyValueNode("properties", "property");
+			return result;
 		}
 
 		public ResultBase ParseXmlString(string xmlSource, IXmlDataSetLoader objXml2Ds)

@@ -28,15 +28,15 @@ namespace GarlaDor.Dns
 
 		public new ProxyMessage ReceiveMessage()
 		{
-			ProxyMessage wrx = null;
+			ProxyMessage result = null;
 			lock (m_messageQueue)
 			{
 				if (m_messageQueue.Length() > 0)
 				{
-					wrx = m_messageQueue.Dequeue() as ProxyMessage;
+					result = m_messageQueue.Dequeue() as ProxyMessage;
 				}
 			}
-			return wrx;
+			return result;
 		}
 
 		public new int Count()

@@ -124,23 +124,23 @@ namespace GarlaDor
             // loads the list from the source (the backup when that fails) and makes it the current blacklist
             private ResultBase LoadBlacklist()
             {
-                ResultBase wrx = new SuccessResult();
+                ResultBase result = new SuccessResult();
                 try
                 {
                     bool online = m_source.IndexOf("http") >= 0;
                     UrlBlacklist objList = new UrlBlacklist();
-                    wrx = objList.LoadBlacklist(m_source, m_sendLicense, m_maxEntries, m_format);
-                    if (wrx.IsValid() == true && online == true && m_backupFile.Length > 0)
+                    result = objList.LoadBlacklist(m_source, m_sendLicense, m_maxEntries, m_format);
+                    if (result.IsValid() == true && online == true && m_backupFile.Length > 0)
                     {
                         objList.SaveBackup(m_backupFile);
                     }
-                    if (wrx.IsValid() == false && System.IO.File.Exists(m_backupFile) == true)
+                    if (result.IsValid() == false && System.IO.File.Exists(m_backupFile) == true)
                     {
                         objList = new UrlBlacklist();
-                        wrx = objList.LoadBlacklist(m_backupFile, "", m_maxEntries, m_format);
+                        result = objList.LoadBlacklist(m_backupFile, "", m_maxEntries, m_format);
                     }
                     m_dtLastSync = DateTime.Now;
-                    if (wrx.IsValid() == true)
+                    if (result.IsValid() == true)
                     {
                         objList.SetPhishingToolkitCheck(m_ptBlocker);
                         UrlBlacklist.CURRENT_BLACKLIST = objList;
@@ -149,19 +149,19 @@ namespace GarlaDor
                 }
                 catch (Exception e)
                 {
-                    wrx = ErrorCatalog.GetError("CBlacklistCtrl.LoadBlacklist", e.Message);
+                    result = ErrorCatalog.GetError("CBlacklistCtrl.LoadBlacklist", e.Message);
                 }
-                if (wrx.IsValid() == false)
+                if (result.IsValid() == false)
                 {
-                    AppGlobals.WRITE_ToStdout("EXCEPTION: " + wrx.Error().FormatAll() + FormatContext("Source:--s1--", m_source, ""));
+                    AppGlobals.WRITE_ToStdout("EXCEPTION: " + result.Error().FormatAll() + FormatContext("Source:--s1--", m_source, ""));
                 }
-                return wrx;
+                return result;
             }
 
             // sends a reported link (base64 of "link;comment", url-escaped) to the report URL and returns the answer
             public string ReportLink(string link)
             {
-                string wrx = "";
+                string result = "";
                 try
                 {
                     if (m_reportUrl.Length > 0)
@@ -172,19 +172,19 @@ namespace GarlaDor
                         HttpProxyClientState objResponse = objClient.GetState();
                         if (objResponse.IsResponseReceived && !objResponse.HasError)
                         {
-                            wrx = objResponse.ContentBuilder.ToString();
+                            result = objResponse.ContentBuilder.ToString();
                         }
                         else
                         {
-                            wrx = objResponse.ErrorBuilder.ToString();
+                            result = objResponse.ErrorBuilder.ToString();
                         }
                     }
                 }
                 catch (Exception e)
                 {
-                    wrx = e.Message;
+                    result = e.Message;
                 }
-                return wrx;
+                return result;
             }
 
             // decodes a value of the form "<rounds>x<value>" (blacklist and whois files)
@@ -284,11 +284,11 @@ namespace GarlaDor
 
             public XmlParser BuildConfigSchema()
             {
-                XmlParser wrx = new XmlParser();
-                wrx.AddBaseNode("blacklistconfig");
-                wrx.AddPrimaryKey("blacklistctrl", "name");
-                wrx.AddKeyValueNode("properties", "property");
-                return wrx;
+                XmlParser result = new XmlParser();
+                result.AddBaseNode("blacklistconfig");
+                result.AddPrimaryKey("blacklistctrl", "name");
+                result.AddKeyValueNode("properties", "property");
+                return result;
             }
 
             public ResultBase ParseXmlString(string xmlSource, IXmlDataSetLoader objXml2Ds)
@@ -308,18 +308,18 @@ namespace GarlaDor
 
             private string FormatContext(string template, string s1, string s2)
             {
-                string wrx = "CONTEXT: ";
+                string result = "CONTEXT: ";
                 try
                 {
                     template = template.Replace("--s1--", s1);
                     template = template.Replace("--s2--", s2);
-                    wrx += template;
+                    result += template;
                 }
                 catch (Exception)
                 {
                 }
-                wrx += " ";
-                return wrx;
+                result += " ";
+                return result;
             }
 		}
 	}

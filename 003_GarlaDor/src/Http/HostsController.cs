@@ -91,20 +91,20 @@ namespace GarlaDor
 
             public bool ContainsAccessHost(string host)
             {
-                bool wrx = false;
+                bool result = false;
                 try
                 {
-                    wrx = m_accessHosts.Contains(host);
+                    result = m_accessHosts.Contains(host);
                 }
                 catch (Exception)
                 {
                 }
-                return wrx;
+                return result;
             }
 
             public ResultBase DeleteHostsEntry(string host)
             {
-                ResultBase wrx = new SuccessResult();
+                ResultBase result = new SuccessResult();
                 ErrorList oErrorColl = new ErrorList();
                 bool foundEntry = false;
                 try
@@ -152,17 +152,17 @@ namespace GarlaDor
 
                 if (oErrorColl.Count() > 0)
                 {
-                    wrx = new ErrorList(oErrorColl);
+                    result = new ErrorList(oErrorColl);
                 }
 
-                return wrx;
+                return result;
 
 
             }
 
             public ResultBase WriteHostsFile(string fileName, StringBuilder objStr)
             {
-                ResultBase wrx = new SuccessResult();
+                ResultBase result = new SuccessResult();
                 try
                 {
                     if (System.IO.File.Exists(fileName) == true)
@@ -179,11 +179,11 @@ namespace GarlaDor
                 }
                 catch (System.Exception e)
                 {
-                    wrx = ErrorCatalog.GetError("CHostsCtrl.Backup", e.Message + ";" + 
+                    result = ErrorCatalog.GetError("CHostsCtrl.Backup", e.Message + ";" + 
                         FormatContext("CBlacklistCtrl zx1404 File:--s1--",  fileName, ""));
 
                 }
-                return wrx;
+                return result;
             }
 
             public void Shutdown()
@@ -242,7 +242,7 @@ namespace GarlaDor
 
             private ResultBase LoadHostsInfo(string fileName)
             {
-                ResultBase wrx = new SuccessResult();
+                ResultBase result = new SuccessResult();
                 ErrorList oErrorColl = new ErrorList();
                 try
                 {
@@ -290,26 +290,26 @@ namespace GarlaDor
 
                 if (oErrorColl.Count() > 0)
                 {
-                    wrx = new ErrorList(oErrorColl);
+                    result = new ErrorList(oErrorColl);
                 }
 
-                return wrx;
+                return result;
             }
 
             private long GetLastWriteTicks(string fileName)
             {
-                long wrx = 0;
+                long result = 0;
 
                 try
                 {
-                    wrx = System.IO.File.GetLastWriteTime(fileName).Ticks;
+                    result = System.IO.File.GetLastWriteTime(fileName).Ticks;
 
                 }
                 catch (Exception)
                 {
                 }
 
-                return wrx;
+                return result;
             }
 
             private void ParseHostsLine(string line, StringTable objCurrentHostsInfo, StringTable objAccessHostsInfo)
@@ -375,22 +375,22 @@ namespace GarlaDor
 
             private byte[] ConvertHttpStringToBinary(string text)
             {
-                byte[] wrx = null;
+                byte[] result = null;
 
                 if (text != null)
                 {
 
-                    wrx = System.Text.Encoding.UTF8.GetBytes(text);
+                    result = System.Text.Encoding.UTF8.GetBytes(text);
 
 
                 }
 
-                return wrx;
+                return result;
             }
 
             private bool IsIpAddress(string text)
             {
-                bool wrx = false;
+                bool result = false;
                 if (text != null)
                 {
                     if (text.Length > 0)
@@ -399,15 +399,15 @@ namespace GarlaDor
 
                         if (stringAsByteArray.Length <= 15)
                         {
-                            wrx = true;
-                            for (int i = 0; i < stringAsByteArray.Length && wrx != false; i++)
+                            result = true;
+                            for (int i = 0; i < stringAsByteArray.Length && result != false; i++)
                             {
                                 byte c = stringAsByteArray[i];
                                 if (c < '0' || c > '9')
                                 {
                                     if (c != '.')
                                     {
-                                        wrx = false;
+                                        result = false;
                                     }
                                 }
                             }
@@ -415,7 +415,7 @@ namespace GarlaDor
                         }
                     }
                 }
-                return wrx;
+                return result;
             }
 
             public string GetName()
@@ -443,13 +443,13 @@ namespace GarlaDor
 
             public string GetStateInfo()
             {
-                string wrx = "no state info available";
+                string result = "no state info available";
                 if (m_oCtrlProc != null)
                 {
-                    wrx = m_oCtrlProc.GetName();
+                    result = m_oCtrlProc.GetName();
                 }
 
-                return wrx;
+                return result;
             }
 
             public bool IsProcessActive()
@@ -480,11 +480,11 @@ namespace GarlaDor
 
             public XmlParser BuildConfigSchema()
             {
-                XmlParser wrx = new XmlParser();
-                wrx.AddBaseNode("hostsconfig");
-                wrx.AddPrimaryKey("hosts", "name");
-                wrx.AddKeyValueNode("properties", "property");
-                return wrx;
+                XmlParser result = new XmlParser();
+                result.AddBaseNode("hostsconfig");
+                result.AddPrimaryKey("hosts", "name");
+                result.AddKeyValueNode("properties", "property");
+                return result;
             }
 
             public ResultBase ParseXmlString(string xmlSource, IXmlDataSetLoader objXml2Ds)
@@ -504,7 +504,7 @@ namespace GarlaDor
 
             private string FormatContext(string template, string s1, string s2, string s3)
             {
-                string wrx = "CONTEXT: ";
+                string result = "CONTEXT: ";
                 try
                 {
                     if (m_traceLevel > 0)
@@ -512,15 +512,15 @@ namespace GarlaDor
                         template = template.Replace("--s1--", s1);
                         template = template.Replace("--s2--", s2);
                         template = template.Replace("--s3--", s3);
-                        wrx += template;
+                        result += template;
 
                     }
                 }
                 catch (Exception)
                 {
                 }
-                wrx += " ";
-                return wrx;
+                result += " ";
+                return result;
             }
 
             public void DetectHostsPath()
@@ -573,18 +573,18 @@ namespace GarlaDor
 
             private string FormatContext(string template, string s1, string s2)
             {
-                string wrx = "CONTEXT: ";
+                string result = "CONTEXT: ";
                 try
                 {
                     template = template.Replace("--s1--", s1);
                     template = template.Replace("--s2--", s2);
-                    wrx += template;
+                    result += template;
                 }
                 catch (Exception)
                 {
                 }
-                wrx += " ";
-                return wrx;
+                result += " ";
+                return result;
             }
 
 

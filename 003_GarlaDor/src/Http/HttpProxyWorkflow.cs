@@ -108,13 +108,13 @@ namespace GarlaDor
 
             public string GetStatus()
             {
-                string wrx = "";
+                string result = "";
                 if (m_oCtrlProc != null)
                 {
-                    wrx = m_name + ": " + m_oCtrlProc.GetName();
+                    result = m_name + ": " + m_oCtrlProc.GetName();
                 }
 
-                return wrx;
+                return result;
             }
 
 
@@ -145,21 +145,21 @@ namespace GarlaDor
 
             public int GetNextPort()
             {
-                int wrx = 0;
+                int result = 0;
                 if (m_ports != null)
                 {
                     lock (m_ports)
                     {
-                        wrx = m_ports.NextPort();
+                        result = m_ports.NextPort();
 
                     }
                 }
                 else
                 {
-                    wrx = GetGlobalPort();
+                    result = GetGlobalPort();
 
                 }
-                return wrx;
+                return result;
             }
 
             int GetGlobalPort()
@@ -170,12 +170,12 @@ namespace GarlaDor
 
             public ushort GetRandomId()
             {
-                ushort wrx = 1000;
+                ushort result = 1000;
                 try
                 {
                     if (m_objRandom != null)
                     {
-                        wrx = (ushort)m_objRandom.Next(65536);
+                        result = (ushort)m_objRandom.Next(65536);
 
                     }
                 }
@@ -183,7 +183,7 @@ namespace GarlaDor
                 {
                 }
 
-                return wrx;
+                return result;
             }
 
 
@@ -300,41 +300,41 @@ namespace GarlaDor
 
             public ConnectedSocket GetSocket()
             {
-                ConnectedSocket wrx = null;
+                ConnectedSocket result = null;
                 if (m_socketQueue != null)
                 {
                     lock (m_socketQueue)
                     {
                         if (m_socketQueue.Length() > 0)
                         {
-                            wrx = m_socketQueue.Dequeue();
+                            result = m_socketQueue.Dequeue();
 
                         }
 
                     }
                 }
 
-                return wrx;
+                return result;
             }
 
 
             public int Count()
             {
-                int wrx = 0;
+                int result = 0;
                 if (m_socketQueue != null)
                 {
                     lock (m_socketQueue)
                     {
                         if (m_socketQueue.Length() > 0)
                         {
-                            wrx = m_socketQueue.Length();
+                            result = m_socketQueue.Length();
 
                         }
 
                     }
                 }
 
-                return wrx;
+                return result;
             }
 
             public ProxyMessage ReceiveMessage()
@@ -513,14 +513,14 @@ namespace GarlaDor
 
             public string GetStateInfo()
             {
-                string wrx = "no state info available";
+                string result = "no state info available";
                 if (m_oCtrlProc != null)
                 {
-                    wrx = m_oCtrlProc.GetName();
+                    result = m_oCtrlProc.GetName();
 
                 }
 
-                return wrx;
+                return result;
             }
 
             public bool IsProcessActive()
@@ -729,7 +729,7 @@ namespace GarlaDor
 
             string FormatTimestamp(DateTime dt_)
             {
-                string wrx = "";
+                string result = "";
                 if (m_traceLevel > 0)
                 {
                     StringBuilder wxText = new StringBuilder();
@@ -747,10 +747,10 @@ namespace GarlaDor
                     wxText.Append(dt_.Second.ToString());
                     wxText.Append(" ");
                     wxText.Append(dt_.Millisecond.ToString());
-                    wrx = wxText.ToString();
+                    result = wxText.ToString();
 
                 }
-                return wrx;
+                return result;
             }
 
         }
